@@ -1,0 +1,11 @@
+namespace ProjectX.Networking
+{
+    using UnityEngine.Networking;
+
+    internal class ConnectionConfirmation : MessageBase
+    {
+        public ConnectionConfirmation()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ProjectX
+{
+    /// <summary>
+    /// Empty component.
+    /// </summary>
+    public class ServerConsole : MonoBehaviour
+    {
+    }
+}

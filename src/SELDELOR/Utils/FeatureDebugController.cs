@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace SELDELOR.Utils
+{
+    public class FeatureDebugController : MonoBehaviour
+    {
+        void Start()
+        {
+
+        }
+
+        void OnDestroy()
+        {
+
+        }
+    }
+}

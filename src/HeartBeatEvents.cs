@@ -1,4 +1,4 @@
-using AK;
+using static AK;
 using UnityEngine;
 
 public class HeartBeatEvents : MonoBehaviour

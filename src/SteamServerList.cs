@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Steamworks;
 using ProjectX;
+using Matchmaking = ProjectX.Matchmaking;
+using EventSystem = ProjectX.EventSystem;
 using Opsive.ThirdPersonController;
 
 public class SteamServerList

@@ -116,7 +116,7 @@ public class UILobbyReadyButton : MonoBehaviour
     /// </summary>
     private void OnStartTimer(UITimerElement.TimerType timerEvent, TimerInfo.TimerID timerId, double timeRemaining)
     {
-        if (timerEvent == UITimerElement.TimerType.Start)
+        if (timerEvent == UITimerElement.TimerType.Lobby)
         {
             // Only the all-ready countdown locks the button; every other timer start unlocks it.
             if (timerId == TimerInfo.TimerID.LobbyAllPlayersReady)

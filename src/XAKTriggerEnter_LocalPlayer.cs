@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using AK;
 using SELDELOR.Utils;
 using SELDELOR.EventSystem;
 using Opsive.ThirdPersonController;

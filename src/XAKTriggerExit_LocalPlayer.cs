@@ -1,5 +1,4 @@
 using UnityEngine;
-using AK;
 using SELDELOR.Utils;
 using SELDELOR.EventSystem;
 using Opsive.ThirdPersonController;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AK;
 using SELDELOR.Utils;
 using SELDELOR.EventSystem;
 using Opsive.ThirdPersonController;
@@ -37,7 +36,7 @@ public class XAKTriggerGameEvent : AkTriggerBase
     void RegisterForEvent(AKAudioGameFlowEvents newEvent)
     {
         EventID convertedEvent = GameFlowEventConverter.ConvertToEventID(newEvent);
-        if (convertedEvent != EventID.NONE)
+        if (convertedEvent != EventID.None)
         {
             EventHandler.RegisterEvent(Events.GetEventIDString(convertedEvent), TakeAction);
         }
@@ -46,7 +45,7 @@ public class XAKTriggerGameEvent : AkTriggerBase
     void UnregisterEvent(AKAudioGameFlowEvents oldEvent)
     {
         EventID convertedEvent = GameFlowEventConverter.ConvertToEventID(oldEvent);
-        if (convertedEvent != EventID.NONE)
+        if (convertedEvent != EventID.None)
         {
             EventHandler.UnregisterEvent(convertedEvent.ToString(), TakeAction);
         }

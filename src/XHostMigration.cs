@@ -184,7 +184,7 @@ public class XHostMigration : NetworkMigrationManager, SELDELOR.Utils.DebugManag
                 LevelType currentLevel = LevelManager.Instance.CurrentLevel;
 
                 //don't want to set the server to be in a lobby map as a real map
-                if (currentLevel != LevelType.Lobby)
+                if (currentLevel != LevelType.None)
                 {
                     // A negative index means the level is not in the available list, and the
                     // config keeps its old map.
@@ -290,7 +290,7 @@ public class XHostMigration : NetworkMigrationManager, SELDELOR.Utils.DebugManag
                         LevelType currentLevel = LevelManager.Instance.CurrentLevel;
 
 
-                        if (currentLevel != LevelType.Lobby)
+                        if (currentLevel != LevelType.None)
                         {
                             steamServer.level = LevelManager.Instance.GetLevelName(currentLevel);
                         }

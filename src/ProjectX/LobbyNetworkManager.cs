@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using SELDELOR.Utils;
-using SELDELOR.Utils.SceneManagement;
 using SELDELOR.UI.SceneManagement;
 using Opsive.ThirdPersonController;
 using ProjectX.Ratings;

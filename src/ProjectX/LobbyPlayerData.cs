@@ -4,16 +4,12 @@ using ProjectX.Player;
 using ProjectX.PlayerXP;
 using ProjectX.Ratings;
 using ProjectX.UI;
-using UInput;
 using UnityEngine;
 using UnityEngine.Networking;
-using SELDELOR.Utils.Networking;
 using UnityEngine.UI;
 using ProjectX.Networking;
 using ProjectX.EventSystem;
 using ProjectX.CoreGameLoop;
-using ProjectX.Platforms;
-using ProjectX.Attributes;
 using ProjectX.Data;
 
 namespace ProjectX

@@ -1124,7 +1124,7 @@ namespace ProjectX
 							{
 								AchievementsManager.Instance.AddToStatistic(Statistics.kills_quarry_vignette, 1); // (cumulative... adds to count above... unlocks at first)
 							}
-							if ((bonus & KillBonus.Disguised) > 0)
+							if ((bonus & KillBonus.Hidden) > 0)
 							{
 								AchievementsManager.Instance.AddToStatistic(Statistics.kills_quarry_exposed, 1);
 							}
@@ -1132,7 +1132,7 @@ namespace ProjectX
 							{
 								AchievementsManager.Instance.AddToStatistic(Statistics.kills_quarry_ability, 1);
 							}
-							if ((bonus & KillBonus.Killstreak) > 0)
+							if ((bonus & KillBonus.KillStreak) > 0)
 							{
 								AchievementsManager.Instance.AddToStatistic(Statistics.kills_quarry_killstreak, 1);
 							}

@@ -86,7 +86,7 @@ namespace ProjectX
 			{
 				int val = PlayerPrefs.GetInt ( lastUsedCharacterKey );
 
-				if ( (val > (int)CharacterType.None) && (val <= (int)CharacterType.MAX) )
+				if ( (val > (int)CharacterType.None) && (val <= (int)CharacterType.Total) )
 				{
 					return ( CharacterType ) val;
 				}
@@ -135,7 +135,7 @@ namespace ProjectX
 		{
 			// replace a 'None' character type with users last used.
 			if	(   (characterType <= CharacterType.None) || 
-				    (characterType >= CharacterType.MAX) )
+				    (characterType >= CharacterType.Total) )
 			{
 				characterType = GetLastUsedCharacter();
 			}
@@ -284,10 +284,10 @@ namespace ProjectX
 			int a2 = PlayerPrefs.GetInt (lastUsedAbility2Key);
 
 			// Are they in the valid range?
-			if ((a1 <= (int)LoadoutAbilityType.None) || (a1 >= (int)LoadoutAbilityType.MAX))
+			if ((a1 <= (int)LoadoutAbilityType.None) || (a1 >= (int)LoadoutAbilityType.Total))
 				return false;
 			
-			if ((a2 <= (int)LoadoutAbilityType.None) || (a2 >= (int)LoadoutAbilityType.MAX))
+			if ((a2 <= (int)LoadoutAbilityType.None) || (a2 >= (int)LoadoutAbilityType.Total))
 				return false;
 
 			// Are they the same?
@@ -311,7 +311,7 @@ namespace ProjectX
 		{
 			// Covers enum values 1 up to MAX-1, the same range ResetSkins writes, so after a reset
 			// this check passes.
-			for(int charIndex = 1; charIndex < (int)CharacterType.MAX; charIndex++)
+			for(int charIndex = 1; charIndex < (int)CharacterType.Total; charIndex++)
 			{
 				CharacterType characterType = (CharacterType)charIndex;
 				string key = GetCharacterSkinKey(characterType);
@@ -325,7 +325,7 @@ namespace ProjectX
 
 		private static void ResetSkins()
 		{
-			for(int charIndex = 1; charIndex < (int)CharacterType.MAX; charIndex++)
+			for(int charIndex = 1; charIndex < (int)CharacterType.Total; charIndex++)
 			{
 				CharacterType characterType = (CharacterType)charIndex;
 				UserPrefs.SetLastUsedCharacterSkin(0, characterType);
@@ -597,13 +597,13 @@ namespace ProjectX
 			}
 				
 			// Walks hint values 0 up to MaxHint-1.
-			for(int hintIndex = 0; hintIndex < (int)HintType.MaxHint; hintIndex++)
+			for(int hintIndex = 0; hintIndex < (int)HintType.Total; hintIndex++)
 			{
 				PlayerPrefs.DeleteKey((hintDisplayedKey + (HintType)hintIndex).ToString());
 			}
 		}
 
-        public static void SetStatDirty(Statistics statType, bool dirty)
+        public static void SetStatDirty(Statistics statType, bool dirty = true)
         {
             // One key per statistic, "StatDirty" plus its name. A missing key reads as not dirty.
             PlayerPrefs.SetInt(statDataDirty + statType.ToString(), dirty ? 1 : 0);

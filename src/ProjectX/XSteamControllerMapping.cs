@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using ProjectX;
 using SELDELOR;
 using ProjectX.Player;
-using ProjectX.Projectile;
 
 namespace ProjectX
 {

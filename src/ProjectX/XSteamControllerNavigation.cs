@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using ProjectX;
 using SELDELOR;
 using ProjectX.Player;
-using ProjectX.Projectile;
 
 namespace ProjectX
 {

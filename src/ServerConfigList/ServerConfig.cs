@@ -48,6 +48,7 @@ namespace ServerConfigList
 
 		public enum QuarryAmountType
 		{
+			None,
 			All,
 			One
 		}

@@ -117,7 +117,7 @@ namespace BrareBex.Achievements
 		/// </summary>
 		public int SetStatistic( Statistic statistic, int value)
 		{
-			if (statistic != null && statistic.StatisticType != Statistics._template_)
+			if (statistic != null && statistic.StatisticType != Statistics.None)
 			{
 				return SetStatistic(statistic.StatisticType, value);
 			}
@@ -150,7 +150,7 @@ namespace BrareBex.Achievements
 
 		public int IncrementStatistic( Statistic statistic, int value)
 		{
-			if (statistic != null && statistic.StatisticType != Statistics._template_)
+			if (statistic != null && statistic.StatisticType != Statistics.None)
 			{
 				return IncrementStatistic(statistic.StatisticType, value);
 			}
@@ -186,7 +186,7 @@ namespace BrareBex.Achievements
 		/// </summary>
 		public int GetStatistic(Statistic statistic)
 		{
-			if (statistic != null && statistic.StatisticType != Statistics._template_)
+			if (statistic != null && statistic.StatisticType != Statistics.None)
 			{
 				return GetStatistic(statistic.StatisticType);
 			}

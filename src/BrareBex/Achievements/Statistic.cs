@@ -61,7 +61,7 @@ namespace BrareBex.Achievements
 		{
 			get
 			{
-				if ( statisticType == Statistics._template_)
+				if ( statisticType == Statistics.None)
 				{
 					try
 					{

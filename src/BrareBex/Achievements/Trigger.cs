@@ -69,7 +69,7 @@ namespace BrareBex.Achievements
 		{
 			get
 			{
-				if ( triggerType == Triggers._none_)
+				if ( triggerType == Triggers.None)
 				{	
 					try
 					{

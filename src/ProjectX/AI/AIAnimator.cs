@@ -3,7 +3,6 @@ using UnityEngine.AI;
 using ProjectX.EventSystem;
 using Opsive.ThirdPersonController;
 using SELDELOR.Utils;
-using RootMotion.FinalIK;
 
 namespace ProjectX.AI
 {

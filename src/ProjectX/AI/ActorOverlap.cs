@@ -1,9 +1,7 @@
 using SELDELOR;
 using SELDELOR.AI;
 using ProjectX.Abilities;
-using ProjectX.Debugging;
 using ProjectX.EventSystem;
-using ProjectX.Conflict;
 using ProjectX.Characters;
 using ProjectX.Interactions;
 using UnityEngine;

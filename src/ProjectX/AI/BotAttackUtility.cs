@@ -4,7 +4,6 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using ProjectX.Player;
 using ProjectX.Weapons;
-using ProjectX.Weapons.Stats;
 using UnityEngine;
 using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 

@@ -6,7 +6,6 @@ using Opsive.ThirdPersonController;
 using ProjectX.Interactions;
 using ProjectX.Player;
 using ProjectX.Weapons;
-using ProjectX.Weapons.Stats;
 using System.Collections.Generic;
 using UnityEngine;
 using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
@@ -122,7 +121,7 @@ namespace ProjectX.AI
             // Zero when the bot has no gun, so any pickup with a positive reward counts as better.
             int bestPlayerWeaponReward = 0;
 
-            if (playerWeapons.CurrentWeaponSet != WeaponSet.N) //N == no gun
+            if (playerWeapons.CurrentWeaponSet != WeaponSet.None) //N == no gun
             {
                 bestPlayerWeaponReward = RewardManager.Instance.GetRewardForWeapon(player.PlayerID, playerWeapons.CurrentWeaponSet);
             }

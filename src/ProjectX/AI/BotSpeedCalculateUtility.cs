@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Opsive.ThirdPersonController;
 using SELDELOR.AI.Utility;
-using SELDELOR.AI.Utility.Tasks;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
@@ -109,7 +108,7 @@ namespace ProjectX.AI
         {
             if (Disabled)
             {
-                return MIN;
+                return minUtility;
             }
 
             float util = 0.0f;
@@ -138,11 +137,11 @@ namespace ProjectX.AI
             if (vetoed)
             {
                 debug_forceMaxUtility = false;
-                util = MIN;
+                util = minUtility;
             }
             else
             {
-                util = Mathf.Clamp(util, MIN, MAX);
+                util = Mathf.Clamp(util, minUtility, maxUtility);
             }
 
             _INFO_currentUtility = util;

@@ -3,7 +3,6 @@ using UnityEngine;
 using Opsive.ThirdPersonController;
 using Opsive.ThirdPersonController.Abilities;
 using SELDELOR.AI.Utility;
-using SELDELOR.AI.Utility.Tasks;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;

@@ -1,11 +1,9 @@
 using BehaviorDesigner.Runtime.Tasks;
 using SELDELOR;
 using SELDELOR.AI;
-using SELDELOR.Characters;
 using SELDELOR.Utils;
 using ProjectX.EventSystem;
 using Opsive.ThirdPersonController;
-using RootMotion.FinalIK;
 using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using Opsive.ThirdPersonController;
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime;
-using Weapons;
 
 namespace ProjectX.AI
 {

@@ -5,8 +5,6 @@ using Opsive.ThirdPersonController;
 using SELDELOR.AI;
 using ProjectX.Player;
 using ProjectX.EventSystem;
-using SELDELOR.GameManagement;
-using ProjectX.GameManagement;
 
 namespace ProjectX.AI
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using ProjectX.Abilities;
-using ProjectX.Events;
 using Opsive.ThirdPersonController;
 
 namespace ProjectX.AI

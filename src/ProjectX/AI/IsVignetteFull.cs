@@ -2,7 +2,6 @@ using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using ProjectX.Interactions;
-using ProjectX.Actions;
 
 namespace ProjectX.AI
 {

@@ -6,7 +6,6 @@ using ProjectX.Abilities;
 using ProjectX.EventSystem;
 using ProjectX.Characters;
 using ProjectX.AI.UtilitySync;
-using ProjectX.Network;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.AI;

@@ -7,7 +7,6 @@ using Opsive.ThirdPersonController;
 using ProjectX.Weapons;
 using ProjectX.Player;
 using ProjectX.CoreGameLoop;
-using ProjectX.Managers;
 using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace ProjectX.AI

@@ -4,7 +4,6 @@ using ProjectX.Interactions;
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
-using Weapons;
 using ProjectX.Player;
 
 namespace ProjectX.AI

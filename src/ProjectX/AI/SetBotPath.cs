@@ -3,7 +3,6 @@ using UnityEngine;
 using Opsive.ThirdPersonController;
 using BehaviorDesigner.Runtime.Tasks;
 using BehaviorDesigner.Runtime;
-using Weapons;
 using ProjectX.Player;
 
 namespace ProjectX.AI

@@ -5,7 +5,6 @@ using ProjectX;
 using ProjectX.Utils;
 using ProjectX.Player;
 using I2.Loc;
-using UnityStandardAssets;
 
 namespace ProjectX.Abilities
 {

@@ -84,7 +84,7 @@ namespace ProjectX.Abilities
         /// </summary>
         /// <param name="ignoreAbilities">the ability indexes to ignore. can be null</param>
         /// <returns></returns>
-        public bool IsNonInterruptableAbilityActive(List<int> ignoreAbilities)
+        public bool IsNonInterruptableAbilityActive(List<int> ignoreAbilities = null)
         {
             CharacterAbilities abils = gameObject.GetComponentForType<CharacterAbilities>();
             if (abils != null)

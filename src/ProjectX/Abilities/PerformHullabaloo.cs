@@ -432,7 +432,7 @@ namespace ProjectX.Abilities
             // and stopped only while the cause keeps the same Illegal value. Illegal causes report
             // FightingNearPeople with the target as source; others report Hullabaloo with no
             // source.
-            EnvironmentEventType eventType = hullabalooCause.Illegal ? EnvironmentEventType.FightingNearPeople : EnvironmentEventType.Hullabaloo;
+            EnvironmentEventType eventType = hullabalooCause.Illegal ? EnvironmentEventType.PerformingHullabaloo_Illegal : EnvironmentEventType.PerformingHullabaloo_Legal;
             GameObject sourceObject = hullabalooCause.Illegal ? hullabalooTargetObject : null;
 
             if (start == true)

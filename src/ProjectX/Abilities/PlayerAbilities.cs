@@ -8,7 +8,6 @@ using Opsive.ThirdPersonController.Abilities.Stats;
 using UnityEngine.Networking;
 using ProjectX.Player;
 using Opsive.ThirdPersonController.Input;
-using ProjectX.Constants;
 using SELDELOR.Utils;
 using ProjectX.EventSystem;
 

@@ -1,5 +1,5 @@
 using SELDELOR.Utils;
-using NetworkMessageData;
+using static NetworkMessageData;
 using ProjectX.Characters;
 using ProjectX.Console;
 using ProjectX.CoreGameLoop;

@@ -1,4 +1,3 @@
-using AK;
 using System;
 using System.Collections;
 using Opsive.ThirdPersonController;

@@ -9,7 +9,6 @@ using ProjectX.CoreGameLoop;
 using ProjectX.Ragdoll;
 using ProjectX.AI;
 using ProjectX.EventSystem;
-using AK;
 
 namespace ProjectX.Abilities
 {

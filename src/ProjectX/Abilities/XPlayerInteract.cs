@@ -2,9 +2,7 @@ using UnityEngine;
 using SELDELOR.Utils;
 using ProjectX.Interactions;
 using ProjectX.Player;
-using ProjectX.Input;
 using ProjectX.Audio;
-using ProjectX.ObserverCams;
 
 namespace ProjectX.Abilities
 {

@@ -201,7 +201,7 @@ namespace ProjectX.Audio
         private void OnCharacterReset()
         {
             BaseCharacter _character = Opsive.ThirdPersonController.Utility.GetComponentForType<BaseCharacter>(gameObject);
-            if (_character != null && _character.CharacterType != CharacterType.CharacterType_None)
+            if (_character != null && _character.CharacterType != CharacterType.None)
             {
                 if (debug) { DebugLog.Log(this, string.Format("Character: {0}", _character.CharacterType.ToString())); }
                 AkSoundEngine.SetSwitch("Character", _character.CharacterType.ToString(), gameObject);

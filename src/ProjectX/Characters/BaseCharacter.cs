@@ -64,7 +64,7 @@ namespace ProjectX.Characters
                 DebugLog.Log(this, string.Format("OnStartClient: {0}", name));
             }
             // Don't do any actions if we're a host, this should have already been set up by ServerChangeCharacter
-            if (!createdCharacter && !NetworkServer.active && characterType > CharacterType.INVALID && characterType < CharacterType.NUM)
+            if (!createdCharacter && !NetworkServer.active && characterType > CharacterType.None && characterType < CharacterType.Total)
             {
                 if (debug)
                 {
@@ -73,7 +73,7 @@ namespace ProjectX.Characters
 
                 ClientCreateCharacter(characterType);
 
-                if (characterType > CharacterType.INVALID && characterType < CharacterType.DID)
+                if (characterType > CharacterType.None && characterType < CharacterType.Guard_Male)
                 {
                     ClientUpdateCharacterSkin(skinIdx);
                 }
@@ -93,7 +93,7 @@ namespace ProjectX.Characters
                 DebugLog.Log(this, string.Format("CmdChangeCharacter: Type: {0}, Skin: {1}, IsHidden: {2}", charType.ToString(), skinIdx, IsHidden));
             }
 
-            if (charType <= CharacterType.INVALID || charType >= CharacterType.NUM)
+            if (charType <= CharacterType.None || charType >= CharacterType.Total)
             {
                 if (debug)
                 {

@@ -859,7 +859,7 @@ namespace ProjectX.Characters
                 return;
             }
 
-            if (characterType <= CharacterType.None || characterType >= CharacterType.Count)
+            if (characterType <= CharacterType.None || characterType >= CharacterType.Total)
             {
                 if(debug)
                     Debug.LogErrorFormat("ReplaceCharacterSkin - characterType {0} is not valid", characterType.ToString());
@@ -1301,7 +1301,7 @@ namespace ProjectX.Characters
         {
             if (debug)
             {
-                for (int j = 1; j < (int)CharacterType.Count - 1; j++)
+                for (int j = 1; j < (int)CharacterType.Total - 1; j++)
                 {
                     CharacterType charType = (CharacterType)j;
                     int numSkins = GetNumberOfCharacterSkins(charType);

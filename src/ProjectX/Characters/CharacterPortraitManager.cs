@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using ProjectX.Utils;
-using ProjectX.Utils.UI;
 using SELDELOR.Utils;
 using SELDELOR.Anim;
 

@@ -18,6 +18,10 @@ namespace ProjectX.Characters
         /// <summary>
         /// Total is 10, counting None and Guard_Male; it names no type.
         /// </summary>
-        Total
+        Total,
+        /// <summary>
+        /// A player character whose type the server picks at random when it starts.
+        /// </summary>
+        Random
     };
 }

@@ -9,7 +9,6 @@ using ProjectX.EventSystem;
 using ProjectX.Player;
 using ProjectX.Stats;
 using ProjectX.UI;
-using BG;
 using BrareBex.Achievements;
 using SELDELOR.Anim;
 using SELDELOR.UI.SceneManagement;

@@ -1,9 +1,7 @@
 using SELDELOR.AI;
 using BrareBex.Achievements;
-using SELDELOR.Unity.Utilities;
 using SELDELOR.Utils;
 using ProjectX.Abilities;
-using ProjectX.AnimationLayers;
 using ProjectX.CoreGameLoop;
 using ProjectX.Data;
 using ProjectX.EventSystem;

@@ -8,7 +8,6 @@ using UnityEngine.Networking;
 using ProjectX.Networking;
 using ProjectX.UI;
 using ProjectX.Player;
-using ProjectX.Environment;
 
 namespace ProjectX.CoreGameLoop
 {

@@ -142,7 +142,7 @@ namespace ProjectX.CoreGameLoop
                 LobbyNetworkManager.Instance != null)
             {
                 LevelType newLevel = LevelManager.Instance.GetNextAvailableLevel();
-                if(newLevel != LevelType.none)
+                if(newLevel != LevelType.None)
                 {
                     UNetManager.Instance.onlineScene = LevelManager.Instance.GetLevelName(newLevel);
                     // New connections are refused while the level load is in progress.

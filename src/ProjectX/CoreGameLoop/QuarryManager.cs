@@ -8,7 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using ProjectX.Player;
 using ProjectX.Data;
-using MessageNetworkManager;
+using static ProjectX.MessageNetworkManager;
 namespace ProjectX.CoreGameLoop
 {
     public class QuarryManager

@@ -374,7 +374,7 @@ namespace ProjectX.CoreGameLoop
         /// <returns>The reward (number of stars) or 0 if there was an error.</returns>
         public int GetRewardForWeapon(uint playerID, WeaponType weaponType)
         {
-            if (weaponType != WeaponType.Undefined)
+            if (weaponType != WeaponType.None)
             {
                 WeaponSet weaponSet = WeaponManager.Instance.GetWeaponSet(weaponType);
                 if (weaponSet != WeaponSet.None)

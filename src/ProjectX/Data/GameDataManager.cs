@@ -1,5 +1,4 @@
 using System.Linq;
-using BG;
 using SELDELOR.Utils;
 using I2.Loc;
 using ProjectX.Abilities;

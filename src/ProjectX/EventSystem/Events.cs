@@ -18,7 +18,7 @@ namespace ProjectX.EventSystem
         /// <summary>
         /// Fills the cache on first use; unknown ids throw KeyNotFoundException.
         /// </summary>
-        public static string GetEventIDString(EventID id)
+        public static string GetEventIDString(this EventID id)
         {
             if (eventIDsAsStrings == null)
             {

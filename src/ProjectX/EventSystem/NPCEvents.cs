@@ -2,7 +2,6 @@ using UnityEngine;
 using Opsive.ThirdPersonController;
 using ProjectX.CoreGameLoop;
 using UnityEngine.Networking;
-using ProjectX.Character;
 using ProjectX.Player;
 
 namespace ProjectX.EventSystem

@@ -428,7 +428,7 @@ namespace ProjectX.Interactions
 				Clue clue = allClues[i];
 				// Drops nulls, clues with no type and duplicates, so each clue appears once among
 				// the candidates.
-				if(clue != null && clue.ClueType != ClueType.Undefined_No_Clue && !possibleClues.Contains(clue))
+				if(clue != null && clue.ClueType != ClueType.Off && !possibleClues.Contains(clue))
 					possibleClues.Add(clue);
 			}
 

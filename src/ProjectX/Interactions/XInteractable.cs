@@ -7,7 +7,6 @@ using ProjectX.EventSystem;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityStandardAssets.ImageEffects;
 using Opsive.ThirdPersonController;
 
 namespace ProjectX.Interactions

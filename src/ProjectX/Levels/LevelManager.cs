@@ -14,7 +14,6 @@ using ProjectX.Player;
 using ProjectX.CoreGameLoop;
 using System.Collections.Generic;
 using ProjectX.UI;
-using SELDELOR.UI.Settings;
 using ProjectX.Networking;
 
 namespace ProjectX.Levels

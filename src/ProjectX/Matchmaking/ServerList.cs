@@ -2,7 +2,6 @@ namespace ProjectX.Matchmaking
 {
     using SELDELOR;
     using SELDELOR.Utils;
-    using Core.Tools;
     using Networking;
     using Steamworks;
     using System;
@@ -412,7 +411,7 @@ namespace ProjectX.Matchmaking
                 return;
             }
             Dictionary<string, ServerDetails> dictionary = (from clearMe in this.serverList
-                                                            where (typeToClear == ProjectX.Matchmaking.ServerType.All) || (clearMe.Value.typeOfServer == typeToClear)
+                                                            where (typeToClear == ProjectX.ServerType.All) || (clearMe.Value.typeOfServer == typeToClear)
                                                             select clearMe).ToDictionary<KeyValuePair<string, ServerDetails>, string, ServerDetails>(clearMe => clearMe.Key, clearMe => clearMe.Value);
             using (Dictionary<string, ServerDetails>.Enumerator enumerator = dictionary.GetEnumerator())
             {

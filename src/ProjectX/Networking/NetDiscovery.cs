@@ -2,7 +2,6 @@ using ProjectX.Levels;
 using UnityEngine;
 using UnityEngine.Networking;
 using SELDELOR.Utils;
-using ProjectX.Persistence;
 using System.Collections.Generic;
 
 namespace ProjectX.Networking

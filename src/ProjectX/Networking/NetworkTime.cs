@@ -1,11 +1,8 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections;
-using ProjectX.Teams;
-using ProjectX.Items;
 using ProjectX.UI;
 using SELDELOR.Utils;
-using ProjectX.Managers;
 using ServerConfigList;
 
 namespace ProjectX.Networking

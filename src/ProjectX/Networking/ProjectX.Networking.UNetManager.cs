@@ -685,7 +685,7 @@ namespace ProjectX.Networking
 							Debug.LogFormat("networkSceneName misMatch onlineScene: {0}, CurrentLevel:{1}", networkSceneName, LevelManager.Instance.CurrentLevel.ToString());
 						}
 						LevelType levelAttempt = LevelManager.Instance.GetLevelFromSceneName(networkSceneName);
-						if ( levelAttempt != LevelType.NONE)
+						if ( levelAttempt != LevelType.None)
 						{ 
 							//We have joined a server, but something has gone wrong and we are in the wrong scene (Example the Server has reset back to lobby, and we have joined the next level)
 							//We should stop everything and then join that server properly
@@ -1413,7 +1413,7 @@ namespace ProjectX.Networking
 			}
 		}
 
-		void OnPlayerConnected(NetworkPlayer player)
+		void OnPlayerConnected(UnityEngine.NetworkPlayer player)
 		{
 			if (debug)
 			{
@@ -1421,7 +1421,7 @@ namespace ProjectX.Networking
 			}
 		}
 
-		void OnPlayerDisconnected(NetworkPlayer player)
+		void OnPlayerDisconnected(UnityEngine.NetworkPlayer player)
 		{
 			if (debug)
 			{
@@ -2051,7 +2051,7 @@ namespace ProjectX.Networking
 				UConsole.Log(string.Format("Server IP: {0}", serverIP));
 				UConsole.Log(string.Format("Server Port: {0}", networkPort));
 				string mapName = onlineScene;
-				if (LevelManager.Instance.CurrentLevel != LevelType.NONE)
+				if (LevelManager.Instance.CurrentLevel != LevelType.None)
 				{
 					mapName = LevelManager.Instance.GetLevelLocalisedName(LevelManager.Instance.CurrentLevel);
 				}
@@ -2266,7 +2266,7 @@ namespace ProjectX.Networking
 		/// </summary>
 		public void StartDiscoveryBroadcasting()
 		{
-			if (ServerConfigList.ServerConfigManager.Instance.CurrentServerConfig.serverType == ServerType.Relay)//relay doesn't use local server lists
+			if (ServerConfigList.ServerConfigManager.Instance.CurrentServerConfig.serverType == (int)ServerType.Relay)//relay doesn't use local server lists
 			{
 				return;
 			}
@@ -2686,7 +2686,7 @@ namespace ProjectX.Networking
 			}
 
 			LevelType level = LevelManager.Instance.GetLevelFromSceneName(SceneManager.GetActiveScene().name);
-			if (level > LevelType.NONE)
+			if (level > LevelType.None)
 			{
 				return false;
 			}

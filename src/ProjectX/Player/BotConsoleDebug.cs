@@ -1,7 +1,5 @@
-using DevConsole;
 using UnityEngine;
 using UnityEngine.Networking;
-using SELDELOR.UConsole;
 using SELDELOR.Utils;
 
 namespace ProjectX.Player

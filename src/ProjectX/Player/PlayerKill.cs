@@ -4,7 +4,6 @@ using ProjectX.Characters;
 using SELDELOR.Utils;
 using ProjectX.Weapons;
 using UnityEngine.Networking;
-using BG.Network;
 using ProjectX.Abilities;
 using ProjectX.CoreGameLoop;
 using ProjectX.EventSystem;

@@ -1,5 +1,4 @@
 using SELDELOR.AI;
-using SELDELOR.AI.Reasoners;
 using SELDELOR.Utils;
 using SELDELOR.UI.SceneManagement;
 using System;

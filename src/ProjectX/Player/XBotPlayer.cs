@@ -9,10 +9,8 @@ using SELDELOR.Utils;
 using ProjectX.AI;
 using ProjectX.AI.UtilitySync;
 using ProjectX.Abilities;
-using ProjectX.Animations;
 using ProjectX.EventSystem;
 using ProjectX.Characters;
-using ProjectX.Config;
 
 namespace ProjectX.Player {
     // XBotPlayer is derived from XPlayer class, as the particular player type for BOTS

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Networking;
 using ProjectX.Abilities;
-using ProjectX.Manager;
 using SELDELOR.Utils;
 using ProjectX.EventSystem;
 using Rewired;

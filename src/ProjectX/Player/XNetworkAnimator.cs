@@ -3,7 +3,6 @@ using UnityEngine.Networking;
 using System.Collections;
 using System.Collections.Generic;
 using Opsive.ThirdPersonController;
-using SELDELOR.UConsole;
 using SELDELOR.Utils;
 
 namespace ProjectX.Player

@@ -3,16 +3,13 @@ namespace ProjectX.Player
     using ProjectX.AI;
     using ProjectX.Abilities;
     using ProjectX.Characters;
-    using ProjectX.Configuration;
     using ProjectX.CoreGameLoop;
     using ProjectX.EventSystem;
     using ProjectX.Networking;
-    using ProjectX.UserInterface;
     using SELDELOR.Audio;
     using SELDELOR.Utils;
     using UnityEngine;
     using UnityEngine.Networking;
-    using SELDELOR.Settings;
     using Opsive.ThirdPersonController;
     using BrareBex.Achievements;
 

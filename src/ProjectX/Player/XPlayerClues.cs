@@ -6,7 +6,6 @@ using Opsive.ThirdPersonController.Abilities.Items;
 using ProjectX.Abilities;
 using ProjectX.Interactions;
 using ProjectX.Networking;
-using ProjectX.Observer;
 using System.Collections.Generic;
 using SELDELOR.Utils;
 

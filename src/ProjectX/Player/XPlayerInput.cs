@@ -4,14 +4,12 @@ using Rewired;
 using Opsive.ThirdPersonController;
 using Opsive.ThirdPersonController.Abilities;
 using Opsive.ThirdPersonController.Abilities.Items;
-using ProjectX.Admin;
 using ProjectX.Console;
 using ProjectX.Abilities;
 using ProjectX.CoreGameLoop;
 using System.Collections;
 using System.Collections.Generic;
 using SELDELOR.UI.SceneManagement;
-using ProjectX.Observer;
 using SELDELOR.Utils;
 using ProjectX.Networking;
 

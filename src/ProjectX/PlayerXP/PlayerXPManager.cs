@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System;
 using BrareBex.Achievements;
 using ProjectX.Audio;
-using ProjectX.Cosmetics;
-using ProjectX.Player.Audio;
 using ProjectX.EventSystem;
 using ProjectX.Networking;
 using ProjectX.Player;

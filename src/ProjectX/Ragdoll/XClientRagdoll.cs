@@ -371,7 +371,7 @@ namespace ProjectX.Ragdoll
 
             // Weapons with no set, or with ragdoll force turned off, leave the body to fall under
             // gravity only.
-            if (weaponSet != WeaponSet.NONE && !Singleton<WeaponManager>.Instance.IsRagdollForceDisabled(weaponSet))
+            if (weaponSet != WeaponSet.None && !Singleton<WeaponManager>.Instance.IsRagdollForceDisabled(weaponSet))
             {
                 float force = Singleton<WeaponManager>.Instance.GetRagdollForce(weaponSet);
 

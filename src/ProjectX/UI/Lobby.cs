@@ -3,7 +3,6 @@ using UnityEngine;
 using ProjectX.Networking;
 using ProjectX.Levels;
 using ProjectX.Player;
-using BrareBex.BGNetwork;
 using SELDELOR.Utils;
 
 namespace ProjectX.UI

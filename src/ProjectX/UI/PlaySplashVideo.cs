@@ -6,10 +6,9 @@ using System.Collections;
 using ProjectX.EventSystem;
 using UnityEngine.Video;
 using UnityEngine.SceneManagement;
-using AK;
+using static AK;
 using UnityEngine.UI;
 using SELDELOR.Utils;
-using SELDELOR.Visibility;
 using SELDELOR.UI;
 using SELDELOR.UI.SceneManagement;
 

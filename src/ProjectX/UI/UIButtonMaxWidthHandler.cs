@@ -1,4 +1,3 @@
-using SELDELOR.Fwk.Stats;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;

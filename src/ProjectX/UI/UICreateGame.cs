@@ -7,7 +7,6 @@ using ServerConfigList;
 using SELDELOR.UI;
 using SELDELOR;
 using ProjectX.UI;
-using ServerConfigList.DataTypes;
 
 namespace ProjectX.UI
 {
@@ -41,7 +40,7 @@ namespace ProjectX.UI
 			config.map = config.GetRandomLevel();
 			config.serverName = string.Empty;
 			config.password = string.Empty;
-			config.serverType = ServerType.Arcade;
+			config.serverType = (int)ServerType.Arcade;
 
 			ServerConfigManager.Instance.CurrentServerConfig = config;
 			// CurrentServerConfig must be set before the event so the server start reads the solo

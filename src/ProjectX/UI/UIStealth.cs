@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SELDELOR.Localisation;
 using SELDELOR.Utils;
 using ProjectX.EventSystem;
+using Opsive.ThirdPersonController;
 using ProjectX.Interactions;
 using ProjectX.Player;
 using ServerConfigList;
@@ -50,10 +51,10 @@ namespace ProjectX.UI
         #region Event Registeration
         private void RegisterEvents()
         {
-            Events.RegisterEvent<float, bool>(Events.GetEventIDString(EventID.ExposureValueChanged), OnStealthValueChanged);
+            EventHandler.RegisterEvent<float, bool>(Events.GetEventIDString(EventID.ExposureValueChanged), OnStealthValueChanged);
 
-            Events.RegisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StartVignette), OnStartVignette);
-            Events.RegisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StopVignette), OnStopVignette);
+            EventHandler.RegisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StartVignette), OnStartVignette);
+            EventHandler.RegisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StopVignette), OnStopVignette);
 
             // If the config already arrived, show the elements at once; otherwise wait for the
             // sync event, which the handler then unregisters itself from.
@@ -63,17 +64,17 @@ namespace ProjectX.UI
             }
             else
             {
-                Events.RegisterEvent(Events.GetEventIDString(EventID.ServerConfigSynced), OnServerConfigSynced);
+                EventHandler.RegisterEvent(Events.GetEventIDString(EventID.ServerConfigSynced), OnServerConfigSynced);
             }
         }
 
         private void UnregisterEvents()
         {
-            Events.UnregisterEvent<float, bool>(Events.GetEventIDString(EventID.ExposureValueChanged), OnStealthValueChanged);
-            Events.UnregisterEvent(Events.GetEventIDString(EventID.ServerConfigSynced), OnServerConfigSynced);
+            EventHandler.UnregisterEvent<float, bool>(Events.GetEventIDString(EventID.ExposureValueChanged), OnStealthValueChanged);
+            EventHandler.UnregisterEvent(Events.GetEventIDString(EventID.ServerConfigSynced), OnServerConfigSynced);
 
-            Events.UnregisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StartVignette), OnStartVignette);
-            Events.UnregisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StopVignette), OnStopVignette);
+            EventHandler.UnregisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StartVignette), OnStartVignette);
+            EventHandler.UnregisterEvent<uint, VignetteInteractable>(Events.GetEventIDString(EventID.StopVignette), OnStopVignette);
         }
         #endregion
 
@@ -103,7 +104,7 @@ namespace ProjectX.UI
 
         private void OnServerConfigSynced()
         {
-            Events.UnregisterEvent(Events.GetEventIDString(EventID.ServerConfigSynced), OnServerConfigSynced);
+            EventHandler.UnregisterEvent(Events.GetEventIDString(EventID.ServerConfigSynced), OnServerConfigSynced);
 
             for (int i = 0; i < scoreElements.Count; ++i)
             {

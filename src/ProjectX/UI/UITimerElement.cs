@@ -1,6 +1,7 @@
 using SELDELOR.Utils;
 using I2.Loc;
 using ProjectX.EventSystem;
+using Opsive.ThirdPersonController;
 using ProjectX.Player;
 using System.Collections.Generic;
 using TMPro;
@@ -71,8 +72,8 @@ namespace ProjectX.UI
         /// </summary>
         private void Awake()
         {
-            Events.RegisterEvent<TimerType, TimerInfo.TimerID, double>(Events.GetEventIDString(EventID.StartTimer), StartTimer);
-            Events.RegisterEvent<TimerType>(Events.GetEventIDString(EventID.StopTimer), StopTimer);
+            EventHandler.RegisterEvent<TimerType, TimerInfo.TimerID, double>(Events.GetEventIDString(EventID.StartTimer), StartTimer);
+            EventHandler.RegisterEvent<TimerType>(Events.GetEventIDString(EventID.StopTimer), StopTimer);
 
             if (uiTimerText != null)
             {
@@ -82,8 +83,8 @@ namespace ProjectX.UI
 
         private void OnDestroy()
         {
-            Events.UnregisterEvent<TimerType, TimerInfo.TimerID, double>(Events.GetEventIDString(EventID.StartTimer), StartTimer);
-            Events.UnregisterEvent<TimerType>(Events.GetEventIDString(EventID.StopTimer), StopTimer);
+            EventHandler.UnregisterEvent<TimerType, TimerInfo.TimerID, double>(Events.GetEventIDString(EventID.StartTimer), StartTimer);
+            EventHandler.UnregisterEvent<TimerType>(Events.GetEventIDString(EventID.StopTimer), StopTimer);
 
         }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SELDELOR.Fwk;
 
 namespace ProjectX.UI
 {

@@ -1,6 +1,7 @@
 using SELDELOR.Localisation;
 using SELDELOR.Utils;
 using ProjectX.EventSystem;
+using Opsive.ThirdPersonController;
 using ProjectX.PlayerXP;
 using System.Collections;
 using System.Collections.Generic;
@@ -52,9 +53,9 @@ namespace ProjectX.UI
 
         private void Awake()
         {
-            Events.RegisterEvent<XPRewardType, int>(Events.GetEventIDString(EventID.XPAward), OnXPAward);
-            Events.RegisterEvent<int, float>(Events.GetEventIDString(EventID.XPPopupShown), OnXPPopupShown);
-            Events.RegisterEvent(Events.GetEventIDString(EventID.XPPopupsComplete), OnXPPopupsComplete);
+            EventHandler.RegisterEvent<XPRewardType, int>(Events.GetEventIDString(EventID.XPAward), OnXPAward);
+            EventHandler.RegisterEvent<int, float>(Events.GetEventIDString(EventID.XPPopupShown), OnXPPopupShown);
+            EventHandler.RegisterEvent(Events.GetEventIDString(EventID.XPPopupsComplete), OnXPPopupsComplete);
         }
 
         private void OnEnable()
@@ -92,9 +93,9 @@ namespace ProjectX.UI
                 hasStartedGainAudio = false;
             }
 
-            Events.UnregisterEvent<XPRewardType, int>(Events.GetEventIDString(EventID.XPAward), OnXPAward);
-            Events.UnregisterEvent<int, float>(Events.GetEventIDString(EventID.XPPopupShown), OnXPPopupShown);
-            Events.UnregisterEvent(Events.GetEventIDString(EventID.XPPopupsComplete), OnXPPopupsComplete);
+            EventHandler.UnregisterEvent<XPRewardType, int>(Events.GetEventIDString(EventID.XPAward), OnXPAward);
+            EventHandler.UnregisterEvent<int, float>(Events.GetEventIDString(EventID.XPPopupShown), OnXPPopupShown);
+            EventHandler.UnregisterEvent(Events.GetEventIDString(EventID.XPPopupsComplete), OnXPPopupsComplete);
         }
 
         /// <summary>
@@ -103,7 +104,7 @@ namespace ProjectX.UI
         /// </summary>
         private void OnXPAward(XPRewardType type, int newXP)
         {
-            if (type == XPRewardType.Objective)
+            if (type == XPRewardType.None)
             {
                 UpdateXPBar(newXP);
                 // Aligns the target with the new value so the next popup animates from here.

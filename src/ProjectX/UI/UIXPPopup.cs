@@ -63,7 +63,7 @@ namespace ProjectX.UI
         private void OnXPAward(PlayerXP.XPRewardType type, int newXP)
         {
             // Plain xpGained notifications carry no popup and are dropped here.
-            if (type != XPRewardType.xpGained)
+            if (type != XPRewardType.None)
             {
                 xpRewardList.Add(type);
 

@@ -8,7 +8,6 @@ using SELDELOR.Utils;
 using UnityEngine.UI;
 using ProjectX.Levels;
 using ProjectX.Utils.DebugMap;
-using ProjectX.WorldGrid;
 
 namespace ProjectX.Utils
 {

@@ -206,8 +206,8 @@ namespace ProjectX.XAnalytics
 
 			ServerConfigList.ServerConfig activeGameConfig = ServerConfigManager.Instance.CurrentServerConfig;
 			ServerConfigList.ServerConfig.ConfigCompareTypes sameAsDefault = ServerConfigList.ServerConfig.CompareSettings(activeGameConfig, ServerConfigManager.Instance.DefaultConfig);
-			ServerConfigList.ServerConfig.ConfigCompareTypes defaultRule = (ServerConfigList.ServerConfig.ConfigCompareTypes.PlayerSpeed | ServerConfigList.ServerConfig.ConfigCompareTypes.ReservesSize);
-			ServerConfigList.ServerConfig.ConfigCompareTypes defaultRuleForFourPlus = ServerConfigList.ServerConfig.ConfigCompareTypes.PlayerSpeed;
+			ServerConfigList.ServerConfig.ConfigCompareTypes defaultRule = (ServerConfigList.ServerConfig.ConfigCompareTypes.GameplaySame | ServerConfigList.ServerConfig.ConfigCompareTypes.GameplaySame);
+			ServerConfigList.ServerConfig.ConfigCompareTypes defaultRuleForFourPlus = ServerConfigList.ServerConfig.ConfigCompareTypes.GameplaySame;
 			ServerConfigList.ServerConfig.ConfigCompareTypes quickPlayRule = ProjectX.Matchmaking.MatchmakingManager.Instance.GetQuickPlayRule();
 			string gameType = "custom";
 			// Quick play is checked first: every flag in the quick play rule must match the

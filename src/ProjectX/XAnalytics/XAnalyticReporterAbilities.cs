@@ -44,7 +44,7 @@ namespace ProjectX.XAnalytics
 				
                 // The stats event fires on every instance, whoever controls the actor, and is
                 // skipped for GameNone.
-                if (ability.RecordedGameActionType != GameStatsManager.RecordedGameActionTypes.GameNone)
+                if (ability.RecordedGameActionType != GameStatsManager.RecordedGameActionTypes.none)
                 {
                     EventHandler.ExecuteEvent<GameStatsManager.RecordedGameActionTypes, uint>(Events.GetEventIDString(EventID.RecordedGameEvent),
                         ability.RecordedGameActionType, myActor.netId.Value);

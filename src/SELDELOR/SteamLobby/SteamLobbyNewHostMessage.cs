@@ -1,5 +1,4 @@
 using ProjectX.Matchmaking;
-using ProjectX.PowerUpItems;
 using UnityEngine;
 namespace SELDELOR.SteamLobby
 {

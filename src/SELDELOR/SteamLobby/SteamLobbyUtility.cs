@@ -1,7 +1,6 @@
 using UnityEngine;
 using Steamworks;
 using System.Collections.Generic;
-using SELDELOR.Common;
 using SELDELOR.SteamNet;
 using System.IO;
 using System;

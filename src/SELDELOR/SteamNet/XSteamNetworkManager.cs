@@ -6,7 +6,6 @@ using UnityEngine;
 using ProjectX.Networking;
 using ProjectX.Matchmaking;
 using SELDELOR.Utils;
-using ProjectX.Networking.MatchmakingData;
 
 namespace SELDELOR.SteamNet
 {

@@ -3,7 +3,7 @@ using I2.Loc;
 using ProjectX.CoreGameLoop;
 using ProjectX.EventSystem;
 using ProjectX.Player;
-using ProjectX.ServerConfigList;
+using ServerConfigList;
 using ProjectX.UI;
 using ProjectX.Utils;
 using TMPro;
@@ -239,7 +239,7 @@ namespace SELDELOR.UI
         {
             // Shown only when the current server config ends the game on score; otherwise nothing
             // changes here.
-            if (ServerConfigManager.Instance.CurrentServerConfig != null && ServerConfigManager.Instance.CurrentServerConfig.gameEndCondition == (int)ServerConfig.EndGameCondition.Score)
+            if (ServerConfigManager.Instance.CurrentServerConfig != null && ServerConfigManager.Instance.CurrentServerConfig.gameEndCondition == (int)ServerConfig.GameEndCondition.Score)
             {
                 SetWinningScoreElements(true);
 

@@ -4,7 +4,7 @@ using SELDELOR.Localisation;
 using ProjectX.EventSystem;
 using ProjectX.UI;
 using ProjectX.Utils;
-using ProjectX.NetworkMessageData;
+using static NetworkMessageData;
 using Opsive.ThirdPersonController;
 using System.Collections.Generic;
 using UnityEngine;

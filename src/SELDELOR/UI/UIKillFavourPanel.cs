@@ -457,7 +457,7 @@ namespace SELDELOR.UI
 			{
 				localizeTitleElement.SetTerm( "HUD/QuarryKill");
 			}
-			else if( msgType == NetworkMessageType.Humiliate || killType == KillType.KILL_NA)
+			else if( msgType == NetworkMessageType.Humiliate || killType == KillType.NONE)
 			{
 				localizeTitleElement.SetTerm( "HUD/Humiliate");
 			}
@@ -480,7 +480,7 @@ namespace SELDELOR.UI
 				// The penalty is negated so the total shows in the negative colour.
 				return -RewardManager.Instance.GetPenaltyFor( PenaltyAction.InnocentKill);
 			}
-			else if( killType == KillType.KILL_NA || msgType == NetworkMessageType.Humiliate)
+			else if( killType == KillType.NONE || msgType == NetworkMessageType.Humiliate)
 			{
 				return RewardManager.Instance.GetRewardFor( BonusAction.Humiliation);
 			}

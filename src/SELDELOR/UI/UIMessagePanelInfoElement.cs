@@ -8,7 +8,6 @@ using TMPro;
 using I2.Loc;
 
 using SELDELOR.Utils;
-using SELDELOR.Sound;
 
 using ProjectX;
 using ProjectX.CoreGameLoop;

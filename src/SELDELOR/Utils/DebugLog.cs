@@ -1,4 +1,3 @@
-using SELDELOR.Fwk.Stats;
 using UnityEngine;
 using System;
 using UnityEngine.Networking;

@@ -5,7 +5,6 @@ using ProjectX.EventSystem;
 using BehaviorDesigner.Runtime;
 using ProjectX.UI;
 using ProjectX.Interactions;
-using ProjectX.Missions;
 using BehaviorDesigner.Runtime.Tasks.Unity.UnityVector3;
 using ProjectX.Abilities;
 

@@ -1,4 +1,4 @@
-using AK;
+using static AK;
 using SELDELOR.Utils;
 using Opsive.ThirdPersonController;
 using ProjectX.Player;

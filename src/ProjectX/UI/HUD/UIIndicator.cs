@@ -39,7 +39,7 @@ namespace ProjectX.UI.HUD
 
         [Tooltip("Indicator Type.")]
         [SerializeField]
-        private IndicatorType indicatorKind = IndicatorType.Unknown;
+        private IndicatorType indicatorKind = IndicatorType.None;
 
         private uint playerID;
 

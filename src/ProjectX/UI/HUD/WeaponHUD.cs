@@ -4,7 +4,6 @@ using SELDELOR.Localisation;
 using ProjectX.Characters;
 using ProjectX.CoreGameLoop;
 using ProjectX.EventSystem;
-using ProjectX.MessageNetwork;
 using ProjectX.Player;
 using ProjectX.Weapons;
 using Opsive.ThirdPersonController;
@@ -12,8 +11,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ProjectX.PooledObjects;
-using ProjectX.DynamicEnvironment;
 
 namespace ProjectX.UI.HUD
 {

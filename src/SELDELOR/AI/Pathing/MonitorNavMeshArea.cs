@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectX.Pathing;
 using ProjectX.AI;
 
 namespace SELDELOR.AI.Pathing

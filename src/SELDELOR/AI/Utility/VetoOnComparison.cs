@@ -1,7 +1,7 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using BehaviorDesigner.Runtime.Tasks.Basic.Math.FloatComparison;
+using static BehaviorDesigner.Runtime.Tasks.Basic.Math.FloatComparison;
 
 namespace SELDELOR.AI.Utility
 {

@@ -10,7 +10,6 @@ using ProjectX.UI;
 using SELDELOR.UI;
 using SELDELOR.Utils;
 using SELDELOR.Tools.AssetBundles;
-using SELDELOR.UI.Menus;
 
 namespace SELDELOR.UI.SceneManagement
 {
@@ -745,7 +744,7 @@ namespace SELDELOR.UI.SceneManagement
 			{
 				isHidden = setHidden;
 				// The hide or show event fires only on an actual change of state.
-				EventHandler.ExecuteEvent( isHidden ? EventID.UIHide.ToString() : EventID.UIShow.ToString() );
+				EventHandler.ExecuteEvent( isHidden ? EventID.UISceneGroupHidden.ToString() : EventID.UISceneGroupShown.ToString() );
 			}
 		}
 

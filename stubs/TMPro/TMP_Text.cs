@@ -1,0 +1,167 @@
+// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI, TextMeshPro) and their asset/enum types: text, formatting and settings are kept, nothing is rendered, so the game's scripts run outside the engine.
+using System;
+using System.Globalization;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public enum TextAlignmentOptions
+    {
+        TopLeft, Top, TopRight, TopJustified, TopFlush, TopGeoAligned,
+        Left, Center, Right, Justified, Flush, CenterGeoAligned,
+        BottomLeft, Bottom, BottomRight, BottomJustified, BottomFlush, BottomGeoAligned,
+        BaselineLeft, Baseline, BaselineRight, BaselineJustified, BaselineFlush, BaselineGeoAligned,
+        MidlineLeft, Midline, MidlineRight, MidlineJustified, MidlineFlush, MidlineGeoAligned,
+        CaplineLeft, Capline, CaplineRight, CaplineJustified, CaplineFlush, CaplineGeoAligned
+    }
+
+    [Flags]
+    public enum FontStyles
+    {
+        Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16,
+        SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512
+    }
+
+    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+
+    public class TMP_FontAsset : ScriptableObject { }
+
+    // What the last text update produced: counts of the visible characters, words and lines.
+    public class TMP_TextInfo
+    {
+        public TMP_Text textComponent;
+        public int characterCount;
+        public int spaceCount;
+        public int wordCount;
+        public int lineCount;
+
+        public TMP_TextInfo() { }
+        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
+
+        internal void Update(string plain)
+        {
+            characterCount = plain.Length;
+            spaceCount = 0; wordCount = 0;
+            bool inWord = false;
+            foreach (char c in plain)
+            {
+                if (char.IsWhiteSpace(c)) { if (c == ' ') spaceCount++; inWord = false; }
+                else if (!inWord) { inWord = true; wordCount++; }
+            }
+            lineCount = plain.Length == 0 ? 0 : plain.Split('\n').Length;
+        }
+    }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = string.Empty;
+        [SerializeField] protected float m_fontSize = 36f;
+        [SerializeField] protected bool m_isRichText = true;
+
+        TMP_TextInfo m_TextInfo;
+
+        public virtual string text
+        {
+            get => m_text;
+            set
+            {
+                value = value ?? string.Empty;
+                if (m_text == value) return;
+                m_text = value;
+                havePropertiesChanged = true;
+                UpdateTextInfo();
+            }
+        }
+
+        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
+        public float fontSizeMin { get; set; } = 18f;
+        public float fontSizeMax { get; set; } = 72f;
+        public bool enableAutoSizing { get; set; }
+        public FontStyles fontStyle { get; set; } = FontStyles.Normal;
+        public TMP_FontAsset font { get; set; }
+        public Material fontSharedMaterial { get; set; }
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+        public bool richText { get => m_isRichText; set { m_isRichText = value; UpdateTextInfo(); } }
+        public bool enableWordWrapping { get; set; } = true;
+        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
+        public int maxVisibleCharacters { get; set; } = 99999;
+        public int maxVisibleWords { get; set; } = 99999;
+        public int maxVisibleLines { get; set; } = 99999;
+        public float characterSpacing { get; set; }
+        public float lineSpacing { get; set; }
+        public bool havePropertiesChanged { get; set; }
+
+        public float alpha
+        {
+            get => color.a;
+            set { Color c = color; c.a = value; color = c; }
+        }
+
+        public TMP_TextInfo textInfo
+        {
+            get { if (m_TextInfo == null) UpdateTextInfo(); return m_TextInfo; }
+        }
+
+        // No glyphs are laid out: half an em per character, 1.2 em per line.
+        public float preferredWidth => TextEstimate.Width(m_text, m_fontSize, m_isRichText);
+        public float preferredHeight => TextEstimate.Height(m_text, m_fontSize, m_isRichText);
+        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
+        public Vector2 GetPreferredValues(string text) => new Vector2(TextEstimate.Width(text, m_fontSize, m_isRichText), TextEstimate.Height(text, m_fontSize, m_isRichText));
+
+        public string GetParsedText() => m_isRichText ? TextEstimate.StripTags(m_text) : m_text;
+
+        void UpdateTextInfo()
+        {
+            if (m_TextInfo == null) m_TextInfo = new TMP_TextInfo(this);
+            m_TextInfo.Update(GetParsedText());
+        }
+
+        public void ForceMeshUpdate() { UpdateTextInfo(); havePropertiesChanged = false; }
+        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) => ForceMeshUpdate();
+
+        public void SetText(string sourceText, bool syncTextInputBox = true) => text = sourceText;
+        public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0, 0f, 0f);
+        public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1, 0f);
+        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
+        public void SetText(StringBuilder sourceText) => text = sourceText != null ? sourceText.ToString() : string.Empty;
+
+        // "{n}" writes argument n; "{n:d}" writes it with d decimals.
+        static string Format(string source, float a0, float a1, float a2)
+        {
+            if (string.IsNullOrEmpty(source)) return string.Empty;
+            var sb = new StringBuilder(source.Length + 8);
+            for (int i = 0; i < source.Length; i++)
+            {
+                char c = source[i];
+                int close = c == '{' ? source.IndexOf('}', i + 1) : -1;
+                if (close > i + 1)
+                {
+                    string spec = source.Substring(i + 1, close - i - 1);
+                    int colon = spec.IndexOf(':');
+                    string idx = colon >= 0 ? spec.Substring(0, colon) : spec;
+                    int n, decimals = -1;
+                    if (int.TryParse(idx, NumberStyles.None, CultureInfo.InvariantCulture, out n) && n <= 2 &&
+                        (colon < 0 || int.TryParse(spec.Substring(colon + 1), NumberStyles.None, CultureInfo.InvariantCulture, out decimals)))
+                    {
+                        float v = n == 0 ? a0 : n == 1 ? a1 : a2;
+                        sb.Append(decimals >= 0 ? v.ToString("F" + decimals, CultureInfo.InvariantCulture) : v.ToString(CultureInfo.InvariantCulture));
+                        i = close;
+                        continue;
+                    }
+                }
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TextMeshPro : TMP_Text
+    {
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+    }
+}

@@ -1,0 +1,144 @@
+// Stand-in for the Unity engine's Application (paths on this machine, quit flag, platform facts, log event), so the game's scripts run outside the engine.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, PS4 = 25, XboxOne = 27, Switch = 32
+    }
+
+    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+
+    public enum SystemLanguage { English = 10, Unknown = 42 }
+
+    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        static string s_DataPath, s_PersistentDataPath, s_StreamingAssetsPath, s_TemporaryCachePath;
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+        public static event Action<bool> focusChanged;
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            try
+            {
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("Exception in log handler: " + e);
+            }
+        }
+
+        public static string productName { get; set; } = Env("UNITY_PRODUCT_NAME") ?? "Game";
+        public static string companyName { get; set; } = Env("UNITY_COMPANY_NAME") ?? "DefaultCompany";
+        public static string version { get; set; } = Env("UNITY_APP_VERSION") ?? "1.0";
+        public static string unityVersion => "2017.4.0f1";
+        public static string buildGUID => string.Empty;
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isBatchMode { get; set; } = true;
+        public static bool isFocused { get; set; } = true;
+        public static bool isMobilePlatform => false;
+        public static bool isConsolePlatform => false;
+        public static bool runInBackground { get; set; } = true;
+        public static int targetFrameRate { get; set; } = -1;
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        public static RuntimePlatform platform =>
+            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
+            OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+
+        static string Env(string name)
+        {
+            var v = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(v) ? null : v;
+        }
+
+        static string Ensure(string path)
+        {
+            try { Directory.CreateDirectory(path); } catch (Exception) { }
+            return path.Replace('\\', '/');
+        }
+
+        // <folder of the running program>/Data, or UNITY_DATA_PATH.
+        public static string dataPath
+        {
+            get => s_DataPath ??= Ensure(Env("UNITY_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "Data"));
+            set => s_DataPath = value == null ? null : Ensure(value);
+        }
+
+        public static string streamingAssetsPath
+        {
+            get => s_StreamingAssetsPath ?? Path.Combine(dataPath, "StreamingAssets").Replace('\\', '/');
+            set => s_StreamingAssetsPath = value;
+        }
+
+        // $XDG_DATA_HOME (or ~/.local/share)/<company>/<product>, or UNITY_PERSISTENT_DATA_PATH.
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (s_PersistentDataPath != null) return s_PersistentDataPath;
+                var p = Env("UNITY_PERSISTENT_DATA_PATH");
+                if (p == null)
+                {
+                    var baseDir = Env("XDG_DATA_HOME") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
+                    p = Path.Combine(baseDir, companyName, productName);
+                }
+                return s_PersistentDataPath = Ensure(p);
+            }
+            set => s_PersistentDataPath = value == null ? null : Ensure(value);
+        }
+
+        public static string temporaryCachePath
+        {
+            get
+            {
+                if (s_TemporaryCachePath != null) return s_TemporaryCachePath;
+                var p = Env("UNITY_CACHE_PATH") ?? Path.Combine(Env("XDG_CACHE_HOME") ?? Path.Combine(Path.GetTempPath()), companyName, productName);
+                return s_TemporaryCachePath = Ensure(p);
+            }
+            set => s_TemporaryCachePath = value == null ? null : Ensure(value);
+        }
+
+        public static void Quit() => Quit(0);
+
+        public static void Quit(int exitCode)
+        {
+            if (wantsToQuit != null)
+                foreach (Func<bool> f in wantsToQuit.GetInvocationList())
+                    if (!f()) return;
+            EngineLoop.s_ExitCode = exitCode;
+            EngineLoop.s_QuitRequested = true;
+        }
+
+        internal static void RaiseQuitting()
+        {
+            try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
+        }
+
+        internal static void RaiseFocus(bool focus)
+        {
+            isFocused = focus;
+            try { focusChanged?.Invoke(focus); } catch (Exception e) { Debug.LogException(e); }
+        }
+
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+
+        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
+    }
+}

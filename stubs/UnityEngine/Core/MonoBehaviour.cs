@@ -1,0 +1,115 @@
+// Stand-in for the Unity engine's MonoBehaviour and ScriptableObject (coroutines, Invoke, asset objects), so the game's scripts run outside the engine.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        public bool useGUILayout { get; set; } = true;
+        public bool runInEditMode { get; set; }
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return Coroutines.Start(this, routine, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var m = Messages.Pick(GetType(), methodName, value);
+            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            return Coroutines.Start(this, e, methodName);
+        }
+
+        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
+
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
+        public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
+
+        public void Invoke(string methodName, float time) => Invoker.Add(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invoker.Add(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Invoker.Cancel(this, null);
+        public void CancelInvoke(string methodName) => Invoker.Cancel(this, methodName);
+        public bool IsInvoking() => Invoker.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => Invoker.IsInvoking(this, methodName);
+
+        public static void print(object message) => Debug.Log(message);
+    }
+
+    public class ScriptableObject : Object
+    {
+        internal bool m_Awoken;
+        internal bool m_EnableCalled;
+
+        public ScriptableObject() { }
+
+        public static ScriptableObject CreateInstance(string className)
+        {
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = null;
+                try
+                {
+                    foreach (var tt in asm.GetTypes())
+                        if ((tt.Name == className || tt.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(tt)) { t = tt; break; }
+                }
+                catch (System.Reflection.ReflectionTypeLoadException) { }
+                if (t != null) return CreateInstance(t);
+            }
+            return null;
+        }
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            if (type == null || type.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(type)) return null;
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            so.m_Name = string.Empty;
+            EngineLoop.RegisterScriptable(so);
+            so.Wake();
+            return so;
+        }
+
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+
+        internal void Wake()
+        {
+            if (!m_Awoken)
+            {
+                m_Awoken = true;
+                CallNoArg("Awake");
+            }
+            if (!m_EnableCalled && !m_Destroyed)
+            {
+                m_EnableCalled = true;
+                CallNoArg("OnEnable");
+            }
+        }
+
+        internal void CallNoArg(string method)
+        {
+            var m = Messages.FindNoArg(GetType(), method);
+            if (m != null && m.DeclaringType != typeof(ScriptableObject)) Messages.Invoke(m, this, null);
+        }
+    }
+}

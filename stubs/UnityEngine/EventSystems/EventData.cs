@@ -1,0 +1,95 @@
+// Stand-in for the Unity UI event data (BaseEventData, PointerEventData, AxisEventData, RaycastResult), so the game's scripts run outside the engine.
+using UnityEngine;
+
+namespace UnityEngine.EventSystems
+{
+    public enum MoveDirection { Left, Up, Right, Down, None }
+
+    public abstract class AbstractEventData
+    {
+        protected bool m_Used;
+
+        public virtual void Reset() { m_Used = false; }
+        public virtual void Use() { m_Used = true; }
+        public virtual bool used => m_Used;
+    }
+
+    public class BaseEventData : AbstractEventData
+    {
+        readonly EventSystem m_EventSystem;
+
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+
+        // The event system the event came from (may be null when the scene has none).
+        protected EventSystem eventSystem => m_EventSystem;
+
+        public GameObject selectedObject
+        {
+            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
+            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
+        }
+    }
+
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
+
+        public Vector2 moveVector { get; set; }
+        public MoveDirection moveDir { get; set; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+            eligibleForClick = false;
+            pointerId = -1;
+            useDragThreshold = true;
+            button = InputButton.Left;
+        }
+
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public GameObject lastPress { get; set; }
+        public GameObject rawPointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+        public RaycastResult pointerPressRaycast { get; set; }
+        public bool eligibleForClick { get; set; }
+        public int pointerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public float clickTime { get; set; }
+        public int clickCount { get; set; }
+        public Vector2 scrollDelta { get; set; }
+        public bool useDragThreshold { get; set; }
+        public bool dragging { get; set; }
+        public InputButton button { get; set; }
+
+        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
+        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
+    }
+
+    // One hit of a UI raycast. Nothing is drawn here, so raycasts never produce any.
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
+        public BaseRaycaster module;
+        public float distance;
+        public float index;
+        public int depth;
+        public int sortingLayer;
+        public int sortingOrder;
+        public Vector3 worldPosition;
+        public Vector3 worldNormal;
+        public Vector2 screenPosition;
+
+        public bool isValid => module != null && gameObject != null;
+
+        public void Clear() { this = default; }
+    }
+}

@@ -1,0 +1,83 @@
+// Stand-in for the Unity engine's Canvas, CanvasGroup and CanvasRenderer (their settings are kept; nothing is drawn), so the game's scripts run outside the engine.
+using UnityEngine;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public bool overrideSorting { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public bool pixelPerfect { get; set; }
+        public int targetDisplay { get; set; }
+
+        // The outermost canvas above (or at) this one.
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (var t = transform != null ? transform.parent : null; t != null; t = t.parent)
+                {
+                    var c = t.GetComponent<Canvas>();
+                    if (c != null) root = c;
+                }
+                return root;
+            }
+        }
+
+        public bool isRootCanvas => rootCanvas == this;
+
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
+        float m_Alpha = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+
+        // Whether the groups on this object and its parents let UI under `t` be interacted with.
+        internal static bool AllowsInteraction(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (var g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled) continue;
+                    if (!g.interactable) return false;
+                    if (g.ignoreParentGroups) stop = true;
+                }
+                if (stop) break;
+            }
+            return true;
+        }
+    }
+
+    public sealed class CanvasRenderer : Component
+    {
+        Color m_Color = Color.white;
+        float m_Alpha = 1f;
+
+        public bool cull { get; set; }
+        public bool hasMoved => false;
+        public int materialCount { get; set; }
+
+        public void SetColor(Color color) { m_Color = color; }
+        public Color GetColor() => m_Color;
+        public void SetAlpha(float alpha) { m_Alpha = alpha; }
+        public float GetAlpha() => m_Alpha;
+        public void Clear() { }
+    }
+}

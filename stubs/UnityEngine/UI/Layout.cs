@@ -1,0 +1,134 @@
+// Stand-in for the Unity UI layout components, CanvasScaler and GraphicRaycaster (settings kept; nothing is laid out or drawn, so a raycast hits nothing), so the game's scripts run outside the engine.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    [Serializable]
+    public class RectOffset
+    {
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+        public int horizontal => left + right;
+        public int vertical => top + bottom;
+
+        public override string ToString() => string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom);
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public abstract class LayoutGroup : UIBehaviour
+    {
+        [SerializeField] protected RectOffset m_Padding = new RectOffset();
+        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+
+        public RectOffset padding { get => m_Padding; set => m_Padding = value; }
+        public TextAnchor childAlignment { get => m_ChildAlignment; set => m_ChildAlignment = value; }
+        protected RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing { get; set; }
+        public bool childForceExpandWidth { get; set; } = true;
+        public bool childForceExpandHeight { get; set; } = true;
+        public bool childControlWidth { get; set; } = true;
+        public bool childControlHeight { get; set; } = true;
+        public bool childScaleWidth { get; set; }
+        public bool childScaleHeight { get; set; }
+        public bool reverseArrangement { get; set; }
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
+        public enum Axis { Horizontal = 0, Vertical = 1 }
+        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+
+        [SerializeField] int m_ConstraintCount = 2;
+
+        public Corner startCorner { get; set; } = Corner.UpperLeft;
+        public Axis startAxis { get; set; } = Axis.Horizontal;
+        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        public Vector2 spacing { get; set; } = Vector2.zero;
+        public Constraint constraint { get; set; } = Constraint.Flexible;
+        public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = Math.Max(1, value); }
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
+        public virtual bool ignoreLayout { get; set; }
+        public virtual float minWidth { get; set; } = -1f;
+        public virtual float minHeight { get; set; } = -1f;
+        public virtual float preferredWidth { get; set; } = -1f;
+        public virtual float preferredHeight { get; set; } = -1f;
+        public virtual float flexibleWidth { get; set; } = -1f;
+        public virtual float flexibleHeight { get; set; } = -1f;
+        public virtual int layoutPriority { get; set; } = 1;
+    }
+
+    public class ContentSizeFitter : UIBehaviour
+    {
+        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+
+        public FitMode horizontalFit { get; set; } = FitMode.Unconstrained;
+        public FitMode verticalFit { get; set; } = FitMode.Unconstrained;
+
+        public virtual void SetLayoutHorizontal() { }
+        public virtual void SetLayoutVertical() { }
+    }
+
+    // Layout is not computed here: rebuilding leaves every rect as the game set it.
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
+
+        public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
+        public float scaleFactor { get; set; } = 1f;
+        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
+        public ScreenMatchMode screenMatchMode { get; set; } = ScreenMatchMode.MatchWidthOrHeight;
+        public float matchWidthOrHeight { get; set; }
+        public float referencePixelsPerUnit { get; set; } = 100f;
+    }
+
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
+
+        public bool ignoreReversedGraphics { get; set; } = true;
+        public BlockingObjects blockingObjects { get; set; } = BlockingObjects.None;
+
+        public override Camera eventCamera
+        {
+            get
+            {
+                var c = GetComponent<Canvas>();
+                return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
+            }
+        }
+
+        // No graphic is drawn, so nothing lies under the pointer.
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+    }
+}

@@ -1,0 +1,360 @@
+// Stand-in for the Unity UI controls Selectable, Button, Toggle, ToggleGroup, Slider and Scrollbar (values kept, events raised on change, nothing drawn), so the game's scripts run outside the engine.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [Serializable]
+    public struct Navigation
+    {
+        [Flags]
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+
+        public Mode mode { get; set; }
+        public Selectable selectOnUp { get; set; }
+        public Selectable selectOnDown { get; set; }
+        public Selectable selectOnLeft { get; set; }
+        public Selectable selectOnRight { get; set; }
+
+        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
+    }
+
+    [Serializable]
+    public struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+        public Color highlightedColor { get; set; }
+        public Color pressedColor { get; set; }
+        public Color selectedColor { get; set; }
+        public Color disabledColor { get; set; }
+        public float colorMultiplier { get; set; }
+        public float fadeDuration { get; set; }
+
+        public static ColorBlock defaultColorBlock => new ColorBlock
+        {
+            normalColor = new Color(1f, 1f, 1f, 1f),
+            highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
+            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
+            selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
+            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
+            colorMultiplier = 1f,
+            fadeDuration = 0.1f
+        };
+    }
+
+    public class Selectable : UIBehaviour,
+        IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+
+        [SerializeField] bool m_Interactable = true;
+        [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
+        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] Transition m_Transition = Transition.ColorTint;
+        [SerializeField] Graphic m_TargetGraphic;
+
+        protected bool isPointerInside { get; set; }
+        protected bool isPointerDown { get; set; }
+        protected bool hasSelection { get; set; }
+
+        public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
+        public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
+        public Transition transition { get => m_Transition; set => m_Transition = value; }
+        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
+        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+
+        public bool interactable
+        {
+            get => m_Interactable;
+            set
+            {
+                if (m_Interactable == value) return;
+                m_Interactable = value;
+                // A control that stops being interactable gives up the selection, as in the engine.
+                var es = EventSystem.current;
+                if (!value && es != null && gameObject != null && es.currentSelectedGameObject == gameObject)
+                    es.SetSelectedGameObject(null);
+            }
+        }
+
+        // Interactable itself and not blocked by a CanvasGroup above it.
+        public virtual bool IsInteractable() => m_Interactable && CanvasGroup.AllowsInteraction(transform);
+
+        public virtual void Select()
+        {
+            var es = EventSystem.current;
+            if (es == null || es.alreadySelecting) return;
+            es.SetSelectedGameObject(gameObject);
+        }
+
+        public virtual Selectable FindSelectableOnUp() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnUp : null;
+        public virtual Selectable FindSelectableOnDown() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnDown : null;
+        public virtual Selectable FindSelectableOnLeft() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnLeft : null;
+        public virtual Selectable FindSelectableOnRight() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnRight : null;
+
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            Selectable next = null;
+            switch (eventData.moveDir)
+            {
+                case MoveDirection.Up: next = FindSelectableOnUp(); break;
+                case MoveDirection.Down: next = FindSelectableOnDown(); break;
+                case MoveDirection.Left: next = FindSelectableOnLeft(); break;
+                case MoveDirection.Right: next = FindSelectableOnRight(); break;
+            }
+            if (next != null && next.IsActive())
+            {
+                eventData.selectedObject = next.gameObject;
+                eventData.Use();
+            }
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+            isPointerDown = true;
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            isPointerDown = false;
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
+        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
+        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
+        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
+
+        protected override void OnDisable()
+        {
+            isPointerInside = false;
+            isPointerDown = false;
+            hasSelection = false;
+            base.OnDisable();
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+        void Press()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            m_OnClick.Invoke();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            Press();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) => Press();
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        public enum ToggleTransition { None, Fade }
+
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        [SerializeField] bool m_IsOn;
+        [SerializeField] ToggleGroup m_Group;
+
+        public ToggleTransition toggleTransition = ToggleTransition.Fade;
+        public Graphic graphic;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public ToggleGroup group
+        {
+            get => m_Group;
+            set
+            {
+                if (m_Group != null) m_Group.UnregisterToggle(this);
+                m_Group = value;
+                if (m_Group != null && IsActive()) m_Group.RegisterToggle(this);
+                if (m_Group != null && m_IsOn && IsActive()) m_Group.NotifyToggleOn(this);
+            }
+        }
+
+        public bool isOn { get => m_IsOn; set => Set(value, true); }
+
+        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        void Set(bool value, bool sendCallback)
+        {
+            if (m_IsOn == value) return;
+            m_IsOn = value;
+            if (m_Group != null && IsActive())
+            {
+                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
+                {
+                    m_IsOn = true;
+                    m_Group.NotifyToggleOn(this, sendCallback);
+                }
+            }
+            if (graphic != null) graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, 0f, true);
+            if (sendCallback && value == m_IsOn) onValueChanged.Invoke(m_IsOn);
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (m_Group != null) m_Group.RegisterToggle(this);
+            if (graphic != null) graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, 0f, true);
+        }
+
+        protected override void OnDisable()
+        {
+            if (m_Group != null) m_Group.UnregisterToggle(this);
+            base.OnDisable();
+        }
+
+        void InternalToggle()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            isOn = !isOn;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            InternalToggle();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [SerializeField] bool m_AllowSwitchOff;
+        readonly List<Toggle> m_Toggles = new List<Toggle>();
+
+        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
+
+        public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
+        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
+
+        // Switches every other toggle of the group off.
+        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        {
+            foreach (var t in m_Toggles.ToArray())
+            {
+                if (t == toggle) continue;
+                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
+            }
+        }
+
+        public bool AnyTogglesOn() => m_Toggles.Exists(t => t != null && t.isOn);
+        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.FindAll(t => t != null && t.isOn);
+
+        public void SetAllTogglesOff(bool sendCallback = true)
+        {
+            bool old = m_AllowSwitchOff;
+            m_AllowSwitchOff = true;
+            foreach (var t in m_Toggles.ToArray())
+                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
+            m_AllowSwitchOff = old;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] bool m_WholeNumbers;
+        [SerializeField] protected float m_Value;
+        [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public RectTransform fillRect { get; set; }
+        public RectTransform handleRect { get; set; }
+        public Direction direction { get; set; } = Direction.LeftToRight;
+        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
+        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
+        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
+
+        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
+
+        public float normalizedValue
+        {
+            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
+            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
+        }
+
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        float ClampValue(float input)
+        {
+            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            return m_WholeNumbers ? Mathf.Round(v) : v;
+        }
+
+        protected virtual void Set(float input, bool sendCallback)
+        {
+            float v = ClampValue(input);
+            if (m_Value == v) return;
+            m_Value = v;
+            if (sendCallback) m_OnValueChanged.Invoke(v);
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float> { }
+
+        [SerializeField] float m_Value;
+        [SerializeField] float m_Size = 0.2f;
+        [SerializeField] int m_NumberOfSteps;
+        [SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+        public RectTransform handleRect { get; set; }
+        public Direction direction { get; set; } = Direction.LeftToRight;
+        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
+        public int numberOfSteps { get => m_NumberOfSteps; set { m_NumberOfSteps = value; Set(m_Value, true); } }
+
+        public float value
+        {
+            get
+            {
+                float v = m_Value;
+                if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
+                return v;
+            }
+            set => Set(value, true);
+        }
+
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        void Set(float input, bool sendCallback)
+        {
+            float old = value;
+            m_Value = Mathf.Clamp01(input);
+            if (old == value) return;
+            if (sendCallback) m_OnValueChanged.Invoke(value);
+        }
+    }
+}

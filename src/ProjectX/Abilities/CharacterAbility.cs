@@ -26,6 +26,14 @@ namespace ProjectX.Abilities
         private HeadLookConstraints headlookConstraints;
         public HeadLookConstraints HeadlookConstraints { get { return headlookConstraints; } }
 
+        /// <summary>
+        /// The game action this ability records with the game stats manager; none unless the ability says otherwise.
+        /// </summary>
+        internal virtual CoreGameLoop.GameStatsManager.RecordedGameActionTypes RecordedGameActionType
+        {
+            get { return CoreGameLoop.GameStatsManager.RecordedGameActionTypes.none; }
+        }
+
         private CharacterAbilities characterAbilities;
         /// <summary>
         /// Looked up lazily on first use and cached, so callers before Start still get the

@@ -5,6 +5,7 @@ using SELDELOR.Utils;
 using SELDELOR.Anim;
 
 namespace ProjectX.Characters {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Keeps one dedicated camera, render texture and hook point per PortraitIndex value, so the
     /// three serialized arrays must each have exactly as many entries as PortraitIndex has names.

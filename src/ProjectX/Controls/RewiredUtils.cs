@@ -4,6 +4,7 @@ using Rewired;
 
 namespace ProjectX.Controls
 {
+	using Player = Rewired.Player;
 	/// <summary>
 	/// Looks up the first bound element name of a Rewired action for player 0, trying keyboard,
 	/// then mouse, then joystick, so hints name a usable control.

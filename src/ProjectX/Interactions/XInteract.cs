@@ -6,6 +6,7 @@ using ProjectX.Abilities;
 
 namespace ProjectX.Interactions
 {
+	using Camera = UnityEngine.Camera;
 	/// <summary>
 	/// Base for a concurrent ability that tracks the closest interactable each update and registers
 	/// it with the character's XNetworkInteractions; subclasses supply control and target

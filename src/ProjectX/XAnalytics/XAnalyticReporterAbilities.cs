@@ -43,7 +43,7 @@ namespace ProjectX.XAnalytics
                 }
 				
                 // The stats event fires on every instance, whoever controls the actor, and is
-                // skipped for GameNone.
+                // skipped for none.
                 if (ability.RecordedGameActionType != GameStatsManager.RecordedGameActionTypes.none)
                 {
                     EventHandler.ExecuteEvent<GameStatsManager.RecordedGameActionTypes, uint>(Events.GetEventIDString(EventID.RecordedGameEvent),

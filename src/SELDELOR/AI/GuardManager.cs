@@ -16,6 +16,7 @@ using SELDELOR.Utils;
 
 namespace SELDELOR.AI
 {
+	using Utility = Opsive.ThirdPersonController.Utility;
 	/// <summary>
 	/// Handles monitoring AI objects in the scene.
 	/// </summary>

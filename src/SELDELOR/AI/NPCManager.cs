@@ -17,6 +17,7 @@ using SELDELOR.Utils;
 
 namespace SELDELOR.AI
 {
+    using Utility = Opsive.ThirdPersonController.Utility;
     public class NPCManager : NetworkBehaviour
     {
         private static NPCManager instance;

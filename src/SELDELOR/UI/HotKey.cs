@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace SELDELOR.UI
 {
+    using EventSystem = UnityEngine.EventSystems.EventSystem;
     /// <summary>
     /// Lets a Rewired action press this Button, including any EventTrigger click handlers on the
     /// same object.

@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace SELDELOR.UI
 {
+    using EventSystem = UnityEngine.EventSystems.EventSystem;
     /// <summary>
     /// A single reusable dialog that is shown with Setup and hidden with Close; PopupType decides
     /// which text elements and buttons are visible and what each button reports.

@@ -64,13 +64,13 @@ namespace UnityEngine
             foreach (var (from, to) in pairs) CopyFields(from, to, map);
             // 3. place it
             var t = root.m_Transform;
-            if (parent != null) t.SetParent(parent, worldSpace && !setPose ? true : false);
+            if (parent != null) t.SetParent(parent, false);
             if (setPose)
             {
                 t.position = pos;
                 t.rotation = rot;
             }
-            else if (parent != null && worldSpace)
+            else if (parent == null || worldSpace)
             {
                 t.position = src.m_Transform.position;
                 t.rotation = src.m_Transform.rotation;
@@ -143,7 +143,7 @@ namespace UnityEngine
                     foreach (var fi in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (fi.IsInitOnly && !engineType) continue;
-                        if (!engineType && !IsSerialized(fi)) continue;
+                        if (!engineType && (!IsSerialized(fi) || !IsSerializableType(fi.FieldType))) continue;
                         list.Add(fi);
                     }
                 }
@@ -158,6 +158,22 @@ namespace UnityEngine
             if (fi.IsStatic || fi.IsLiteral || fi.IsNotSerialized) return false;
             if (fi.IsPublic) return true;
             return fi.IsDefined(typeof(SerializeField), true) || fi.IsDefined(typeof(SerializeReference), true);
+        }
+
+        // Whether the engine would serialize a field of this type.
+        internal static bool IsSerializableType(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && IsSerializableType(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var e = t.GetGenericArguments()[0];
+                return !e.IsArray && !(e.IsGenericType && e.GetGenericTypeDefinition() == typeof(List<>)) && IsSerializableType(e);
+            }
+            if (t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t)) return false;
+            if (t.Assembly == s_EngineAssembly) return true;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return t == typeof(decimal);
+            return t.IsSerializable;
         }
 
         static void CopyFields(object from, object to, Dictionary<object, object> map)
@@ -191,7 +207,14 @@ namespace UnityEngine
             }
             if (type.IsValueType) return v;
             // [Serializable] plain classes are held by value by the engine: copy them
-            if (type.IsSerializable && !type.IsAbstract && !(v is IDictionary) && !type.Namespace?.StartsWith("System") == true)
+            if (v is IDictionary dict && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                var copy = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry e in dict) copy[e.Key] = CopyValue(e.Value, map, depth + 1);
+                return copy;
+            }
+            bool sys = type.Namespace != null && type.Namespace.StartsWith("System");
+            if (type.IsSerializable && !type.IsAbstract && !sys)
             {
                 if (map.TryGetValue(v, out var done)) return done;
                 object copy;
@@ -219,7 +242,7 @@ namespace UnityEngine
                 bool engineType = type.Assembly == s_EngineAssembly;
                 for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                     foreach (var fi in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (engineType || IsSerialized(fi)) list.Add(fi);
+                        if (engineType || (IsSerialized(fi) && IsSerializableType(fi.FieldType))) list.Add(fi);
                 f = list.ToArray();
                 s_PlainFields[type] = f;
                 return f;

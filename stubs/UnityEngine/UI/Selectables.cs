@@ -65,6 +65,7 @@ namespace UnityEngine.UI
         public Transition transition { get => m_Transition; set => m_Transition = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+        public Animator animator => GetComponent<Animator>();
 
         public bool interactable
         {

@@ -10,6 +10,7 @@ using UnityEngine.UI;
 
 namespace ProjectX.UI.HUD
 {
+  using Camera = UnityEngine.Camera;
   public class QuarryLocatorHeartHUD : MonoBehaviour
   {
     /// <summary>

@@ -1,5 +1,6 @@
 namespace ProjectX.UI.HUD
 {
+    using Camera = UnityEngine.Camera;
     using ProjectX.Player;
     using ProjectX.Networking;
     using SELDELOR.Utils;

@@ -1,5 +1,6 @@
 namespace SELDELOR.AI.Utility
 {
+    using Utility = Opsive.ThirdPersonController.Utility;
     using BehaviorDesigner.Runtime.Tasks;
     using ProjectX.Abilities;
     using Opsive.ThirdPersonController;

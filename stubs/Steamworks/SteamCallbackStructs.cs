@@ -1,0 +1,194 @@
+// Stand-in for the Steamworks API's callback and data structs that the game listens for, so its Steam code runs outside the Steam client.
+namespace Steamworks
+{
+	// ---- user / game server connection ----
+	[CallbackIdentity(101)] public struct SteamServersConnected_t { public const int k_iCallback = 101; }
+
+	[CallbackIdentity(102)]
+	public struct SteamServerConnectFailure_t { public const int k_iCallback = 102; public EResult m_eResult; public bool m_bStillRetrying; }
+
+	[CallbackIdentity(103)]
+	public struct SteamServersDisconnected_t { public const int k_iCallback = 103; public EResult m_eResult; }
+
+	[CallbackIdentity(115)]
+	public struct GSPolicyResponse_t { public const int k_iCallback = 115; public byte m_bSecure; }
+
+	[CallbackIdentity(143)]
+	public struct ValidateAuthTicketResponse_t
+	{
+		public const int k_iCallback = 143;
+		public CSteamID m_SteamID;
+		public EAuthSessionResponse m_eAuthSessionResponse;
+		public CSteamID m_OwnerSteamID;
+	}
+
+	[CallbackIdentity(163)]
+	public struct GetAuthSessionTicketResponse_t { public const int k_iCallback = 163; public HAuthTicket m_hAuthTicket; public EResult m_eResult; }
+
+	[CallbackIdentity(201)]
+	public struct GSClientApprove_t { public const int k_iCallback = 201; public CSteamID m_SteamID; public CSteamID m_OwnerSteamID; }
+
+	[CallbackIdentity(202)]
+	public struct GSClientDeny_t
+	{
+		public const int k_iCallback = 202;
+		public CSteamID m_SteamID;
+		public EDenyReason m_eDenyReason;
+		public string m_rgchOptionalText;
+	}
+
+	[CallbackIdentity(203)]
+	public struct GSClientKick_t { public const int k_iCallback = 203; public CSteamID m_SteamID; public EDenyReason m_eDenyReason; }
+
+	// ---- friends ----
+	[CallbackIdentity(304)]
+	public struct PersonaStateChange_t { public const int k_iCallback = 304; public ulong m_ulSteamID; public EPersonaChange m_nChangeFlags; }
+
+	[CallbackIdentity(332)]
+	public struct GameServerChangeRequested_t { public const int k_iCallback = 332; public string m_rgchServer; public string m_rgchPassword; }
+
+	[CallbackIdentity(333)]
+	public struct GameLobbyJoinRequested_t { public const int k_iCallback = 333; public CSteamID m_steamIDLobby; public CSteamID m_steamIDFriend; }
+
+	[CallbackIdentity(337)]
+	public struct GameRichPresenceJoinRequested_t { public const int k_iCallback = 337; public CSteamID m_steamIDFriend; public string m_rgchConnect; }
+
+	public struct FriendGameInfo_t
+	{
+		public CGameID m_gameID;
+		public uint m_unGameIP;
+		public ushort m_usGamePort;
+		public ushort m_usQueryPort;
+		public CSteamID m_steamIDLobby;
+	}
+
+	// ---- lobbies ----
+	[CallbackIdentity(503)]
+	public struct LobbyInvite_t { public const int k_iCallback = 503; public ulong m_ulSteamIDUser; public ulong m_ulSteamIDLobby; public ulong m_ulGameID; }
+
+	[CallbackIdentity(504)]
+	public struct LobbyEnter_t
+	{
+		public const int k_iCallback = 504;
+		public ulong m_ulSteamIDLobby;
+		public uint m_rgfChatPermissions;
+		public bool m_bLocked;
+		public uint m_EChatRoomEnterResponse;
+	}
+
+	[CallbackIdentity(505)]
+	public struct LobbyDataUpdate_t { public const int k_iCallback = 505; public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
+
+	[CallbackIdentity(506)]
+	public struct LobbyChatUpdate_t
+	{
+		public const int k_iCallback = 506;
+		public ulong m_ulSteamIDLobby;
+		public ulong m_ulSteamIDUserChanged;
+		public ulong m_ulSteamIDMakingChange;
+		public uint m_rgfChatMemberStateChange;
+	}
+
+	[CallbackIdentity(507)]
+	public struct LobbyChatMsg_t
+	{
+		public const int k_iCallback = 507;
+		public ulong m_ulSteamIDLobby;
+		public ulong m_ulSteamIDUser;
+		public byte m_eChatEntryType;
+		public uint m_iChatID;
+	}
+
+	[CallbackIdentity(509)]
+	public struct LobbyGameCreated_t
+	{
+		public const int k_iCallback = 509;
+		public ulong m_ulSteamIDLobby;
+		public ulong m_ulSteamIDGameServer;
+		public uint m_unIP;
+		public ushort m_usPort;
+	}
+
+	[CallbackIdentity(510)]
+	public struct LobbyMatchList_t { public const int k_iCallback = 510; public uint m_nLobbiesMatching; }
+
+	[CallbackIdentity(512)]
+	public struct LobbyKicked_t { public const int k_iCallback = 512; public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDAdmin; public byte m_bKickedDueToDisconnect; }
+
+	[CallbackIdentity(513)]
+	public struct LobbyCreated_t { public const int k_iCallback = 513; public EResult m_eResult; public ulong m_ulSteamIDLobby; }
+
+	// ---- stats, achievements, leaderboards ----
+	[CallbackIdentity(1101)]
+	public struct UserStatsReceived_t { public const int k_iCallback = 1101; public ulong m_nGameID; public EResult m_eResult; public CSteamID m_steamIDUser; }
+
+	[CallbackIdentity(1102)]
+	public struct UserStatsStored_t { public const int k_iCallback = 1102; public ulong m_nGameID; public EResult m_eResult; }
+
+	[CallbackIdentity(1103)]
+	public struct UserAchievementStored_t
+	{
+		public const int k_iCallback = 1103;
+		public ulong m_nGameID;
+		public bool m_bGroupAchievement;
+		public string m_rgchAchievementName;
+		public uint m_nCurProgress;
+		public uint m_nMaxProgress;
+	}
+
+	[CallbackIdentity(1104)]
+	public struct LeaderboardFindResult_t { public const int k_iCallback = 1104; public SteamLeaderboard_t m_hSteamLeaderboard; public byte m_bLeaderboardFound; }
+
+	[CallbackIdentity(1105)]
+	public struct LeaderboardScoresDownloaded_t
+	{
+		public const int k_iCallback = 1105;
+		public SteamLeaderboard_t m_hSteamLeaderboard;
+		public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
+		public int m_cEntryCount;
+	}
+
+	[CallbackIdentity(1106)]
+	public struct LeaderboardScoreUploaded_t
+	{
+		public const int k_iCallback = 1106;
+		public byte m_bSuccess;
+		public SteamLeaderboard_t m_hSteamLeaderboard;
+		public int m_nScore;
+		public byte m_bScoreChanged;
+		public int m_nGlobalRankNew;
+		public int m_nGlobalRankPrevious;
+	}
+
+	public struct LeaderboardEntry_t
+	{
+		public CSteamID m_steamIDUser;
+		public int m_nGlobalRank;
+		public int m_nScore;
+		public int m_cDetails;
+	}
+
+	// ---- P2P networking ----
+	[CallbackIdentity(1202)]
+	public struct P2PSessionRequest_t { public const int k_iCallback = 1202; public CSteamID m_steamIDRemote; }
+
+	[CallbackIdentity(1203)]
+	public struct P2PSessionConnectFail_t { public const int k_iCallback = 1203; public CSteamID m_steamIDRemote; public byte m_eP2PSessionError; }
+
+	public struct P2PSessionState_t
+	{
+		public byte m_bConnectionActive;
+		public byte m_bConnecting;
+		public byte m_eP2PSessionError;
+		public byte m_bUsingRelay;
+		public int m_nBytesQueuedForSend;
+		public int m_nPacketsQueuedForSend;
+		public uint m_nRemoteIP;
+		public ushort m_nRemotePort;
+	}
+
+	// ---- controller ----
+	public struct ControllerDigitalActionData_t { public byte bState; public byte bActive; }
+
+	public struct ControllerAnalogActionData_t { public EControllerSourceMode eMode; public float x; public float y; public byte bActive; }
+}

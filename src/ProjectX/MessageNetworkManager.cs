@@ -17,6 +17,19 @@ namespace ProjectX
 	// to this network similarly as the PlayerManager
 	public class MessageNetworkManager : MonoBehaviour
 	{
+		/// <summary>
+		/// Ids of the messages the game state sends to every client, numbered as their NetworkEventID
+		/// counterparts.
+		/// </summary>
+		public enum MessageType : short
+		{
+			NetworkMsgManagerMessage = (short)NetworkEventID.NetworkMsgManagerMessage,
+			NetworkMsgManagerIntMessage = (short)NetworkEventID.NetworkMsgManagerIntMessage,
+			FreezeLocalPlayerInput = (short)NetworkEventID.FreezeLocalPlayerInput,
+			UnFreezeLocalPlayerInput = (short)NetworkEventID.UnFreezeLocalPlayerInput,
+			SetMovementStateNormal = (short)NetworkEventID.SetMovementStateNormal,
+		}
+
 
 		#region Types
 

@@ -299,12 +299,12 @@ namespace ProjectX.Abilities
 		}
 
 		/// <summary>
-		/// The interaction-area updater only starts on GAME_BEGIN; StartUpdatingInteractionAreas
+		/// The interaction-area updater only starts on StartGame; StartUpdatingInteractionAreas
 		/// itself ignores non-local players and a second start.
 		/// </summary>
 		void OnReceivedNetworkMessage(MessageData messageData)
 		{
-			if (messageData.messageType == MessageType.GAME_BEGIN)
+			if (messageData.messageType == NetworkMessageType.StartGame)
 			{
 				StartUpdatingInteractionAreas();
 			}

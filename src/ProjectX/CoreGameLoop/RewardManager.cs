@@ -971,7 +971,7 @@ namespace ProjectX.CoreGameLoop
                     message.hunterNearby = xHumil.HunterNearby;
                 }
 
-                PlayerManager.Instance.SafeSendToAll((int)TypeID.NetworkMsgManagerMessage, message);
+                PlayerManager.Instance.SafeSendToAll((short)FavourNetworkMsgType.Kill, message);
             }
 
             ServerIncrementScore(playerID, bonus);

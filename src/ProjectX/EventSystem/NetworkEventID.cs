@@ -53,5 +53,8 @@ namespace ProjectX.EventSystem
         /// Add new IDs after this one. Inserting above it shifts every later number.
         /// </summary>
         GenericMessage,
+        FreezeLocalPlayerInput,     // Server tells clients to stop the local player's input
+        UnFreezeLocalPlayerInput,   // Server tells clients to give the local player's input back
+        SetMovementStateNormal,     // Server tells clients to put the local player's movement back to normal
     }
 }

@@ -155,7 +155,7 @@ namespace UnityEngine
 
         internal static bool IsSerialized(FieldInfo fi)
         {
-            if (fi.IsStatic || fi.IsLiteral || fi.IsNotSerialized) return false;
+            if (fi.IsStatic || fi.IsLiteral || fi.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (fi.IsPublic) return true;
             return fi.IsDefined(typeof(SerializeField), true) || fi.IsDefined(typeof(SerializeReference), true);
         }
@@ -173,7 +173,7 @@ namespace UnityEngine
             if (t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t)) return false;
             if (t.Assembly == s_EngineAssembly) return true;
             if (t.Namespace != null && t.Namespace.StartsWith("System")) return t == typeof(decimal);
-            return t.IsSerializable;
+            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         static void CopyFields(object from, object to, Dictionary<object, object> map)
@@ -214,7 +214,7 @@ namespace UnityEngine
                 return copy;
             }
             bool sys = type.Namespace != null && type.Namespace.StartsWith("System");
-            if (type.IsSerializable && !type.IsAbstract && !sys)
+            if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && !sys)
             {
                 if (map.TryGetValue(v, out var done)) return done;
                 object copy;

@@ -1,0 +1,165 @@
+// Stand-in for the Unity engine's Rigidbody and Joint, so the game's scripts run outside the engine; bodies keep their settings and velocities, but no physics scene moves them.
+using System;
+
+namespace UnityEngine
+{
+    public class Rigidbody : Component
+    {
+        const float kSleepEnergy = 0.005f;
+
+        Vector3 m_Velocity, m_AngularVelocity;
+        bool m_Sleeping;
+
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public bool detectCollisions { get; set; } = true;
+        public bool freezeRotation
+        {
+            get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
+            set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation;
+        }
+        public RigidbodyConstraints constraints { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public float maxAngularVelocity { get; set; } = 7f;
+        public float sleepThreshold { get; set; } = kSleepEnergy;
+        public Vector3 centerOfMass { get; set; }
+        public Vector3 worldCenterOfMass => transform != null ? transform.TransformPoint(centerOfMass) : centerOfMass;
+
+        public Vector3 velocity
+        {
+            get => m_Velocity;
+            set { m_Velocity = Constrain(value, false); if (value.sqrMagnitude > 0f) m_Sleeping = false; }
+        }
+
+        public Vector3 angularVelocity
+        {
+            get => m_AngularVelocity;
+            set { m_AngularVelocity = Constrain(value, true); if (value.sqrMagnitude > 0f) m_Sleeping = false; }
+        }
+
+        public Vector3 position
+        {
+            get => transform.position;
+            set => transform.position = value;
+        }
+
+        public Quaternion rotation
+        {
+            get => transform.rotation;
+            set => transform.rotation = value;
+        }
+
+        Vector3 Constrain(Vector3 v, bool rotational)
+        {
+            int c = (int)constraints >> (rotational ? 4 : 1);
+            if ((c & 1) != 0) v.x = 0f;
+            if ((c & 2) != 0) v.y = 0f;
+            if ((c & 4) != 0) v.z = 0f;
+            return v;
+        }
+
+        // The change of velocity a force gives over one physics step, by the force's mode.
+        Vector3 DeltaV(Vector3 force, ForceMode mode)
+        {
+            float m = mass > 0f ? mass : 1f;
+            switch (mode)
+            {
+                case ForceMode.Impulse: return force / m;
+                case ForceMode.VelocityChange: return force;
+                case ForceMode.Acceleration: return force * Time.fixedDeltaTime;
+                default: return force / m * Time.fixedDeltaTime;
+            }
+        }
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic) return;
+            velocity = m_Velocity + DeltaV(force, mode);
+            m_Sleeping = false;
+        }
+
+        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
+
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
+
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic) return;
+            angularVelocity = m_AngularVelocity + DeltaV(torque, mode);
+            m_Sleeping = false;
+        }
+
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic) return;
+            AddForce(force, mode);
+            Vector3 arm = position - worldCenterOfMass;
+            AddTorque(Vector3.Cross(arm, force), mode);
+        }
+
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
+        {
+            Vector3 dir = worldCenterOfMass - explosionPosition;
+            float dist = dir.magnitude;
+            if (explosionRadius > 0f && dist > explosionRadius) return;
+            float falloff = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
+            dir.y += upwardsModifier;
+            AddForce(dir.normalized * explosionForce * falloff, mode);
+        }
+
+        public void MovePosition(Vector3 position)
+        {
+            transform.position = position;
+            m_Sleeping = false;
+        }
+
+        public void MoveRotation(Quaternion rot)
+        {
+            transform.rotation = rot;
+            m_Sleeping = false;
+        }
+
+        public void Sleep()
+        {
+            m_Velocity = Vector3.zero;
+            m_AngularVelocity = Vector3.zero;
+            m_Sleeping = true;
+        }
+
+        public void WakeUp() => m_Sleeping = false;
+
+        // A body rests when put to sleep, when kinematic (nothing moves it), or when it has no motion
+        // and nothing pulls on it. A dynamic body under gravity never comes to rest: the world has no
+        // ground to land on.
+        public bool IsSleeping()
+        {
+            if (m_Sleeping || isKinematic) return true;
+            if (useGravity && gravity.sqrMagnitude > 0f) return false;
+            float energy = 0.5f * (m_Velocity.sqrMagnitude + m_AngularVelocity.sqrMagnitude);
+            return energy < sleepThreshold;
+        }
+
+        static Vector3 gravity => Physics.gravity;
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+        public Vector3 anchor { get; set; }
+        public Vector3 connectedAnchor { get; set; }
+        public Vector3 axis { get; set; } = Vector3.right;
+        public bool autoConfigureConnectedAnchor { get; set; } = true;
+        public float breakForce { get; set; } = float.PositiveInfinity;
+        public float breakTorque { get; set; } = float.PositiveInfinity;
+        public bool enableCollision { get; set; }
+        public bool enablePreprocessing { get; set; } = true;
+    }
+
+    public class CharacterJoint : Joint { }
+    public class FixedJoint : Joint { }
+    public class HingeJoint : Joint { }
+}

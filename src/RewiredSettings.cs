@@ -49,21 +49,21 @@ public class RewiredSettings : SELDELOR.Utils.Singleton<RewiredSettings>
     // The list of available control actions
     private Dictionary<string, InputActionMap> controlActionIDs = new Dictionary<string, InputActionMap>() 
     {
-        { "inputMoveForward", new InputActionMap ((int)FullBodyBipedAction.MoveForward) },
-        { "inputMoveBack", new InputActionMap ((int)FullBodyBipedAction.MoveBack) },
-        { "inputMoveRight", new InputActionMap ((int)FullBodyBipedAction.MoveRight) },
-        { "inputMoveLeft", new InputActionMap ((int)FullBodyBipedAction.MoveLeft) },
-        { "inputSprint", new InputActionMap ((int)FullBodyBipedAction.Sprint) },
-        { "inputFastWalk", new InputActionMap ((int)FullBodyBipedAction.FastWalk) },
-        { "inputAttack", new InputActionMap ((int)FullBodyBipedAction.Attack) },
-        { "inputInteract", new InputActionMap ((int)FullBodyBipedAction.Interact) },
-        { "inputAbility1", new InputActionMap((int)FullBodyBipedAction.Ability) },
-        { "inputAbility2", new InputActionMap((int)FullBodyBipedAction.Ability2) },
-        { "inputGameMenu", new InputActionMap((int)FullBodyBipedAction.GameMenu) },
-        { "inputScoreboard", new InputActionMap((int)FullBodyBipedAction.Scoreboard) },
-        { "inputFavourTable", new InputActionMap((int)FullBodyBipedAction.FavourTable) },
-        { "inputCloseHints", new InputActionMap((int)FullBodyBipedAction.CloseHints) },
-        { "inputChat", new InputActionMap((int)FullBodyBipedAction.Chat) },
+        { "inputMoveForward", new InputActionMap ((int)RewiredConsts.Action.MoveForward) },
+        { "inputMoveBack", new InputActionMap ((int)RewiredConsts.Action.MoveBack) },
+        { "inputMoveRight", new InputActionMap ((int)RewiredConsts.Action.MoveRight) },
+        { "inputMoveLeft", new InputActionMap ((int)RewiredConsts.Action.MoveLeft) },
+        { "inputSprint", new InputActionMap ((int)RewiredConsts.Action.Sprint) },
+        { "inputFastWalk", new InputActionMap ((int)RewiredConsts.Action.Fast_Walk) },
+        { "inputAttack", new InputActionMap ((int)RewiredConsts.Action.Attack_Target) },
+        { "inputInteract", new InputActionMap ((int)RewiredConsts.Action.Interact) },
+        { "inputAbility1", new InputActionMap((int)RewiredConsts.Action.Ability_1) },
+        { "inputAbility2", new InputActionMap((int)RewiredConsts.Action.Ability_2) },
+        { "inputGameMenu", new InputActionMap((int)RewiredConsts.Action.Menu) },
+        { "inputScoreboard", new InputActionMap((int)RewiredConsts.Action.Show_Scoreboard) },
+        { "inputFavourTable", new InputActionMap((int)RewiredConsts.Action.Show_Favour) },
+        { "inputCloseHints", new InputActionMap((int)RewiredConsts.Action.Close_Hint) },
+        { "inputChat", new InputActionMap((int)RewiredConsts.Action.Chat) },
     };
 
     // The Player

@@ -441,7 +441,7 @@ namespace ProjectX.Characters
 			}
 			
 			// Needs at least two in use; a lone user has nobody to look at.
-			if ((interact.MaxUsers <= 1) || (interact.GetNumUsedInteractors((uint)VignetteInteractor.E_Type.ANY) <= 1))
+			if ((interact.MaxUsers <= 1) || (interact.GetNumUsedInteractors() <= 1))
 			{
 				return null;
 			}

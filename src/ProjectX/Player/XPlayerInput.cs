@@ -346,14 +346,14 @@ public bool GetButton(int actionID)
             {
                 if (chatActive)
                 {
-                    if (GetButtonDown((int)XInput.XActions.Chat))
+                    if (GetButtonDown((int)RewiredConsts.Action.Chat))
                     {
                         if (debug) { DebugLog.Log(this, "Chat Pressed"); }
 
                         EventHandler.ExecuteEvent<bool>(EventSystem.Events.GetEventIDString(EventSystem.EventID.ChatEnable), false);
                     }
 
-                    if (GetButtonDown((int)XInput.XActions.Menu))
+                    if (GetButtonDown((int)RewiredConsts.Action.Menu))
                     {
                         if (debug) { DebugLog.Log(this, "Menu Pressed - Cancelling Chat ..."); }
 
@@ -369,7 +369,7 @@ public bool GetButton(int actionID)
                 {
                     // Lets a frozen character still open chat, since InputIsDisabled blocks the
                     // normal chat path further down.
-                    if(CharMovement.IsFrozen && GetButtonDown((int)XInput.XActions.Chat))
+                    if(CharMovement.IsFrozen && GetButtonDown((int)RewiredConsts.Action.Chat))
                     {
                         if (debug) { DebugLog.Log(this, "Chat Pressed"); }
 
@@ -439,12 +439,12 @@ public bool GetButton(int actionID)
             }
             //---------------------------
 
-            if (GetButtonDown((int)XInput.XActions.FavourRF))
+            if (GetButtonDown((int)RewiredConsts.Action.Show_Favour))
             {
                 if (debug) { DebugLog.Log(this, "Show Favour Pressed"); }
                 EventHandler.ExecuteEvent(EventSystem.Events.GetEventIDString(EventSystem.EventID.RFKOpen));
             }
-            else if (GetButtonUp((int)XInput.XActions.FavourRF))
+            else if (GetButtonUp((int)RewiredConsts.Action.Show_Favour))
             {
                 if (debug) { DebugLog.Log(this, "Show Favour Released"); }
                 EventHandler.ExecuteEvent(EventSystem.Events.GetEventIDString(EventSystem.EventID.RFKClose));
@@ -452,7 +452,7 @@ public bool GetButton(int actionID)
 
             //---------------------------
 
-            if ((canShowScoreboard && !scoreboardShowing && GetButtonDown((int)XInput.XActions.ScoreBoard)))
+            if ((canShowScoreboard && !scoreboardShowing && GetButtonDown((int)RewiredConsts.Action.Show_Scoreboard)))
             {
                 if (debug) { DebugLog.Log(this, "Show Scoreboard Pressed"); }
                 scoreboardShowing = true;
@@ -464,7 +464,7 @@ public bool GetButton(int actionID)
             {
                 // Forces the panel closed when the HUD scoreboard takes over, even if the button
                 // is still held.
-                if (!canShowScoreboard || GetButtonUp((int)XInput.XActions.ScoreBoard))
+                if (!canShowScoreboard || GetButtonUp((int)RewiredConsts.Action.Show_Scoreboard))
                 {
                     if (debug) { DebugLog.Log(this, "Show Scoreboard Released"); }
                     scoreboardShowing = false;
@@ -473,7 +473,7 @@ public bool GetButton(int actionID)
             }
 
             //---------------------------
-            if (!UNetManager.Instance.IsArcadeMode && GetButtonDown((int)XInput.XActions.Chat))
+            if (!UNetManager.Instance.IsArcadeMode && GetButtonDown((int)RewiredConsts.Action.Chat))
             {
                 if (debug) { DebugLog.Log(this, "Chat Pressed"); }
 
@@ -543,21 +543,21 @@ public bool GetButton(int actionID)
             sides = 0.0f;
             // Digital movement: right wins over left and forward over backward when both are held,
             // giving values of -1, 0 or 1.
-            if (GetButton((int)XInput.XActions.MoveRight))
+            if (GetButton((int)RewiredConsts.Action.MoveRight))
             {
                 sides = 1;
             }
-            else if (GetButton((int)XInput.XActions.MoveLeft))
+            else if (GetButton((int)RewiredConsts.Action.MoveLeft))
             {
                 sides = -1;
             }
 
             forward = 0.0f;
-            if (GetButton((int)XInput.XActions.MoveForward))
+            if (GetButton((int)RewiredConsts.Action.MoveForward))
             {
                 forward = 1;
             }
-            else if (GetButton((int)XInput.XActions.MoveBackward))
+            else if (GetButton((int)RewiredConsts.Action.MoveBack))
             {
                 forward = -1;
             }
@@ -572,9 +572,8 @@ public bool GetButton(int actionID)
 
             GetMovementAxisInput(out x, out y);
 
-            float lookX = GetAxis((int)XInput.XActions.LookX);
-            // Both look values read LookX.
-            float lookY = GetAxis((int)XInput.XActions.LookX);
+            float lookX = GetAxis((int)RewiredConsts.Action.LookHorizontal);
+            float lookY = GetAxis((int)RewiredConsts.Action.LookVertical);
 
             bool result = false;
             // Exact float comparison, so any change in the axis value, including drift, counts as
@@ -608,11 +607,11 @@ public bool GetButton(int actionID)
         {
             // Each direction is a separate positive axis; the pair is folded into one signed
             // value, and the first positive direction wins.
-            float moveRight = GetAxis((int)XInput.XActions.MoveRight);
-            float moveLeft = GetAxis((int)XInput.XActions.MoveLeft);
+            float moveRight = GetAxis((int)RewiredConsts.Action.MoveRight);
+            float moveLeft = GetAxis((int)RewiredConsts.Action.MoveLeft);
 
-            float moveForward = GetAxis((int)XInput.XActions.MoveForward);
-            float moveBackward = GetAxis((int)XInput.XActions.MoveBackward);
+            float moveForward = GetAxis((int)RewiredConsts.Action.MoveForward);
+            float moveBackward = GetAxis((int)RewiredConsts.Action.MoveBack);
 
             if (debug)
             {

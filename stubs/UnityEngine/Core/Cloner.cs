@@ -157,7 +157,7 @@ namespace UnityEngine
         {
             if (fi.IsStatic || fi.IsLiteral || fi.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (fi.IsPublic) return true;
-            return fi.IsDefined(typeof(SerializeField), true) || fi.IsDefined(typeof(SerializeReference), true);
+            return fi.IsDefined(typeof(SerializeField), true);
         }
 
         // Whether the engine would serialize a field of this type.

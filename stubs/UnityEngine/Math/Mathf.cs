@@ -199,8 +199,8 @@ namespace UnityEngine
             int aa = Hash(xi, yi), ab = Hash(xi, yi + 1), ba = Hash(xi + 1, yi), bb = Hash(xi + 1, yi + 1);
             float x1 = LerpUnclamped(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u);
             float x2 = LerpUnclamped(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u);
-            float n = LerpUnclamped(x1, x2, v); // about -0.7..0.7
-            return Clamp01(n * 0.7071f + 0.5f);
+            float n = LerpUnclamped(x1, x2, v); // within -1..1
+            return n * 0.5f + 0.5f;
         }
 
         static readonly int[] perm = BuildPermutation();

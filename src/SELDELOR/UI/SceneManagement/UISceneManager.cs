@@ -1367,7 +1367,7 @@ namespace SELDELOR.UI.SceneManagement
 		{
 			// The pause button is read from Rewired player rwPlayerId (0) every frame. It maps to
 			// the Pause button type once group data exists.
-			if( ( rwPlayer != null ) && rwPlayer.GetButtonDown( (int)ControllerButton.StartPause ) )
+			if( ( rwPlayer != null ) && rwPlayer.GetButtonDown( RewiredConsts.Action.Menu ) )
 			{
 				if( bDebug )
 					Debug.Log( "Menu Pressed" );

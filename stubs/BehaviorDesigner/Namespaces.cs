@@ -1,4 +1,4 @@
-// Stand-in for the parts of Behavior Designer's basic task library the game names: the FloatComparison task (for its Operation enum) and the Unity Vector3/LayerMask task namespaces.
+// Stand-in for the parts of Behavior Designer the game names besides its core: the FloatComparison task (for its Operation enum), the Third Person Controller integration's AbilityDrawer attribute, and namespaces the game imports without using a type from them.
 namespace BehaviorDesigner.Runtime.Tasks.Basic.Math
 {
     /// <summary>Compares float1 with float2 using the chosen operation.</summary>
@@ -34,3 +34,13 @@ namespace BehaviorDesigner.Runtime.Tasks.Basic.Math
 // makes the namespaces exist.
 namespace BehaviorDesigner.Runtime.Tasks.Unity.UnityVector3 { internal static class NamespaceMarker { } }
 namespace BehaviorDesigner.Runtime.Tasks.Unity.UnityLayerMask { internal static class NamespaceMarker { } }
+
+// Four utility calculators alias `Math = BehaviorDesigner.Runtime.Tasks.Movement.Math` without using it; the marker makes the name exist.
+namespace BehaviorDesigner.Runtime.Tasks.Movement.Math { internal static class NamespaceMarker { } }
+
+namespace BehaviorDesigner.Runtime.Tasks.ThirdPersonController
+{
+    /// <summary>Shows a string field as a list of the character's abilities in the editor (the Third Person Controller integration).</summary>
+    [System.AttributeUsage(System.AttributeTargets.Field)]
+    public class AbilityDrawerAttribute : System.Attribute { }
+}

@@ -79,7 +79,7 @@ public static class AkSoundEngine
     private static readonly Dictionary<(GameObject, string), float> s_ObjectRTPC = new Dictionary<(GameObject, string), float>();
     private static readonly Dictionary<(GameObject, string), string> s_Switches = new Dictionary<(GameObject, string), string>();
     private static readonly Dictionary<string, string> s_States = new Dictionary<string, string>();
-    private static readonly Dictionary<string, uint> s_Banks = new Dictionary<string, uint>();
+    private static readonly Dictionary<string, int> s_Banks = new Dictionary<string, int>();
     private static readonly Dictionary<GameObject, (float obstruction, float occlusion)> s_Occlusion = new Dictionary<GameObject, (float, float)>();
     private static Dictionary<uint, string> s_EventNames;
     private static uint s_NextPlayingID = 1;
@@ -221,17 +221,22 @@ public static class AkSoundEngine
         return AKRESULT.AK_IDNotFound;
     }
 
+    /// <summary>Banks are counted: each load needs an unload (there is no bank data; loading always succeeds).</summary>
     public static AKRESULT LoadBank(string bankName, int memPoolId, out uint bankID)
     {
         bankID = GetIDFromString(bankName);
-        if (s_Banks.ContainsKey(bankName)) return AKRESULT.AK_BankAlreadyLoaded;
-        s_Banks[bankName] = bankID;
+        int count;
+        s_Banks.TryGetValue(bankName, out count);
+        s_Banks[bankName] = count + 1;
         return AKRESULT.AK_Success;
     }
 
     public static AKRESULT UnloadBank(string bankName, IntPtr inMemoryBankPtr)
     {
-        return s_Banks.Remove(bankName) ? AKRESULT.AK_Success : AKRESULT.AK_Fail;
+        int count;
+        if (!s_Banks.TryGetValue(bankName, out count)) return AKRESULT.AK_Fail;
+        if (count <= 1) s_Banks.Remove(bankName); else s_Banks[bankName] = count - 1;
+        return AKRESULT.AK_Success;
     }
 
     public static bool IsBankLoaded(string bankName) { return s_Banks.ContainsKey(bankName); }

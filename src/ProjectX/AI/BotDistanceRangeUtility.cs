@@ -1,5 +1,6 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using SELDELOR.AI;
 using SELDELOR.AI.Utility;
 using BehaviorDesigner.Runtime;

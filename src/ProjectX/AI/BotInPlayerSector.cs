@@ -5,6 +5,7 @@ using Opsive.ThirdPersonController;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 using ProjectX.Player;
 

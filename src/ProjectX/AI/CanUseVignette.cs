@@ -4,6 +4,7 @@ using Opsive.ThirdPersonController;
 using ProjectX.Abilities;
 
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace ProjectX.AI
 {

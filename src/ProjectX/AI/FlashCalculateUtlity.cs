@@ -6,6 +6,7 @@ using SELDELOR.AI.Utility;
 
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using Math = BehaviorDesigner.Runtime.Tasks.Movement.Math;
 using ProjectX.Abilities;
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Opsive.ThirdPersonController;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using BehaviorDesigner.Runtime;
 using ProjectX.Player;
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using Opsive.ThirdPersonController;
 using ProjectX.Player;
 

@@ -2,6 +2,7 @@ using ProjectX.Weapons;
 using UnityEngine;
 using Opsive.ThirdPersonController;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using BehaviorDesigner.Runtime;
 
 namespace ProjectX.AI

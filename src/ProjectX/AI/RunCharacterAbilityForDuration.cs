@@ -4,6 +4,7 @@ using Opsive.ThirdPersonController.Abilities.Services;
 using Opsive.ThirdPersonController.Traits;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using UnityEngine;
 using Opsive.ThirdPersonController.Wrappers;
 using ProjectX.Abilities;

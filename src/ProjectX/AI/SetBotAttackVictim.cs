@@ -3,6 +3,7 @@ using ProjectX.Abilities;
 using UnityEngine;
 using Opsive.ThirdPersonController;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using BehaviorDesigner.Runtime;
 
 namespace ProjectX.AI

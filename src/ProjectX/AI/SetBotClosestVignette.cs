@@ -2,6 +2,7 @@ using SELDELOR.Utils;
 using Opsive.ThirdPersonController;
 using ProjectX.Interactions;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 using ProjectX.Player;

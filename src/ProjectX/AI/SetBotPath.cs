@@ -2,6 +2,7 @@ using SELDELOR.AI.Pathing;
 using UnityEngine;
 using Opsive.ThirdPersonController;
 using BehaviorDesigner.Runtime.Tasks;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using BehaviorDesigner.Runtime;
 using ProjectX.Player;
 

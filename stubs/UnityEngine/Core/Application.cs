@@ -12,10 +12,6 @@ namespace UnityEngine
 
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 
-    public enum SystemLanguage { English = 10, Unknown = 42 }
-
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -23,17 +19,13 @@ namespace UnityEngine
         static string s_DataPath, s_PersistentDataPath, s_StreamingAssetsPath, s_TemporaryCachePath;
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             try
             {
                 logMessageReceived?.Invoke(condition, stackTrace, type);
-                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
             }
             catch (Exception e)
             {
@@ -42,20 +34,12 @@ namespace UnityEngine
         }
 
         public static string productName { get; set; } = Env("UNITY_PRODUCT_NAME") ?? "Game";
-        public static string companyName { get; set; } = Env("UNITY_COMPANY_NAME") ?? "DefaultCompany";
         public static string version { get; set; } = Env("UNITY_APP_VERSION") ?? "1.0";
-        public static string unityVersion => "2017.4.0f1";
-        public static string buildGUID => string.Empty;
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode { get; set; } = true;
         public static bool isFocused { get; set; } = true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static RuntimePlatform platform =>
@@ -87,7 +71,7 @@ namespace UnityEngine
             set => s_StreamingAssetsPath = value;
         }
 
-        // $XDG_DATA_HOME (or ~/.local/share)/<company>/<product>, or UNITY_PERSISTENT_DATA_PATH.
+        // $XDG_DATA_HOME (or ~/.local/share)/<product>, or UNITY_PERSISTENT_DATA_PATH.
         public static string persistentDataPath
         {
             get
@@ -97,7 +81,7 @@ namespace UnityEngine
                 if (p == null)
                 {
                     var baseDir = Env("XDG_DATA_HOME") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
-                    p = Path.Combine(baseDir, companyName, productName);
+                    p = Path.Combine(baseDir, productName);
                 }
                 return s_PersistentDataPath = Ensure(p);
             }
@@ -109,7 +93,7 @@ namespace UnityEngine
             get
             {
                 if (s_TemporaryCachePath != null) return s_TemporaryCachePath;
-                var p = Env("UNITY_CACHE_PATH") ?? Path.Combine(Env("XDG_CACHE_HOME") ?? Path.Combine(Path.GetTempPath()), companyName, productName);
+                var p = Env("UNITY_CACHE_PATH") ?? Path.Combine(Env("XDG_CACHE_HOME") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cache"), productName);
                 return s_TemporaryCachePath = Ensure(p);
             }
             set => s_TemporaryCachePath = value == null ? null : Ensure(value);
@@ -119,9 +103,6 @@ namespace UnityEngine
 
         public static void Quit(int exitCode)
         {
-            if (wantsToQuit != null)
-                foreach (Func<bool> f in wantsToQuit.GetInvocationList())
-                    if (!f()) return;
             EngineLoop.s_ExitCode = exitCode;
             EngineLoop.s_QuitRequested = true;
         }
@@ -131,14 +112,6 @@ namespace UnityEngine
             try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
         }
 
-        internal static void RaiseFocus(bool focus)
-        {
-            isFocused = focus;
-            try { focusChanged?.Invoke(focus); } catch (Exception e) { Debug.LogException(e); }
-        }
-
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
-
-        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
     }
 }

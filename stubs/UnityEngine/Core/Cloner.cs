@@ -108,7 +108,7 @@ namespace UnityEngine
             pairs.Add((src.m_Transform, t));
             if (parent != null)
             {
-                go.m_Scene?.roots.Remove(go);
+                if (go.m_Scene != null) RefList.Remove(go.m_Scene.roots, go);
                 t.m_Parent = parent;
                 parent.m_Children.Add(t);
             }

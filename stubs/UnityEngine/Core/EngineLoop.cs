@@ -134,7 +134,7 @@ namespace UnityEngine
                     if (so.m_EnableCalled) { so.m_EnableCalled = false; so.CallNoArg("OnDisable"); }
                     so.CallNoArg("OnDestroy");
                     so.m_Destroyed = true;
-                    s_Scriptables.Remove(so);
+                    RefList.Remove(s_Scriptables, so);
                     break;
                 default:
                     obj.m_Destroyed = true;
@@ -157,8 +157,8 @@ namespace UnityEngine
                 Coroutines.StopAll(mb);
                 Invoker.Cancel(mb, null);
             }
-            if (detach) c.m_GameObject?.m_Components.Remove(c);
-            s_Scripts.Remove(c);
+            if (detach && c.m_GameObject != null) RefList.Remove(c.m_GameObject.m_Components, c);
+            RefList.Remove(s_Scripts, c);
         }
 
         static void CollectHierarchy(GameObject go, List<GameObject> into)
@@ -183,8 +183,8 @@ namespace UnityEngine
             foreach (var go in all)
                 foreach (var c in go.m_Components.ToArray()) DestroyComponent(c, false);
             var t = root.m_Transform;
-            if (t.m_Parent != null) t.m_Parent.m_Children.Remove(t);
-            else root.m_Scene?.roots.Remove(root);
+            if (t.m_Parent != null) RefList.Remove(t.m_Parent.m_Children, t);
+            else if (root.m_Scene != null) RefList.Remove(root.m_Scene.roots, root);
             foreach (var go in all)
             {
                 go.m_Destroyed = true;
@@ -226,10 +226,6 @@ namespace UnityEngine
         public static void Step(float deltaTime = 1f / 60f)
         {
             if (deltaTime < 0f) deltaTime = 0f;
-            DrainMainThread();
-            SceneManager.ProcessPending();
-            RunStarts();
-
             float dt = Math.Min(deltaTime, Time.maximumDeltaTime);
             Time.s_FrameCount++;
             Time.s_UnscaledDeltaTime = deltaTime;
@@ -237,6 +233,10 @@ namespace UnityEngine
             Time.s_DeltaTime = dt * Time.timeScale;
             Time.s_Time += Time.s_DeltaTime;
             Time.s_SmoothDeltaTime += (Time.s_DeltaTime - Time.s_SmoothDeltaTime) * 0.2f;
+
+            DrainMainThread();
+            SceneManager.ProcessPending();
+            RunStarts();
 
             // fixed steps catch up with game time
             float fdt = Time.fixedDeltaTime > 0f ? Time.fixedDeltaTime : 0.02f;
@@ -257,6 +257,7 @@ namespace UnityEngine
                 finally { Time.s_InFixedStep = false; }
             }
 
+            RunStarts();
             RunPhase(Messages.Kind.Update);
             Coroutines.Tick(false, false);
             Invoker.Tick();

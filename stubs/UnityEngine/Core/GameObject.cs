@@ -101,7 +101,7 @@ namespace UnityEngine
             if (m_Scene == rec) return;
             if (m_Transform.m_Parent == null)
             {
-                m_Scene?.roots.Remove(this);
+                if (m_Scene != null) RefList.Remove(m_Scene.roots, this);
                 rec.roots.Add(this);
             }
             SetSceneRecursive(rec);
@@ -166,13 +166,13 @@ namespace UnityEngine
             nt.m_Parent = old.m_Parent;
             if (old.m_Parent != null)
             {
-                int i = old.m_Parent.m_Children.IndexOf(old);
+                int i = RefList.IndexOf(old.m_Parent.m_Children, old);
                 old.m_Parent.m_Children[i] = nt;
             }
             nt.m_Children.AddRange(old.m_Children);
             foreach (var ch in nt.m_Children) ch.m_Parent = nt;
             old.m_Children.Clear();
-            m_Components[m_Components.IndexOf(old)] = nt;
+            m_Components[RefList.IndexOf(m_Components, old)] = nt;
             m_Transform = nt;
             old.m_Destroyed = true;
             return nt;

@@ -12,6 +12,23 @@ namespace UnityEngine
         DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
     }
 
+    // List operations by reference (Object.Equals treats every destroyed object as equal to null).
+    internal static class RefList
+    {
+        internal static int IndexOf<T>(List<T> list, T item) where T : class
+        {
+            for (int i = 0; i < list.Count; i++) if (ReferenceEquals(list[i], item)) return i;
+            return -1;
+        }
+
+        internal static bool Remove<T>(List<T> list, T item) where T : class
+        {
+            int i = IndexOf(list, item);
+            if (i >= 0) list.RemoveAt(i);
+            return i >= 0;
+        }
+    }
+
     public class Object
     {
         static int s_NextId;

@@ -36,8 +36,8 @@ namespace UnityEngine
             }
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
             var go = m_GameObject;
-            if (m_Parent != null) m_Parent.m_Children.Remove(this);
-            else go.m_Scene?.roots.Remove(go);
+            if (m_Parent != null) RefList.Remove(m_Parent.m_Children, this);
+            else if (go.m_Scene != null) RefList.Remove(go.m_Scene.roots, go);
             m_Parent = p;
             if (p != null)
             {
@@ -107,9 +107,9 @@ namespace UnityEngine
 
         public int GetSiblingIndex()
         {
-            if (m_Parent != null) return m_Parent.m_Children.IndexOf(this);
+            if (m_Parent != null) return RefList.IndexOf(m_Parent.m_Children, this);
             var roots = m_GameObject.m_Scene?.roots;
-            return roots == null ? 0 : Math.Max(0, roots.IndexOf(m_GameObject));
+            return roots == null ? 0 : Math.Max(0, RefList.IndexOf(roots, m_GameObject));
         }
 
         public void SetSiblingIndex(int index)
@@ -118,9 +118,9 @@ namespace UnityEngine
             else if (m_GameObject.m_Scene != null) Move(m_GameObject.m_Scene.roots, m_GameObject, index);
         }
 
-        static void Move<T>(List<T> list, T item, int index)
+        static void Move<T>(List<T> list, T item, int index) where T : class
         {
-            if (!list.Remove(item)) return;
+            if (!RefList.Remove(list, item)) return;
             if (index < 0) index = 0;
             if (index > list.Count) index = list.Count;
             list.Insert(index, item);

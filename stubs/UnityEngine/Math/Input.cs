@@ -95,11 +95,8 @@ namespace UnityEngine
         public static bool GetButtonUp(string buttonName) { lock (gate) return ButtonState(buttonName).Up(Frame); }
 
         public static float GetAxis(string axisName) { lock (gate) return axes.TryGetValue(axisName ?? "", out float v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName)
-        {
-            float v = GetAxis(axisName);
-            return v > 0f ? 1f : (v < 0f ? -1f : 0f);
-        }
+        // No smoothing here, so the raw value is the value set.
+        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         public static bool anyKey
         {

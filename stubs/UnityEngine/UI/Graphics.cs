@@ -13,7 +13,7 @@ namespace UnityEngine.UI
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] bool m_RaycastTarget = true;
 
-        public static Material defaultGraphicMaterial => s_DefaultUI ??= new Material(Shader.Find("UI/Default"));
+        public static Material defaultGraphicMaterial => s_DefaultUI ??= new Material(new Shader("UI/Default", "_Color", "_MainTex"));
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }

@@ -1,7 +1,7 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using System.Collections;
-using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace SELDELOR.AI.Utility
 {

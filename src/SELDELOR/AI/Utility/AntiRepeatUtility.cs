@@ -1,6 +1,6 @@
 using BehaviorDesigner.Runtime.Tasks;
 using System.Collections;
-using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace SELDELOR.AI.Utility
 {

@@ -1,0 +1,458 @@
+// Stand-in for the Steamworks API's SteamMatchmaking lobbies: lobbies of this process, kept in memory, raising the lobby callbacks on SteamAPI.RunCallbacks.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Steamworks
+{
+	public static class SteamMatchmaking
+	{
+		private const int MaxChatBytes = 4096;
+
+		private sealed class ChatEntry { public ulong User; public EChatEntryType Type; public byte[] Data; }
+
+		private sealed class Lobby
+		{
+			public ulong Id;
+			public ELobbyType Type;
+			public int MaxMembers;
+			public bool Joinable = true;
+			public ulong Owner;
+			public readonly List<ulong> Members = new List<ulong>();
+			public readonly Dictionary<string, string> Data = new Dictionary<string, string>();
+			public readonly Dictionary<ulong, Dictionary<string, string>> MemberData = new Dictionary<ulong, Dictionary<string, string>>();
+			public readonly List<ChatEntry> Chat = new List<ChatEntry>();
+			public bool HasGameServer;
+			public uint ServerIP;
+			public ushort ServerPort;
+			public ulong ServerId;
+		}
+
+		private sealed class Filter { public string Key; public string Text; public int Number; public ELobbyComparison Comparison; public bool Numeric; public bool Near; }
+
+		private static readonly Dictionary<ulong, Lobby> lobbies = new Dictionary<ulong, Lobby>();
+		private static readonly List<Filter> filters = new List<Filter>();
+		private static int filterSlots = -1, filterCount = -1;
+		private static List<ulong> lastLobbyList = new List<ulong>();
+		private static uint nextLobby = 1;
+
+		private static ulong Me => SteamSession.UserId.m_SteamID;
+
+		private static Lobby Find(CSteamID id)
+		{
+			return lobbies.TryGetValue(id.m_SteamID, out Lobby lobby) ? lobby : null;
+		}
+
+		private static Lobby FindMine(CSteamID id)
+		{
+			Lobby lobby = Find(id);
+			return lobby != null && lobby.Members.Contains(Me) ? lobby : null;
+		}
+
+		private static void PostDataUpdate(ulong lobby, ulong member, bool success)
+		{
+			SteamDispatch.Post(SteamDispatch.Client, new LobbyDataUpdate_t { m_ulSteamIDLobby = lobby, m_ulSteamIDMember = member, m_bSuccess = (byte)(success ? 1 : 0) });
+		}
+
+		// ---- creating, joining, leaving ----
+
+		/// <summary>Creates a lobby with the local user in it; LobbyCreated_t (call result and callback), then LobbyEnter_t and LobbyDataUpdate_t follow.</summary>
+		public static SteamAPICall_t CreateLobby(ELobbyType eLobbyType, int cMaxMembers)
+		{
+			if (cMaxMembers < 1 || cMaxMembers > 250)
+				return SteamDispatch.PostCall(new LobbyCreated_t { m_eResult = EResult.k_EResultInvalidParam }, true);
+			ulong id;
+			lock (SteamDispatch.Gate)
+			{
+				id = new CSteamID(new AccountID_t(nextLobby++), CSteamID.LobbyInstanceFlag, EUniverse.k_EUniversePublic, EAccountType.k_EAccountTypeChat).m_SteamID;
+				var lobby = new Lobby { Id = id, Type = eLobbyType, MaxMembers = cMaxMembers, Owner = Me };
+				lobby.Members.Add(Me);
+				lobbies[id] = lobby;
+			}
+			SteamAPICall_t call = SteamDispatch.PostCall(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = id }, true);
+			SteamDispatch.Post(SteamDispatch.Client, new LobbyEnter_t { m_ulSteamIDLobby = id, m_EChatRoomEnterResponse = (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess });
+			PostDataUpdate(id, id, true);
+			return call;
+		}
+
+		/// <summary>Enters a lobby of this process; LobbyEnter_t (call result and callback) tells how it went.</summary>
+		public static SteamAPICall_t JoinLobby(CSteamID steamIDLobby)
+		{
+			EChatRoomEnterResponse response;
+			bool locked = false, entered = false;
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = Find(steamIDLobby);
+				if (lobby == null) response = EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist;
+				else if (lobby.Members.Contains(Me)) response = EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+				else if (!lobby.Joinable) response = EChatRoomEnterResponse.k_EChatRoomEnterResponseNotAllowed;
+				else if (lobby.Members.Count >= lobby.MaxMembers) response = EChatRoomEnterResponse.k_EChatRoomEnterResponseFull;
+				else
+				{
+					lobby.Members.Add(Me);
+					response = EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+					entered = true;
+				}
+				locked = lobby != null && !lobby.Joinable;
+			}
+			SteamAPICall_t call = SteamDispatch.PostCall(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_bLocked = locked, m_EChatRoomEnterResponse = (uint)response }, true);
+			if (entered) PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
+			return call;
+		}
+
+		/// <summary>Leaves a lobby; the last one out closes it and ownership passes to the next member.</summary>
+		public static void LeaveLobby(CSteamID steamIDLobby)
+		{
+			lock (SteamDispatch.Gate) RemoveMember(steamIDLobby.m_SteamID, Me);
+		}
+
+		private static void RemoveMember(ulong lobbyId, ulong member)
+		{
+			if (!lobbies.TryGetValue(lobbyId, out Lobby lobby) || !lobby.Members.Remove(member)) return;
+			lobby.MemberData.Remove(member);
+			if (lobby.Members.Count == 0) { lobbies.Remove(lobbyId); return; }
+			if (lobby.Owner == member) lobby.Owner = lobby.Members[0];
+		}
+
+		internal static void LeaveAllLobbies()
+		{
+			lock (SteamDispatch.Gate)
+				foreach (ulong id in lobbies.Keys.ToList()) RemoveMember(id, Me);
+		}
+
+		/// <summary>
+		/// Test hook: a user from outside this process enters (or leaves) a lobby; the local member
+		/// gets LobbyChatUpdate_t as Steam would send it.
+		/// </summary>
+		public static bool SetLobbyMemberForTests(CSteamID steamIDLobby, CSteamID steamIDMember, bool present)
+		{
+			bool notify;
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = Find(steamIDLobby);
+				if (lobby == null || steamIDMember.m_SteamID == Me) return false;
+				bool isMember = lobby.Members.Contains(steamIDMember.m_SteamID);
+				if (present == isMember) return false;
+				if (present)
+				{
+					if (lobby.Members.Count >= lobby.MaxMembers) return false;
+					lobby.Members.Add(steamIDMember.m_SteamID);
+				}
+				else RemoveMember(lobby.Id, steamIDMember.m_SteamID);
+				notify = lobby.Members.Contains(Me);
+			}
+			if (notify)
+				SteamDispatch.Post(SteamDispatch.Client, new LobbyChatUpdate_t
+				{
+					m_ulSteamIDLobby = steamIDLobby.m_SteamID,
+					m_ulSteamIDUserChanged = steamIDMember.m_SteamID,
+					m_ulSteamIDMakingChange = steamIDMember.m_SteamID,
+					m_rgfChatMemberStateChange = (uint)(present ? EChatMemberStateChange.k_EChatMemberStateChangeEntered : EChatMemberStateChange.k_EChatMemberStateChangeLeft),
+				});
+			return true;
+		}
+
+		// ---- members ----
+
+		public static int GetNumLobbyMembers(CSteamID steamIDLobby)
+		{
+			lock (SteamDispatch.Gate) return FindMine(steamIDLobby)?.Members.Count ?? 0;
+		}
+
+		public static CSteamID GetLobbyMemberByIndex(CSteamID steamIDLobby, int iMember)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				return lobby != null && iMember >= 0 && iMember < lobby.Members.Count ? new CSteamID(lobby.Members[iMember]) : CSteamID.Nil;
+			}
+		}
+
+		public static CSteamID GetLobbyOwner(CSteamID steamIDLobby)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				return lobby != null ? new CSteamID(lobby.Owner) : CSteamID.Nil;
+			}
+		}
+
+		public static int GetLobbyMemberLimit(CSteamID steamIDLobby)
+		{
+			lock (SteamDispatch.Gate) return Find(steamIDLobby)?.MaxMembers ?? 0;
+		}
+
+		public static bool SetLobbyMemberLimit(CSteamID steamIDLobby, int cMaxMembers)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = Find(steamIDLobby);
+				if (lobby == null || lobby.Owner != Me || cMaxMembers < 1) return false;
+				lobby.MaxMembers = cMaxMembers;
+			}
+			PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
+			return true;
+		}
+
+		public static bool SetLobbyJoinable(CSteamID steamIDLobby, bool bLobbyJoinable)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = Find(steamIDLobby);
+				if (lobby == null || lobby.Owner != Me) return false;
+				lobby.Joinable = bLobbyJoinable;
+				return true;
+			}
+		}
+
+		public static bool SetLobbyType(CSteamID steamIDLobby, ELobbyType eLobbyType)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = Find(steamIDLobby);
+				if (lobby == null || lobby.Owner != Me) return false;
+				lobby.Type = eLobbyType;
+				return true;
+			}
+		}
+
+		/// <summary>Only the local user is in this process, so an invitation goes out and nothing comes back.</summary>
+		public static bool InviteUserToLobby(CSteamID steamIDLobby, CSteamID steamIDInvitee)
+		{
+			lock (SteamDispatch.Gate) return FindMine(steamIDLobby) != null && steamIDInvitee.IsValid();
+		}
+
+		// ---- lobby and member data ----
+
+		public static bool SetLobbyData(CSteamID steamIDLobby, string pchKey, string pchValue)
+		{
+			if (string.IsNullOrEmpty(pchKey)) return false;
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				if (lobby == null || lobby.Owner != Me) return false;
+				lobby.Data[pchKey] = pchValue ?? string.Empty;
+			}
+			PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
+			return true;
+		}
+
+		public static string GetLobbyData(CSteamID steamIDLobby, string pchKey)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = Find(steamIDLobby);
+				return lobby != null && pchKey != null && lobby.Data.TryGetValue(pchKey, out string value) ? value : string.Empty;
+			}
+		}
+
+		public static bool DeleteLobbyData(CSteamID steamIDLobby, string pchKey)
+		{
+			bool removed;
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				if (lobby == null || lobby.Owner != Me || pchKey == null) return false;
+				removed = lobby.Data.Remove(pchKey);
+			}
+			if (removed) PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
+			return true;
+		}
+
+		public static void SetLobbyMemberData(CSteamID steamIDLobby, string pchKey, string pchValue)
+		{
+			if (string.IsNullOrEmpty(pchKey)) return;
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				if (lobby == null) return;
+				if (!lobby.MemberData.TryGetValue(Me, out Dictionary<string, string> data)) lobby.MemberData[Me] = data = new Dictionary<string, string>();
+				data[pchKey] = pchValue ?? string.Empty;
+			}
+			PostDataUpdate(steamIDLobby.m_SteamID, Me, true);
+		}
+
+		public static string GetLobbyMemberData(CSteamID steamIDLobby, CSteamID steamIDUser, string pchKey)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				if (lobby == null || pchKey == null || !lobby.MemberData.TryGetValue(steamIDUser.m_SteamID, out Dictionary<string, string> data)) return string.Empty;
+				return data.TryGetValue(pchKey, out string value) ? value : string.Empty;
+			}
+		}
+
+		/// <summary>False when the local user is already in the lobby (its data is current); otherwise LobbyDataUpdate_t follows.</summary>
+		public static bool RequestLobbyData(CSteamID steamIDLobby)
+		{
+			bool exists;
+			lock (SteamDispatch.Gate)
+			{
+				if (FindMine(steamIDLobby) != null) return false;
+				exists = Find(steamIDLobby) != null;
+			}
+			PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, exists);
+			return true;
+		}
+
+		// ---- the lobby's game server ----
+
+		public static void SetLobbyGameServer(CSteamID steamIDLobby, uint unGameServerIP, ushort unGameServerPort, CSteamID steamIDGameServer)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				if (lobby == null || lobby.Owner != Me) return;
+				lobby.HasGameServer = true;
+				lobby.ServerIP = unGameServerIP;
+				lobby.ServerPort = unGameServerPort;
+				lobby.ServerId = steamIDGameServer.m_SteamID;
+			}
+			SteamDispatch.Post(SteamDispatch.Client, new LobbyGameCreated_t
+			{
+				m_ulSteamIDLobby = steamIDLobby.m_SteamID,
+				m_ulSteamIDGameServer = steamIDGameServer.m_SteamID,
+				m_unIP = unGameServerIP,
+				m_usPort = unGameServerPort,
+			});
+		}
+
+		public static bool GetLobbyGameServer(CSteamID steamIDLobby, out uint punGameServerIP, out ushort punGameServerPort, out CSteamID psteamIDGameServer)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = Find(steamIDLobby);
+				bool has = lobby != null && lobby.HasGameServer;
+				punGameServerIP = has ? lobby.ServerIP : 0;
+				punGameServerPort = has ? lobby.ServerPort : (ushort)0;
+				psteamIDGameServer = has ? new CSteamID(lobby.ServerId) : CSteamID.Nil;
+				return has;
+			}
+		}
+
+		// ---- chat ----
+
+		/// <summary>Sends cubMsgBody bytes (beyond the array they read as zero) to every member, the sender included.</summary>
+		public static bool SendLobbyChatMsg(CSteamID steamIDLobby, byte[] pvMsgBody, int cubMsgBody)
+		{
+			if (pvMsgBody == null || cubMsgBody <= 0 || cubMsgBody > MaxChatBytes) return false;
+			byte[] data = new byte[cubMsgBody];
+			Buffer.BlockCopy(pvMsgBody, 0, data, 0, Math.Min(cubMsgBody, pvMsgBody.Length));
+			uint chatId;
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				if (lobby == null) return false;
+				chatId = (uint)lobby.Chat.Count;
+				lobby.Chat.Add(new ChatEntry { User = Me, Type = EChatEntryType.k_EChatEntryTypeChatMsg, Data = data });
+			}
+			SteamDispatch.Post(SteamDispatch.Client, new LobbyChatMsg_t
+			{
+				m_ulSteamIDLobby = steamIDLobby.m_SteamID,
+				m_ulSteamIDUser = Me,
+				m_eChatEntryType = (byte)EChatEntryType.k_EChatEntryTypeChatMsg,
+				m_iChatID = chatId,
+			});
+			return true;
+		}
+
+		public static int GetLobbyChatEntry(CSteamID steamIDLobby, int iChatID, out CSteamID pSteamIDUser, byte[] pvData, int cubData, out EChatEntryType peChatEntryType)
+		{
+			pSteamIDUser = CSteamID.Nil;
+			peChatEntryType = EChatEntryType.k_EChatEntryTypeInvalid;
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				if (lobby == null || iChatID < 0 || iChatID >= lobby.Chat.Count || pvData == null) return 0;
+				ChatEntry entry = lobby.Chat[iChatID];
+				pSteamIDUser = new CSteamID(entry.User);
+				peChatEntryType = entry.Type;
+				int count = Math.Min(Math.Min(cubData, pvData.Length), entry.Data.Length);
+				Buffer.BlockCopy(entry.Data, 0, pvData, 0, count);
+				return count;
+			}
+		}
+
+		// ---- lobby search ----
+
+		public static void AddRequestLobbyListStringFilter(string pchKeyToMatch, string pchValueToMatch, ELobbyComparison eComparisonType)
+		{
+			lock (SteamDispatch.Gate) filters.Add(new Filter { Key = pchKeyToMatch, Text = pchValueToMatch ?? string.Empty, Comparison = eComparisonType });
+		}
+
+		public static void AddRequestLobbyListNumericalFilter(string pchKeyToMatch, int nValueToMatch, ELobbyComparison eComparisonType)
+		{
+			lock (SteamDispatch.Gate) filters.Add(new Filter { Key = pchKeyToMatch, Number = nValueToMatch, Comparison = eComparisonType, Numeric = true });
+		}
+
+		public static void AddRequestLobbyListNearValueFilter(string pchKeyToMatch, int nValueToBeCloseTo)
+		{
+			lock (SteamDispatch.Gate) filters.Add(new Filter { Key = pchKeyToMatch, Number = nValueToBeCloseTo, Near = true });
+		}
+
+		public static void AddRequestLobbyListFilterSlotsAvailable(int nSlotsAvailable)
+		{
+			lock (SteamDispatch.Gate) filterSlots = nSlotsAvailable;
+		}
+
+		/// <summary>Every lobby of this process is at the same place, so any distance matches.</summary>
+		public static void AddRequestLobbyListDistanceFilter(ELobbyDistanceFilter eLobbyDistanceFilter) { }
+
+		public static void AddRequestLobbyListResultCountFilter(int cMaxResults)
+		{
+			lock (SteamDispatch.Gate) filterCount = cMaxResults;
+		}
+
+		/// <summary>Finds the public, joinable lobbies that pass the filters added since the last request; LobbyMatchList_t follows.</summary>
+		public static SteamAPICall_t RequestLobbyList()
+		{
+			List<ulong> found;
+			lock (SteamDispatch.Gate)
+			{
+				IEnumerable<Lobby> matches = lobbies.Values.Where(l => l.Type == ELobbyType.k_ELobbyTypePublic && l.Joinable
+					&& (filterSlots < 0 || l.MaxMembers - l.Members.Count >= filterSlots)
+					&& filters.All(f => f.Near || Passes(l, f)));
+				foreach (Filter near in filters.Where(f => f.Near).Reverse())
+				{
+					Filter f = near;
+					matches = matches.OrderBy(l => int.TryParse(Value(l, f.Key), out int n) ? Math.Abs((long)n - f.Number) : long.MaxValue);
+				}
+				found = matches.Select(l => l.Id).ToList();
+				if (filterCount >= 0 && found.Count > filterCount) found.RemoveRange(filterCount, found.Count - filterCount);
+				filters.Clear();
+				filterSlots = filterCount = -1;
+			}
+			SteamDispatch.Enqueue(SteamDispatch.Client, () => { lock (SteamDispatch.Gate) lastLobbyList = found; });
+			return SteamDispatch.PostCall(new LobbyMatchList_t { m_nLobbiesMatching = (uint)found.Count }, true);
+		}
+
+		private static string Value(Lobby lobby, string key) => key != null && lobby.Data.TryGetValue(key, out string v) ? v : string.Empty;
+
+		private static bool Passes(Lobby lobby, Filter f)
+		{
+			string value = Value(lobby, f.Key);
+			int cmp;
+			if (f.Numeric)
+			{
+				if (!int.TryParse(value, out int n)) return false;
+				cmp = n.CompareTo(f.Number);
+			}
+			else cmp = string.Compare(value, f.Text, StringComparison.Ordinal);
+			switch (f.Comparison)
+			{
+				case ELobbyComparison.k_ELobbyComparisonEqualToOrLessThan: return cmp <= 0;
+				case ELobbyComparison.k_ELobbyComparisonLessThan: return cmp < 0;
+				case ELobbyComparison.k_ELobbyComparisonEqual: return cmp == 0;
+				case ELobbyComparison.k_ELobbyComparisonGreaterThan: return cmp > 0;
+				case ELobbyComparison.k_ELobbyComparisonEqualToOrGreaterThan: return cmp >= 0;
+				case ELobbyComparison.k_ELobbyComparisonNotEqual: return cmp != 0;
+			}
+			return false;
+		}
+
+		public static CSteamID GetLobbyByIndex(int iLobby)
+		{
+			lock (SteamDispatch.Gate) return iLobby >= 0 && iLobby < lastLobbyList.Count ? new CSteamID(lastLobbyList[iLobby]) : CSteamID.Nil;
+		}
+	}
+}

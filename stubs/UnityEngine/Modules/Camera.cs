@@ -1,0 +1,204 @@
+// Stand-in for the Unity engine's Camera, Light and Gizmos, so the game's scripts run outside the engine; a camera projects points for real from its transform and a perspective (or orthographic) view of the screen, but renders nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    [Flags]
+    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+
+    public class Camera : Behaviour
+    {
+        float m_Aspect = -1f;
+
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public int cullingMask { get; set; } = -1;
+        public float depth { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public DepthTextureMode depthTextureMode { get; set; }
+        public bool useOcclusionCulling { get; set; } = true;
+        public bool allowHDR { get; set; } = true;
+        public bool allowMSAA { get; set; } = true;
+        public int targetDisplay { get; set; }
+        public float[] layerCullDistances { get; set; } = new float[32];
+
+        // Cameras are only current while rendering, which never happens here.
+        public static Camera current => null;
+
+        // The first enabled camera tagged "MainCamera", or null.
+        public static Camera main
+        {
+            get
+            {
+                foreach (var c in Object.FindObjectsOfType<Camera>())
+                    if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
+                return null;
+            }
+        }
+
+        public static Camera[] allCameras
+        {
+            get
+            {
+                var list = new List<Camera>();
+                foreach (var c in Object.FindObjectsOfType<Camera>()) if (c.isActiveAndEnabled) list.Add(c);
+                return list.ToArray();
+            }
+        }
+
+        public static int allCamerasCount => allCameras.Length;
+
+        // ---- the view ----
+        float TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        float TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
+
+        public Rect pixelRect
+        {
+            get
+            {
+                Rect r = rect;
+                float w = TargetWidth, h = TargetHeight;
+                float x0 = Mathf.Clamp01(r.xMin) * w, y0 = Mathf.Clamp01(r.yMin) * h;
+                float x1 = Mathf.Clamp01(r.xMax) * w, y1 = Mathf.Clamp01(r.yMax) * h;
+                return new Rect(x0, y0, x1 - x0, y1 - y0);
+            }
+        }
+
+        public int pixelWidth => (int)pixelRect.width;
+        public int pixelHeight => (int)pixelRect.height;
+
+        public float aspect
+        {
+            get
+            {
+                if (m_Aspect > 0f) return m_Aspect;
+                Rect p = pixelRect;
+                return p.height > 0f ? p.width / p.height : 1f;
+            }
+            set => m_Aspect = value;
+        }
+
+        public void ResetAspect() => m_Aspect = -1f;
+
+        // View space looks down -z, as the engine's does; the transform's scale plays no part.
+        public Matrix4x4 worldToCameraMatrix
+        {
+            get
+            {
+                Transform t = transform;
+                Matrix4x4 camToWorld = Matrix4x4.TRS(t.position, t.rotation, Vector3.one);
+                return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * camToWorld.inverse;
+            }
+        }
+
+        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
+
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (orthographic)
+                {
+                    float hw = orthographicSize * aspect;
+                    return Matrix4x4.Ortho(-hw, hw, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane);
+                }
+                return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
+            }
+        }
+
+        // ---- conversions ----
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 view = worldToCameraMatrix.MultiplyPoint3x4(position);
+            Vector4 clip = projectionMatrix * new Vector4(view.x, view.y, view.z, 1f);
+            if (clip.w == 0f) return new Vector3(0.5f, 0.5f, -view.z);
+            return new Vector3(clip.x / clip.w * 0.5f + 0.5f, clip.y / clip.w * 0.5f + 0.5f, -view.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            Rect p = pixelRect;
+            return new Vector3(p.x + v.x * p.width, p.y + v.y * p.height, v.z);
+        }
+
+        // z is the distance in front of the camera.
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float d = position.z;
+            float halfH = orthographic ? orthographicSize : d * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+            float halfW = halfH * aspect;
+            Vector3 local = new Vector3((position.x * 2f - 1f) * halfW, (position.y * 2f - 1f) * halfH, d);
+            return transform.position + transform.rotation * local;
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            Rect p = pixelRect;
+            return new Vector3(p.width > 0f ? (position.x - p.x) / p.width : 0f, p.height > 0f ? (position.y - p.y) / p.height : 0f, position.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position)
+        {
+            Rect p = pixelRect;
+            return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
+        }
+
+        // Rays start on the near plane.
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            Vector3 dir = orthographic ? transform.forward : near - transform.position;
+            return new Ray(near, dir);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
+
+        public void Render() { }
+    }
+
+    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
+
+    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+
+    public class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public float spotAngle { get; set; } = 30f;
+        public LightShadows shadows { get; set; }
+        public float shadowStrength { get; set; } = 1f;
+        public int cullingMask { get; set; } = -1;
+    }
+
+    // Editor drawing aids: nothing is drawn; the colour and matrix are kept.
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawRay(Vector3 from, Vector3 direction) { }
+        public static void DrawRay(Ray r) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawIcon(Vector3 center, string name, bool allowScaling = true) { }
+        public static void DrawGUITexture(Rect screenRect, Texture texture) { }
+        public static void DrawGUITexture(Rect screenRect, Texture texture, Material mat) { }
+    }
+}

@@ -1,0 +1,240 @@
+// Stand-in for the Unity engine's textures, render textures and sprites, so the game's scripts run outside the engine; a Texture2D keeps its pixels in memory, nothing is uploaded or drawn.
+using System;
+
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12,
+        RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20,
+        R8 = 63, RG16 = 62
+    }
+
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, DefaultHDR = 9, ARGBFloat = 11, RFloat = 14, RHalf = 15, R8 = 16 }
+
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+
+    public class Texture : Object
+    {
+        internal int m_Width, m_Height;
+
+        public virtual int width { get => m_Width; set => m_Width = value; }
+        public virtual int height { get => m_Height; set => m_Height = value; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
+    }
+
+    public class Texture2D : Texture
+    {
+        Color[] m_Pixels;
+
+        public TextureFormat format { get; private set; }
+        public int mipmapCount { get; private set; }
+        public bool isReadable => true;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        {
+            if (width < 0 || height < 0) throw new ArgumentException("Texture dimensions must not be negative.");
+            m_Width = width;
+            m_Height = height;
+            format = textureFormat;
+            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
+            m_Pixels = new Color[width * height];
+        }
+
+        public override int width { get => m_Width; set => throw new NotSupportedException("Texture2D width is read-only; use Resize."); }
+        public override int height { get => m_Height; set => throw new NotSupportedException("Texture2D height is read-only; use Resize."); }
+
+        int Index(int x, int y)
+        {
+            x = wrapMode == TextureWrapMode.Repeat ? ((x % m_Width) + m_Width) % m_Width : Math.Clamp(x, 0, m_Width - 1);
+            y = wrapMode == TextureWrapMode.Repeat ? ((y % m_Height) + m_Height) % m_Height : Math.Clamp(y, 0, m_Height - 1);
+            return y * m_Width + x;
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
+            m_Pixels[y * m_Width + x] = color;
+        }
+
+        public Color GetPixel(int x, int y) => m_Pixels.Length == 0 ? default : m_Pixels[Index(x, y)];
+
+        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
+
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var r = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = m_Pixels[(y + j) * m_Width + x + i];
+            return r;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            if (colors == null || colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be width * height.");
+            Array.Copy(colors, m_Pixels, colors.Length);
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least blockWidth * blockHeight.");
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) m_Pixels[(y + j) * m_Width + x + i] = colors[j * blockWidth + i];
+        }
+
+        public Color32[] GetPixels32()
+        {
+            var r = new Color32[m_Pixels.Length];
+            for (int k = 0; k < r.Length; k++) r[k] = m_Pixels[k];
+            return r;
+        }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            if (colors == null || colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be width * height.");
+            for (int k = 0; k < colors.Length; k++) m_Pixels[k] = colors[k];
+        }
+
+        public void Apply() { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
+
+        public bool Resize(int width, int height)
+        {
+            m_Width = width;
+            m_Height = height;
+            m_Pixels = new Color[width * height];
+            return true;
+        }
+
+        static int BytesPerPixel(TextureFormat f)
+        {
+            switch (f)
+            {
+                case TextureFormat.Alpha8: case TextureFormat.R8: return 1;
+                case TextureFormat.RGB24: return 3;
+                case TextureFormat.RGBA32: case TextureFormat.ARGB32: case TextureFormat.BGRA32: return 4;
+                default: return 0;
+            }
+        }
+
+        // Raw bytes in the texture's own format, rows from the bottom up, as the engine stores them.
+        public void LoadRawTextureData(byte[] data)
+        {
+            int bpp = BytesPerPixel(format);
+            if (bpp == 0) throw new NotSupportedException("LoadRawTextureData: texture format " + format + " is not supported by this stand-in.");
+            if (data == null || data.Length < m_Pixels.Length * bpp) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+            const float k = 1f / 255f;
+            for (int p = 0; p < m_Pixels.Length; p++)
+            {
+                int o = p * bpp;
+                switch (format)
+                {
+                    case TextureFormat.Alpha8: m_Pixels[p] = new Color(1f, 1f, 1f, data[o] * k); break;
+                    case TextureFormat.R8: m_Pixels[p] = new Color(data[o] * k, 0f, 0f, 1f); break;
+                    case TextureFormat.RGB24: m_Pixels[p] = new Color(data[o] * k, data[o + 1] * k, data[o + 2] * k, 1f); break;
+                    case TextureFormat.RGBA32: m_Pixels[p] = new Color(data[o] * k, data[o + 1] * k, data[o + 2] * k, data[o + 3] * k); break;
+                    case TextureFormat.ARGB32: m_Pixels[p] = new Color(data[o + 1] * k, data[o + 2] * k, data[o + 3] * k, data[o] * k); break;
+                    case TextureFormat.BGRA32: m_Pixels[p] = new Color(data[o + 2] * k, data[o + 1] * k, data[o] * k, data[o + 3] * k); break;
+                }
+            }
+        }
+
+        public byte[] GetRawTextureData()
+        {
+            int bpp = BytesPerPixel(format);
+            if (bpp == 0) throw new NotSupportedException("GetRawTextureData: texture format " + format + " is not supported by this stand-in.");
+            var data = new byte[m_Pixels.Length * bpp];
+            for (int p = 0; p < m_Pixels.Length; p++)
+            {
+                Color32 c = m_Pixels[p];
+                int o = p * bpp;
+                switch (format)
+                {
+                    case TextureFormat.Alpha8: data[o] = c.a; break;
+                    case TextureFormat.R8: data[o] = c.r; break;
+                    case TextureFormat.RGB24: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; break;
+                    case TextureFormat.RGBA32: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; data[o + 3] = c.a; break;
+                    case TextureFormat.ARGB32: data[o] = c.a; data[o + 1] = c.r; data[o + 2] = c.g; data[o + 3] = c.b; break;
+                    case TextureFormat.BGRA32: data[o] = c.b; data[o + 1] = c.g; data[o + 2] = c.r; data[o + 3] = c.a; break;
+                }
+            }
+            return data;
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        bool m_Created;
+
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        {
+            m_Width = width;
+            m_Height = height;
+            this.depth = depth;
+            this.format = format;
+        }
+
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public int antiAliasing { get; set; } = 1;
+        public bool useMipMap { get; set; }
+
+        public static RenderTexture active { get; set; }
+
+        public bool Create() { m_Created = true; return true; }
+        public void Release() => m_Created = false;
+        public bool IsCreated() => m_Created;
+        public void DiscardContents() { }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
+            => new RenderTexture(width, height, depthBuffer, format);
+        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect => rect;
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100f;
+        public Vector4 border { get; private set; }
+        public bool packed => false;
+
+        public Bounds bounds
+        {
+            get
+            {
+                Vector2 size = new Vector2(rect.width, rect.height) / pixelsPerUnit;
+                Vector2 centre = (new Vector2(rect.width * 0.5f, rect.height * 0.5f) - pivot) / pixelsPerUnit;
+                return new Bounds(new Vector3(centre.x, centre.y, 0f), new Vector3(size.x, size.y, 0f));
+            }
+        }
+
+        // pivot is given relative to the rect (0..1) and kept in pixels, as the engine does.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
+        {
+            if (texture == null) { Debug.LogError("Sprite.Create: texture is null."); return null; }
+            return new Sprite
+            {
+                name = texture.name,
+                texture = texture,
+                rect = rect,
+                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
+                pixelsPerUnit = pixelsPerUnit,
+                border = border
+            };
+        }
+    }
+
+    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+}

@@ -10,6 +10,17 @@ namespace EasySteamLeaderboard
 		/// <summary>Keeps the call results of requests in flight alive until they finish.</summary>
 		private readonly List<object> pending = new List<object>();
 
+		/// <summary>Answers given without asking Steam, handed out on the next frame as Steam's would be.</summary>
+		private readonly List<Action> deferred = new List<Action>();
+
+		private void Update()
+		{
+			if (deferred.Count == 0) return;
+			Action[] due = deferred.ToArray();
+			deferred.Clear();
+			foreach (Action answer in due) answer();
+		}
+
 		/// <summary>
 		/// Loads a leaderboard: the global entries of ranks rangeStart..rangeEnd, the friends' entries
 		/// and the local user's own entry (null if unranked). The callback runs on SteamAPI.RunCallbacks.
@@ -26,7 +37,7 @@ namespace EasySteamLeaderboard
 			if (!SteamSession.ClientInitialized)
 			{
 				leaderboard.resultCode = ESL_ResultCode.SteamworksNotInitialized;
-				onLeaderboardFetched?.Invoke(leaderboard);
+				deferred.Add(() => onLeaderboardFetched?.Invoke(leaderboard));
 				return;
 			}
 
@@ -69,7 +80,7 @@ namespace EasySteamLeaderboard
 			if (!SteamSession.ClientInitialized)
 			{
 				result.resultCode = ESL_ResultCode.SteamworksNotInitialized;
-				onScoreUploaded?.Invoke(result);
+				deferred.Add(() => onScoreUploaded?.Invoke(result));
 				return;
 			}
 

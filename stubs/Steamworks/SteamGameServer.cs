@@ -48,6 +48,8 @@ namespace Steamworks
 
 		internal static void Stop()
 		{
+			SteamNetworkingCore.DropEndpoint(SteamDispatch.Server);
+			SteamAuth.EndAll(SteamDispatch.Server);
 			lock (SteamDispatch.Gate)
 			{
 				running = false;
@@ -56,8 +58,6 @@ namespace Steamworks
 				steamId = CSteamID.Nil;
 				players.Clear();
 			}
-			SteamAuth.EndAll(SteamDispatch.Server);
-			SteamNetworkingCore.DropEndpoint(SteamDispatch.Server);
 		}
 
 		internal static bool IsOwnId(CSteamID id)

@@ -51,7 +51,6 @@ namespace TMPro
         public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         public int caretPosition { get => m_Caret; set => m_Caret = Mathf.Clamp(value, 0, m_Text.Length); }
-        public int stringPosition { get => m_Caret; set => caretPosition = value; }
 
         void SetText(string input, bool sendCallback)
         {

@@ -24,8 +24,6 @@ namespace TMPro
         SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512
     }
 
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-
     public class TMP_FontAsset : ScriptableObject { }
 
     // What the last text update produced: counts of the visible characters, words and lines.
@@ -85,12 +83,7 @@ namespace TMPro
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool richText { get => m_isRichText; set { m_isRichText = value; UpdateTextInfo(); } }
         public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
         public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleWords { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public float characterSpacing { get; set; }
-        public float lineSpacing { get; set; }
         public bool havePropertiesChanged { get; set; }
 
         public float alpha
@@ -159,9 +152,5 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TextMeshPro : TMP_Text
-    {
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-    }
+    public class TextMeshPro : TMP_Text { }
 }

@@ -11,11 +11,6 @@ namespace BrareBex.Achievements
     public class AchievementsSteamInterface : IAchievementsInterface
     {
         public static bool debug = false;
-        /// <summary>
-        /// The CGameID built from this is compared against every callback's game ID. If it differs
-        /// from the running app's ID, all stats callbacks are ignored.
-        /// </summary>
-        private const uint SteamAppIdPlaceholder = 0u;
         private CGameID gameID;
         protected Callback<UserStatsReceived_t> userStatisticsRecieved;
         protected Callback<UserStatsStored_t> userStatisticsStored;
@@ -52,7 +47,7 @@ namespace BrareBex.Achievements
         {
             // Callbacks are kept in fields because Steamworks.NET stops dispatching a Callback
             // once it is garbage collected.
-            gameID = new CGameID(new AppId_t(SteamAppIdPlaceholder));
+            gameID = new CGameID(SteamUtils.GetAppID());
 
             userStatisticsRecieved = Callback<UserStatsReceived_t>.Create(OnUserStatsReceived);
             userStatisticsStored = Callback<UserStatsStored_t>.Create(OnUserStatsStored);

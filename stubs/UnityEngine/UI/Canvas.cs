@@ -7,14 +7,17 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
+        float m_ScaleFactor = 1f;
+
+        public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; Drive(); } }
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public bool overrideSorting { get; set; }
         public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
+        public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = value; Drive(); } }
         public float referencePixelsPerUnit { get; set; } = 100f;
         public bool pixelPerfect { get; set; }
         public int targetDisplay { get; set; }
@@ -35,6 +38,23 @@ namespace UnityEngine
         }
 
         public bool isRootCanvas => rootCanvas == this;
+
+        // A root canvas in screen space covers the screen; an overlay one also sits with its lower-left corner at the
+        // screen origin, so world and screen coordinates agree. Redone each frame as the screen may change.
+        void OnEnable() => Drive();
+        void LateUpdate() => Drive();
+
+        internal void Drive()
+        {
+            var rt = transform as RectTransform;
+            if (rt == null || renderMode == RenderMode.WorldSpace || !isRootCanvas) return;
+            float s = scaleFactor > 0f ? scaleFactor : 1f;
+            rt.DriveAsRootCanvas(new Vector2(Screen.width / s, Screen.height / s));
+            if (renderMode != RenderMode.ScreenSpaceOverlay) return;
+            rt.localPosition = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+            rt.localRotation = Quaternion.identity;
+            rt.localScale = new Vector3(s, s, s);
+        }
 
         public static void ForceUpdateCanvases() { }
     }

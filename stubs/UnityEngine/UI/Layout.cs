@@ -110,6 +110,31 @@ namespace UnityEngine.UI
         public ScreenMatchMode screenMatchMode { get; set; } = ScreenMatchMode.MatchWidthOrHeight;
         public float matchWidthOrHeight { get; set; }
         public float referencePixelsPerUnit { get; set; } = 100f;
+
+        // Sets the canvas scale from the screen size each frame, as the engine's scaler does.
+        protected override void OnEnable() { base.OnEnable(); Handle(); }
+        protected virtual void Update() => Handle();
+
+        protected virtual void Handle()
+        {
+            var canvas = GetComponent<Canvas>();
+            if (canvas == null || !canvas.isRootCanvas || canvas.renderMode == RenderMode.WorldSpace) return;
+            float s = scaleFactor;
+            if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0f && referenceResolution.y > 0f)
+            {
+                float w = Screen.width / referenceResolution.x, h = Screen.height / referenceResolution.y;
+                switch (screenMatchMode)
+                {
+                    case ScreenMatchMode.Expand: s = Mathf.Min(w, h); break;
+                    case ScreenMatchMode.Shrink: s = Mathf.Max(w, h); break;
+                    default:
+                        float lw = Mathf.Log(w, 2f), lh = Mathf.Log(h, 2f);
+                        s = Mathf.Pow(2f, Mathf.Lerp(lw, lh, matchWidthOrHeight));
+                        break;
+                }
+            }
+            if (s > 0f && canvas.scaleFactor != s) canvas.scaleFactor = s;
+        }
     }
 
     public class GraphicRaycaster : BaseRaycaster

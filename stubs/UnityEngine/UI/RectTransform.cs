@@ -13,21 +13,24 @@ namespace UnityEngine
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        // The rect of the parent this one is anchored to; a root canvas in screen space covers the screen.
+        // The rect of the parent this one is anchored to.
         Rect ParentRect()
         {
             var p = parent as RectTransform;
             return p != null ? p.rect : new Rect(0f, 0f, 0f, 0f);
         }
 
+        // A root canvas in screen space sets its own rect to cover the screen, as the engine drives it.
+        internal void DriveAsRootCanvas(Vector2 size)
+        {
+            m_AnchorMin = Vector2.zero;
+            m_AnchorMax = Vector2.zero;
+            m_Pivot = new Vector2(0.5f, 0.5f);
+            m_SizeDelta = size;
+        }
+
         Vector2 Size()
         {
-            var canvas = GetComponent<Canvas>();
-            if (canvas != null && canvas.isRootCanvas && canvas.renderMode != RenderMode.WorldSpace)
-            {
-                float s = canvas.scaleFactor > 0f ? canvas.scaleFactor : 1f;
-                return new Vector2(Screen.width / s, Screen.height / s);
-            }
             Vector2 ps = ParentRect().size;
             return new Vector2(ps.x * (m_AnchorMax.x - m_AnchorMin.x) + m_SizeDelta.x,
                                ps.y * (m_AnchorMax.y - m_AnchorMin.y) + m_SizeDelta.y);

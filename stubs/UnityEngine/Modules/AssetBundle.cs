@@ -1,0 +1,254 @@
+// Stand-in for the Unity engine's AssetBundle, its load requests, AssetBundleManifest and Hash128, so the game's scripts run outside the engine; a bundle opens only from a file that exists, and holds the assets and scenes registered for its name.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public struct Hash128 : IEquatable<Hash128>
+    {
+        readonly uint m_U0, m_U1, m_U2, m_U3;
+
+        public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { m_U0 = u32_0; m_U1 = u32_1; m_U2 = u32_2; m_U3 = u32_3; }
+
+        public bool isValid => m_U0 != 0 || m_U1 != 0 || m_U2 != 0 || m_U3 != 0;
+
+        public static Hash128 Compute(string data)
+        {
+            byte[] h = MD5.HashData(Encoding.UTF8.GetBytes(data ?? string.Empty));
+            return new Hash128(BitConverter.ToUInt32(h, 0), BitConverter.ToUInt32(h, 4), BitConverter.ToUInt32(h, 8), BitConverter.ToUInt32(h, 12));
+        }
+
+        // 32 hex digits, each 32-bit part written low byte first.
+        public override string ToString()
+        {
+            var sb = new StringBuilder(32);
+            foreach (uint u in new[] { m_U0, m_U1, m_U2, m_U3 })
+                for (int b = 0; b < 4; b++) sb.Append(((u >> (8 * b)) & 0xFF).ToString("x2"));
+            return sb.ToString();
+        }
+
+        public static Hash128 Parse(string hashString)
+        {
+            var u = new uint[4];
+            string s = (hashString ?? string.Empty).PadRight(32, '0');
+            for (int i = 0; i < 16; i++)
+            {
+                uint v = uint.TryParse(s.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber, null, out uint b) ? b : 0u;
+                u[i / 4] |= v << (8 * (i % 4));
+            }
+            return new Hash128(u[0], u[1], u[2], u[3]);
+        }
+
+        public bool Equals(Hash128 other) => m_U0 == other.m_U0 && m_U1 == other.m_U1 && m_U2 == other.m_U2 && m_U3 == other.m_U3;
+        public override bool Equals(object obj) => obj is Hash128 h && Equals(h);
+        public override int GetHashCode() => HashCode.Combine(m_U0, m_U1, m_U2, m_U3);
+        public static bool operator ==(Hash128 a, Hash128 b) => a.Equals(b);
+        public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        public AssetBundle assetBundle { get; internal set; }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+        public Object[] allAssets { get; internal set; } = new Object[0];
+    }
+
+    public class AssetBundle : Object
+    {
+        sealed class Contents
+        {
+            public readonly List<Object> assets = new List<Object>();
+            public readonly List<string> scenes = new List<string>();
+        }
+
+        static readonly Dictionary<string, Contents> s_Registered = new Dictionary<string, Contents>(StringComparer.OrdinalIgnoreCase);
+        static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
+
+        Contents m_Contents;
+        bool m_Unloaded;
+
+        AssetBundle() { }
+
+        // Declares what the bundle file of that name holds: assets (found by their names) and scene paths.
+        public static void Register(string bundleName, params Object[] assets) => Register(bundleName, null, assets);
+
+        public static void Register(string bundleName, string[] scenePaths, params Object[] assets)
+        {
+            if (!s_Registered.TryGetValue(bundleName, out var c)) s_Registered[bundleName] = c = new Contents();
+            if (assets != null) foreach (var a in assets) if (a != null && !c.assets.Contains(a)) c.assets.Add(a);
+            if (scenePaths != null) foreach (var p in scenePaths) if (!string.IsNullOrEmpty(p) && !c.scenes.Contains(p)) c.scenes.Add(p);
+        }
+
+        public static void Unregister(string bundleName) => s_Registered.Remove(bundleName);
+
+        // ---- opening ----
+        public static AssetBundle LoadFromFile(string path) => LoadFromFile(path, 0u, 0ul);
+        public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path, crc, 0ul);
+
+        public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                Debug.LogError("Unable to open archive file: " + path);
+                return null;
+            }
+            string name = Path.GetFileName(path);
+            foreach (var b in s_Loaded)
+                if (string.Equals(b.name, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    Debug.LogError("The AssetBundle '" + path + "' can't be loaded because another AssetBundle with the same files is already loaded.");
+                    return null;
+                }
+            if (!s_Registered.TryGetValue(name, out var c)) c = new Contents();
+            var bundle = new AssetBundle { name = name, m_Contents = c };
+            s_Loaded.Add(bundle);
+            return bundle;
+        }
+
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => LoadFromFileAsync(path, 0u, 0ul);
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) => LoadFromFileAsync(path, crc, 0ul);
+
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
+        {
+            var r = new AssetBundleCreateRequest { assetBundle = LoadFromFile(path, crc, offset) };
+            r.Complete();
+            return r;
+        }
+
+        public static AssetBundle[] GetAllLoadedAssetBundles() => s_Loaded.ToArray();
+
+        public static void UnloadAllAssetBundles(bool unloadAllObjects)
+        {
+            foreach (var b in s_Loaded.ToArray()) b.Unload(unloadAllObjects);
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            m_Unloaded = true;
+            s_Loaded.Remove(this);
+        }
+
+        // ---- contents ----
+        public bool isStreamedSceneAssetBundle => m_Contents.scenes.Count > 0;
+
+        public string[] GetAllScenePaths() => m_Contents.scenes.ToArray();
+
+        public string[] GetAllAssetNames()
+        {
+            var names = new string[m_Contents.assets.Count];
+            for (int i = 0; i < names.Length; i++) names[i] = m_Contents.assets[i].name.ToLowerInvariant();
+            return names;
+        }
+
+        public bool Contains(string name) => Find(name, typeof(Object)) != null;
+
+        Object Find(string name, Type type)
+        {
+            if (m_Unloaded || name == null) return null;
+            string wanted = Path.GetFileNameWithoutExtension(name.Replace('\\', '/'));
+            foreach (var a in m_Contents.assets)
+                if (a != null && type.IsInstanceOfType(a) && (string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(a.name, wanted, StringComparison.OrdinalIgnoreCase)))
+                    return a;
+            return null;
+        }
+
+        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
+        public Object LoadAsset(string name, Type type) => Find(name, type ?? typeof(Object));
+        public T LoadAsset<T>(string name) where T : Object => (T)Find(name, typeof(T));
+
+        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
+
+        public Object[] LoadAllAssets(Type type)
+        {
+            var list = new List<Object>();
+            if (!m_Unloaded) foreach (var a in m_Contents.assets) if (a != null && type.IsInstanceOfType(a)) list.Add(a);
+            return list.ToArray();
+        }
+
+        public T[] LoadAllAssets<T>() where T : Object
+        {
+            var all = LoadAllAssets(typeof(T));
+            var r = new T[all.Length];
+            for (int i = 0; i < r.Length; i++) r[i] = (T)all[i];
+            return r;
+        }
+
+        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
+        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
+
+        public AssetBundleRequest LoadAssetAsync(string name, Type type)
+        {
+            var asset = LoadAsset(name, type);
+            var r = new AssetBundleRequest { asset = asset, allAssets = asset != null ? new[] { asset } : new Object[0] };
+            r.Complete();
+            return r;
+        }
+
+        public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
+        public AssetBundleRequest LoadAllAssetsAsync<T>() => LoadAllAssetsAsync(typeof(T));
+
+        public AssetBundleRequest LoadAllAssetsAsync(Type type)
+        {
+            var all = LoadAllAssets(type);
+            var r = new AssetBundleRequest { asset = all.Length > 0 ? all[0] : null, allAssets = all };
+            r.Complete();
+            return r;
+        }
+    }
+
+    // The build's list of bundles with their hashes and dependencies.
+    public class AssetBundleManifest : Object
+    {
+        sealed class Entry
+        {
+            public Hash128 hash;
+            public string[] deps;
+        }
+
+        readonly Dictionary<string, Entry> m_Bundles = new Dictionary<string, Entry>(StringComparer.OrdinalIgnoreCase);
+        readonly List<string> m_Order = new List<string>();
+
+        public AssetBundleManifest() { name = "AssetBundleManifest"; }
+
+        public void Add(string assetBundleName, Hash128 hash, params string[] directDependencies)
+        {
+            if (!m_Bundles.ContainsKey(assetBundleName)) m_Order.Add(assetBundleName);
+            m_Bundles[assetBundleName] = new Entry { hash = hash, deps = directDependencies ?? new string[0] };
+        }
+
+        public string[] GetAllAssetBundles() => m_Order.ToArray();
+
+        public string[] GetAllAssetBundlesWithVariant()
+        {
+            var list = new List<string>();
+            foreach (var n in m_Order) if (n.IndexOf('.') >= 0) list.Add(n);
+            return list.ToArray();
+        }
+
+        public Hash128 GetAssetBundleHash(string assetBundleName) => m_Bundles.TryGetValue(assetBundleName, out var e) ? e.hash : default;
+
+        public string[] GetDirectDependencies(string assetBundleName) => m_Bundles.TryGetValue(assetBundleName, out var e) ? (string[])e.deps.Clone() : new string[0];
+
+        // Every bundle reached through dependencies, each once.
+        public string[] GetAllDependencies(string assetBundleName)
+        {
+            var result = new List<string>();
+            var stack = new Stack<string>(GetDirectDependencies(assetBundleName));
+            while (stack.Count > 0)
+            {
+                string d = stack.Pop();
+                if (string.Equals(d, assetBundleName, StringComparison.OrdinalIgnoreCase) || result.Contains(d)) continue;
+                result.Add(d);
+                foreach (var dd in GetDirectDependencies(d)) stack.Push(dd);
+            }
+            return result.ToArray();
+        }
+    }
+}

@@ -1,0 +1,124 @@
+// Stand-in for the Unity engine's low-level NetworkTransport: an in-process loopback (no sockets) whose packets are delivered in the frame loop, so the game's scripts run outside the engine.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Networking
+{
+    public sealed class NetworkTransport
+    {
+        NetworkTransport() { }
+
+        static int s_OutgoingPackets, s_IncomingPackets, s_OutgoingUserBytes, s_OutgoingFullBytes;
+
+        internal static void CountSend(int bytes)
+        {
+            s_OutgoingPackets++;
+            s_OutgoingUserBytes += bytes;
+            s_OutgoingFullBytes += bytes + 4;
+        }
+
+        internal static void CountReceive() { s_IncomingPackets++; }
+
+        public static bool IsStarted => true;
+
+        public static void Init() { Loopback.Hook(); }
+        public static void Init(GlobalConfig config) { Loopback.Hook(); }
+
+        // Tears down every server, client and pending packet of this process.
+        public static void Shutdown()
+        {
+            NetworkClient.ShutdownAll();
+            NetworkServer.Reset();
+            Loopback.Clear();
+            NetworkDiscovery.s_Running.Clear();
+        }
+
+        public static int GetOutgoingPacketCount() => s_OutgoingPackets;
+        public static int GetIncomingPacketCountForAllHosts() => s_IncomingPackets;
+        public static int GetOutgoingUserBytesCount() => s_OutgoingUserBytes;
+        public static int GetOutgoingFullBytesCount() => s_OutgoingFullBytes;
+        public static int GetIncomingPacketLossCountForAllHosts() => 0;
+        public static int GetOutgoingMessageCount() => s_OutgoingPackets;
+
+        // Loopback packets arrive on the next frame: no measurable round trip.
+        public static int GetCurrentRTT(int hostId, int connectionId, out byte error)
+        {
+            error = (byte)(NetworkServer.FindConnection(connectionId) == null && hostId >= 0 ? NetworkError.WrongConnection : NetworkError.Ok);
+            return 0;
+        }
+
+        public static bool IsBroadcastDiscoveryRunning()
+        {
+            foreach (var d in NetworkDiscovery.s_Running) if (d.isServer) return true;
+            return false;
+        }
+
+        public static void SetBroadcastCredentials(int hostId, int key, int version, int subversion, out byte error) { error = 0; }
+        public static void StopBroadcastDiscovery() { foreach (var d in NetworkDiscovery.s_Running.ToArray()) if (d.isServer) d.StopBroadcast(); }
+    }
+
+    // The wire of this process: every send becomes a queued delivery, run after the update phase of each frame.
+    internal static class Loopback
+    {
+        static readonly List<Action> s_Queue = new List<Action>();
+        static bool s_Hooked;
+        static bool s_Pumping;
+
+        internal static void Hook()
+        {
+            if (s_Hooked) return;
+            s_Hooked = true;
+            EngineLoop.AfterUpdate += Pump;
+        }
+
+        internal static void Clear() { lock (s_Queue) s_Queue.Clear(); }
+
+        internal static void Post(Action a)
+        {
+            Hook();
+            lock (s_Queue) s_Queue.Add(a);
+        }
+
+        // Queues the bytes of one message for the other end of the link.
+        internal static bool Send(NetworkConnection from, byte[] bytes, int channelId, int serial)
+        {
+            var to = from.m_Peer;
+            if (to == null || !from.m_Connected) return false;
+            NetworkTransport.CountSend(bytes.Length);
+            Post(() =>
+            {
+                if (!to.m_Connected) return;
+                NetworkTransport.CountReceive();
+                to.TransportReceive(bytes, bytes.Length, channelId, serial);
+            });
+            return true;
+        }
+
+        // Runs what was queued before this frame's delivery started; what it sends goes out next frame.
+        internal static void Pump()
+        {
+            if (s_Pumping) return;
+            s_Pumping = true;
+            try
+            {
+                Action[] batch;
+                lock (s_Queue)
+                {
+                    batch = s_Queue.ToArray();
+                    s_Queue.Clear();
+                }
+                foreach (var a in batch)
+                {
+                    try { a(); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+                try { NetworkServer.Update(); } catch (Exception e) { Debug.LogException(e); }
+                try { NetworkManager.UpdateScene(); } catch (Exception e) { Debug.LogException(e); }
+                try { NetworkDiscovery.Tick(); } catch (Exception e) { Debug.LogException(e); }
+                try { UnityWebRequest.Tick(); } catch (Exception e) { Debug.LogException(e); }
+                try { Match.NetworkMatch.Tick(); } catch (Exception e) { Debug.LogException(e); }
+            }
+            finally { s_Pumping = false; }
+        }
+    }
+}

@@ -33,7 +33,7 @@ namespace SELDELOR.Utils
 		/// Resets the local transform.
 		/// </summary>
 		/// <param name="obj">Object.</param>
-		public static void ResetLocalTransform(GameObject obj) 
+		public static void ResetLocalTransform(this GameObject obj) 
 		{
 			obj.transform.localPosition = Vector3.zero;
 			obj.transform.localRotation = Quaternion.identity;

@@ -28,6 +28,7 @@ namespace UnityEngine.AI
         };
     }
 
+    [Serializable]
     public sealed class NavMeshPath
     {
         Vector3[] m_Corners = new Vector3[0];

@@ -130,6 +130,7 @@ namespace UnityEngine
         }
 
         // ---- parameters ----
+        [Serializable]
         sealed class Param
         {
             public string name;
@@ -139,6 +140,7 @@ namespace UnityEngine
             public bool b;
         }
 
+        [Serializable]
         sealed class LayerState
         {
             public int shortHash, fullHash;

@@ -18,7 +18,7 @@ namespace UnityEngine
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         static readonly List<string> s_IdNames = new List<string>();
 
-        internal readonly HashSet<int> m_Properties = new HashSet<int>();
+        internal readonly List<int> m_Properties = new List<int>();
 
         public Shader() { }
 
@@ -58,7 +58,7 @@ namespace UnityEngine
         static readonly int s_MainTex = Shader.PropertyToID("_MainTex");
 
         readonly Dictionary<int, object> m_Values = new Dictionary<int, object>();
-        readonly HashSet<string> m_Keywords = new HashSet<string>();
+        readonly List<string> m_Keywords = new List<string>();
         int m_RenderQueue = -1;
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : string.Empty; }
@@ -81,11 +81,11 @@ namespace UnityEngine
 
         public string[] shaderKeywords
         {
-            get { var a = new string[m_Keywords.Count]; m_Keywords.CopyTo(a); return a; }
-            set { m_Keywords.Clear(); if (value != null) foreach (var k in value) m_Keywords.Add(k); }
+            get => m_Keywords.ToArray();
+            set { m_Keywords.Clear(); if (value != null) foreach (var k in value) EnableKeyword(k); }
         }
 
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
+        public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
@@ -140,6 +140,7 @@ namespace UnityEngine
         }
     }
 
+    [Serializable]
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<int, object> m_Values = new Dictionary<int, object>();
@@ -369,16 +370,35 @@ namespace UnityEngine
 
     public class LODGroup : Component
     {
-        LOD[] m_Lods = new LOD[0];
+        // Kept as plain arrays so a copied group refers to the copy's own renderers.
+        float[] m_Heights = new float[0], m_Fades = new float[0];
+        Renderer[][] m_Renderers = new Renderer[0][];
 
         public bool enabled { get; set; } = true;
-        public int lodCount => m_Lods.Length;
+        public int lodCount => m_Heights.Length;
         public Vector3 localReferencePoint { get; set; }
         public float size { get; set; } = 1f;
 
-        public LOD[] GetLODs() => (LOD[])m_Lods.Clone();
-        public void SetLODs(LOD[] lods) => m_Lods = lods != null ? (LOD[])lods.Clone() : new LOD[0];
-        public void RecalculateBounds() { }
-        public void ForceLOD(int index) { }
+        public LOD[] GetLODs()
+        {
+            var lods = new LOD[m_Heights.Length];
+            for (int i = 0; i < lods.Length; i++)
+                lods[i] = new LOD(m_Heights[i], (Renderer[])m_Renderers[i].Clone()) { fadeTransitionWidth = m_Fades[i] };
+            return lods;
+        }
+
+        public void SetLODs(LOD[] lods)
+        {
+            int n = lods != null ? lods.Length : 0;
+            m_Heights = new float[n];
+            m_Fades = new float[n];
+            m_Renderers = new Renderer[n][];
+            for (int i = 0; i < n; i++)
+            {
+                m_Heights[i] = lods[i].screenRelativeTransitionHeight;
+                m_Fades[i] = lods[i].fadeTransitionWidth;
+                m_Renderers[i] = lods[i].renderers != null ? (Renderer[])lods[i].renderers.Clone() : new Renderer[0];
+            }
+        }
     }
 }

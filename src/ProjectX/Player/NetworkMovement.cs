@@ -158,7 +158,7 @@ namespace ProjectX.Player {
             if (isServer) {
                 // The server's own prediction is the authority.
                 lastProcessedStamp = inputStamp;
-                RpcReceiveResults(results, inputStamp);
+                CallRpcReceiveResults(results, inputStamp);
                 return;
             }
 
@@ -171,7 +171,7 @@ namespace ProjectX.Player {
                 pendingInputs.RemoveAt(0);
             }
 
-            CmdSendInputs(inputs, inputStamp);
+            CallCmdSendInputs(inputs, inputStamp);
         }
 
         private static bool IsIdleInput(Inputs stepInputs) {
@@ -206,7 +206,7 @@ namespace ProjectX.Player {
             UpdateResults(ref inputs);
             lastProcessedStamp = stamp;
 
-            RpcReceiveResults(results, stamp);
+            CallRpcReceiveResults(results, stamp);
         }
 
         #endregion
@@ -223,16 +223,19 @@ namespace ProjectX.Player {
             ClientReceiveResults(authResults, stamp);
         }
 
+        /// <summary>
+        /// Results from the server. Results older than ones already received are dropped.
+        /// </summary>
         protected void ClientReceiveResults(Results authResults, int stamp) {
-            if (stamp <= lastAckedStamp) {
-                return;
-            }
-            lastAckedStamp = stamp;
-
             if (HasAuth) {
                 ReconcileWithServer(authResults, stamp);
                 return;
             }
+
+            if (stamp <= lastAckedStamp) {
+                return;
+            }
+            lastAckedStamp = stamp;
 
             serverResults = authResults;
             hasServerResults = true;
@@ -251,6 +254,11 @@ namespace ProjectX.Player {
         /// replayed from it (isReplaying = true), in order.
         /// </summary>
         protected void ReconcileWithServer(Results authResults, int stamp) {
+            if (stamp <= lastAckedStamp) {
+                return;
+            }
+            lastAckedStamp = stamp;
+
             bool found = false;
             InputRecord acked = new InputRecord();
             while (pendingInputs.Count > 0 && pendingInputs[0].stamp <= stamp) {
@@ -314,6 +322,69 @@ namespace ProjectX.Player {
             }
 
             return Quaternion.Angle(predicted.rotation, authoritative.rotation) <= ROTATION_TOLERANCE;
+        }
+
+        #endregion
+
+        #region UNET Call Commands/RPC's
+
+        // The [Command] and [ClientRpc] above, written out as the UNet weaver would, so that they
+        // travel as messages. The arguments go in the order the handlers read them back.
+
+        static int kCmdCmdSendInputs = 1485226067;
+        static int kRpcRpcReceiveResults = 1730926618;
+
+        void CallCmdSendInputs(Inputs clientInputs, int stamp) {
+            // On a host the server is local, so the command runs directly.
+            if (isServer) {
+                CmdSendInputs(clientInputs, stamp);
+                return;
+            }
+
+            // Not spawned on a network: there is no server to tell.
+            if (!isClient) {
+                return;
+            }
+
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)MsgType.Command);
+            writer.WritePackedUInt32((uint)kCmdCmdSendInputs);
+            writer.Write(netId);
+            writer.Write(clientInputs.sides);
+            writer.Write(clientInputs.forward);
+            writer.Write(clientInputs.yaw);
+            writer.Write(clientInputs.pitch);
+            writer.Write(clientInputs.camYaw);
+            writer.Write(clientInputs.camPitch);
+            writer.Write(clientInputs.vertical);
+            writer.Write(clientInputs.sprint);
+            writer.Write(clientInputs.fastWalk);
+            writer.Write(clientInputs.walk);
+            writer.Write(stamp);
+            SendCommandInternal(writer, Channels.DefaultReliable, "CmdSendInputs");
+        }
+
+        void CallRpcReceiveResults(Results authResults, int stamp) {
+            // Only a server has clients to tell.
+            if (!isServer) {
+                return;
+            }
+
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)MsgType.Rpc);
+            writer.WritePackedUInt32((uint)kRpcRpcReceiveResults);
+            writer.Write(netId);
+            writer.Write(authResults.position);
+            writer.Write(authResults.rotation);
+            writer.Write(authResults.walking);
+            writer.Write(authResults.fastWalking);
+            writer.Write(authResults.sprinting);
+            writer.Write(authResults.moveInputActive);
+            writer.Write(authResults.turnState);
+            writer.Write(stamp);
+            SendRPCInternal(writer, Channels.DefaultReliable, "RpcReceiveResults");
         }
 
         #endregion

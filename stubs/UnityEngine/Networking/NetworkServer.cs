@@ -58,7 +58,7 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public static bool Listen(int serverPort) => Listen(null, serverPort);
+        public static bool Listen(int serverPort) => Listen((string)null, serverPort);
 
         public static bool Listen(string ipAddress, int serverPort)
         {
@@ -541,7 +541,7 @@ namespace UnityEngine.Networking
                 foreach (var conn in uv.OrderedObservers()) conn.SendRaw(bytes, Channels.DefaultReliable, 0);
             }
             uv.ClearObservers();
-            if (known && NetworkClient.active && s_LocalClientActive)
+            if (known && uv.m_IsClient)
             {
                 uv.OnNetworkDestroy();
                 ClientScene.SetLocalObject(netId, null);
@@ -637,6 +637,7 @@ namespace UnityEngine.Networking
                 uv.OnStartServer(true);
             }
             uv.RebuildObservers(true);
+            uv.SetConnectionToServer(conn.m_Peer);
             ClientScene.InternalAddPlayer(uv, pc.playerControllerId, conn.m_Peer);
             uv.SetClientOwner(conn);
             uv.ForceAuthority(true);

@@ -116,7 +116,6 @@ namespace UnityEngine.Networking
                 try { NetworkManager.UpdateScene(); } catch (Exception e) { Debug.LogException(e); }
                 try { NetworkDiscovery.Tick(); } catch (Exception e) { Debug.LogException(e); }
                 try { UnityWebRequest.Tick(); } catch (Exception e) { Debug.LogException(e); }
-                try { Match.NetworkMatch.Tick(); } catch (Exception e) { Debug.LogException(e); }
             }
             finally { s_Pumping = false; }
         }

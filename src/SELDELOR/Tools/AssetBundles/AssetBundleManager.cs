@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -35,6 +34,7 @@ namespace SELDELOR.Tools.AssetBundles
         private static Dictionary<string, AssetBundleManifest> m_Manifests = new Dictionary<string, AssetBundleManifest>();
         private static Queue<string> m_ManifestQueue = new Queue<string>();
         private static string m_LoadingManifestID = null;
+        private static string m_LoadingManifestBundle = null;
         private static AssetBundleLoadOperation m_LoadingManifestOperation = null;
 
         private static Dictionary<string, LoadedAssetBundle> m_LoadedAssetBundles = new Dictionary<string, LoadedAssetBundle>();
@@ -59,7 +59,7 @@ namespace SELDELOR.Tools.AssetBundles
         {
             public string bundleName;
             public string assetBundleID;
-            public Type type;
+            public System.Type type;
         }
 
         #region Manifests
@@ -121,6 +121,7 @@ namespace SELDELOR.Tools.AssetBundles
                 LoadAssetBundleInternal(key, GetSourceDirectory(assetBundleID) + manifestBundleName);
 
                 m_LoadingManifestID = assetBundleID;
+                m_LoadingManifestBundle = key;
                 m_LoadingManifestOperation = new AssetBundleLoadManifestOperation(key, manifestAssetName, typeof(AssetBundleManifest), assetBundleID);
                 m_InProgressOperations.Add(m_LoadingManifestOperation);
             }
@@ -147,19 +148,35 @@ namespace SELDELOR.Tools.AssetBundles
         public static void FinishedLoadingManifest(string bundleName, string assetBundleID)
         {
             if (m_LoadingManifestID == assetBundleID)
-            {
-                m_LoadingManifestID = null;
-                m_LoadingManifestOperation = null;
-            }
+                EndManifestLoad();
 
             EventHandler.ExecuteEvent<string, string>(Events.GetEventIDString(EventID.ManifestAssetBundleLoaded), bundleName, assetBundleID);
 
             LoadNextManifest();
         }
 
+        /// <summary>
+        /// Closes the manifest bundle once the manifest is read (or failed): every set's manifest
+        /// bundle has the same file name, and two bundles of one name cannot be open together.
+        /// </summary>
+        private static void EndManifestLoad()
+        {
+            LoadedAssetBundle bundle;
+            if (m_LoadedAssetBundles.TryGetValue(m_LoadingManifestBundle, out bundle))
+            {
+                bundle.OnUnload();
+                m_LoadedAssetBundles.Remove(m_LoadingManifestBundle);
+            }
+            m_DownloadingErrors.Remove(m_LoadingManifestBundle);
+
+            m_LoadingManifestID = null;
+            m_LoadingManifestBundle = null;
+            m_LoadingManifestOperation = null;
+        }
+
         private static string GetManifestBundleName(string assetBundleID)
         {
-            string[] parts = assetBundleID.Split(new char[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = assetBundleID.Split(new char[] { '/', '\\' }, System.StringSplitOptions.RemoveEmptyEntries);
             return parts.Length > 0 ? parts[parts.Length - 1] : assetBundleID;
         }
 
@@ -226,7 +243,7 @@ namespace SELDELOR.Tools.AssetBundles
             m_DownloadingErrors.Remove(assetBundleName);
         }
 
-        private static void LoadAssetBundle(string assetBundleName, string assetBundleID, Type type)
+        private static void LoadAssetBundle(string assetBundleName, string assetBundleID, System.Type type)
         {
             EnsureInstance();
 
@@ -362,13 +379,13 @@ namespace SELDELOR.Tools.AssetBundles
                     if (debug)
                         Debug.LogFormat("AssetBundleManager - loaded '{0}' for '{1}'", request.bundleName, request.assetBundleID);
 
-                    EventHandler.ExecuteEvent<string, string, Type>(Events.GetEventIDString(EventID.AssetBundleLoaded), request.bundleName, request.assetBundleID, request.type);
+                    EventHandler.ExecuteEvent<string, string, System.Type>(Events.GetEventIDString(EventID.AssetBundleLoaded), request.bundleName, request.assetBundleID, request.type);
                 }
                 else
                 {
                     Debug.LogErrorFormat("AssetBundleManager - '{0}' for '{1}': {2}", request.bundleName, request.assetBundleID, error);
 
-                    EventHandler.ExecuteEvent<string, string, Type>(Events.GetEventIDString(EventID.AssetBundleFailedToLoad), request.bundleName, request.assetBundleID, request.type);
+                    EventHandler.ExecuteEvent<string, string, System.Type>(Events.GetEventIDString(EventID.AssetBundleFailedToLoad), request.bundleName, request.assetBundleID, request.type);
                 }
 
                 // A handler may have changed the list.
@@ -382,7 +399,7 @@ namespace SELDELOR.Tools.AssetBundles
         /// Loads the bundle if needed and returns the operation that loads the asset from it.
         /// The operation ends with no asset when the bundle fails to load.
         /// </summary>
-        public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, Type type, string assetBundleID)
+        public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, System.Type type, string assetBundleID)
         {
             if (debug)
                 Debug.LogFormat("AssetBundleManager - loading asset '{0}' from '{1}'", assetName, assetBundleName);
@@ -520,8 +537,7 @@ namespace SELDELOR.Tools.AssetBundles
             if (m_LoadingManifestID != null && !m_InProgressOperations.Contains(m_LoadingManifestOperation))
             {
                 Debug.LogErrorFormat("AssetBundleManager - failed to load the manifest of '{0}'.", m_LoadingManifestID);
-                m_LoadingManifestID = null;
-                m_LoadingManifestOperation = null;
+                EndManifestLoad();
             }
 
             LoadNextManifest();

@@ -1,0 +1,154 @@
+// Stand-in for the Unity engine's UNet matchmaker (NetworkMatch, MatchInfo, MatchInfoSnapshot) and its id types: the online matchmaking service can't be reached from here, so every request answers with a failure on the next frame.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.Networking.Types;
+
+namespace UnityEngine.Networking.Types
+{
+    public enum NetworkID : ulong { Invalid = ulong.MaxValue }
+    public enum SourceID : ulong { Invalid = ulong.MaxValue }
+    public enum AppID : ulong { Invalid = ulong.MaxValue }
+    public enum NodeID : ushort { Invalid = 0 }
+    public enum HostPriority : int { Invalid = int.MaxValue }
+
+    public class NetworkAccessToken
+    {
+        const int k_Length = 64;
+        public byte[] array;
+
+        public NetworkAccessToken() { array = new byte[k_Length]; }
+        public NetworkAccessToken(byte[] array) { this.array = array; }
+
+        public NetworkAccessToken(string strArray)
+        {
+            try { array = Convert.FromBase64String(strArray); }
+            catch (Exception) { array = new byte[k_Length]; }
+        }
+
+        public string GetByteString() => Convert.ToBase64String(array);
+
+        public bool IsValid()
+        {
+            if (array == null || array.Length != k_Length) return false;
+            foreach (var b in array) if (b != 0) return true;
+            return false;
+        }
+    }
+
+    // The engine's networking Utility (declared here rather than in UnityEngine.Networking, where its name would clash
+    // with Opsive.ThirdPersonController.Utility in the many game files that import both namespaces).
+    public class Utility
+    {
+        static readonly Dictionary<NetworkID, NetworkAccessToken> s_Tokens = new Dictionary<NetworkID, NetworkAccessToken>();
+        static AppID s_ProgramAppID = AppID.Invalid;
+        static readonly SourceID s_SourceID = (SourceID)(ulong)new System.Random().Next(1, int.MaxValue);
+
+        Utility() { }
+
+        public static SourceID GetSourceID() => s_SourceID;
+        public static void SetAppID(AppID newAppID) { s_ProgramAppID = newAppID; }
+        public static AppID GetAppID() => s_ProgramAppID;
+        public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) { s_Tokens[netId] = accessToken; }
+
+        public static NetworkAccessToken GetAccessTokenForNetwork(NetworkID netId)
+        {
+            return s_Tokens.TryGetValue(netId, out var token) ? token : new NetworkAccessToken();
+        }
+    }
+}
+
+namespace UnityEngine.Networking.Match
+{
+    public class MatchInfo
+    {
+        public string address { get; private set; }
+        public int port { get; private set; }
+        public int domain { get; private set; }
+        public NetworkID networkId { get; private set; } = NetworkID.Invalid;
+        public NetworkAccessToken accessToken { get; private set; } = new NetworkAccessToken();
+        public NodeID nodeId { get; private set; } = NodeID.Invalid;
+        public bool usingRelay { get; private set; }
+
+        public MatchInfo() { }
+
+        public MatchInfo(MatchInfoSnapshot matchInfoSnapshot)
+        {
+            if (matchInfoSnapshot == null) return;
+            networkId = matchInfoSnapshot.networkId;
+            nodeId = matchInfoSnapshot.hostNodeId;
+            domain = matchInfoSnapshot.domain;
+        }
+
+        public override string ToString() =>
+            string.Format("{0} @ {1}:{2} [{3},{4}]", networkId, address, port, nodeId, usingRelay);
+    }
+
+    public class MatchInfoSnapshot
+    {
+        public NetworkID networkId { get; protected set; } = NetworkID.Invalid;
+        public NodeID hostNodeId { get; protected set; } = NodeID.Invalid;
+        public string name { get; protected set; }
+        public int averageEloScore { get; protected set; }
+        public int maxSize { get; protected set; }
+        public int currentSize { get; protected set; }
+        public bool isPrivate { get; protected set; }
+        public Dictionary<string, long> matchAttributes { get; protected set; }
+        public int domain { get; protected set; }
+        public List<MatchInfoDirectConnectSnapshot> directConnectInfos { get; protected set; } = new List<MatchInfoDirectConnectSnapshot>();
+
+        public class MatchInfoDirectConnectSnapshot
+        {
+            public NodeID nodeId { get; protected set; }
+            public string publicAddress { get; protected set; }
+            public string privateAddress { get; protected set; }
+            public HostPriority hostPriority { get; protected set; }
+        }
+    }
+
+    public class NetworkMatch : MonoBehaviour
+    {
+        public delegate void BasicResponseDelegate(bool success, string extendedInfo);
+        public delegate void DataResponseDelegate<T>(bool success, string extendedInfo, T responseData);
+
+        const string k_Unreachable = "Cannot resolve destination host";
+
+        public Uri baseUri { get; set; } = new Uri("https://mm.unet.unity3d.com");
+
+        public void SetProgramAppID(AppID programAppID) => Utility.SetAppID(programAppID);
+
+        public Coroutine CreateMatch(string matchName, uint matchSize, bool matchAdvertise, string matchPassword, string publicClientAddress,
+            string privateClientAddress, int eloScoreForMatch, int requestDomain, DataResponseDelegate<MatchInfo> callback)
+            => Fail(() => callback?.Invoke(false, k_Unreachable, null));
+
+        public Coroutine JoinMatch(NetworkID netId, string matchPassword, string publicClientAddress, string privateClientAddress,
+            int eloScoreForClient, int requestDomain, DataResponseDelegate<MatchInfo> callback)
+            => Fail(() => callback?.Invoke(false, k_Unreachable, null));
+
+        public Coroutine ListMatches(int startPageNumber, int resultPageSize, string matchNameFilter, bool filterOutPrivateMatchesFromResults,
+            int eloScoreTarget, int requestDomain, DataResponseDelegate<List<MatchInfoSnapshot>> callback)
+            => Fail(() => callback?.Invoke(false, k_Unreachable, null));
+
+        public Coroutine DestroyMatch(NetworkID networkId, int requestDomain, BasicResponseDelegate callback)
+            => Fail(() => callback?.Invoke(false, k_Unreachable));
+
+        public Coroutine DropConnection(NetworkID netId, NodeID dropNodeId, int requestDomain, BasicResponseDelegate callback)
+            => Fail(() => callback?.Invoke(false, k_Unreachable));
+
+        public Coroutine SetMatchAttributes(NetworkID networkId, bool isListed, int requestDomain, BasicResponseDelegate callback)
+            => Fail(() => callback?.Invoke(false, k_Unreachable));
+
+        Coroutine Fail(Action answer)
+        {
+            if (isActiveAndEnabled) return StartCoroutine(AnswerNextFrame(answer));
+            Loopback.Post(answer);
+            return null;
+        }
+
+        static IEnumerator AnswerNextFrame(Action answer)
+        {
+            yield return null;
+            answer();
+        }
+    }
+}

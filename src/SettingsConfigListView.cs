@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
 using System;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using System.Reflection;
 using Opsive.ThirdPersonController;
 using ProjectX;

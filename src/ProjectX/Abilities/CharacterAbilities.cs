@@ -4,6 +4,7 @@ using Opsive.ThirdPersonController.Abilities;
 using ProjectX.Characters;
 using ProjectX.EventSystem;
 using System;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using SELDELOR.Utils;
 using System;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using Opsive.ThirdPersonController;
 using ProjectX.Characters;
 using ProjectX.CoreGameLoop;

@@ -1,4 +1,5 @@
 using System;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using System.Collections;
 using Opsive.ThirdPersonController;
 using ProjectX.CoreGameLoop;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Opsive.ThirdPersonController;
 using SELDELOR.Utils;
 using ProjectX.Interactions;
 using ProjectX.Player;

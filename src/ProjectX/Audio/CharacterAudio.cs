@@ -4,6 +4,7 @@ using ProjectX.Characters;
 using ProjectX.EventSystem;
 using ProjectX.Player;
 using System;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;

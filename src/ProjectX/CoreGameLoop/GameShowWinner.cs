@@ -1,4 +1,5 @@
 using UnityEngine;
+using Opsive.ThirdPersonController;
 using BehaviorDesigner.Runtime;
 using ProjectX.EventSystem;
 using SELDELOR.Utils;

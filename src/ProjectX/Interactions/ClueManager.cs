@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using UnityEngine;
 using UnityEngine.Networking;
 using SELDELOR.Utils;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using Opsive.ThirdPersonController;
 using ProjectX.EventSystem;
 using SELDELOR.UI.SceneManagement;

@@ -4,7 +4,7 @@ namespace ProjectX.UI
 {
 	internal class UITimerEventConverter
 	{
-		internal static SELDELOR.Fwk.NetworkMessageType ConvertToNetworkMessageType(UITimerCallEvents inEvent)
+		internal static NetworkMessageType ConvertToNetworkMessageType(UITimerCallEvents inEvent)
 		{
 			switch (inEvent)
 			{

@@ -44,10 +44,10 @@ namespace ProjectX.XAnalytics
 				
                 // The stats event fires on every instance, whoever controls the actor, and is
                 // skipped for none.
-                if (ability.RecordedGameActionType != GameStatsManager.RecordedGameActionTypes.none)
+                if (ability is CharacterAbility characterAbility && characterAbility.RecordedGameActionType != GameStatsManager.RecordedGameActionTypes.none)
                 {
                     EventHandler.ExecuteEvent<GameStatsManager.RecordedGameActionTypes, uint>(Events.GetEventIDString(EventID.RecordedGameEvent),
-                        ability.RecordedGameActionType, myActor.netId.Value);
+                        characterAbility.RecordedGameActionType, myActor.netId.Value);
                 }
             }
 		}

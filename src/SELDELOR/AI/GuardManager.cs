@@ -16,7 +16,6 @@ using SELDELOR.Utils;
 
 namespace SELDELOR.AI
 {
-	using Utility = Opsive.ThirdPersonController.Utility;
 	/// <summary>
 	/// Handles monitoring AI objects in the scene.
 	/// </summary>
@@ -180,7 +179,7 @@ namespace SELDELOR.AI
 			}
 
 			// We are going to stop guards from attacking the player for a short while.
-			Arrested arrested = Utility.GetComponentForType<Arrested>(player.gameObject);
+			Arrested arrested = Opsive.ThirdPersonController.Utility.GetComponentForType<Arrested>(player.gameObject);
 			if (arrested == null)
 			{
 				UnityEngine.Debug.LogErrorFormat(player.gameObject, "GuardManager::OnPlayerArrested - Arrested player {0} does not have an Arrested ability?", player.PlayerID);
@@ -367,7 +366,7 @@ namespace SELDELOR.AI
 				return;
 			}
 
-			XPlayer player = Utility.GetComponentForType<XPlayer>(playerObj);
+			XPlayer player = Opsive.ThirdPersonController.Utility.GetComponentForType<XPlayer>(playerObj);
 			if (player)
 			{
 				ChangeWantedStatusOfPlayer(player.PlayerID, wanted);
@@ -438,13 +437,13 @@ namespace SELDELOR.AI
 				// UnFreezeGuard, which restarts the agent before the tree.
 				EventHandler.ExecuteEvent(thisGuard.gameObject, Events.GetEventIDString(EventID.Freeze));
 
-				BehaviorTree thisTree = Utility.GetComponentForType<BehaviorTree>(thisGuard.gameObject); 
+				BehaviorTree thisTree = Opsive.ThirdPersonController.Utility.GetComponentForType<BehaviorTree>(thisGuard.gameObject); 
 				if(thisTree != null)
 				{ 
 					thisTree.DisableBehavior(); 
 				}
 				
-				NavMeshAgent thisAgent = Utility.GetComponentForType<NavMeshAgent>(thisGuard.gameObject);
+				NavMeshAgent thisAgent = Opsive.ThirdPersonController.Utility.GetComponentForType<NavMeshAgent>(thisGuard.gameObject);
 				if(thisAgent != null)
 				{
 					thisAgent.isStopped = true;		
@@ -462,13 +461,13 @@ namespace SELDELOR.AI
 			{
 				EventHandler.ExecuteEvent(thisGuard.gameObject, Events.GetEventIDString(EventID.UnFreeze));
 
-				NavMeshAgent thisAgent = Utility.GetComponentForType<NavMeshAgent>(thisGuard.gameObject);
+				NavMeshAgent thisAgent = Opsive.ThirdPersonController.Utility.GetComponentForType<NavMeshAgent>(thisGuard.gameObject);
 				if(thisAgent)
 				{
 					thisAgent.isStopped = false;
 				}
 				
-				BehaviorTree thisTree = Utility.GetComponentForType<BehaviorTree>(thisGuard.gameObject); 
+				BehaviorTree thisTree = Opsive.ThirdPersonController.Utility.GetComponentForType<BehaviorTree>(thisGuard.gameObject); 
 				if(thisTree != null)
 				{ 
 					thisTree.EnableBehavior(); 

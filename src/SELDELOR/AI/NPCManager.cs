@@ -17,7 +17,6 @@ using SELDELOR.Utils;
 
 namespace SELDELOR.AI
 {
-    using Utility = Opsive.ThirdPersonController.Utility;
     public class NPCManager : NetworkBehaviour
     {
         private static NPCManager instance;
@@ -324,7 +323,7 @@ namespace SELDELOR.AI
         {
             if (!NetworkServer.active) { Debug.LogWarning("[Server] function 'System.Void SELDELOR.AI.NPCManager::NPCStartedMoving(UnityEngine.GameObject,ProjectX.EventSystem.EnvironmentEvent)' called on client"); return; }
 
-            NPC npc = Utility.GetComponentForType<NPC>(npcObj);
+            NPC npc = Opsive.ThirdPersonController.Utility.GetComponentForType<NPC>(npcObj);
             if (npc)
             {
                 if (!movingNPCs.Contains(npc.netId.Value))
@@ -465,7 +464,7 @@ namespace SELDELOR.AI
             {
                 if (vignetteUsers[i].layer == 10)
                 {
-                    NPC npc = Utility.GetComponentForType<NPC>(vignetteUsers[i]);
+                    NPC npc = Opsive.ThirdPersonController.Utility.GetComponentForType<NPC>(vignetteUsers[i]);
                     if (npc != null && !npc.IsStaticNPC)
                     {
                         npcUsers.Add(npc);
@@ -638,7 +637,7 @@ namespace SELDELOR.AI
             for (int i = 0; i < npcIDs.Count; ++i)
             {
                 NPC npc = npcs[npcIDs[i]];
-                NPCCharacter npcChar = Utility.GetComponentForType<NPCCharacter>(npc.gameObject);
+                NPCCharacter npcChar = Opsive.ThirdPersonController.Utility.GetComponentForType<NPCCharacter>(npc.gameObject);
                 npcCharacterCounts[(int)npcChar.CharacterType] += 1;
             }
 
@@ -650,7 +649,7 @@ namespace SELDELOR.AI
                 XPlayer player = PlayerManager.Instance.GetPlayerByNetId(connectedPlayerIds[i]);
                 if (player)
                 {
-                    BaseCharacter character = Utility.GetComponentForType<BaseCharacter>(player.gameObject);
+                    BaseCharacter character = Opsive.ThirdPersonController.Utility.GetComponentForType<BaseCharacter>(player.gameObject);
                     idealCharacterCounts[(int)character.CharacterType] += playersMultiplier;
                 }
             }
@@ -735,7 +734,7 @@ namespace SELDELOR.AI
             {
                 int idx = (i + startOffset) % npcIDs.Count;
                 NPC npc = npcs[npcIDs[idx]];
-                NPCCharacter character = Utility.GetComponentForType<NPCCharacter>(npc.gameObject);
+                NPCCharacter character = Opsive.ThirdPersonController.Utility.GetComponentForType<NPCCharacter>(npc.gameObject);
                 if (character.CharacterType == srcType)
                 {
                     if (PlayerNearNPC(npc))
@@ -753,7 +752,7 @@ namespace SELDELOR.AI
         private bool PlayerNearNPC(NPC npc)
         {
             bool result = false;
-            PlayerSector playerSector = Utility.GetComponentForType<PlayerSector>(npc.gameObject);
+            PlayerSector playerSector = Opsive.ThirdPersonController.Utility.GetComponentForType<PlayerSector>(npc.gameObject);
             for (int i = 0; i < playerSector.PlayerMember.Sectors.Count; ++i)
             {
                 SECTR_Sector sector = playerSector.PlayerMember.Sectors[i];
@@ -835,7 +834,7 @@ namespace SELDELOR.AI
                 return priority;
             }
 
-            NPCUtilitySync npcUtilitySync = Utility.GetComponentForType<NPCUtilitySync>(npc.gameObject);
+            NPCUtilitySync npcUtilitySync = Opsive.ThirdPersonController.Utility.GetComponentForType<NPCUtilitySync>(npc.gameObject);
             if (npcUtilitySync != null && npcUtilitySync.VignetteToUse != null)
             {
                 priority = npcUtilitySync.VignetteToUse.Priority;
@@ -856,7 +855,7 @@ namespace SELDELOR.AI
                 return priority;
             }
 
-            NPCUtilitySync npcUtilitySync = Utility.GetComponentForType<NPCUtilitySync>(npc.gameObject);
+            NPCUtilitySync npcUtilitySync = Opsive.ThirdPersonController.Utility.GetComponentForType<NPCUtilitySync>(npc.gameObject);
             if (npcUtilitySync != null && npcUtilitySync.StartingVignette != null)
             {
                 priority = npcUtilitySync.StartingVignette.Priority;
@@ -902,7 +901,7 @@ namespace SELDELOR.AI
                 return;
             }
 
-            NPCUtilitySync sync = Utility.GetComponentForType<NPCUtilitySync>(npc.gameObject);
+            NPCUtilitySync sync = Opsive.ThirdPersonController.Utility.GetComponentForType<NPCUtilitySync>(npc.gameObject);
             if (sync == null)
             {
                 Debug.LogErrorFormat("NPCManager::AssignNewVignetteToNPC - NPC {0} does not have an NPCEnvironmentUtilitySync script!", npcID);
@@ -1094,13 +1093,13 @@ namespace SELDELOR.AI
             {
                 EventHandler.ExecuteEvent(npc.gameObject, Events.GetEventIDString(EventID.Freeze));
 
-                BehaviorTree tree = Utility.GetComponentForType<BehaviorTree>(npc.gameObject);
+                BehaviorTree tree = Opsive.ThirdPersonController.Utility.GetComponentForType<BehaviorTree>(npc.gameObject);
                 if (tree != null)
                 {
                     tree.DisableBehavior();
                 }
 
-                NavMeshAgent agent = Utility.GetComponentForType<NavMeshAgent>(npc.gameObject);
+                NavMeshAgent agent = Opsive.ThirdPersonController.Utility.GetComponentForType<NavMeshAgent>(npc.gameObject);
                 if (agent != null)
                 {
                     agent.isStopped = true;
@@ -1119,10 +1118,10 @@ namespace SELDELOR.AI
             {
                 EventHandler.ExecuteEvent(npc.gameObject, Events.GetEventIDString(EventID.UnFreeze));
 
-                NavMeshAgent agent = Utility.GetComponentForType<NavMeshAgent>(npc.gameObject);
+                NavMeshAgent agent = Opsive.ThirdPersonController.Utility.GetComponentForType<NavMeshAgent>(npc.gameObject);
                 if (agent) agent.isStopped = false;
 
-                BehaviorTree tree = Utility.GetComponentForType<BehaviorTree>(npc.gameObject);
+                BehaviorTree tree = Opsive.ThirdPersonController.Utility.GetComponentForType<BehaviorTree>(npc.gameObject);
                 if (tree != null)
                 {
                     tree.EnableBehavior();

@@ -1,6 +1,7 @@
 namespace SELDELOR.UI
 {
     using System;
+    using EventHandler = Opsive.ThirdPersonController.EventHandler;
     using SELDELOR.Utils;
     using ProjectX.Data;
     using I2.Loc;

@@ -46,6 +46,9 @@ namespace BehaviorDesigner.Runtime.Tasks
 
         protected T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
 
+        /// <summary>The given object, or the tree's own object when none is given.</summary>
+        protected GameObject GetDefaultGameObject(GameObject go) { return go == null ? gameObject : go; }
+
         protected Coroutine StartCoroutine(IEnumerator routine) { return owner.StartCoroutine(routine); }
 
         /// <summary>Starts the coroutine method of this task with the given name (public or not) on the owning tree.</summary>

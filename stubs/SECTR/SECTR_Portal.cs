@@ -30,6 +30,13 @@ public class SECTR_Portal : MonoBehaviour
     public SECTR_Sector FrontSector { get { return frontSector; } set { Relink(ref frontSector, value); } }
     public SECTR_Sector BackSector { get { return backSector; } set { Relink(ref backSector, value); } }
 
+    /// <summary>The sectors on either side of the portal that are set.</summary>
+    public IEnumerable<SECTR_Sector> GetSectors()
+    {
+        if (frontSector != null) yield return frontSector;
+        if (backSector != null) yield return backSector;
+    }
+
     public Vector3 Center { get { return transform.position; } }
     public Vector3 Normal { get { return transform.forward; } }
     public Vector3 ReverseNormal { get { return -transform.forward; } }

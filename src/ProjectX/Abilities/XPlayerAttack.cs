@@ -1187,7 +1187,7 @@ namespace ProjectX.Abilities
             }
         }
 
-        XInteractable characterInteractable = null;
+        CharacterInteractable characterInteractable = null;
         void EnableInteraction(XInteractable interactable)
         {
             // Prevent interaction getting disabled whilst Attacking...

@@ -123,7 +123,7 @@ namespace ProjectX.CoreGameLoop
             quarryAssignmentCoroutine = GameManager.Instance.StartCoroutine(ReassignQueuedQuarries());
             if (Singleton<ServerConfigManager>.Instance != null &&
                 Singleton<ServerConfigManager>.Instance.CurrentServerConfig != null &&
-                Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfQuarries != ServerConfig.QuarryAmountType.None)
+                Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfQuarries != (int)ServerConfig.QuarryAmountType.None)
             {
                 InitialQuarryAssignment();
 
@@ -226,7 +226,7 @@ namespace ProjectX.CoreGameLoop
             
             //otherwise queue a quarry assignment for the new player
             } else if (Singleton<ServerConfigManager>.Instance != null &&
-                Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfQuarries != ServerConfig.QuarryAmountType.None) {
+                Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfQuarries != (int)ServerConfig.QuarryAmountType.None) {
                 // A new player joining mid-game waits the same delay as after a kill before
                 // getting a quarry.
                 AssignQuarryAfterDelay(connectedPlayerID, Singleton<GameConfig>.Instance.timeForQuarryAfterKill, true);
@@ -270,7 +270,7 @@ namespace ProjectX.CoreGameLoop
             players.Remove(disconnectedPlayerID);
             
             if (Singleton<ServerConfigManager>.Instance != null &&
-                Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfQuarries != ServerConfig.QuarryAmountType.None)
+                Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfQuarries != (int)ServerConfig.QuarryAmountType.None)
                 {
 
 	            // Hunters and quarry are read before quarryHunterData.PlayerDisconnected runs,

@@ -82,8 +82,8 @@ namespace ProjectX.Player
             if (!blockInput)
             {
                 playerInput.GetMovementInput(out inputs.forward, out inputs.sides);
-                inputs.yaw = playerInput.GetAxisRaw(PlayerInput.PlayerAxis.Horizontal) * mouseSens * Time.fixedDeltaTime / Time.deltaTime;
-                inputs.pitch = playerInput.GetAxisRaw(PlayerInput.PlayerAxis.Vertical) * -mouseSens * Time.fixedDeltaTime / Time.deltaTime;
+                inputs.yaw = playerInput.GetAxisRaw(RewiredConsts.Action.LookHorizontal) * mouseSens * Time.fixedDeltaTime / Time.deltaTime;
+                inputs.pitch = playerInput.GetAxisRaw(RewiredConsts.Action.LookVertical) * -mouseSens * Time.fixedDeltaTime / Time.deltaTime;
             }
 
             if(currentAvoidanceTarget != null && !currentAvoidanceTarget.GetInputForCurrentDestination (ref inputs.forward, ref inputs.sides, characterToMove)) {
@@ -101,10 +101,10 @@ namespace ProjectX.Player
             }
             bool hasInput = inputs.forward != 0 || inputs.sides != 0;
             if (!blockInput) {
-                inputs.sprint = playerInput.GetButton (PlayerInput.PlayerButton.Sprint) && hasInput;
+                inputs.sprint = playerInput.GetButton (RewiredConsts.Action.Sprint) && hasInput;
             }
             if (!blockInput) {
-                inputs.fastWalk = playerInput.GetButton (PlayerInput.PlayerButton.SlowWalk) && !inputs.sprint && hasInput;
+                inputs.fastWalk = playerInput.GetButton (RewiredConsts.Action.Fast_Walk) && !inputs.sprint && hasInput;
             }
             inputs.walk = hasInput && !inputs.sprint && !inputs.fastWalk;
             float vTarget = -1;

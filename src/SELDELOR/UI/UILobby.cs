@@ -163,7 +163,7 @@ namespace SELDELOR.UI
         {
             // Rebuilds the local player's full-body portrait only when it is missing, e.g. after
             // returning from another UI scene.
-            if (CharacterPortraitManager.Instance != null && !CharacterPortraitManager.Instance.CharacterExists(CharacterPortraitManager.PortraitIndex.LocalPlayer))
+            if (CharacterPortraitManager.Instance != null && !CharacterPortraitManager.Instance.CharacterExists((int)CharacterPortraitManager.PortraitIndex.LocalPlayer))
             {
                 XPlayer localPlayer = PlayerManager.Instance.GetLocalPlayer();
                 if (localPlayer != null)

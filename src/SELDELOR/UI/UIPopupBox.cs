@@ -98,7 +98,7 @@ namespace SELDELOR.UI
         /// then only closes the popup. A running countdown is stopped first so a timer from an
         /// earlier popup cannot fire ButtonTwoSelected into the new callbacks.
         /// </summary>
-        public void Setup(PopupInfo popupInfo, PopupButtonDelegate buttonOneEventDel, PopupButtonDelegate buttonTwoEventDel, PopupButtonDelegate buttonThreeEventDel = null)
+        public void Setup(PopupInfo popupInfo, PopupButtonDelegate buttonOneEventDel, PopupButtonDelegate buttonTwoEventDel = null, PopupButtonDelegate buttonThreeEventDel = null)
         {
             ButtonOneDelegate = buttonOneEventDel;
             ButtonTwoDelegate = buttonTwoEventDel;

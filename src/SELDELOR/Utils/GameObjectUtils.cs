@@ -10,7 +10,7 @@ namespace SELDELOR.Utils
 		/// </summary>
 		/// <param name="obj">Object.</param>
 		/// <param name="newLayer">New layer.</param>
-		public static void SetLayerRecursively(GameObject obj, int newLayer)
+		public static void SetLayerRecursively(this GameObject obj, int newLayer)
 		{
 			if (null == obj)
 			{

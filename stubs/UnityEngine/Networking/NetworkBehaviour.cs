@@ -306,7 +306,7 @@ namespace UnityEngine.Networking
             }
             writer.FinishMessage();
             EnsureInvoker(UNetInvokeType.ClientRpc, writer, rpcName);
-            NetworkServer.SendBytesToReadyInternal(gameObject, writer.ToArray(), channelId, NetworkServer.NextSerial());
+            NetworkServer.SendBytesToReadyInternal(gameObject, writer.ToArray(), channelId, NetworkServer.NewBroadcast(false));
         }
 
         protected void SendTargetRPCInternal(NetworkConnection conn, NetworkWriter writer, int channelId, string rpcName)
@@ -318,7 +318,9 @@ namespace UnityEngine.Networking
             }
             writer.FinishMessage();
             EnsureInvoker(UNetInvokeType.ClientRpc, writer, rpcName);
-            conn.SendRaw(writer.ToArray(), channelId, NetworkServer.NextSerial());
+            int serial = NetworkServer.NewBroadcast(false);
+            if (conn.SendRaw(writer.ToArray(), channelId, serial)) NetworkServer.CountBroadcastSend(serial);
+            NetworkServer.EndBroadcastSend(serial);
         }
     }
 }

@@ -576,13 +576,7 @@ namespace UnityEngine.Networking
         }
 
         // Object broadcasts run once per shared object: the first client of this process to get one applies it.
-        static bool TakeBroadcast(NetworkIdentity uv, NetworkMessage m)
-        {
-            if (m.serial == 0) return true;
-            if (m.serial <= uv.m_LastSharedSerial) return false;
-            uv.m_LastSharedSerial = m.serial;
-            return true;
-        }
+        static bool TakeBroadcast(NetworkMessage m, bool canApply) => NetworkServer.TakeBroadcast(m.serial, canApply);
 
         static void OnObjectSpawn(NetworkClient client, NetworkMessage m)
         {
@@ -630,7 +624,7 @@ namespace UnityEngine.Networking
         static void OnUpdateVars(NetworkClient client, NetworkMessage m)
         {
             var uv = Find(client, m.reader.ReadNetworkId());
-            if (uv == null || !IsPrimary(client) || !TakeBroadcast(uv, m)) return;
+            if (!TakeBroadcast(m, uv != null && IsPrimary(client))) return;
             uv.OnUpdateVars(m.reader, false);
         }
 
@@ -638,7 +632,7 @@ namespace UnityEngine.Networking
         {
             var uv = Find(client, m.reader.ReadNetworkId());
             int cmdHash = (int)m.reader.ReadPackedUInt32();
-            if (uv == null || !IsPrimary(client) || !TakeBroadcast(uv, m)) return;
+            if (!TakeBroadcast(m, uv != null && IsPrimary(client))) return;
             uv.HandleRemoteCall(cmdHash, m.reader, "SyncList");
         }
 
@@ -647,12 +641,12 @@ namespace UnityEngine.Networking
             int cmdHash = (int)m.reader.ReadPackedUInt32();
             var netId = m.reader.ReadNetworkId();
             var uv = Find(client, netId);
+            if (!TakeBroadcast(m, uv != null)) return;
             if (uv == null)
             {
                 if (LogFilter.logWarn) Debug.LogWarning("Could not find target object with netId:" + netId + " for RPC call " + NetworkBehaviour.GetCmdHashHandlerName(cmdHash));
                 return;
             }
-            if (!TakeBroadcast(uv, m)) return;
             uv.HandleRemoteCall(cmdHash, m.reader, "ClientRpc");
         }
 

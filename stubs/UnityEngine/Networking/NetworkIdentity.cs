@@ -26,7 +26,6 @@ namespace UnityEngine.Networking
         NetworkBehaviour[] m_NetworkBehaviours;
         List<NetworkConnection> m_Observers;
         bool m_Reset;
-        internal int m_LastSharedSerial;      // last object broadcast applied by an in-process client (see NetworkMessage.serial)
 
         static uint s_NextSceneId = 1;
 
@@ -88,7 +87,6 @@ namespace UnityEngine.Networking
             m_NetworkBehaviours = null;
             m_Observers = null;
             m_Reset = false;
-            m_LastSharedSerial = 0;
         }
 
         void OnDestroy()
@@ -433,8 +431,8 @@ namespace UnityEngine.Networking
                 }
                 if (!wrote) continue;
                 w.FinishMessage();
-                int serial = NetworkServer.NextSerial();
-                if (NetworkServer.localClientActive) m_LastSharedSerial = serial;   // the host's client shares these values already
+                // the host's client shares these values already
+                int serial = NetworkServer.NewBroadcast(NetworkServer.localClientActive);
                 NetworkServer.SendBytesToReadyInternal(gameObject, w.ToArray(), channelId, serial);
             }
         }

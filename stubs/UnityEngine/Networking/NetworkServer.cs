@@ -41,7 +41,38 @@ namespace UnityEngine.Networking
         public static Dictionary<short, NetworkMessageDelegate> handlers => s_Handlers;
         public static Dictionary<NetworkInstanceId, NetworkIdentity> objects => s_Objects;
 
-        internal static int NextSerial() => ++s_Serial;
+        // An object broadcast (Rpc, SyncList change, SyncVar update) sent to several clients of this process, which all see
+        // the same shared object: the first to receive it applies it, unless the host already has (taken at send).
+        sealed class Broadcast { public int pending; public bool taken; }
+        static readonly Dictionary<int, Broadcast> s_Broadcasts = new Dictionary<int, Broadcast>();
+
+        internal static int NewBroadcast(bool takenAtSend)
+        {
+            int serial = ++s_Serial;
+            s_Broadcasts[serial] = new Broadcast { taken = takenAtSend };
+            return serial;
+        }
+
+        internal static void CountBroadcastSend(int serial)
+        {
+            if (serial != 0 && s_Broadcasts.TryGetValue(serial, out var b)) b.pending++;
+        }
+
+        internal static void EndBroadcastSend(int serial)
+        {
+            if (serial != 0 && s_Broadcasts.TryGetValue(serial, out var b) && b.pending == 0) s_Broadcasts.Remove(serial);
+        }
+
+        // Called by each receiving client; true for the one that should apply it.
+        internal static bool TakeBroadcast(int serial, bool canApply)
+        {
+            if (serial == 0) return canApply;
+            if (!s_Broadcasts.TryGetValue(serial, out var b)) return false;
+            if (--b.pending <= 0) s_Broadcasts.Remove(serial);
+            if (!canApply || b.taken) return false;
+            b.taken = true;
+            return true;
+        }
 
         // ---- start / stop ----
         public static bool Configure(ConnectionConfig config, int maxConnections)
@@ -106,6 +137,7 @@ namespace UnityEngine.Networking
             s_LocalConnection = null;
             foreach (var uv in new List<NetworkIdentity>(s_Objects.Values)) if (uv != null) uv.MarkForReset();
             s_Objects.Clear();
+            s_Broadcasts.Clear();
         }
 
         public static void Reset()
@@ -295,14 +327,21 @@ namespace UnityEngine.Networking
         internal static bool SendBytesToReadyInternal(GameObject contextObj, byte[] bytes, int channelId, int serial)
         {
             bool ok = true;
-            if (contextObj == null)
+            List<NetworkConnection> targets;
+            if (contextObj == null) targets = OrderedConnections();
+            else
             {
-                foreach (var conn in OrderedConnections()) if (conn.isReady) ok &= conn.SendRaw(bytes, channelId, serial);
-                return ok;
+                var uv = contextObj.GetComponent<NetworkIdentity>();
+                targets = uv == null ? new List<NetworkConnection>() : uv.OrderedObservers();
             }
-            var uv = contextObj.GetComponent<NetworkIdentity>();
-            if (uv == null) return false;
-            foreach (var conn in uv.OrderedObservers()) if (conn.isReady) ok &= conn.SendRaw(bytes, channelId, serial);
+            foreach (var conn in targets)
+            {
+                if (!conn.isReady) continue;
+                bool sent = conn.SendRaw(bytes, channelId, serial);
+                if (sent) CountBroadcastSend(serial);
+                ok &= sent;
+            }
+            EndBroadcastSend(serial);
             return ok;
         }
 

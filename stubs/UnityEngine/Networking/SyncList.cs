@@ -47,13 +47,10 @@ namespace UnityEngine.Networking
             writer.WritePackedUInt32((uint)itemIndex);
             SerializeItem(writer, item);
             writer.FinishMessage();
-            int serial = NetworkServer.NextSerial();
-            if (m_Behaviour.isServer && m_Behaviour.isClient)
-            {
-                // the host's client shares this list: it hears the change here, once
-                uv.m_LastSharedSerial = serial;
-                m_Callback?.Invoke(op, itemIndex);
-            }
+            // a client of this process that shares this list hears the change here, once
+            bool shared = m_Behaviour.isServer && m_Behaviour.isClient;
+            int serial = NetworkServer.NewBroadcast(shared);
+            if (shared) m_Callback?.Invoke(op, itemIndex);
             NetworkServer.SendBytesToReadyInternal(uv.gameObject, writer.ToArray(), m_Behaviour.GetNetworkChannel(), serial);
         }
 

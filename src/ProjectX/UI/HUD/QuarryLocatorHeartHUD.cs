@@ -104,7 +104,7 @@ namespace ProjectX.UI.HUD
       {
         this.maxClues = Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfClues;
         if (this.debug)
-          DebugLog.Log((object) this, string.Format("maxClues set from serverconfig: {0}", (object) this.maxClues));
+          DebugLog.Log(this, string.Format("maxClues set from serverconfig: {0}", (object) this.maxClues));
       }
       this.quarryID = NetworkInstanceId.Invalid.Value;
       this.currentHeartRate = this.minHeartRateBPM;
@@ -287,7 +287,7 @@ namespace ProjectX.UI.HUD
       this.doLocatorUpdate = true;
       if (!this.debug)
         return;
-      DebugLog.Log((object) this, string.Format("Quarry Position changed to: {0}", (object) this.quarryLocation.ToString()));
+      DebugLog.Log(this, string.Format("Quarry Position changed to: {0}", (object) this.quarryLocation.ToString()));
     }
 
     private void OnUpdateHunterPosition(uint hunterID, Vector3 hunterPos)
@@ -303,7 +303,7 @@ namespace ProjectX.UI.HUD
       if ((int) playerID != (int) Singleton<PlayerManager>.Instance.LocalPlayerID)
         return;
       if (this.debug)
-        DebugLog.Log((object) this, string.Format("Clues reset for player: {0}", (object) playerID));
+        DebugLog.Log(this, string.Format("Clues reset for player: {0}", (object) playerID));
       this.SetCluesFound(0);
     }
 
@@ -316,19 +316,19 @@ namespace ProjectX.UI.HUD
       this.SetCluesFound(this.cluesFound + 1);
       if (!this.debug)
         return;
-      DebugLog.Log((object) this, string.Format("Incremented clues found to: {0}", (object) this.cluesFound, (object) playerID));
+      DebugLog.Log(this, string.Format("Incremented clues found to: {0}", (object) this.cluesFound, (object) playerID));
     }
 
     private void OnServerConfigSynced()
     {
       if (this.debug)
-        DebugLog.Log((object) this, "Getting most up-to-date maxclues for local player");
+        DebugLog.Log(this, "Getting most up-to-date maxclues for local player");
       if (!((Object) Singleton<ServerConfigManager>.Instance != (Object) null))
         return;
       this.maxClues = Singleton<ServerConfigManager>.Instance.CurrentServerConfig.NumberOfClues;
       if (!this.debug)
         return;
-      DebugLog.Log((object) this, string.Format("maxClues set from serverconfig on client: {0}", (object) this.maxClues));
+      DebugLog.Log(this, string.Format("maxClues set from serverconfig on client: {0}", (object) this.maxClues));
     }
 
     /// <summary>

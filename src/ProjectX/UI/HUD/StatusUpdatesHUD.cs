@@ -517,7 +517,7 @@ namespace ProjectX.UI.HUD
             }
             else if (newUpdate.messageType == MessageType.Secondary)
             {
-                element.SetParameters(newUpdate.targetPlayerID);
+                element.SetParameters(newUpdate.targetPlayerID, string.Empty);
             }
             else
             {

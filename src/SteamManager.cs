@@ -18,8 +18,8 @@ public class SteamManager : MonoBehaviour
 	[SerializeField, Tooltip("Log Steam traffic.")]
 	private bool debugEnabled = false;
 
-	[SerializeField, Tooltip("Steam app id of the Deluxe DLC.")]
-	private uint deluxeDLCAppID = 0;
+	[Tooltip("Steam app id of the Deluxe DLC; 0 means no DLC is owned.")]
+	public uint deluxeDLCAppID = 0;
 
 	private static SteamManager instance = null;
 	private static bool initialized = false;

@@ -51,7 +51,7 @@ namespace UnityEngine
     public static class Network
     {
         // Seconds since the engine started; with no session this is the local clock.
-        public static double time => Time.realtimeSinceStartupAsDouble;
+        public static double time => Time.realtimeSinceStartup;
         public static bool isClient => false;
         public static bool isServer => false;
         public static NetworkPlayer[] connections => new NetworkPlayer[0];

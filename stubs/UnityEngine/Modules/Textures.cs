@@ -129,7 +129,7 @@ namespace UnityEngine
         {
             int bpp = BytesPerPixel(format);
             if (bpp == 0) throw new NotSupportedException("LoadRawTextureData: texture format " + format + " is not supported by this stand-in.");
-            if (data == null || data.Length < m_Pixels.Length * bpp) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+            if (data == null || data.Length < m_Pixels.Length * bpp) throw new ArgumentException("LoadRawTextureData: not enough data provided (will result in overread).");
             const float k = 1f / 255f;
             for (int p = 0; p < m_Pixels.Length; p++)
             {

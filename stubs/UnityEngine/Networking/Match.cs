@@ -95,15 +95,6 @@ namespace UnityEngine.Networking.Match
         public bool isPrivate { get; protected set; }
         public Dictionary<string, long> matchAttributes { get; protected set; }
         public int domain { get; protected set; }
-        public List<MatchInfoDirectConnectSnapshot> directConnectInfos { get; protected set; } = new List<MatchInfoDirectConnectSnapshot>();
-
-        public class MatchInfoDirectConnectSnapshot
-        {
-            public NodeID nodeId { get; protected set; }
-            public string publicAddress { get; protected set; }
-            public string privateAddress { get; protected set; }
-            public HostPriority hostPriority { get; protected set; }
-        }
     }
 
     public class NetworkMatch : MonoBehaviour
@@ -125,17 +116,10 @@ namespace UnityEngine.Networking.Match
             int eloScoreForClient, int requestDomain, DataResponseDelegate<MatchInfo> callback)
             => Fail(() => callback?.Invoke(false, k_Unreachable, null));
 
-        public Coroutine ListMatches(int startPageNumber, int resultPageSize, string matchNameFilter, bool filterOutPrivateMatchesFromResults,
-            int eloScoreTarget, int requestDomain, DataResponseDelegate<List<MatchInfoSnapshot>> callback)
-            => Fail(() => callback?.Invoke(false, k_Unreachable, null));
-
         public Coroutine DestroyMatch(NetworkID networkId, int requestDomain, BasicResponseDelegate callback)
             => Fail(() => callback?.Invoke(false, k_Unreachable));
 
         public Coroutine DropConnection(NetworkID netId, NodeID dropNodeId, int requestDomain, BasicResponseDelegate callback)
-            => Fail(() => callback?.Invoke(false, k_Unreachable));
-
-        public Coroutine SetMatchAttributes(NetworkID networkId, bool isListed, int requestDomain, BasicResponseDelegate callback)
             => Fail(() => callback?.Invoke(false, k_Unreachable));
 
         Coroutine Fail(Action answer)

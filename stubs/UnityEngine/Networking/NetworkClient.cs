@@ -223,7 +223,15 @@ namespace UnityEngine.Networking
             return m_Connection.SendBytes(data, numBytes, channelId);
         }
 
-        public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
+        public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
+        {
+            if (msgType <= MsgType.InternalHighest)
+            {
+                if (LogFilter.logError) Debug.LogError("RegisterHandler: Cannot replace system message handler " + msgType);
+                return;
+            }
+            m_Handlers[msgType] = handler;
+        }
         public void UnregisterHandler(short msgType) { m_Handlers.Remove(msgType); }
 
         internal void RegisterHandlerSafe(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
@@ -545,8 +553,9 @@ namespace UnityEngine.Networking
                 client.RegisterHandlerSafe(MsgType.ObjectSpawn, show);
                 client.RegisterHandlerSafe(MsgType.ObjectSpawnScene, show);
                 client.RegisterHandlerSafe(MsgType.LocalClientAuthority, m => OnClientAuthority(client, m));
-                client.RegisterHandlerSafe(MsgType.UpdateVars, m => { });
-                client.RegisterHandlerSafe(MsgType.SyncList, m => { });
+                // the host's client shares the server's objects: their values and lists are already here
+                client.RegisterHandlerSafe(MsgType.UpdateVars, m => TakeBroadcast(m, false));
+                client.RegisterHandlerSafe(MsgType.SyncList, m => TakeBroadcast(m, false));
                 client.RegisterHandlerSafe(MsgType.SpawnFinished, m => { });
             }
             else
@@ -641,10 +650,9 @@ namespace UnityEngine.Networking
             int cmdHash = (int)m.reader.ReadPackedUInt32();
             var netId = m.reader.ReadNetworkId();
             var uv = Find(client, netId);
-            if (!TakeBroadcast(m, uv != null)) return;
-            if (uv == null)
+            if (!TakeBroadcast(m, uv != null))
             {
-                if (LogFilter.logWarn) Debug.LogWarning("Could not find target object with netId:" + netId + " for RPC call " + NetworkBehaviour.GetCmdHashHandlerName(cmdHash));
+                if (uv == null && LogFilter.logWarn) Debug.LogWarning("Could not find target object with netId:" + netId + " for RPC call " + NetworkBehaviour.GetCmdHashHandlerName(cmdHash));
                 return;
             }
             uv.HandleRemoteCall(cmdHash, m.reader, "ClientRpc");

@@ -31,7 +31,6 @@ namespace UnityEngine.Networking
         public List<PlayerController> playerControllers => m_PlayerControllers;
         public HashSet<NetworkInstanceId> clientOwnedObjects => m_ClientOwnedObjects;
         public bool isConnected => m_Connected;
-        public ReadOnlyCollection<NetworkIdentity> visList => new List<NetworkIdentity>(m_VisList).AsReadOnly();
 
         public NetworkConnection() { }
 

@@ -68,11 +68,12 @@ namespace UnityEngine.Networking
 
         static NetworkIdentity()
         {
-            // What the editor does when it saves a scene: every networked object of a loaded scene gets a scene id.
+            // What the editor does when it saves a scene: every networked object of a loaded scene gets a scene id
+            // (inactive ones are taken for prefab templates kept in the scene, and left alone).
             SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
             {
                 foreach (var root in scene.GetRootGameObjects())
-                    foreach (var uv in root.GetComponentsInChildren<NetworkIdentity>(true))
+                    foreach (var uv in root.GetComponentsInChildren<NetworkIdentity>(false))
                         if (uv.m_SceneId.IsEmpty()) uv.m_SceneId = new NetworkSceneId(s_NextSceneId++);
             };
         }

@@ -317,6 +317,16 @@ namespace UnityEngine.Networking
 
         public bool IsClientConnected() => client != null && client.isConnected;
 
+        internal static void ResetStatics()
+        {
+            singleton = null;
+            networkSceneName = "";
+            s_LoadingSceneAsync = null;
+            s_ClientReadyConnection = null;
+            s_StartPositions.Clear();
+            s_StartPositionIndex = 0;
+        }
+
         // ---- scenes ----
         public virtual void ServerChangeScene(string newSceneName)
         {

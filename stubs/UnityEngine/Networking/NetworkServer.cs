@@ -154,7 +154,7 @@ namespace UnityEngine.Networking
             foreach (var conn in new List<NetworkConnection>(s_Connections))
             {
                 if (conn == null) continue;
-                if (conn.m_IsLocal) { conn.isReady = false; conn.RemoveObservers(); continue; }
+                if (conn.m_IsLocal) { conn.isReady = false; conn.m_Connected = false; conn.RemoveObservers(); continue; }
                 if (conn.m_Connected) CloseRemote(conn, false);
                 conn.Dispose();
             }
@@ -171,8 +171,11 @@ namespace UnityEngine.Networking
 
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
-            if (msgType <= MsgType.InternalHighest && LogFilter.logWarn && msgType != 0)
-                Debug.LogWarning("NetworkServer.RegisterHandler: replacing the internal handler for message id " + msgType);
+            if (msgType <= MsgType.InternalHighest)
+            {
+                if (LogFilter.logError) Debug.LogError("RegisterHandler: Cannot replace system message handler " + msgType);
+                return;
+            }
             s_Handlers[msgType] = handler;
         }
 

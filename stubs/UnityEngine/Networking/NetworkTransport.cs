@@ -24,13 +24,16 @@ namespace UnityEngine.Networking
         public static void Init() { Loopback.Hook(); }
         public static void Init(GlobalConfig config) { Loopback.Hook(); }
 
-        // Tears down every server, client and pending packet of this process.
+        // Tears down every server, client, pending packet and request of this process (the engine's state between runs).
         public static void Shutdown()
         {
             NetworkClient.ShutdownAll();
             NetworkServer.Reset();
+            NetworkManager.ResetStatics();
             Loopback.Clear();
             NetworkDiscovery.s_Running.Clear();
+            UnityWebRequest.s_InFlight.Clear();
+            NetworkIdentity.clientAuthorityCallback = null;
         }
 
         public static int GetOutgoingPacketCount() => s_OutgoingPackets;

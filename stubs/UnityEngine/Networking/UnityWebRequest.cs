@@ -14,7 +14,7 @@ namespace UnityEngine.Networking
         public const string kHttpVerbDELETE = "DELETE";
 
         const string k_NoNetwork = "Cannot resolve destination host";
-        static readonly List<UnityWebRequest> s_InFlight = new List<UnityWebRequest>();
+        internal static readonly List<UnityWebRequest> s_InFlight = new List<UnityWebRequest>();
 
         readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>();
         UnityWebRequestAsyncOperation m_Operation;
@@ -57,22 +57,6 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-
-        public static UnityWebRequest Put(string uri, string bodyData) =>
-            Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData ?? string.Empty));
-
-        public static UnityWebRequest Post(string uri, string postData) =>
-            new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
-                new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(postData ?? string.Empty)));
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? string.Empty);
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? string.Empty);
-
         public void SetRequestHeader(string name, string value) { m_RequestHeaders[name] = value; }
         public string GetRequestHeader(string name) => m_RequestHeaders.TryGetValue(name, out var v) ? v : null;
         public string GetResponseHeader(string name) => null;

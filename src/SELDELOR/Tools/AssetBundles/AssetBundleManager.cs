@@ -104,14 +104,10 @@ namespace SELDELOR.Tools.AssetBundles
             while (m_LoadingManifestID == null && m_ManifestQueue.Count > 0)
             {
                 string assetBundleID = m_ManifestQueue.Dequeue();
-                if (!m_SourceDirectories.ContainsKey(assetBundleID))
-                {
-                    Debug.LogErrorFormat("AssetBundleManager - no source directory set for '{0}'; its manifest is not loaded.", assetBundleID);
-                    continue;
-                }
 
-                // The manifest bundle is named after the folder it sits in. Its key holds the id,
-                // as every set has a folder of the same name (Windows).
+                // The manifest bundle is named after the folder it sits in. Its key (the id and
+                // the name, e.g. "SELDELOR.AssetBundles/UI/Windows/Windows") holds the id, as
+                // every set has a folder of the same name.
                 string manifestBundleName = GetManifestBundleName(assetBundleID);
                 string key = assetBundleID + manifestBundleName;
 
@@ -187,7 +183,8 @@ namespace SELDELOR.Tools.AssetBundles
                 return directory;
 
             // Without a source directory set, the id itself is taken as the folder.
-            return Application.streamingAssetsPath + "/" + assetBundleID;
+            directory = Application.streamingAssetsPath + "/" + assetBundleID;
+            return directory.EndsWith("/") ? directory : directory + "/";
         }
         #endregion
 

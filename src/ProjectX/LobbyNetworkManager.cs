@@ -298,7 +298,7 @@ namespace ProjectX
                         {
                             // Asks the server to send this player's timers once the gameplay UI
                             // exists to show them.
-                            clientPlayerData.CallCmdUpdateTimers(localPlayer.PlayerID);
+                            clientPlayerData.CmdUpdateTimers(localPlayer.PlayerID);
                         }
                     }
                 }
@@ -737,7 +737,7 @@ namespace ProjectX
 
             if (clientPlayerData != null)
             {
-                clientPlayerData.CallCmdSetInLobbyScene(inScene);
+                clientPlayerData.CmdSetInLobbyScene(inScene);
             }
             Singleton<SettingsConfigManager>.Instance.SetGameEntryVolume(!inScene);
         }
@@ -749,7 +749,7 @@ namespace ProjectX
 
             if (clientPlayerData != null)
             {
-                clientPlayerData.CallCmdShowingLobbyScene(inScene);
+                clientPlayerData.CmdShowingLobbyScene(inScene);
             }
         }
 
@@ -794,7 +794,7 @@ namespace ProjectX
             if (clientPlayerData != null)
             {
                 if (debug) DebugLog.Log(this, string.Format("ClientLevelLoaded: {0}", loaded));
-                clientPlayerData.CallCmdSetLevelLoaded(loaded);
+                clientPlayerData.CmdSetLevelLoaded(loaded);
             }
         }
 

@@ -81,7 +81,7 @@ namespace ProjectX.Abilities
 
             // The server asks every client copy to report its loadout. Only the local player's
             // copy answers.
-            CallRpcSetLoadout();
+            RpcSetLoadout();
         }
 
         [Server]
@@ -93,7 +93,7 @@ namespace ProjectX.Abilities
                 if (debug)
                     Debug.LogFormat(gameObject, "PlayerAbilities::OnJoinGameInProgress - playerID = {0}", playerID);
 
-                CallRpcSetLoadout();
+                RpcSetLoadout();
             }
         }
 
@@ -116,7 +116,7 @@ namespace ProjectX.Abilities
                 LoadoutAbilityType ability1 = (LoadoutAbilityType)UserPrefs.GetLastUsedAbility1();
                 LoadoutAbilityType ability2 = (LoadoutAbilityType)UserPrefs.GetLastUsedAbility2();
                 SetLoadout(ability1, ability2);
-                CallCmdSetLoadout(ability1, ability2);
+                CmdSetLoadout(ability1, ability2);
             }
         }
 
@@ -147,7 +147,7 @@ namespace ProjectX.Abilities
                         // The down event is optional and is skipped when empty.
                         if (!string.IsNullOrEmpty(m_AbilityDownInputEvent[i]))
                         {
-                            CallCmdExecuteAbilityEvent(m_AbilityDownInputEvent[i]);
+                            CmdExecuteAbilityEvent(m_AbilityDownInputEvent[i]);
                             // The command relays to the server. The event runs directly here only
                             // where this object is not also a client.
                             if (!isClient)
@@ -158,7 +158,7 @@ namespace ProjectX.Abilities
                     }
                     else if (m_PlayerInput.GetButtonUp(m_AbilityInputName[i]))
                     {
-                        CallCmdExecuteAbilityEvent(m_AbilityUpInputEvent[i]);
+                        CmdExecuteAbilityEvent(m_AbilityUpInputEvent[i]);
                         if (!isClient)
                         {
                             EventHandler.ExecuteEvent(gameObject, m_AbilityUpInputEvent[i]);
@@ -204,22 +204,22 @@ namespace ProjectX.Abilities
                                     {
                                         if (!isServer)
                                         {
-                                            CallCmdTryStartAbilityWaitForPos(i, transform.position);
+                                            CmdTryStartAbilityWaitForPos(i, transform.position);
                                         }
                                         else
                                         {
-                                            CallRpcTryStartAbilityWaitForPos(i, transform.position);
+                                            RpcTryStartAbilityWaitForPos(i, transform.position);
                                         }
                                     }
                                     else
                                     {
                                         if (!isServer)
                                         {
-                                            CallCmdTryStartAbility(i, false);
+                                            CmdTryStartAbility(i, false);
                                         }
                                         else
                                         {
-                                            CallRpcTryStartAbility(i);
+                                            RpcTryStartAbility(i);
                                         }
                                     }
 
@@ -236,11 +236,11 @@ namespace ProjectX.Abilities
                                 {
                                     if (!isServer)
                                     {
-                                        CallCmdTryStopAbility(i);
+                                        CmdTryStopAbility(i);
                                     }
                                     else
                                     {
-                                        CallRpcTryStopAbility(i);
+                                        RpcTryStopAbility(i);
                                     }
 
                                 }
@@ -263,11 +263,11 @@ namespace ProjectX.Abilities
                         {
                             if (!isServer)
                             {
-                                CallCmdTryStopAbility(i);
+                                CmdTryStopAbility(i);
                             }
                             else
                             {
-                                CallRpcTryStopAbility(i);
+                                RpcTryStopAbility(i);
                             }
 
                         }

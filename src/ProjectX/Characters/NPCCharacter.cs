@@ -23,7 +23,7 @@ namespace ProjectX.Characters
             }
             else if (type != base.characterType)
             {
-                base.CallRpcChangeCharacter(type, false);
+                base.RpcChangeCharacter(type, false);
             }
         }
 
@@ -36,7 +36,7 @@ namespace ProjectX.Characters
             }
             else if (base.skinIdx != newSkinIdx)
             {
-                base.CallRpcChangeSkin(newSkinIdx);
+                base.RpcChangeSkin(newSkinIdx);
             }
         }
 

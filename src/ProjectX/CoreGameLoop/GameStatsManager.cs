@@ -341,7 +341,7 @@ namespace ProjectX.CoreGameLoop
 
             if (NetworkServer.active)
             {
-                CallRpcPlayerDisconnected(disconnectedID);
+                RpcPlayerDisconnected(disconnectedID);
             }
         }
 
@@ -394,7 +394,7 @@ namespace ProjectX.CoreGameLoop
             localPlayerCount.Clear();
             allGameCount.Clear();
 
-            CallRpcClearGameSpecificStats();
+            RpcClearGameSpecificStats();
         }
 
         [ClientRpc]
@@ -769,7 +769,7 @@ namespace ProjectX.CoreGameLoop
             EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.KillsChanged), killerID, stats[killerID].kills);
 
             // Update the client
-            CallRpcKillsChanged(killerID, stats[killerID].kills);
+            RpcKillsChanged(killerID, stats[killerID].kills);
         }
 
         /// <summary>
@@ -805,7 +805,7 @@ namespace ProjectX.CoreGameLoop
             EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.KillsChanged), playerID, killsValue);
 
             // Update the client
-            CallRpcKillsChanged(playerID, killsValue);
+            RpcKillsChanged(playerID, killsValue);
         }
 
         [ClientRpc]
@@ -885,7 +885,7 @@ namespace ProjectX.CoreGameLoop
             EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.DeathsChanged), deceasedID, stats[deceasedID].deaths);
 
             // Update the client
-            CallRpcDeathsChanged(deceasedID, stats[deceasedID].deaths);
+            RpcDeathsChanged(deceasedID, stats[deceasedID].deaths);
         }
 
         /// <summary>
@@ -920,7 +920,7 @@ namespace ProjectX.CoreGameLoop
             EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.DeathsChanged), playerID, deathsValue);
 
             // Update the client
-            CallRpcDeathsChanged(playerID, deathsValue);
+            RpcDeathsChanged(playerID, deathsValue);
         }
 
         /// <summary>
@@ -995,7 +995,7 @@ namespace ProjectX.CoreGameLoop
             EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.HunterStunsChanged), playerID, stats[playerID].hunterStuns);
 
             // Update the client
-            CallRpcHunterStunsChanged(playerID, stats[playerID].hunterStuns);
+            RpcHunterStunsChanged(playerID, stats[playerID].hunterStuns);
         }
 
         [Server]
@@ -1025,7 +1025,7 @@ namespace ProjectX.CoreGameLoop
             EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.HunterStunsChanged), playerID, stunsValue);
 
             // Update the client
-            CallRpcHunterStunsChanged(playerID, stunsValue);
+            RpcHunterStunsChanged(playerID, stunsValue);
         }
 
         [ClientRpc]

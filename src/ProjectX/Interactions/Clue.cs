@@ -226,7 +226,7 @@ namespace ProjectX.Interactions
         [Server]
         public void Search(uint playerID, float searchTime)
         {
-            CallRpcSearch(playerID, searchTime);
+            RpcSearch(playerID, searchTime);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace ProjectX.Interactions
             {
                 DebugLog.Log(this, "OnChangeKillerID: " + newKillerID);
             }
-            NetworkkillerID = newKillerID;
+            killerID = newKillerID;
         }
 
         [Client]
@@ -44,7 +44,7 @@ namespace ProjectX.Interactions
             {
                 DebugLog.Log(this, "OnChangeSourceID: " + newSourceID);
             }
-            NetworksourceID = newSourceID;
+            sourceID = newSourceID;
         }
 
         [Client]
@@ -54,7 +54,7 @@ namespace ProjectX.Interactions
             {
                 DebugLog.Log(this, "OnChangeCanHumiliate: " + newCanHumiliate);
             }
-            NetworkcanHumiliate = newCanHumiliate;
+            canHumiliate = newCanHumiliate;
         }
 
         public override void EnableHighlightEffect(bool bEnable, uint playerID)

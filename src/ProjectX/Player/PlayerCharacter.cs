@@ -135,11 +135,11 @@ namespace ProjectX.Player
                             // different skin changes only the skin.
                             if (ctype != characterType)
                             {
-                                CallCmdChangeCharacter(ctype, newSkinIdx);
+                                CmdChangeCharacter(ctype, newSkinIdx);
                             }
                             else if (skinIdx != newSkinIdx)
                             {
-                                CallCmdChangeCharacterSkin(newSkinIdx);
+                                CmdChangeCharacterSkin(newSkinIdx);
                             }
                             else
                             {

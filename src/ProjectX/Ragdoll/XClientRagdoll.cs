@@ -679,10 +679,10 @@ namespace ProjectX.Ragdoll
             // set to humiliate
             if(ragdollInteractable != null)
             {
-                // The Network-prefixed setters assign the interactable's sync vars.
-                ragdollInteractable.NetworkcanHumiliate = enable;
-                ragdollInteractable.NetworkkillerID = killerID;
-                ragdollInteractable.NetworksourceID = sourceID;
+                // These assign the interactable's sync vars.
+                ragdollInteractable.canHumiliate = enable;
+                ragdollInteractable.killerID = killerID;
+                ragdollInteractable.sourceID = sourceID;
 
                 ragdollInteractable.SetHighlightRenderers();
             }

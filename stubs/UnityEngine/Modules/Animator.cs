@@ -51,6 +51,18 @@ namespace UnityEngine
         public AnimationClip[] animationClips => m_Clips.ToArray();
     }
 
+    public struct HumanBone
+    {
+        public string boneName;
+        public string humanName;
+    }
+
+    public struct HumanDescription
+    {
+        public HumanBone[] human;
+    }
+
+    // A humanoid avatar maps human bones (humanName, e.g. "RightHand") to the rig's transforms (boneName).
     public class Avatar : Object
     {
         public Avatar() { }
@@ -58,6 +70,18 @@ namespace UnityEngine
 
         public bool isHuman { get; set; }
         public bool isValid => true;
+        public HumanDescription humanDescription { get; set; }
+
+        internal string BoneName(HumanBodyBones bone)
+        {
+            var human = humanDescription.human;
+            if (human == null) return null;
+            string wanted = bone.ToString();
+            foreach (var h in human)
+                if (h.humanName != null && string.Equals(h.humanName.Replace(" ", string.Empty), wanted, StringComparison.OrdinalIgnoreCase))
+                    return h.boneName;
+            return null;
+        }
     }
 
     public class AnimatorControllerParameter
@@ -322,7 +346,24 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) => false;
         public bool HasState(int layerIndex, int stateID) => false;
 
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
+        // The rig transform the humanoid avatar maps to the bone; null without a humanoid avatar or mapping.
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId)
+        {
+            if (avatar == null || !avatar.isHuman || transform == null) return null;
+            string boneName = avatar.BoneName(humanBoneId);
+            return boneName != null ? FindDescendant(transform, boneName) : null;
+        }
+
+        static Transform FindDescendant(Transform t, string name)
+        {
+            if (t.name == name) return t;
+            for (int i = 0; i < t.childCount; i++)
+            {
+                var found = FindDescendant(t.GetChild(i), name);
+                if (found != null) return found;
+            }
+            return null;
+        }
 
         // ---- IK (stored only; nothing is posed) ----
         public float lookAtWeight { get; private set; }

@@ -1,0 +1,59 @@
+using System.IO;
+using ProjectX;
+using SELDELOR.Utils;
+using UnityEngine;
+using Xunit;
+
+public class BootTests : GameTest
+{
+    [Fact]
+    public void Game_config_takes_the_region_from_the_line_after_its_key()
+    {
+        Directory.CreateDirectory(Application.dataPath);
+        File.WriteAllLines(Path.Combine(Application.dataPath, "..", "game_config.txt"), new[] { "# settings", "region", "eu-west-1" });
+
+        GameConfig config = Create<GameConfig>();
+        Frames(1);
+
+        Assert.Equal("eu-west-1", config.awsRegionOverride);
+    }
+
+    [Fact]
+    public void A_manager_asked_for_before_its_scene_object_exists_is_made_once()
+    {
+        GameConfig first = GameConfig.Instance;
+        Assert.NotNull(first);
+        Assert.Same(first, SELDELOR.Utils.Singleton<GameConfig>.Instance);
+        Assert.Single(Object.FindObjectsOfType<GameConfig>());
+
+        Object.Destroy(first.gameObject);
+        Frames(1);
+        Assert.NotSame(first, GameConfig.Instance);
+    }
+
+    class Debuggable : DebugManager.IDebugBasic
+    {
+        public bool DebugEnabled { get; set; }
+    }
+
+    [Fact]
+    public void A_debug_toggle_is_a_console_command_that_sets_flips_and_reads_the_flag()
+    {
+        Debuggable target = new Debuggable();
+        DebugManager.Instance.RegisterDebugger("test_toggle_debug", target);
+        try
+        {
+            UConsoleDB.ExecuteFromInput("test_toggle_debug on");
+            Assert.True(target.DebugEnabled);
+            UConsoleDB.ExecuteFromInput("test_toggle_debug off");
+            Assert.False(target.DebugEnabled);
+            UConsoleDB.ExecuteFromInput("test_toggle_debug");
+            Assert.True(target.DebugEnabled);
+        }
+        finally
+        {
+            DebugManager.Instance.RemoveDebugger("test_toggle_debug", target);
+        }
+        Assert.Equal(CCommandExecResults.GenericFailure, UConsoleDB.ExecuteFromInput("test_toggle_debug on"));
+    }
+}

@@ -16,6 +16,14 @@ public abstract class GameTest : IDisposable
     protected readonly string Folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
     protected readonly List<string> Log = new List<string>();
 
+    static GameTest()
+    {
+        // Web requests the game makes (its public-address lookup) go to a closed port of this
+        // machine, never out; the local DynamoDB server is reached directly.
+        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:9");
+        Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+    }
+
     protected GameTest()
     {
         Directory.CreateDirectory(Folder);
@@ -32,6 +40,7 @@ public abstract class GameTest : IDisposable
     public virtual void Dispose()
     {
         Application.logMessageReceived -= OnLog;
+        UnityEngine.Networking.NetworkTransport.Shutdown();
         EngineLoop.Reset();
         try { Directory.Delete(Folder, true); } catch (IOException) { }
     }

@@ -1134,6 +1134,7 @@ namespace ProjectX.Abilities
 
         public void SetDirection(AttackDirectionState attackDir)
         {
+            attackDirectionState = attackDir;
         }
 
         public void SetStun(bool bEnable)

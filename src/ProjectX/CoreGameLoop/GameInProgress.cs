@@ -77,6 +77,7 @@ namespace ProjectX.CoreGameLoop
             if (PlayerManager.Instance != null)
             {
                 PlayerManager.Instance.SafeSendToAll((short)MessageNetworkManager.MessageType.UnFreezeLocalPlayerInput, new NetworkSystem.EmptyMessage());
+                PlayerManager.Instance.SafeSendToAll((short)CustomMsgType.EGameInitialCountdown, new NetworkSystem.EmptyMessage());
             }
 
             // The round does not really start here: StartGame runs only when this GameStart timer
@@ -118,6 +119,7 @@ namespace ProjectX.CoreGameLoop
             if (PlayerManager.Instance != null)
             {
                 PlayerManager.Instance.SafeSendToAll((short)MessageNetworkManager.MessageType.FreezeLocalPlayerInput, new NetworkSystem.EmptyMessage());
+                PlayerManager.Instance.SafeSendToAll((short)CustomMsgType.EGameCompleted, new NetworkSystem.EmptyMessage());
             }
 
             // stop the timer if it's not already stopped.
@@ -222,6 +224,7 @@ namespace ProjectX.CoreGameLoop
             if (PlayerManager.Instance != null)
             {
                 PlayerManager.Instance.SafeSendToAll((short)MessageNetworkManager.MessageType.SetMovementStateNormal, new NetworkSystem.EmptyMessage());
+                PlayerManager.Instance.SafeSendToAll((short)CustomMsgType.EGameStart, new NetworkSystem.EmptyMessage());
             }
         }
 

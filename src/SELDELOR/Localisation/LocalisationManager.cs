@@ -47,12 +47,11 @@ namespace SELDELOR.Localisation
 
         /// <summary>
         /// Always returns true, including for an unknown language. Only the first argument is read;
-        /// matching ignores case, and the stored spelling is what gets applied. An empty arguments
-        /// array would throw on arguments[0].
+        /// matching ignores case, and the stored spelling is what gets applied.
         /// </summary>
         public bool SetLanguage(string[] arguments)
         {
-            if(arguments[0] != null)
+            if(arguments.Length > 0 && arguments[0] != null)
             {
                 if(arguments[0].ToLower() == "help")
                 {

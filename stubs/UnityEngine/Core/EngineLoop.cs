@@ -320,8 +320,10 @@ namespace UnityEngine
         // Destroys every object and resets time, scenes, the quit flag and registered resources.
         public static void Reset()
         {
-            foreach (var go in s_GameObjects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+            // A few passes, so objects a script makes while being destroyed (a singleton fetched in OnDestroy) go too.
+            for (int pass = 0; pass < 4 && s_GameObjects.Exists(g => !g.m_Destroyed); pass++)
+                foreach (var go in s_GameObjects.ToArray())
+                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
             foreach (var so in s_Scriptables.ToArray()) DestroyNow(so);
             s_GameObjects.Clear();
             s_Scripts.Clear();

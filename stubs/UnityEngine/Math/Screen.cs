@@ -87,6 +87,10 @@ namespace UnityEngine
             s_Height = height;
             s_Refresh = preferredRefreshRate > 0 ? preferredRefreshRate : desktopRefresh;
             s_Mode = fullscreenMode;
+            // As Unity's player does, the mode is kept in the prefs for the next start.
+            PlayerPrefs.SetInt("Screenmanager Resolution Width", width);
+            PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
+            PlayerPrefs.SetInt("Screenmanager Is Fullscreen mode", fullscreenMode == FullScreenMode.Windowed ? 0 : 1);
         }
     }
 

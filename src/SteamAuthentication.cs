@@ -375,6 +375,7 @@ public class SteamAuthentication : MonoBehaviour, SELDELOR.Utils.DebugManager.ID
             {
                 ServerFailAuthMsg failMsg = new ServerFailAuthMsg();
                 NetworkServer.SendToClient(connectionID, MsgSteamAuthServerFail, failMsg);
+                return;
             }
 
             ClientAuthData cad = new ClientAuthData();

@@ -140,7 +140,7 @@ namespace ProjectX.Player {
         private static int s_MovementRunStopStateHash = Animator.StringToHash("Base Layer.Movement.RunStop");
 
         // Movement
-        private static string s_SprintInputName = "Change Speeds";
+        private static string s_SprintInputName = "Sprint";
         private static string s_FastWalkInputName = "Fast Walk";
         private bool isWalking;
         private bool isSprinting;

@@ -1,0 +1,126 @@
+using System.Reflection;
+using ProjectX.Abilities;
+using ProjectX.AI;
+using ProjectX.CoreGameLoop;
+using ProjectX.EventSystem;
+using ProjectX.Player;
+using Rewired;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
+
+public class MovementTests : GameTest
+{
+    /// <summary>
+    /// The game's player movement as a client's own player. In one process a client's copy of its player is
+    /// the server's own object, so the ownership a pure client has is declared here; steps run one at a time.
+    /// </summary>
+    class OwnPlayer : ProjectX.Player.NetworkPlayer
+    {
+        public override bool HasAuth => true;
+        public void FixedStep() => FixedUpdate();
+        public void FromServer(Results results, int stamp) => ClientReceiveResults(results, stamp);
+    }
+
+    [Fact]
+    public void Prediction_replays_unacknowledged_steps_from_a_server_correction_and_ignores_older_acks()
+    {
+        GameObject go = new GameObject("Player");
+        go.SetActive(false);
+        go.AddComponent<NetworkIdentity>();
+        CharacterController controller = go.AddComponent<CharacterController>();
+        OwnPlayer movement = go.AddComponent<OwnPlayer>();
+        Set(movement, "player", go.transform);
+        Set(movement, "characterController", controller);
+        Set(movement, "m_useMovementDuringTurning", true);   // no animator to be in its Movement state
+        go.SetActive(true);
+        Frames(1);
+        XPlayerInput input = go.AddComponent<XPlayerInput>();
+        Set(movement, "m_PlayerInput", input);
+        input.OnStartLocalPlayer();
+        movement.OnStartLocalPlayer();
+
+        Player keys = ReInput.players.GetPlayer(0);
+        keys.SetButton(RewiredConsts.Action.MoveForward, true);
+        Vector3[] predicted = new Vector3[6];
+        for (int stamp = 1; stamp <= 5; stamp++)
+        {
+            movement.FixedStep();
+            predicted[stamp] = go.transform.position;
+        }
+        keys.ClearSetValues();
+        Assert.Equal(5, movement.PendingInputCount);
+        Assert.True(predicted[5].z > predicted[2].z);
+
+        // The server had the character 1 m further right after step 2: steps 3-5 are replayed from there.
+        Vector3 offset = new Vector3(1f, 0f, 0f);
+        movement.FromServer(new NetworkMovement.Results { position = predicted[2] + offset, rotation = go.transform.rotation, walking = true }, 2);
+        Assert.Equal(3, movement.PendingInputCount);
+        Assert.True(Vector3.Distance(predicted[5] + offset, go.transform.position) < 1e-4f);
+
+        // An acknowledgement older than the last one changes nothing.
+        movement.FromServer(new NetworkMovement.Results { position = Vector3.one * 50f, rotation = go.transform.rotation }, 1);
+        Assert.Equal(3, movement.PendingInputCount);
+        Assert.True(Vector3.Distance(predicted[5] + offset, go.transform.position) < 1e-4f);
+    }
+
+    /// <summary>A networked object as a level holds it, woken, and spawned when a server runs.</summary>
+    static T Networked<T>(string name, params System.Type[] others) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        go.AddComponent<NetworkIdentity>();
+        foreach (System.Type other in others)
+            go.AddComponent(other);
+        T component = go.AddComponent<T>();
+        go.SetActive(true);
+        if (NetworkServer.active)
+            NetworkServer.Spawn(go);
+        return component;
+    }
+
+    /// <summary>PlayerKill's server check, as ServerStartAttack calls it on the attacker's object.</summary>
+    static bool ServerTryStartAttack(XPlayer attacker, uint victimID, out bool doFailedAttack)
+    {
+        MethodInfo check = typeof(PlayerKill).GetMethod("ServerTryStartAttack", BindingFlags.Instance | BindingFlags.NonPublic);
+        object[] args = { attacker.netId, new NetworkInstanceId(victimID), default(AttackDirectionState), Vector3.zero, Quaternion.identity, false, false, false };
+        bool started = (bool)check.Invoke(attacker.GetComponent<PlayerKill>(), args);
+        doFailedAttack = (bool)args[6];
+        return started;
+    }
+
+    [Fact]
+    public void The_servers_attack_check_refuses_a_missing_dead_claimed_or_innocent_victim()
+    {
+        GameManager game = Networked<GameManager>("GameManager");
+        Networked<ProjectX.LobbyNetworkManager>("LobbyNetworkManager");
+        Create<SELDELOR.AI.NPCManager>();
+        Frames(1);
+        Assert.True(NetworkServer.Listen(7801));
+        // The attacker has no attack ability: an attack that passed every check would go on to it (and throw).
+        XPlayer attacker = Networked<XPlayer>("Attacker", typeof(PlayerKill));
+        XPlayer victim = Networked<XPlayer>("Victim", typeof(PlayerKill));
+        XPlayer rival = Networked<XPlayer>("Rival", typeof(PlayerKill));
+        NPC bystander = Networked<NPC>("Bystander", typeof(BehaviorDesigner.Runtime.BehaviorTree));
+        Frames(1);
+        // The state manager GameManager.OnStartServer makes first (its prefab spawns need a whole host).
+        Set(game, "gameStateManager", new GameStateManager());
+
+        Assert.False(ServerTryStartAttack(attacker, 999, out bool failed));
+        Assert.False(failed);
+
+        Assert.False(ServerTryStartAttack(attacker, bystander.netId.Value, out failed));
+        Assert.True(failed);
+
+        victim.DeathPendingKillerID = rival.PlayerID;
+        Assert.False(ServerTryStartAttack(attacker, victim.PlayerID, out failed));
+        Assert.False(failed);
+        victim.DeathPendingKillerID = 0;
+
+        EventHandler.ExecuteEvent(victim.gameObject, Events.GetEventIDString(EventID.Die), new KillData());
+        Assert.False(victim.IsAlive);
+        Assert.False(ServerTryStartAttack(attacker, victim.PlayerID, out failed));
+        Assert.False(failed);
+    }
+}

@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using ProjectX;
+using ProjectX.CoreGameLoop;
+using ProjectX.EventSystem;
+using ProjectX.Levels;
+using ProjectX.Networking;
+using ProjectX.Player;
+using ProjectX.Ragdoll;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Networking.NetworkSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+using EventHandler = Opsive.ThirdPersonController.EventHandler;
+
+public class NetworkingTests : GameTest
+{
+    const int Port = 7800;
+
+    /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>
+    static T Prefab<T>(string name) where T : Component
+    {
+        GameObject holder = new GameObject(name + " (asset)");
+        holder.SetActive(false);
+        Object.DontDestroyOnLoad(holder);
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(holder.transform, false);
+        go.AddComponent<NetworkIdentity>();
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// The boot scene's network objects (UNetManager with its discovery and prefabs, the message manager,
+    /// LevelManager), and a "Lobby" level holding two spawn points; the host is started as LevelManager does.
+    /// </summary>
+    static UNetManager StartListenHost(params NetworkMessageType[] texts)
+    {
+        SceneManager.RegisterSceneBuilder("Lobby", scene =>
+        {
+            GameObject spawns = new GameObject("SpawnLocations");
+            for (int i = 0; i < 2; i++)
+                new GameObject("Spawn" + i).AddComponent<SpawnLocation>().transform.SetParent(spawns.transform, false);
+            Create<SpawnLocationManager>("SpawnLocationManager", ("normalSpawnLocations", spawns), ("playerSpawnMode", ProjectX.SpawnMode.Sequence));
+        });
+        LevelsData levels = ScriptableObject.CreateInstance<LevelsData>();
+        levels.levelData = new List<LevelData>();
+        Create<LevelManager>("LevelManager", ("levelsData", levels));
+        Create<ServerConfigList.ServerConfigManager>().CurrentServerConfig = ScriptableObject.CreateInstance<ServerConfigList.ServerConfig>();
+
+        NetworkMessageData messageData = ScriptableObject.CreateInstance<NetworkMessageData>();
+        messageData.messageDatas = new List<NetworkMessageData.MessageData>();
+        foreach (NetworkMessageType type in texts)
+            messageData.messageDatas.Add(new NetworkMessageData.MessageData { messageType = type });
+
+        GameObject go = new GameObject("UNetManager");
+        go.tag = "UNetManager";
+        go.SetActive(false);
+        UNetManager net = go.AddComponent<UNetManager>();
+        net.netDiscovery = go.AddComponent<NetDiscovery>();
+        net.managerPrefab = Prefab<LobbyNetworkManager>("LobbyNetworkManager");
+        net.timerManagerPrefab = Prefab<TimerNetworkManager>("TimerNetworkManager");
+        net.ragdollManagerPrefab = Prefab<ProjectXRagdollManager>("RagdollManager");
+        net.playerPrefab = Prefab<XPlayer>("Player").gameObject;
+        MessageNetworkManager messages = go.AddComponent<MessageNetworkManager>();   // persistent with it, past the Splash load
+        Set(messages, "networkMessageData", messageData);
+        go.SetActive(true);
+        Frames(2);
+
+        Assert.True(net.CreateGame(Port, ServerType.Listen, "Lobby", "Test", LevelType.None, 0, ""));
+        net.StartGame();
+        Frames(3);
+        net.SetGameReadyForPlayersToConnect(true);   // GameManager.Start
+        return net;
+    }
+
+    static NetworkConnection ServerConnection(int id) => NetworkServer.connections[id];
+
+    [Fact]
+    public void A_loopback_client_is_given_a_player_only_once_its_details_message_reaches_the_host()
+    {
+        UNetManager net = StartListenHost();
+        Assert.Equal(1, net.numPlayers);   // the host's own client went the same way
+
+        NetworkClient remote = new NetworkClient();
+        remote.Connect("127.0.0.1", Port);
+        Frames(2);
+        Assert.True(remote.isConnected);
+        remote.Send(MsgType.AddPlayer, new AddPlayerMessage { playerControllerId = 0 });
+        Frames(70);
+        Assert.Empty(ServerConnection(remote.connection.connectionId).playerControllers);
+
+        remote.Send((short)FavourNetworkMsgType.ClientDetailsMessage, new ClientDetailsMessage { lobbyID = 0 });
+        Frames(70);
+        var controllers = ServerConnection(remote.connection.connectionId).playerControllers;
+        Assert.Single(controllers);
+        XPlayer player = controllers[0].gameObject.GetComponent<XPlayer>();
+        Assert.Same(player, PlayerManager.Instance.GetPlayerByNetId(player.PlayerID));
+        Assert.Equal(2, PlayerManager.Instance.HumanPlayerCount);
+    }
+
+    [Fact]
+    public void A_humiliation_resolved_on_the_host_reaches_the_clients_with_killer_and_victim()
+    {
+        UNetManager net = StartListenHost(NetworkMessageType.Humiliate);
+        NetworkClient remote = new NetworkClient();
+        remote.Connect("127.0.0.1", Port);
+        Frames(2);
+        remote.Send((short)FavourNetworkMsgType.ClientDetailsMessage, new ClientDetailsMessage());
+        remote.Send(MsgType.AddPlayer, new AddPlayerMessage());
+        Frames(70);
+        uint hostPlayer = PlayerManager.Instance.LocalPlayerID;
+        uint remotePlayer = ServerConnection(remote.connection.connectionId).playerControllers[0].gameObject.GetComponent<XPlayer>().PlayerID;
+
+        var atRemote = new List<MessageNetworkManager.NetworkMsgManagerKillMessage>();
+        remote.RegisterHandler((short)FavourNetworkMsgType.Kill, m => atRemote.Add(m.ReadMessage<MessageNetworkManager.NetworkMsgManagerKillMessage>()));
+        var atHost = new List<NetworkMessageData.MessageData>();
+        System.Action<NetworkMessageData.MessageData> shownAtHost = atHost.Add;
+        EventHandler.RegisterEvent(Events.GetEventIDString(EventID.ReceivedNetworkMessage), shownAtHost);
+
+        // Spawned as GameManager.OnStartServer does (the UI manager is used by the lobby's GameStart handler).
+        NetworkServer.Spawn(Object.Instantiate(Prefab<RewardManager>("RewardManager")).gameObject);
+        NetworkServer.Spawn(Object.Instantiate(Prefab<UINetworkManager>("UINetworkManager")).gameObject);
+        Frames(2);
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.GameStart));
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.HumiliationResolved), remotePlayer, hostPlayer);
+        Frames(2);
+        EventHandler.UnregisterEvent(Events.GetEventIDString(EventID.ReceivedNetworkMessage), shownAtHost);
+
+        var sent = Assert.Single(atRemote);
+        Assert.Equal((NetworkMessageType.Humiliate, remotePlayer, hostPlayer), (sent.messageType, sent.killer, sent.victim));
+        var shown = Assert.Single(atHost);
+        Assert.Equal(NetworkMessageType.Humiliate, shown.messageType);
+        Assert.Equal(hostPlayer, (uint)shown.values[0]);
+        Assert.Equal(remotePlayer, (uint)shown.values[1]);
+    }
+}

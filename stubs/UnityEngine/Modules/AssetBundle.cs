@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's AssetBundle, its load requests, AssetBundleManifest and Hash128, so the game's scripts run outside the engine; a bundle opens only from a file that exists, and holds the assets and scenes registered for its name.
+// Stand-in for the Unity engine's AssetBundle, its load requests, AssetBundleManifest and Hash128, so the game's scripts run outside the engine; a bundle opens only from a file that exists, and holds the assets and scenes registered for its name (or its path).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -77,16 +77,20 @@ namespace UnityEngine
         AssetBundle() { }
 
         // Declares what the bundle file of that name holds: assets (found by their names) and scene paths.
+        // A path declares one file only (bundles of one name in several folders, e.g. each set's manifest).
         public static void Register(string bundleName, params Object[] assets) => Register(bundleName, null, assets);
 
         public static void Register(string bundleName, string[] scenePaths, params Object[] assets)
         {
+            bundleName = Key(bundleName);
             if (!s_Registered.TryGetValue(bundleName, out var c)) s_Registered[bundleName] = c = new Contents();
             if (assets != null) foreach (var a in assets) if (a != null && !c.assets.Contains(a)) c.assets.Add(a);
             if (scenePaths != null) foreach (var p in scenePaths) if (!string.IsNullOrEmpty(p) && !c.scenes.Contains(p)) c.scenes.Add(p);
         }
 
-        public static void Unregister(string bundleName) => s_Registered.Remove(bundleName);
+        public static void Unregister(string bundleName) => s_Registered.Remove(Key(bundleName));
+
+        static string Key(string bundleName) => bundleName.IndexOfAny(new[] { '/', '\\' }) >= 0 ? Path.GetFullPath(bundleName) : bundleName;
 
         // ---- opening ----
         public static AssetBundle LoadFromFile(string path) => LoadFromFile(path, 0u, 0ul);
@@ -106,7 +110,7 @@ namespace UnityEngine
                     Debug.LogError("The AssetBundle '" + path + "' can't be loaded because another AssetBundle with the same files is already loaded.");
                     return null;
                 }
-            if (!s_Registered.TryGetValue(name, out var c)) c = new Contents();
+            if (!s_Registered.TryGetValue(Path.GetFullPath(path), out var c) && !s_Registered.TryGetValue(name, out c)) c = new Contents();
             var bundle = new AssetBundle { name = name, m_Contents = c };
             s_Loaded.Add(bundle);
             return bundle;

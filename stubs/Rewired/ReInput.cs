@@ -81,6 +81,9 @@ namespace Rewired
             s_UserDataStore = new Data.UserDataStore_PlayerPrefs();
         }
 
+        /// <summary>Forgets the players and what they read, as the engine starts over (the frame count restarts with it).</summary>
+        internal static void Reset() { s_Ready = false; }
+
         internal static void RaiseConnected(Controller c, bool connected)
         {
             ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(c.name, c.id, c.type);

@@ -342,6 +342,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Resources.Reset();
             PlayerPrefs.Reset();
+            Rewired.ReInput.Reset();
         }
     }
 }

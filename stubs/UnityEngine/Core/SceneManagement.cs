@@ -161,6 +161,19 @@ namespace UnityEngine.SceneManagement
             s_Builders.Clear();
             s_Active = null;
             s_DontDestroy = null;
+            // Handlers of objects that the reset destroyed are dropped with them.
+            sceneLoaded = Alive(sceneLoaded);
+            sceneUnloaded = Alive(sceneUnloaded);
+            activeSceneChanged = Alive(activeSceneChanged);
+        }
+
+        static T Alive<T>(T handlers) where T : Delegate
+        {
+            Delegate kept = null;
+            if (handlers != null)
+                foreach (Delegate d in handlers.GetInvocationList())
+                    if (!(d.Target is Object o) || Object.IsAlive(o)) kept = Delegate.Combine(kept, d);
+            return (T)kept;
         }
 
         // Runs the loads and unloads asked for during the last frame.

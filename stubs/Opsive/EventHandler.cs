@@ -81,6 +81,28 @@ namespace Opsive.ThirdPersonController
             }
         }
 
+        /// <summary>The engine's reset drops the handlers of the objects it destroyed, and the events bound to them.</summary>
+        internal static void DropDestroyed()
+        {
+            lock (s_Lock) {
+                Drop(s_GlobalEvents);
+                foreach (var obj in new List<object>(s_ObjectEvents.Keys)) {
+                    var table = s_ObjectEvents[obj];
+                    if (obj is UnityEngine.Object o && !UnityEngine.Object.IsAlive(o)) { table.Clear(); } else { Drop(table); }
+                    if (table.Count == 0) { s_ObjectEvents.Remove(obj); }
+                }
+            }
+        }
+
+        private static void Drop(Dictionary<string, List<Delegate>> table)
+        {
+            foreach (var eventName in new List<string>(table.Keys)) {
+                var list = table[eventName];
+                list.RemoveAll(d => d.Target is UnityEngine.Object o && !UnityEngine.Object.IsAlive(o));
+                if (list.Count == 0) { table.Remove(eventName); }
+            }
+        }
+
         /// <summary>
         /// A handler whose parameter types differ from the executed ones (e.g. registered for uint,
         /// executed with an int literal) is still called when the arguments convert.

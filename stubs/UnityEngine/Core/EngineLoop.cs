@@ -317,7 +317,7 @@ namespace UnityEngine
             }
         }
 
-        // Destroys every object and resets time, scenes, the quit flag and registered resources.
+        // Destroys every object and resets time, scenes, the quit flag and registered resources; the event handlers of the destroyed objects go with them.
         public static void Reset()
         {
             // A few passes, so objects a script makes while being destroyed (a singleton fetched in OnDestroy) go too.
@@ -343,6 +343,7 @@ namespace UnityEngine
             Resources.Reset();
             PlayerPrefs.Reset();
             Rewired.ReInput.Reset();
+            Opsive.ThirdPersonController.EventHandler.DropDestroyed();
         }
     }
 }

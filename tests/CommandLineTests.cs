@@ -28,4 +28,13 @@ public class CommandLineTests : GameTest
         Assert.DoesNotContain("abc", commandLine.ToString());
         Assert.Equal(string.Empty, commandLine.GetParamValue("password"));
     }
+
+    [Fact]
+    public void An_override_set_on_the_component_replaces_the_program_arguments()
+    {
+        CommandLine commandLine = Create<CommandLine>("CommandLine", ("useOverride", true), ("overrideCommandLine", new[] { "-connect", "127.0.0.1:7777", "-clear_cache" }));
+
+        Assert.Equal("127.0.0.1:7777", commandLine.GetParamValue("connect"));
+        Assert.True(commandLine.HasParam("clear_cache"));
+    }
 }

@@ -28,8 +28,8 @@ namespace SELDELOR.Utils
 		private void ReadCommandLine()
 		{
 			// The first element is the program path. With no switch before it, the parser skips
-			// it.
-			string[] arguments = Environment.GetCommandLineArgs();
+			// it. An override set on the component replaces the program's own arguments.
+			string[] arguments = useOverride ? overrideCommandLine : Environment.GetCommandLineArgs();
 			
 			CommandLineArgs = new Arguments(arguments);
 

@@ -83,17 +83,30 @@ namespace UnityEngine
         {
             bool now = ComputeActiveInHierarchy();
             if (now == m_ActiveInHierarchy) return;
-            m_ActiveInHierarchy = now;
             if (now)
             {
-                foreach (var c in m_Components.ToArray()) if (!c.m_Destroyed && c.m_GameObject == this) c.ActivateFromHierarchy();
+                // As the engine does, the whole hierarchy is active before the first Awake/OnEnable
+                // runs, so a parent's Awake finds its active children.
+                var woken = new List<GameObject>();
+                MarkActiveInHierarchy(woken);
+                foreach (var go in woken)
+                    if (go.m_ActiveInHierarchy)
+                        foreach (var c in go.m_Components.ToArray()) if (!c.m_Destroyed && c.m_GameObject == go) c.ActivateFromHierarchy();
+                return;
             }
-            else
-            {
-                foreach (var c in m_Components.ToArray()) if (!c.m_Destroyed) c.DeactivateFromHierarchy();
-            }
+            m_ActiveInHierarchy = false;
+            foreach (var c in m_Components.ToArray()) if (!c.m_Destroyed) c.DeactivateFromHierarchy();
             foreach (var child in m_Transform.m_Children.ToArray())
                 if (!child.m_Destroyed) child.m_GameObject.RefreshActiveInHierarchy();
+        }
+
+        void MarkActiveInHierarchy(List<GameObject> into)
+        {
+            if (m_ActiveInHierarchy || !ComputeActiveInHierarchy()) return;
+            m_ActiveInHierarchy = true;
+            into.Add(this);
+            foreach (var child in m_Transform.m_Children)
+                if (!child.m_Destroyed) child.m_GameObject.MarkActiveInHierarchy(into);
         }
 
         internal void MoveToScene(SceneRecord rec)

@@ -19,7 +19,7 @@ using Xunit;
 using EventHandler = Opsive.ThirdPersonController.EventHandler;
 
 /// <summary>
-/// The front end (jobs A7, A9-A11, B1-B4, C7, G1, H1-H3, S1, T1/T2, W, X): the game's menus, loading
+/// The front end (jobs A7, A9-A11, B1-B4, C7, H2, H3, T1/T2, W, X): the game's menus, loading
 /// screens, popups, banners, chat, profile statistics, analytics and music, built as the boot and UI
 /// scenes hold them and driven through the calls and events the program uses.
 /// </summary>

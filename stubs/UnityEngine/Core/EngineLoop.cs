@@ -142,7 +142,7 @@ namespace UnityEngine
             }
         }
 
-        static void DestroyComponent(Component c, bool detach)
+        static void DestroyComponent(Component c, bool detach, bool notify = true)
         {
             if (c.m_Destroyed) return;
             if (c.m_EnableCalled)
@@ -150,7 +150,7 @@ namespace UnityEngine
                 c.m_EnableCalled = false;
                 Messages.Call(c, Messages.Kind.OnDisable);
             }
-            if (c.m_Awoken) Messages.Call(c, Messages.Kind.OnDestroy);
+            if (notify && c.m_Awoken) Messages.Call(c, Messages.Kind.OnDestroy);
             c.m_Destroyed = true;
             if (c is MonoBehaviour mb)
             {
@@ -180,8 +180,12 @@ namespace UnityEngine
                         c.m_EnableCalled = false;
                         Messages.Call(c, Messages.Kind.OnDisable);
                     }
+            // Every OnDestroy runs while the object's other components are still alive, then all go.
             foreach (var go in all)
-                foreach (var c in go.m_Components.ToArray()) DestroyComponent(c, false);
+                foreach (var c in go.m_Components.ToArray())
+                    if (c.m_Awoken && !c.m_Destroyed) Messages.Call(c, Messages.Kind.OnDestroy);
+            foreach (var go in all)
+                foreach (var c in go.m_Components.ToArray()) DestroyComponent(c, false, notify: false);
             var t = root.m_Transform;
             if (t.m_Parent != null) RefList.Remove(t.m_Parent.m_Children, t);
             else if (root.m_Scene != null) RefList.Remove(root.m_Scene.roots, root);

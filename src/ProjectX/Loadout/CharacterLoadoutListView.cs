@@ -95,7 +95,7 @@ namespace ProjectX.Loadout
 
             this.IntButtonGroupPressed((int)CharacterLoadoutConfig.CharacterLoadoutCategory.Archetype, characterValue);
 
-            int skinValue = UserPrefs.GetLastUsedCharacterSkin((CharacterType)characterValue);
+            int skinValue = UserPrefs.GetLastUsedCharacterSkin(data.archetype);
             data.SkinButton(skinValue);
             IntButtonGroupPressed((int)CharacterLoadoutConfig.CharacterLoadoutCategory.Skins, skinValue);
             
@@ -115,8 +115,7 @@ namespace ProjectX.Loadout
             {
                 case CharacterLoadoutConfig.CharacterLoadoutCategory.Archetype:
                     base.IntButtonGroupPressed(buttonGroup, value);
-                    // The skin is reread for CharacterType.None instead of the chosen archetype.
-                    data.skin = UserPrefs.GetLastUsedCharacterSkin(CharacterType.None);
+                    data.skin = UserPrefs.GetLastUsedCharacterSkin(data.archetype);
                     base.IntButtonGroupPressed((int)CharacterLoadoutConfig.CharacterLoadoutCategory.Skins, data.skin);
                     if (characterSelection != null && Singleton<PlayerManager>.Instance != null && Singleton<PlayerManager>.Instance.GetLocalPlayer() != null)
                     {

@@ -77,6 +77,56 @@ public abstract class GameTest : IDisposable
         throw new MissingFieldException(target.GetType().Name, field);
     }
 
+    /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>
+    protected static T NetworkPrefab<T>(string name, params (string field, object value)[] fields) where T : Component
+    {
+        GameObject holder = new GameObject(name + " (asset)");
+        holder.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(holder);
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(holder.transform, false);
+        go.AddComponent<UnityEngine.Networking.NetworkIdentity>();
+        T component = go.AddComponent<T>();
+        foreach (var (field, value) in fields) Set(component, field, value);
+        return component;
+    }
+
+    /// <summary>A level manager with no level data, and a "Lobby" level holding the given number of spawn points.</summary>
+    protected static void LobbyLevel(int spawnPoints)
+    {
+        UnityEngine.SceneManagement.SceneManager.RegisterSceneBuilder("Lobby", scene =>
+        {
+            GameObject spawns = new GameObject("SpawnLocations");
+            for (int i = 0; i < spawnPoints; i++)
+                new GameObject("Spawn" + i).AddComponent<ProjectX.SpawnLocation>().transform.SetParent(spawns.transform, false);
+            Create<ProjectX.SpawnLocationManager>("SpawnLocationManager", ("normalSpawnLocations", spawns), ("playerSpawnMode", ProjectX.SpawnMode.Sequence));
+        });
+        ProjectX.Levels.LevelsData levels = ScriptableObject.CreateInstance<ProjectX.Levels.LevelsData>();
+        levels.levelData = new List<ProjectX.Levels.LevelData>();
+        Create<ProjectX.Levels.LevelManager>("LevelManager", ("levelsData", levels));
+    }
+
+    /// <summary>
+    /// The boot scene's network manager, tagged as the game looks it up, with its discovery, its
+    /// manager and player prefabs and the message manager that lives on it; woken last.
+    /// </summary>
+    protected static ProjectX.Networking.UNetManager NetworkManagerObject(NetworkMessageData messages, ProjectX.LobbyPlayerData lobbyDataPrefab = null)
+    {
+        GameObject go = new GameObject("UNetManager");
+        go.tag = "UNetManager";
+        go.SetActive(false);
+        ProjectX.Networking.UNetManager net = go.AddComponent<ProjectX.Networking.UNetManager>();
+        net.netDiscovery = go.AddComponent<ProjectX.Networking.NetDiscovery>();
+        net.managerPrefab = lobbyDataPrefab == null ? NetworkPrefab<ProjectX.LobbyNetworkManager>("LobbyNetworkManager")
+            : NetworkPrefab<ProjectX.LobbyNetworkManager>("LobbyNetworkManager", ("lobbyPlayerDataPrefab", lobbyDataPrefab));
+        net.timerManagerPrefab = NetworkPrefab<ProjectX.Networking.TimerNetworkManager>("TimerNetworkManager");
+        net.ragdollManagerPrefab = NetworkPrefab<ProjectX.Ragdoll.ProjectXRagdollManager>("RagdollManager");
+        net.playerPrefab = NetworkPrefab<ProjectX.Player.XPlayer>("Player").gameObject;
+        Set(go.AddComponent<ProjectX.MessageNetworkManager>(), "networkMessageData", messages);
+        go.SetActive(true);
+        return net;
+    }
+
     protected static void Frames(int count = 1)
     {
         for (int i = 0; i < count; i++)

@@ -56,7 +56,7 @@ public class JoinedPartsTests : GameTest
     const int Port = 7820;
 
     /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>
-    static T Prefab<T>(string name, params (string field, object value)[] fields) where T : Component
+    static T NetworkPrefab<T>(string name, params (string field, object value)[] fields) where T : Component
     {
         GameObject holder = new GameObject(name + " (asset)");
         holder.SetActive(false);
@@ -72,29 +72,11 @@ public class JoinedPartsTests : GameTest
     /// <summary>The boot scene's network objects and a "Lobby" level with a spawn point; the host started as LevelManager does.</summary>
     static UNetManager StartListenHost(NetworkMessageData messageData)
     {
-        SceneManager.RegisterSceneBuilder("Lobby", scene =>
-        {
-            GameObject spawns = new GameObject("SpawnLocations");
-            new GameObject("Spawn").AddComponent<SpawnLocation>().transform.SetParent(spawns.transform, false);
-            Create<SpawnLocationManager>("SpawnLocationManager", ("normalSpawnLocations", spawns), ("playerSpawnMode", ProjectX.SpawnMode.Sequence));
-        });
-        LevelsData levels = ScriptableObject.CreateInstance<LevelsData>();
-        levels.levelData = new List<LevelData>();
-        Create<LevelManager>("LevelManager", ("levelsData", levels));
+        LobbyLevel(1);
         ServerConfigList.ServerConfig config = ScriptableObject.CreateInstance<ServerConfigList.ServerConfig>();
         Create<ServerConfigList.ServerConfigManager>(null, ("serverConfigPresets", new[] { config })).CurrentServerConfig = config;
 
-        GameObject go = new GameObject("UNetManager");
-        go.tag = "UNetManager";
-        go.SetActive(false);
-        UNetManager net = go.AddComponent<UNetManager>();
-        net.netDiscovery = go.AddComponent<NetDiscovery>();
-        net.managerPrefab = Prefab<LobbyNetworkManager>("LobbyNetworkManager");
-        net.timerManagerPrefab = Prefab<TimerNetworkManager>("TimerNetworkManager");
-        net.ragdollManagerPrefab = Prefab<ProjectXRagdollManager>("RagdollManager");
-        net.playerPrefab = Prefab<XPlayer>("Player").gameObject;
-        Set(go.AddComponent<MessageNetworkManager>(), "networkMessageData", messageData);
-        go.SetActive(true);
+        UNetManager net = NetworkManagerObject(messageData);
         Frames(2);
 
         Assert.True(net.CreateGame(Port, ServerType.Listen, "Lobby", "Test", LevelType.None, 0, ""));
@@ -141,11 +123,11 @@ public class JoinedPartsTests : GameTest
         GameManager game = Networked("GameManager", go =>
         {
             GameManager manager = go.AddComponent<GameManager>();
-            Set(manager, "rewardManagerPrefab", Prefab<RewardManager>("RewardManager"));
-            Set(manager, "gameStatsManagerPrefab", Prefab<GameStatsManager>("GameStatsManager"));
-            Set(manager, "uiManagerPrefab", Prefab<UINetworkManager>("UINetworkManager"));
-            Set(manager, "messageNetworkManagerPrefab", Prefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
-            Set(manager, "exposureManagerPrefab", Prefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
+            Set(manager, "rewardManagerPrefab", NetworkPrefab<RewardManager>("RewardManager"));
+            Set(manager, "gameStatsManagerPrefab", NetworkPrefab<GameStatsManager>("GameStatsManager"));
+            Set(manager, "uiManagerPrefab", NetworkPrefab<UINetworkManager>("UINetworkManager"));
+            Set(manager, "messageNetworkManagerPrefab", NetworkPrefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
+            Set(manager, "exposureManagerPrefab", NetworkPrefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
         }).GetComponent<GameManager>();
         GameStateManager states = (GameStateManager)Get(game, "gameStateManager");
 

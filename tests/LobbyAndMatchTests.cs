@@ -42,7 +42,7 @@ public class LobbyAndMatchTests : GameTest
     }
 
     /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>
-    static T Prefab<T>(string name, params (string field, object value)[] fields) where T : Component
+    static T NetworkPrefab<T>(string name, params (string field, object value)[] fields) where T : Component
     {
         GameObject holder = new GameObject(name + " (asset)");
         holder.SetActive(false);
@@ -62,16 +62,7 @@ public class LobbyAndMatchTests : GameTest
     /// </summary>
     UNetManager Host(bool level = true, int minPlayers = 8, ServerType type = ServerType.Listen, string password = "", params NetworkMessageType[] shown)
     {
-        SceneManager.RegisterSceneBuilder("Lobby", scene =>
-        {
-            GameObject spawns = new GameObject("SpawnLocations");
-            for (int i = 0; i < 4; i++)
-                new GameObject("Spawn" + i).AddComponent<SpawnLocation>().transform.SetParent(spawns.transform, false);
-            Create<SpawnLocationManager>("SpawnLocationManager", ("normalSpawnLocations", spawns), ("playerSpawnMode", ProjectX.SpawnMode.Sequence));
-        });
-        LevelsData levels = ScriptableObject.CreateInstance<LevelsData>();
-        levels.levelData = new List<LevelData>();
-        Create<LevelManager>("LevelManager", ("levelsData", levels));
+        LobbyLevel(4);
         config = ScriptableObject.CreateInstance<ServerConfigList.ServerConfig>();
         Create<ServerConfigList.ServerConfigManager>(null, ("serverConfigPresets", new[] { config })).CurrentServerConfig = config;
         GameData gameData = ScriptableObject.CreateInstance<GameData>();
@@ -82,19 +73,9 @@ public class LobbyAndMatchTests : GameTest
         NetworkMessageData messages = ScriptableObject.CreateInstance<NetworkMessageData>();
         messages.messageDatas = shown.Select(t => new NetworkMessageData.MessageData { messageType = t }).ToList();
 
-        GameObject go = new GameObject("UNetManager");
-        go.tag = "UNetManager";
-        go.SetActive(false);
-        UNetManager net = go.AddComponent<UNetManager>();
-        net.netDiscovery = go.AddComponent<NetDiscovery>();
-        LobbyPlayerData lobbyData = Prefab<LobbyPlayerData>("LobbyPlayerData");
+        LobbyPlayerData lobbyData = NetworkPrefab<LobbyPlayerData>("LobbyPlayerData");
         lobbyData.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
-        net.managerPrefab = Prefab<LobbyNetworkManager>("LobbyNetworkManager", ("lobbyPlayerDataPrefab", level ? lobbyData : null));
-        net.timerManagerPrefab = Prefab<TimerNetworkManager>("TimerNetworkManager");
-        net.ragdollManagerPrefab = Prefab<ProjectXRagdollManager>("RagdollManager");
-        net.playerPrefab = Prefab<XPlayer>("Player").gameObject;
-        Set(go.AddComponent<MessageNetworkManager>(), "networkMessageData", messages);
-        go.SetActive(true);
+        UNetManager net = NetworkManagerObject(messages, level ? lobbyData : null);
         Frames(2);
 
         Assert.True(net.CreateGame(Port, type, "Lobby", "Test", LevelType.None, 0, password));
@@ -106,11 +87,11 @@ public class LobbyAndMatchTests : GameTest
             game.SetActive(false);
             game.AddComponent<NetworkIdentity>();
             GameManager manager = game.AddComponent<GameManager>();
-            Set(manager, "rewardManagerPrefab", Prefab<RewardManager>("RewardManager"));
-            Set(manager, "gameStatsManagerPrefab", Prefab<GameStatsManager>("GameStatsManager"));
-            Set(manager, "uiManagerPrefab", Prefab<UINetworkManager>("UINetworkManager"));
-            Set(manager, "messageNetworkManagerPrefab", Prefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
-            Set(manager, "exposureManagerPrefab", Prefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
+            Set(manager, "rewardManagerPrefab", NetworkPrefab<RewardManager>("RewardManager"));
+            Set(manager, "gameStatsManagerPrefab", NetworkPrefab<GameStatsManager>("GameStatsManager"));
+            Set(manager, "uiManagerPrefab", NetworkPrefab<UINetworkManager>("UINetworkManager"));
+            Set(manager, "messageNetworkManagerPrefab", NetworkPrefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
+            Set(manager, "exposureManagerPrefab", NetworkPrefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
             game.SetActive(true);
             NetworkServer.Spawn(game);
             Frames(2);
@@ -432,14 +413,14 @@ public class LobbyAndMatchTests : GameTest
     public void After_a_match_ends_the_ranks_go_out_and_game_over_winner_and_scores_run_their_times_back_to_the_lobby()
     {
         // The winner's podium, as the level's end-game data holds it (no characters to pose on it).
-        EndGameData podium = Prefab<EndGameData>("EndGameData", ("endGameCharacterObj", new GameObject("Podium")),
+        EndGameData podium = NetworkPrefab<EndGameData>("EndGameData", ("endGameCharacterObj", new GameObject("Podium")),
             ("cameraArchetypeTransitions", new EndGameData.EndGameArchetypeTransition[0]));
         ((GameObject)Get(podium, "endGameCharacterObj")).transform.SetParent(podium.transform, false);
         var characters = ScriptableObject.CreateInstance<ProjectX.Characters.CharactersData>();
         characters.characterData = new List<ProjectX.Characters.CharacterData>();
         characters.attachmentsData = new List<ProjectX.Characters.CharacterAttachmentsData>();
         Create<ProjectX.Characters.CharacterManager>(null, ("charactersData", characters));
-        Create<EndGameManager>(null, ("gameOverShowRank", true), ("endGameDataPrefab", podium), ("confettiVFXPrefab", Prefab<ParticleSystem>("Confetti")));
+        Create<EndGameManager>(null, ("gameOverShowRank", true), ("endGameDataPrefab", podium), ("confettiVFXPrefab", NetworkPrefab<ParticleSystem>("Confetti")));
         Create<ProjectX.Stats.StatsManager>(null, ("playerProfileData", ScriptableObject.CreateInstance<PlayerProfileData>()));
         Create<SELDELOR.AI.NPCManager>();
         Create<SELDELOR.AI.GuardManager>();

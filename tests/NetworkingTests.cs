@@ -17,34 +17,13 @@ public class NetworkingTests : GameTest
 {
     const int Port = 7800;
 
-    /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>
-    static T Prefab<T>(string name) where T : Component
-    {
-        GameObject holder = new GameObject(name + " (asset)");
-        holder.SetActive(false);
-        Object.DontDestroyOnLoad(holder);
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(holder.transform, false);
-        go.AddComponent<NetworkIdentity>();
-        return go.AddComponent<T>();
-    }
-
     /// <summary>
     /// The boot scene's network objects (UNetManager with its discovery and prefabs, the message manager,
     /// LevelManager), and a "Lobby" level holding two spawn points; the host is started as LevelManager does.
     /// </summary>
     static UNetManager StartListenHost(params NetworkMessageType[] texts)
     {
-        SceneManager.RegisterSceneBuilder("Lobby", scene =>
-        {
-            GameObject spawns = new GameObject("SpawnLocations");
-            for (int i = 0; i < 2; i++)
-                new GameObject("Spawn" + i).AddComponent<SpawnLocation>().transform.SetParent(spawns.transform, false);
-            Create<SpawnLocationManager>("SpawnLocationManager", ("normalSpawnLocations", spawns), ("playerSpawnMode", ProjectX.SpawnMode.Sequence));
-        });
-        LevelsData levels = ScriptableObject.CreateInstance<LevelsData>();
-        levels.levelData = new List<LevelData>();
-        Create<LevelManager>("LevelManager", ("levelsData", levels));
+        LobbyLevel(2);
         Create<ServerConfigList.ServerConfigManager>().CurrentServerConfig = ScriptableObject.CreateInstance<ServerConfigList.ServerConfig>();
 
         NetworkMessageData messageData = ScriptableObject.CreateInstance<NetworkMessageData>();
@@ -52,18 +31,7 @@ public class NetworkingTests : GameTest
         foreach (NetworkMessageType type in texts)
             messageData.messageDatas.Add(new NetworkMessageData.MessageData { messageType = type });
 
-        GameObject go = new GameObject("UNetManager");
-        go.tag = "UNetManager";
-        go.SetActive(false);
-        UNetManager net = go.AddComponent<UNetManager>();
-        net.netDiscovery = go.AddComponent<NetDiscovery>();
-        net.managerPrefab = Prefab<LobbyNetworkManager>("LobbyNetworkManager");
-        net.timerManagerPrefab = Prefab<TimerNetworkManager>("TimerNetworkManager");
-        net.ragdollManagerPrefab = Prefab<ProjectXRagdollManager>("RagdollManager");
-        net.playerPrefab = Prefab<XPlayer>("Player").gameObject;
-        MessageNetworkManager messages = go.AddComponent<MessageNetworkManager>();   // persistent with it, past the Splash load
-        Set(messages, "networkMessageData", messageData);
-        go.SetActive(true);
+        UNetManager net = NetworkManagerObject(messageData);
         Frames(2);
 
         Assert.True(net.CreateGame(Port, ServerType.Listen, "Lobby", "Test", LevelType.None, 0, ""));
@@ -118,8 +86,8 @@ public class NetworkingTests : GameTest
         EventHandler.RegisterEvent(Events.GetEventIDString(EventID.ReceivedNetworkMessage), shownAtHost);
 
         // Spawned as GameManager.OnStartServer does (the UI manager is used by the lobby's GameStart handler).
-        NetworkServer.Spawn(Object.Instantiate(Prefab<RewardManager>("RewardManager")).gameObject);
-        NetworkServer.Spawn(Object.Instantiate(Prefab<UINetworkManager>("UINetworkManager")).gameObject);
+        NetworkServer.Spawn(Object.Instantiate(NetworkPrefab<RewardManager>("RewardManager")).gameObject);
+        NetworkServer.Spawn(Object.Instantiate(NetworkPrefab<UINetworkManager>("UINetworkManager")).gameObject);
         Frames(2);
         EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.GameStart));
         EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.HumiliationResolved), remotePlayer, hostPlayer);

@@ -249,43 +249,14 @@ public class ScreensTests : GameTest
 
     // ---- G1 ----
 
-    /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>
-    static T Prefab<T>(string name) where T : Component
-    {
-        GameObject holder = new GameObject(name + " (asset)");
-        holder.SetActive(false);
-        Object.DontDestroyOnLoad(holder);
-        GameObject go = Child(holder, name);
-        go.AddComponent<NetworkIdentity>();
-        return go.AddComponent<T>();
-    }
-
     /// <summary>The boot scene's network objects and a "Lobby" level; the listen host started as LevelManager does.</summary>
     static UNetManager Host()
     {
-        SceneManager.RegisterSceneBuilder("Lobby", scene =>
-        {
-            GameObject spawns = new GameObject("SpawnLocations");
-            for (int i = 0; i < 2; i++) Child(spawns, "Spawn" + i).AddComponent<SpawnLocation>();
-            Create<SpawnLocationManager>("SpawnLocationManager", ("normalSpawnLocations", spawns), ("playerSpawnMode", ProjectX.SpawnMode.Sequence));
-        });
-        LevelsData levels = ScriptableObject.CreateInstance<LevelsData>();
-        levels.levelData = new List<LevelData>();
-        Create<LevelManager>("LevelManager", ("levelsData", levels));
+        LobbyLevel(2);
         Create<ServerConfigManager>().CurrentServerConfig = ScriptableObject.CreateInstance<ServerConfig>();
         NetworkMessageData messageData = ScriptableObject.CreateInstance<NetworkMessageData>();
         messageData.messageDatas = new List<NetworkMessageData.MessageData>();
-        GameObject go = new GameObject("UNetManager");
-        go.tag = "UNetManager";
-        go.SetActive(false);
-        UNetManager net = go.AddComponent<UNetManager>();
-        net.netDiscovery = go.AddComponent<NetDiscovery>();
-        net.managerPrefab = Prefab<LobbyNetworkManager>("LobbyNetworkManager");
-        net.timerManagerPrefab = Prefab<TimerNetworkManager>("TimerNetworkManager");
-        net.ragdollManagerPrefab = Prefab<ProjectXRagdollManager>("RagdollManager");
-        net.playerPrefab = Prefab<XPlayer>("Player").gameObject;
-        Set(go.AddComponent<MessageNetworkManager>(), "networkMessageData", messageData);
-        go.SetActive(true);
+        UNetManager net = NetworkManagerObject(messageData);
         Frames(2);
         Assert.True(net.CreateGame(Port, ServerType.Listen, "Lobby", "Test", LevelType.None, 0, ""));
         net.StartGame();

@@ -127,6 +127,31 @@ public abstract class GameTest : IDisposable
         return net;
     }
 
+    /// <summary>A new object under the parent.</summary>
+    protected static GameObject Child(GameObject parent, string name)
+    {
+        GameObject c = new GameObject(name);
+        c.transform.SetParent(parent.transform, false);
+        return c;
+    }
+
+    /// <summary>A popup box as the UI scenes hold one: title, body, input field, timer text and three buttons.</summary>
+    protected static SELDELOR.UI.UIPopupBox Popup(out UnityEngine.UI.Button[] buttons, out TMPro.TextMeshProUGUI title)
+    {
+        GameObject go = new GameObject("Popup");
+        go.SetActive(false);
+        buttons = new[] { Child(go, "One").AddComponent<UnityEngine.UI.Button>(), Child(go, "Two").AddComponent<UnityEngine.UI.Button>(), Child(go, "Three").AddComponent<UnityEngine.UI.Button>() };
+        title = Child(go, "Title").AddComponent<TMPro.TextMeshProUGUI>();
+        SELDELOR.UI.UIPopupBox popup = go.AddComponent<SELDELOR.UI.UIPopupBox>();
+        foreach (var (field, value) in new (string, object)[] { ("bottomButtonOne", buttons[0]), ("bottomButtonTwo", buttons[1]), ("bottomButtonThree", buttons[2]),
+            ("topTitle", title), ("middleBody", Child(go, "Body").AddComponent<TMPro.TextMeshProUGUI>()), ("middleInputField", Child(go, "Input").AddComponent<TMPro.TMP_InputField>()),
+            ("fullTimer", Child(go, "Timer").AddComponent<TMPro.TextMeshProUGUI>()), ("fullBody", Child(go, "FullBody").AddComponent<TMPro.TextMeshProUGUI>()),
+            ("buttonOneLabel", Child(go, "OneLabel").AddComponent<TMPro.TextMeshProUGUI>()) })
+            Set(popup, field, value);
+        go.SetActive(true);
+        return popup;
+    }
+
     protected static void Frames(int count = 1)
     {
         for (int i = 0; i < count; i++)

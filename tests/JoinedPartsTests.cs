@@ -55,20 +55,6 @@ public class JoinedPartsTests : GameTest
 
     const int Port = 7820;
 
-    /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>
-    static T NetworkPrefab<T>(string name, params (string field, object value)[] fields) where T : Component
-    {
-        GameObject holder = new GameObject(name + " (asset)");
-        holder.SetActive(false);
-        Object.DontDestroyOnLoad(holder);
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(holder.transform, false);
-        go.AddComponent<NetworkIdentity>();
-        T component = go.AddComponent<T>();
-        foreach (var (field, value) in fields) Set(component, field, value);
-        return component;
-    }
-
     /// <summary>The boot scene's network objects and a "Lobby" level with a spawn point; the host started as LevelManager does.</summary>
     static UNetManager StartListenHost(NetworkMessageData messageData)
     {

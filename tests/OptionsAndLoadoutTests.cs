@@ -49,13 +49,6 @@ public class OptionsAndLoadoutTests : GameTest
         undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject c = new GameObject(name);
-        c.transform.SetParent(parent.transform, false);
-        return c;
-    }
-
     static PopupData PopupAsset(string title)
     {
         PopupData data = ScriptableObject.CreateInstance<PopupData>();
@@ -71,23 +64,6 @@ public class OptionsAndLoadoutTests : GameTest
         Frames(1);
     }
 
-
-    /// <summary>A popup box as the UI scenes hold one: title, body, input field, timer text and three buttons.</summary>
-    static UIPopupBox Popup(out Button[] buttons, out TextMeshProUGUI title)
-    {
-        GameObject go = new GameObject("Popup");
-        go.SetActive(false);
-        buttons = new[] { Child(go, "One").AddComponent<Button>(), Child(go, "Two").AddComponent<Button>(), Child(go, "Three").AddComponent<Button>() };
-        title = Child(go, "Title").AddComponent<TextMeshProUGUI>();
-        UIPopupBox popup = go.AddComponent<UIPopupBox>();
-        foreach (var (field, value) in new (string, object)[] { ("bottomButtonOne", buttons[0]), ("bottomButtonTwo", buttons[1]), ("bottomButtonThree", buttons[2]),
-            ("topTitle", title), ("middleBody", Child(go, "Body").AddComponent<TextMeshProUGUI>()), ("middleInputField", Child(go, "Input").AddComponent<TMP_InputField>()),
-            ("fullTimer", Child(go, "Timer").AddComponent<TextMeshProUGUI>()), ("fullBody", Child(go, "FullBody").AddComponent<TextMeshProUGUI>()),
-            ("buttonOneLabel", Child(go, "OneLabel").AddComponent<TextMeshProUGUI>()) })
-            Set(popup, field, value);
-        go.SetActive(true);
-        return popup;
-    }
 
     /// <summary>A row prefab (kept inactive, as an asset is) with its title text and localised title.</summary>
     static T Row<T>(Action<GameObject, T> fill) where T : UIListViewElement

@@ -36,13 +36,6 @@ public class ProfileTests : GameTest
         base.Dispose();
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject c = new GameObject(name);
-        c.transform.SetParent(parent.transform, false);
-        return c;
-    }
-
     static Sprite NewSprite() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 
     /// <summary>The game's terms plus the given lines; the game's file is loaded again afterwards.</summary>

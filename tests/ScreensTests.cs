@@ -57,13 +57,6 @@ public class ScreensTests : GameTest
 
     static string[] PostedSince(int from) => AkSoundEngine.PostedEvents.Skip(from).Select(e => e.eventName).ToArray();
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject c = new GameObject(name);
-        c.transform.SetParent(parent.transform, false);
-        return c;
-    }
-
     static void Click(Button button) => button.OnSubmit(null);
 
     // ---- V ----
@@ -102,23 +95,6 @@ public class ScreensTests : GameTest
     }
 
     // ---- U ----
-
-    /// <summary>A popup box as the UI scenes hold one: title, body, input field, timer text and three buttons.</summary>
-    static UIPopupBox Popup(out Button[] buttons, out TextMeshProUGUI title)
-    {
-        GameObject go = new GameObject("Popup");
-        go.SetActive(false);
-        buttons = new[] { Child(go, "One").AddComponent<Button>(), Child(go, "Two").AddComponent<Button>(), Child(go, "Three").AddComponent<Button>() };
-        title = Child(go, "Title").AddComponent<TextMeshProUGUI>();
-        UIPopupBox popup = go.AddComponent<UIPopupBox>();
-        foreach (var (field, value) in new (string, object)[] { ("bottomButtonOne", buttons[0]), ("bottomButtonTwo", buttons[1]), ("bottomButtonThree", buttons[2]),
-            ("topTitle", title), ("middleBody", Child(go, "Body").AddComponent<TextMeshProUGUI>()), ("middleInputField", Child(go, "Input").AddComponent<TMP_InputField>()),
-            ("fullTimer", Child(go, "Timer").AddComponent<TextMeshProUGUI>()), ("fullBody", Child(go, "FullBody").AddComponent<TextMeshProUGUI>()),
-            ("buttonOneLabel", Child(go, "OneLabel").AddComponent<TextMeshProUGUI>()) })
-            Set(popup, field, value);
-        go.SetActive(true);
-        return popup;
-    }
 
     static PopupData PopupAsset(UIPopupBox.PopupType type, string title)
     {

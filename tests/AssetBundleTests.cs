@@ -20,7 +20,6 @@ using EventHandler = Opsive.ThirdPersonController.EventHandler;
 /// </summary>
 public class AssetBundleTests : GameTest
 {
-    readonly List<Action> undo = new List<Action>();
     readonly List<string> bundleNames = new List<string>();
     readonly List<string> loaded = new List<string>(), failed = new List<string>(), manifests = new List<string>(), levels = new List<string>();
 
@@ -36,7 +35,6 @@ public class AssetBundleTests : GameTest
 
     public override void Dispose()
     {
-        undo.ForEach(u => u());
         ResetBundles();
         bundleNames.ForEach(AssetBundle.Unregister);
         Input.ResetAll();
@@ -55,18 +53,6 @@ public class AssetBundleTests : GameTest
             else if (!f.FieldType.IsValueType && !f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
         }
         AssetBundle.UnloadAllAssetBundles(true);
-    }
-
-    void On<T1, T2>(EventID id, Action<T1, T2> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
-    void On<T1, T2, T3>(EventID id, Action<T1, T2, T3> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
     }
 
     /// <summary>Managers that hook the bundle events in Awake and never unhook: undone after the test.</summary>

@@ -25,47 +25,15 @@ using EventHandler = Opsive.ThirdPersonController.EventHandler;
 /// </summary>
 public class FrontEndTests : GameTest
 {
-    readonly List<Action> undo = new List<Action>();
-
     public FrontEndTests()
     {
         LocalizationManager.LoadCsv(LocalisationTests.TermFile());
-    }
-
-    public override void Dispose()
-    {
-        undo.ForEach(u => u());
-        base.Dispose();
-    }
-
-    void On(EventID id, Action handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
-    void On<T1>(EventID id, Action<T1> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
-    void On<T1, T2>(EventID id, Action<T1, T2> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
     }
 
     /// <summary>Names of the Wwise events posted since the given count.</summary>
     static string[] PostedSince(int from) => AkSoundEngine.PostedEvents.Skip(from).Select(e => e.eventName).ToArray();
 
     static TextMeshProUGUI Text(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();
-
-    void On<T1, T2, T3>(EventID id, Action<T1, T2, T3> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
 
     // ---- A9, A10, A11 ----
 

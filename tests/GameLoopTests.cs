@@ -23,34 +23,13 @@ using EventHandler = Opsive.ThirdPersonController.EventHandler;
 public class GameLoopTests : GameTest
 {
     QuarryManager quarries;
-    readonly List<Action> undo = new List<Action>();
     readonly List<KillData> resolved = new List<KillData>();
     readonly List<(uint hunter, uint quarry)> quarryChanges = new List<(uint, uint)>();
 
     public override void Dispose()
     {
         quarries?.GameEnd();
-        undo.ForEach(u => u());
         base.Dispose();
-    }
-
-    void On<T1>(EventID id, Action<T1> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
-    void On<T1, T2>(EventID id, Action<T1, T2> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
-    static T Asset<T>(params (string field, object value)[] fields) where T : ScriptableObject
-    {
-        T asset = ScriptableObject.CreateInstance<T>();
-        foreach (var (field, value) in fields) Set(asset, field, value);
-        return asset;
     }
 
     /// <summary>The server-side managers QuarryManager leans on, then a quarry manager ready for a game.</summary>

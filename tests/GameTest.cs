@@ -16,6 +16,9 @@ public abstract class GameTest : IDisposable
     protected readonly string Folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
     protected readonly List<string> Log = new List<string>();
 
+    /// <summary>What a test undoes when it ends, before the engine is reset (handlers it registered).</summary>
+    protected readonly List<Action> undo = new List<Action>();
+
     static GameTest()
     {
         // Web requests the game makes (its public-address lookup) go to a closed port of this
@@ -39,6 +42,7 @@ public abstract class GameTest : IDisposable
 
     public virtual void Dispose()
     {
+        undo.ForEach(u => u());
         Application.logMessageReceived -= OnLog;
         UnityEngine.Networking.NetworkTransport.Shutdown();
         EngineLoop.Reset();
@@ -75,6 +79,50 @@ public abstract class GameTest : IDisposable
             if (f != null) return f.GetValue(target);
         }
         throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>Registers a handler on the game's event bus for the length of the test.</summary>
+    protected void On(ProjectX.EventSystem.EventID id, Action handler)
+    {
+        string name = ProjectX.EventSystem.Events.GetEventIDString(id);
+        Opsive.ThirdPersonController.EventHandler.RegisterEvent(name, handler);
+        undo.Add(() => Opsive.ThirdPersonController.EventHandler.UnregisterEvent(name, handler));
+    }
+
+    protected void On<T1>(ProjectX.EventSystem.EventID id, Action<T1> handler)
+    {
+        string name = ProjectX.EventSystem.Events.GetEventIDString(id);
+        Opsive.ThirdPersonController.EventHandler.RegisterEvent(name, handler);
+        undo.Add(() => Opsive.ThirdPersonController.EventHandler.UnregisterEvent(name, handler));
+    }
+
+    protected void On<T1, T2>(ProjectX.EventSystem.EventID id, Action<T1, T2> handler)
+    {
+        string name = ProjectX.EventSystem.Events.GetEventIDString(id);
+        Opsive.ThirdPersonController.EventHandler.RegisterEvent(name, handler);
+        undo.Add(() => Opsive.ThirdPersonController.EventHandler.UnregisterEvent(name, handler));
+    }
+
+    protected void On<T1, T2, T3>(ProjectX.EventSystem.EventID id, Action<T1, T2, T3> handler)
+    {
+        string name = ProjectX.EventSystem.Events.GetEventIDString(id);
+        Opsive.ThirdPersonController.EventHandler.RegisterEvent(name, handler);
+        undo.Add(() => Opsive.ThirdPersonController.EventHandler.UnregisterEvent(name, handler));
+    }
+
+    protected void On<T1, T2, T3, T4>(ProjectX.EventSystem.EventID id, Action<T1, T2, T3, T4> handler)
+    {
+        string name = ProjectX.EventSystem.Events.GetEventIDString(id);
+        Opsive.ThirdPersonController.EventHandler.RegisterEvent(name, handler);
+        undo.Add(() => Opsive.ThirdPersonController.EventHandler.UnregisterEvent(name, handler));
+    }
+
+    /// <summary>A data asset with the given fields set, as the editor saves one.</summary>
+    protected static T Asset<T>(params (string field, object value)[] fields) where T : ScriptableObject
+    {
+        T asset = ScriptableObject.CreateInstance<T>();
+        foreach (var (field, value) in fields) Set(asset, field, value);
+        return asset;
     }
 
     /// <summary>A networked prefab: kept inactive (as an asset is), its clones wake when instantiated.</summary>

@@ -26,20 +26,7 @@ using Object = UnityEngine.Object;
 public class LobbyAndMatchTests : GameTest
 {
     const int Port = 7840;
-    readonly List<Action> undo = new List<Action>();
     ServerConfigList.ServerConfig config;
-
-    public override void Dispose()
-    {
-        undo.ForEach(u => u());
-        base.Dispose();
-    }
-
-    void On<T>(EventID id, Action<T> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
 
     /// <summary>
     /// The boot scene's network objects and a "Lobby" level with spawn points; the host started as

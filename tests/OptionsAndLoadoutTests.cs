@@ -29,26 +29,6 @@ using PopupButton = SELDELOR.UI.UIPopupBox.PopupButtonDelegate;
 /// </summary>
 public class OptionsAndLoadoutTests : GameTest
 {
-    readonly List<Action> undo = new List<Action>();
-
-    public override void Dispose()
-    {
-        undo.ForEach(u => u());
-        base.Dispose();
-    }
-
-    void On(EventID id, Action handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
-    void On<T1, T2, T3, T4>(EventID id, Action<T1, T2, T3, T4> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
     static PopupData PopupAsset(string title)
     {
         PopupData data = ScriptableObject.CreateInstance<PopupData>();

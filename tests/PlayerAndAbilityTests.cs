@@ -25,27 +25,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class PlayerAndAbilityTests : GameTest
 {
-    readonly List<Action> undo = new List<Action>();
-
-    public override void Dispose()
-    {
-        undo.ForEach(u => u());
-        base.Dispose();
-    }
-
-    void On<T>(EventID id, Action<T> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
-    }
-
-    static T Asset<T>(params (string field, object value)[] fields) where T : ScriptableObject
-    {
-        T asset = ScriptableObject.CreateInstance<T>();
-        foreach (var (field, value) in fields) Set(asset, field, value);
-        return asset;
-    }
-
     static T With<T>(T target, params (string field, object value)[] fields)
     {
         foreach (var (field, value) in fields) Set(target, field, value);

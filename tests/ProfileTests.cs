@@ -28,14 +28,6 @@ using EventHandler = Opsive.ThirdPersonController.EventHandler;
 /// </summary>
 public class ProfileTests : GameTest
 {
-    readonly List<Action> undo = new List<Action>();
-
-    public override void Dispose()
-    {
-        undo.ForEach(u => u());
-        base.Dispose();
-    }
-
     static Sprite NewSprite() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 
     /// <summary>The game's terms plus the given lines; the game's file is loaded again afterwards.</summary>

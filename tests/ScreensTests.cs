@@ -36,23 +36,9 @@ using Object = UnityEngine.Object;
 public class ScreensTests : GameTest
 {
     const int Port = 7860;
-    readonly List<Action> undo = new List<Action>();
-
     public ScreensTests()
     {
         LocalizationManager.LoadCsv(LocalisationTests.TermFile());
-    }
-
-    public override void Dispose()
-    {
-        undo.ForEach(u => u());
-        base.Dispose();
-    }
-
-    void On<T1, T2>(EventID id, Action<T1, T2> handler)
-    {
-        EventHandler.RegisterEvent(Events.GetEventIDString(id), handler);
-        undo.Add(() => EventHandler.UnregisterEvent(Events.GetEventIDString(id), handler));
     }
 
     static string[] PostedSince(int from) => AkSoundEngine.PostedEvents.Skip(from).Select(e => e.eventName).ToArray();

@@ -200,6 +200,19 @@ public abstract class GameTest : IDisposable
         return popup;
     }
 
+    /// <summary>A list-view row prefab (kept inactive, as an asset is) with its title text and localised title.</summary>
+    protected static T Row<T>(Action<GameObject, T> fill) where T : BrareBex.UIListView.UIListViewElement
+    {
+        GameObject holder = new GameObject(typeof(T).Name + " (asset)");
+        holder.SetActive(false);
+        GameObject go = Child(holder, typeof(T).Name);
+        T row = go.AddComponent<T>();
+        Set(row, "titleTMPro", Child(go, "Title").AddComponent<TMPro.TextMeshProUGUI>());
+        Set(row, "titleLocalisation", Child(go, "TitleTerm").AddComponent<I2.Loc.Localize>());
+        fill(go, row);
+        return row;
+    }
+
     protected static void Frames(int count = 1)
     {
         for (int i = 0; i < count; i++)

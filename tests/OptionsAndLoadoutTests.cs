@@ -45,19 +45,6 @@ public class OptionsAndLoadoutTests : GameTest
     }
 
 
-    /// <summary>A row prefab (kept inactive, as an asset is) with its title text and localised title.</summary>
-    static T Row<T>(Action<GameObject, T> fill) where T : UIListViewElement
-    {
-        GameObject holder = new GameObject(typeof(T).Name + " (asset)");
-        holder.SetActive(false);
-        GameObject go = Child(holder, typeof(T).Name);
-        T row = go.AddComponent<T>();
-        Set(row, "titleTMPro", Child(go, "Title").AddComponent<TextMeshProUGUI>());
-        Set(row, "titleLocalisation", Child(go, "TitleTerm").AddComponent<Localize>());
-        fill(go, row);
-        return row;
-    }
-
     /// <summary>The row prefabs every list view takes, made in code.</summary>
     static (string, object)[] RowPrefabs()
     {

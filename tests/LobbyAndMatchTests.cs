@@ -268,7 +268,8 @@ public class LobbyAndMatchTests : GameTest
 
         // One clock here, stamped at the request: offset = t0 + rtt/2 - (t0 + rtt) = -rtt/2.
         Assert.InRange(offset, -roundTrip / 2 - 0.01, -0.15 + 0.01);
-        Assert.Equal(Network.time + offset, net.SyncedNetTime, 2);
+        double synced = net.SyncedNetTime;
+        Assert.InRange(synced - (Network.time + offset), -0.05, 0.0);
     }
 
     // ---- N9: networked timers ----

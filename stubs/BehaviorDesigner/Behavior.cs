@@ -25,7 +25,6 @@ namespace BehaviorDesigner.Runtime
         private int tick;
         private TaskStatus executionStatus = TaskStatus.Inactive;
 
-        public string BehaviorName = "Behavior";
         public int Group;
         public bool StartWhenEnabled = true;
         public bool PauseWhenDisabled;
@@ -41,7 +40,6 @@ namespace BehaviorDesigner.Runtime
 
         public bool IsRunning { get { return executing && !paused; } }
 
-        public List<SharedVariable> GetAllVariables() { return variables; }
 
         public SharedVariable GetVariable(string name)
         {

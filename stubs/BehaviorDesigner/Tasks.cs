@@ -160,7 +160,6 @@ namespace BehaviorDesigner.Runtime.Tasks
     {
         public SharedBool reevaluate;
         public Conditional conditionalTask;
-        public string graphLabel;
 
         protected bool conditionalTaskFailed;
         private bool checkedThisRun;

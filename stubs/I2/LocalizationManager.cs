@@ -36,8 +36,6 @@ namespace I2.Loc
         private static string s_SourcePath;
         internal static readonly List<Localize> s_Components = new List<Localize>();
 
-        /// <summary>The file the terms were read from (null if none was found).</summary>
-        public static string SourcePath { get { Init(); return s_SourcePath; } }
 
         public static string CurrentLanguage
         {
@@ -81,7 +79,6 @@ namespace I2.Loc
             return new List<string>(s_Codes);
         }
 
-        public static bool HasLanguage(string language) { Init(); return IndexOfLanguage(language) >= 0; }
 
         public static List<string> GetTermsList()
         {

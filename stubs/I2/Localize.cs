@@ -15,7 +15,6 @@ namespace I2.Loc
         public string mTermSecondary = string.Empty;
         public string TermPrefix = string.Empty;
         public string TermSuffix = string.Empty;
-        public bool LocalizeOnAwake = true;
 
         private string lastLanguage;
 

@@ -24,9 +24,6 @@ namespace Opsive.ThirdPersonController
         private string m_BaseLayerState = string.Empty;
 
         public int BaseLayerIndex { get { return 0; } }
-        public float ForwardInputValue { get { return m_ForwardInput; } }
-        public float HorizontalInputValue { get { return m_HorizontalInput; } }
-        public float YawValue { get { return m_Yaw; } }
         /// <summary>The base layer state chosen by the last DetermineStates; empty when no ability asks for one.</summary>
         public string BaseLayerState { get { return m_BaseLayerState; } }
 

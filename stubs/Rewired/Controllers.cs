@@ -167,9 +167,6 @@ namespace Rewired
         public Controller controller { get { return ReInput.controllers.GetController(controllerType, controllerId); } }
 
         public IList<ActionElementMap> AllMaps { get { return maps.AsReadOnly(); } }
-        public IList<ActionElementMap> ButtonMaps { get { return maps.FindAll(m => m.elementType == ControllerElementType.Button).AsReadOnly(); } }
-        public IList<ActionElementMap> AxisMaps { get { return maps.FindAll(m => m.elementType == ControllerElementType.Axis).AsReadOnly(); } }
-        public int elementMapCount { get { return maps.Count; } }
 
         internal ControllerMap(ControllerType type, int controllerId, string category, string layout)
         {
@@ -186,7 +183,6 @@ namespace Rewired
             return maps.FindAll(m => m.actionId == actionId).ToArray();
         }
 
-        public bool ContainsAction(int actionId) { return maps.Exists(m => m.actionId == actionId); }
 
         public ActionElementMap GetElementMap(int elementMapId) { return maps.Find(m => m.id == elementMapId); }
 

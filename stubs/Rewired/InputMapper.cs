@@ -22,9 +22,6 @@ namespace Rewired
             public bool ignoreMouseXAxis = true;
             public bool ignoreMouseYAxis = true;
             public bool checkForConflicts = true;
-            public bool allowKeyboardKeysWithModifiers = true;
-            public bool allowButtons = true;
-            public bool allowAxes = true;
         }
 
         public class Context
@@ -46,7 +43,6 @@ namespace Rewired
             public InputMapper inputMapper;
             public ElementAssignment assignment;
             public List<ActionElementMap> conflicts;
-            public bool isProtected;
             public Action<ConflictResponse> responseCallback;
         }
 

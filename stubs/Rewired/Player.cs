@@ -65,7 +65,6 @@ namespace Rewired
         public float GetAxis(string actionName) { int a = ActionId(actionName); return a >= 0 ? GetAxis(a) : 0f; }
         public float GetAxisRaw(int actionId) { return GetAxis(actionId); }
         public float GetAxisRaw(string actionName) { return GetAxis(actionName); }
-        public float GetAxisPrev(int actionId) { return Sample(actionId).previous; }
 
         private static int ActionId(string actionName)
         {
@@ -136,8 +135,6 @@ namespace Rewired
                 maps = new MapHelper(this);
             }
 
-            public bool hasKeyboard { get { return held.Exists(c => c.type == ControllerType.Keyboard); } }
-            public bool hasMouse { get { return held.Exists(c => c.type == ControllerType.Mouse); } }
             public Keyboard Keyboard { get { return (Keyboard)held.Find(c => c.type == ControllerType.Keyboard); } }
             public Mouse Mouse { get { return (Mouse)held.Find(c => c.type == ControllerType.Mouse); } }
             public IList<Joystick> Joysticks { get { return held.FindAll(c => c is Joystick).ConvertAll(c => (Joystick)c).AsReadOnly(); } }

@@ -68,9 +68,7 @@ namespace Steamworks
 			SteamDispatch.Run(SteamDispatch.Client);
 		}
 
-		public static bool RestartAppIfNecessary(AppId_t unOwnAppID) => false;
 
-		public static bool IsSteamRunning() => true;
 	}
 
 	public static class GameServer

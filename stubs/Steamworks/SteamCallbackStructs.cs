@@ -34,11 +34,8 @@ namespace Steamworks
 		public const int k_iCallback = 202;
 		public CSteamID m_SteamID;
 		public EDenyReason m_eDenyReason;
-		public string m_rgchOptionalText;
 	}
 
-	[CallbackIdentity(203)]
-	public struct GSClientKick_t { public const int k_iCallback = 203; public CSteamID m_SteamID; public EDenyReason m_eDenyReason; }
 
 	// ---- friends ----
 	[CallbackIdentity(304)]
@@ -71,7 +68,6 @@ namespace Steamworks
 	{
 		public const int k_iCallback = 504;
 		public ulong m_ulSteamIDLobby;
-		public uint m_rgfChatPermissions;
 		public bool m_bLocked;
 		public uint m_EChatRoomEnterResponse;
 	}
@@ -130,7 +126,6 @@ namespace Steamworks
 	{
 		public const int k_iCallback = 1103;
 		public ulong m_nGameID;
-		public bool m_bGroupAchievement;
 		public string m_rgchAchievementName;
 		public uint m_nCurProgress;
 		public uint m_nMaxProgress;
@@ -180,11 +175,7 @@ namespace Steamworks
 		public byte m_bConnectionActive;
 		public byte m_bConnecting;
 		public byte m_eP2PSessionError;
-		public byte m_bUsingRelay;
-		public int m_nBytesQueuedForSend;
-		public int m_nPacketsQueuedForSend;
 		public uint m_nRemoteIP;
-		public ushort m_nRemotePort;
 	}
 
 	// ---- controller ----

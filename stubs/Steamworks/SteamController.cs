@@ -54,7 +54,6 @@ namespace Steamworks
 
 		public static int GetDigitalActionOrigins(ControllerHandle_t controllerHandle, ControllerActionSetHandle_t actionSetHandle, ControllerDigitalActionHandle_t digitalActionHandle, EControllerActionOrigin[] originsOut) => 0;
 
-		public static int GetAnalogActionOrigins(ControllerHandle_t controllerHandle, ControllerActionSetHandle_t actionSetHandle, ControllerAnalogActionHandle_t analogActionHandle, EControllerActionOrigin[] originsOut) => 0;
 
 		public static bool ShowBindingPanel(ControllerHandle_t controllerHandle) => false;
 	}

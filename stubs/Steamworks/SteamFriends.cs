@@ -11,7 +11,6 @@ namespace Steamworks
 
 		public static string GetPersonaName() => SteamSession.UserName;
 
-		public static EPersonaState GetPersonaState() => SteamSession.ClientInitialized ? EPersonaState.k_EPersonaStateOnline : EPersonaState.k_EPersonaStateOffline;
 
 		/// <summary>The local user's name, the in-process game server's name, or "" for anyone this process does not know.</summary>
 		public static string GetFriendPersonaName(CSteamID steamIDFriend)
@@ -73,14 +72,8 @@ namespace Steamworks
 		}
 
 		// No overlay is drawn outside the Steam client, so these open nothing.
-		public static void ActivateGameOverlay(string pchDialog) { }
-		public static void ActivateGameOverlayToUser(string pchDialog, CSteamID steamID) { }
-		public static void ActivateGameOverlayToWebPage(string pchURL) { }
 		public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby) { }
 
-		/// <summary>0 means the user has no avatar image of that size.</summary>
-		public static int GetSmallFriendAvatar(CSteamID steamIDFriend) => 0;
-		public static int GetMediumFriendAvatar(CSteamID steamIDFriend) => 0;
 		public static int GetLargeFriendAvatar(CSteamID steamIDFriend) => 0;
 	}
 
@@ -97,7 +90,6 @@ namespace Steamworks
 
 		public static bool GetImageRGBA(int iImage, byte[] pubDest, int nDestBufferSize) => false;
 
-		public static bool IsOverlayEnabled() => false;
 
 		public static bool BOverlayNeedsPresent() => false;
 
@@ -125,7 +117,6 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) ownedForTests[appID.m_AppId] = owned;
 		}
 
-		public static bool BIsSubscribed() => SteamSession.ClientInitialized;
 
 		/// <summary>The running game is owned; any other app or DLC is not, unless a test says so.</summary>
 		public static bool BIsSubscribedApp(AppId_t appID)
@@ -149,7 +140,5 @@ namespace Steamworks
 			return string.IsNullOrEmpty(language) ? "english" : language;
 		}
 
-		/// <summary>The game was not launched through a steam://run link, so no query parameter is set.</summary>
-		public static string GetLaunchQueryParam(string pchKey) => string.Empty;
 	}
 }

@@ -182,9 +182,6 @@ namespace Steamworks
 		public static void SetMaxPlayerCount(int cPlayersMax) { lock (SteamDispatch.Gate) maxPlayers = cPlayersMax; }
 		public static void SetBotPlayerCount(int cBotplayers) { lock (SteamDispatch.Gate) botPlayers = cBotplayers; }
 		public static void SetPasswordProtected(bool bPasswordProtected) { lock (SteamDispatch.Gate) passworded = bPasswordProtected; }
-		public static void SetSpectatorPort(ushort unSpectatorPort) { lock (SteamDispatch.Gate) spectatorPort = unSpectatorPort; }
-		public static void SetRegion(string pszRegion) { lock (SteamDispatch.Gate) region = pszRegion ?? string.Empty; }
-		public static void SetGameData(string pchGameData) { lock (SteamDispatch.Gate) gameData = pchGameData ?? string.Empty; }
 
 		/// <summary>Tags longer than Steam's 128-character limit are cut, as Steam does.</summary>
 		public static void SetGameTags(string pchGameTags)
@@ -200,11 +197,9 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) keyValues[pKey] = pValue ?? string.Empty;
 		}
 
-		public static void ClearAllKeyValues() { lock (SteamDispatch.Gate) keyValues.Clear(); }
 
 		public static void EnableHeartbeats(bool bActive) { lock (SteamDispatch.Gate) heartbeats = bActive; }
 
-		public static void ForceHeartbeat() { }
 
 		/// <summary>Logs on with an anonymous game server id; SteamServersConnected_t and GSPolicyResponse_t follow on GameServer.RunCallbacks.</summary>
 		public static void LogOnAnonymous()

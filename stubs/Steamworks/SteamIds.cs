@@ -12,20 +12,15 @@ namespace Steamworks
 
 	public static class Constants
 	{
-		public const uint k_unServerFlagNone = 0x00;
 		public const uint k_unServerFlagActive = 0x01;
 		public const uint k_unServerFlagSecure = 0x02;
 		public const uint k_unServerFlagDedicated = 0x04;
-		public const uint k_unServerFlagLinux = 0x08;
 		public const uint k_unServerFlagPassworded = 0x10;
-		public const uint k_unServerFlagPrivate = 0x20;
 		public const int k_cbMaxGameServerTags = 128;
-		public const int k_cubChatMetadataMax = 8192;
 		public const int k_cchMaxRichPresenceKeys = 20;
 		public const int k_cchMaxRichPresenceKeyLength = 64;
 		public const int k_cchMaxRichPresenceValueLength = 256;
 		public const int k_cLeaderboardDetailsMax = 64;
-		public const int STEAM_CONTROLLER_MAX_COUNT = 16;
 		public const ulong k_uAPICallInvalid = 0;
 	}
 
@@ -50,9 +45,6 @@ namespace Steamworks
 	{
 		public static readonly CSteamID Nil = new CSteamID();
 		public static readonly CSteamID OutofDateGS = new CSteamID(new AccountID_t(0), 0, EUniverse.k_EUniverseInvalid, EAccountType.k_EAccountTypeInvalid);
-		public static readonly CSteamID LanModeGS = new CSteamID(new AccountID_t(0), 0, EUniverse.k_EUniversePublic, EAccountType.k_EAccountTypeInvalid);
-		public static readonly CSteamID NotInitYetGS = new CSteamID(new AccountID_t(1), 0, EUniverse.k_EUniverseInvalid, EAccountType.k_EAccountTypeInvalid);
-		public static readonly CSteamID NonSteamGS = new CSteamID(new AccountID_t(2), 0, EUniverse.k_EUniverseInvalid, EAccountType.k_EAccountTypeInvalid);
 
 		internal const uint LobbyInstanceFlag = 0x40000;
 
@@ -74,14 +66,8 @@ namespace Steamworks
 		public EAccountType GetEAccountType() => (EAccountType)((m_SteamID >> 52) & 0xF);
 		public EUniverse GetEUniverse() => (EUniverse)((m_SteamID >> 56) & 0xFF);
 
-		public bool BIndividualAccount() => GetEAccountType() == EAccountType.k_EAccountTypeIndividual || GetEAccountType() == EAccountType.k_EAccountTypeConsoleUser;
-		public bool BGameServerAccount() => GetEAccountType() == EAccountType.k_EAccountTypeGameServer || GetEAccountType() == EAccountType.k_EAccountTypeAnonGameServer;
 		public bool BAnonGameServerAccount() => GetEAccountType() == EAccountType.k_EAccountTypeAnonGameServer;
-		public bool BPersistentGameServerAccount() => GetEAccountType() == EAccountType.k_EAccountTypeGameServer;
 		public bool BChatAccount() => GetEAccountType() == EAccountType.k_EAccountTypeChat;
-		public bool IsLobby() => BChatAccount() && (GetUnAccountInstance() & LobbyInstanceFlag) != 0;
-		public bool BClanAccount() => GetEAccountType() == EAccountType.k_EAccountTypeClan;
-		public bool BAnonAccount() => GetEAccountType() == EAccountType.k_EAccountTypeAnonUser || BAnonGameServerAccount();
 
 		public bool IsValid()
 		{
@@ -119,8 +105,6 @@ namespace Steamworks
 
 		public AppId_t AppID() => new AppId_t((uint)(m_GameID & 0xFFFFFF));
 		public EGameIDType Type() => (EGameIDType)((m_GameID >> 24) & 0xFF);
-		public uint ModID() => (uint)(m_GameID >> 32);
-		public bool IsSteamApp() => Type() == EGameIDType.k_EGameIDTypeApp;
 		public bool IsValid() => Type() == EGameIDType.k_EGameIDTypeApp ? AppID() != AppId_t.Invalid : m_GameID != 0;
 		public void Reset() { m_GameID = 0; }
 

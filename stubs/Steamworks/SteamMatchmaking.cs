@@ -395,8 +395,6 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) filterSlots = nSlotsAvailable;
 		}
 
-		/// <summary>Every lobby of this process is at the same place, so any distance matches.</summary>
-		public static void AddRequestLobbyListDistanceFilter(ELobbyDistanceFilter eLobbyDistanceFilter) { }
 
 		public static void AddRequestLobbyListResultCountFilter(int cMaxResults)
 		{

@@ -32,11 +32,8 @@ namespace Steamworks
 		}
 
 		public ushort GetQueryPort() => m_usQueryPort;
-		public void SetQueryPort(ushort usPort) { m_usQueryPort = usPort; }
 		public ushort GetConnectionPort() => m_usConnectionPort;
-		public void SetConnectionPort(ushort usPort) { m_usConnectionPort = usPort; }
 		public uint GetIP() => m_unIP;
-		public void SetIP(uint unIP) { m_unIP = unIP; }
 		public string GetConnectionAddressString() => ToString(m_unIP, m_usConnectionPort);
 		public string GetQueryAddressString() => ToString(m_unIP, m_usQueryPort);
 
@@ -57,7 +54,6 @@ namespace Steamworks
 		public servernetadr_t m_NetAdr;
 		public int m_nPing;
 		public bool m_bHadSuccessfulResponse;
-		public bool m_bDoNotRefresh;
 		private string m_szGameDir = string.Empty;
 		private string m_szMap = string.Empty;
 		private string m_szGameDescription = string.Empty;
@@ -67,7 +63,6 @@ namespace Steamworks
 		public int m_nBotPlayers;
 		public bool m_bPassword;
 		public bool m_bSecure;
-		public uint m_ulTimeLastPlayed;
 		public int m_nServerVersion;
 		private string m_szServerName = string.Empty;
 		private string m_szGameTags = string.Empty;

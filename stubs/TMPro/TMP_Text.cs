@@ -74,16 +74,8 @@ namespace TMPro
         }
 
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public float fontSizeMin { get; set; } = 18f;
-        public float fontSizeMax { get; set; } = 72f;
-        public bool enableAutoSizing { get; set; }
-        public FontStyles fontStyle { get; set; } = FontStyles.Normal;
         public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public bool richText { get => m_isRichText; set { m_isRichText = value; UpdateTextInfo(); } }
-        public bool enableWordWrapping { get; set; } = true;
-        public int maxVisibleCharacters { get; set; } = 99999;
         public bool havePropertiesChanged { get; set; }
 
         public float alpha

@@ -25,8 +25,6 @@ public static class AkCallbackManager
     /// <summary>Info handed with AK_Marker (markers come from sound data, which is never played here).</summary>
     public class AkMarkerCallbackInfo : AkEventCallbackInfo
     {
-        public uint uIdentifier;
-        public uint uPosition;
         public string strLabel = "";
     }
 }

@@ -56,5 +56,4 @@ public abstract class AkUnityEventHandler : MonoBehaviour
 /// <summary>Marks the GameObject that hears the sound; nothing is heard here.</summary>
 public class AkAudioListener : MonoBehaviour
 {
-    public int listenerId = 0;
 }

@@ -51,7 +51,6 @@ public enum AkCallbackType
 public static class AkSoundEngine
 {
     public const int AK_DEFAULT_POOL_ID = -1;
-    public const uint AK_INVALID_PLAYING_ID = 0;
     /// <summary>How many posted events are remembered (the oldest are dropped first).</summary>
     public const int MaxRecorded = 10000;
 

@@ -10,7 +10,6 @@ namespace UnityEngine
         static readonly object s_Lock = new object();
 
         public static bool isDebugBuild { get; set; } = Environment.GetEnvironmentVariable("UNITY_DEBUG_BUILD") == "1";
-        public static bool developerConsoleVisible { get; set; }
 
         // When false, lines still reach Application.logMessageReceived but are not written to the console.
         public static bool writeToConsole { get; set; } = true;

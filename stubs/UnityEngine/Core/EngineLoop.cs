@@ -75,7 +75,6 @@ namespace UnityEngine
             if (a != null) s_MainThread.Enqueue(a);
         }
 
-        public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == s_MainThreadId;
 
         static void DrainMainThread()
         {

@@ -30,7 +30,6 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() => m_Calls.Clear();
 
-        public int GetPersistentEventCount() => 0;
 
         internal Delegate[] Snapshot() => m_Calls.ToArray();
 

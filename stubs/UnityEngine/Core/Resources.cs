@@ -127,7 +127,6 @@ namespace UnityEngine
             return req;
         }
 
-        public static void UnloadAsset(Object assetToUnload) { }
 
         public static AsyncOperation UnloadUnusedAssets()
         {
@@ -168,7 +167,6 @@ namespace UnityEngine
     {
         static string s_DeviceId;
 
-        public const string unsupportedIdentifier = "n/a";
 
         public static string deviceUniqueIdentifier
         {
@@ -189,9 +187,6 @@ namespace UnityEngine
         }
 
         public static string deviceModel => Environment.MachineName;
-        public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
-        public static int processorCount => Environment.ProcessorCount;
 
         public static string processorType
         {
@@ -214,6 +209,5 @@ namespace UnityEngine
 
         // No graphics device: the engine's name for that.
         public static string graphicsDeviceName => "Null Device";
-        public static int graphicsMemorySize => 0;
     }
 }

@@ -32,7 +32,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => Record?.buildIndex ?? -1;
         public bool isLoaded => Record?.isLoaded ?? false;
         public bool isDirty => false;
-        public int rootCount => Record?.roots.Count ?? 0;
 
         public bool IsValid() => Record != null;
 
@@ -273,7 +272,6 @@ namespace UnityEngine.SceneManagement
 
         // ---- the engine's API ----
         public static int sceneCount { get { var _ = ActiveRecord; return s_Loaded.Count; } }
-        public static int sceneCountInBuildSettings => s_BuildScenes.Count;
 
         public static Scene GetActiveScene() => new Scene(ActiveRecord.handle);
 
@@ -303,7 +301,6 @@ namespace UnityEngine.SceneManagement
             return default;
         }
 
-        public static Scene GetSceneByPath(string scenePath) => GetSceneByName(scenePath);
 
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {

@@ -17,13 +17,11 @@ namespace UnityEngine
         public static float unscaledTime => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float fixedTime => s_FixedTime;
-        public static float fixedUnscaledTime => s_FixedUnscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float smoothDeltaTime => s_SmoothDeltaTime;
         public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
         public static int frameCount => s_FrameCount;
-        public static bool inFixedTimeStep => s_InFixedStep;
         public static float realtimeSinceStartup => (float)s_Real.Elapsed.TotalSeconds;
 
         public static float timeScale

@@ -14,7 +14,6 @@ namespace UnityEngine.EventSystems
 
         public virtual bool IsActive() => isActiveAndEnabled;
 
-        public bool IsDestroyed() => this == null;
     }
 
     // Finds what lies under a pointer. Nothing is drawn here, so a raycast hits nothing.
@@ -46,9 +45,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
         public bool alreadySelecting => m_SelectionGuard;
         public bool isFocused => m_HasFocus;

@@ -79,7 +79,6 @@ namespace UnityEngine
             return at;
         }
 
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
 
         // Gives the key the slope running between its neighbours, in and out alike.
         public void SmoothTangents(int index, float weight)

@@ -59,7 +59,6 @@ namespace UnityEngine
         public static void SetButton(string buttonName, bool pressed) { lock (gate) ButtonState(buttonName).Set(pressed); }
         public static void SetAxis(string axisName, float value) { lock (gate) axes[axisName ?? ""] = value; }
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
-        public static void SetInputString(string text) { inputString = text ?? ""; }
         public static void ResetAll()
         {
             lock (gate) { keys.Clear(); buttons.Clear(); axes.Clear(); }
@@ -70,9 +69,6 @@ namespace UnityEngine
         // Game side.
         public static Vector3 mousePosition { get; private set; }
         public static string inputString { get; private set; } = "";
-        public static bool mousePresent { get { return true; } }
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
-        public static int touchCount { get { return 0; } }
 
         public static bool GetKey(KeyCode key) { lock (gate) return keys.TryGetValue(key, out State s) && s.held; }
         public static bool GetKeyDown(KeyCode key) { lock (gate) return KeyState(key).Down(Frame); }
@@ -81,7 +77,6 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
         public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
 
-        public static bool GetMouseButton(int button) { return GetKey(MouseKey(button)); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(MouseKey(button)); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(MouseKey(button)); }
         static KeyCode MouseKey(int button)

@@ -58,11 +58,9 @@ namespace UnityEngine
         {
             get { return new Matrix4x4(new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f)); }
         }
-        public bool isIdentity { get { return this == identity; } }
 
         public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
         public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-        public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
         public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
@@ -123,9 +121,7 @@ namespace UnityEngine
                 return r;
             }
         }
-        public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
 
-        public float determinant { get { return Determinant(this); } }
         public static float Determinant(Matrix4x4 m)
         {
             double[] a = m.ToArray();
@@ -212,7 +208,6 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
         }
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
         public Quaternion rotation
         {

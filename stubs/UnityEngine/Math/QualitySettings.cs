@@ -67,8 +67,6 @@ namespace UnityEngine
             anisotropicFiltering = l.anisotropicFiltering;
             antiAliasing = l.antiAliasing;
         }
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) { SetQualityLevel(s_Level + 1, applyExpensiveChanges); }
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) { SetQualityLevel(s_Level - 1, applyExpensiveChanges); }
 
         public static ShadowQuality shadows { get; set; }
         public static ShadowResolution shadowResolution { get; set; }

@@ -44,7 +44,6 @@ namespace UnityEngine
 
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
-        public static float dpi { get { return 96f; } }
 
         public static Resolution[] resolutions
         {
@@ -72,7 +71,6 @@ namespace UnityEngine
             get { return s_Mode != FullScreenMode.Windowed; }
             set { s_Mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         }
-        public static FullScreenMode fullScreenMode { get { return s_Mode; } set { s_Mode = value; } }
 
         public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)

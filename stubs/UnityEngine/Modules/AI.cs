@@ -69,8 +69,6 @@ namespace UnityEngine.AI
             return c;
         }
 
-        public static float avoidancePredictionTime { get; set; } = 2f;
-        public static int pathfindingIterationsPerFrame { get; set; } = 100;
 
         public static int GetAreaFromName(string areaName) => Array.IndexOf(s_BuiltInAreas, areaName);
 
@@ -110,29 +108,19 @@ namespace UnityEngine.AI
         public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public bool autoBraking { get; set; } = true;
-        public bool autoRepath { get; set; } = true;
-        public bool autoTraverseOffMeshLink { get; set; } = true;
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool updateUpAxis { get; set; } = true;
         public bool isStopped { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
         public int areaMask { get; set; } = NavMesh.AllAreas;
-        public int agentTypeID { get; set; }
-        public int avoidancePriority { get; set; } = 50;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
         public Vector3 velocity { get; set; }
 
         public bool isOnNavMesh => false;
-        public bool isOnOffMeshLink => false;
-        public bool isPathStale => false;
         public bool pathPending => false;
         public bool hasPath => false;
-        public NavMeshPathStatus pathStatus => m_Path.status;
         public Vector3 desiredVelocity => Vector3.zero;
-        public Vector3 steeringTarget => transform.position;
 
         // Off the nav mesh the distance to the goal is unknown.
         public float remainingDistance => float.PositiveInfinity;
@@ -208,8 +196,6 @@ namespace UnityEngine.AI
         public Vector3 size { get; set; } = Vector3.one;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public bool carving { get; set; }
-        public bool carveOnlyStationary { get; set; } = true;
         public Vector3 velocity { get; set; }
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine.Analytics
     public static class Analytics
     {
         public static bool enabled { get; set; } = true;
-        public static bool deviceStatsEnabled { get; set; } = true;
-        public static bool limitUserTracking { get; set; }
 
         public static AnalyticsResult CustomEvent(string customEventName) => CustomEvent(customEventName, (IDictionary<string, object>)null);
 
@@ -50,11 +48,8 @@ namespace UnityEngine
         public static void ForceUpdate() => Updated?.Invoke();
 
         public static bool HasKey(string key) => false;
-        public static int GetCount() => 0;
-        public static string[] GetKeys() => new string[0];
 
         public static int GetInt(string key, int defaultValue = 0) => defaultValue;
-        public static long GetLong(string key, long defaultValue = 0) => defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => defaultValue;
         public static bool GetBool(string key, bool defaultValue = false) => defaultValue;
         public static string GetString(string key, string defaultValue = "") => defaultValue;

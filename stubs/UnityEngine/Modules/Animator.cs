@@ -11,7 +11,6 @@ namespace UnityEngine
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
-    public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
 
     public enum HumanBodyBones
     {
@@ -48,7 +47,6 @@ namespace UnityEngine
             if (clips != null) m_Clips.AddRange(clips);
         }
 
-        public AnimationClip[] animationClips => m_Clips.ToArray();
     }
 
     public struct HumanBone
@@ -103,11 +101,9 @@ namespace UnityEngine
         public int shortNameHash => m_Short;
         public int fullPathHash => m_Full;
         public int nameHash => m_Full;
-        public int tagHash => m_Tag;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public float speed => m_Speed;
-        public float speedMultiplier => m_SpeedMultiplier;
         public bool loop => m_Loop;
 
         public bool IsName(string name)
@@ -116,7 +112,6 @@ namespace UnityEngine
             return h == m_Short || h == m_Full;
         }
 
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == m_Tag;
     }
 
     public class Animator : Behaviour
@@ -179,22 +174,15 @@ namespace UnityEngine
         RuntimeAnimatorController m_Controller;
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public Avatar avatar { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool fireEvents { get; set; } = true;
-        public bool logWarnings { get; set; } = true;
         public bool isHuman => avatar != null && avatar.isHuman;
-        public bool hasRootMotion => false;
-        public bool isInitialized => m_Controller != null && isActiveAndEnabled;
         public Vector3 deltaPosition => Vector3.zero;
         public Quaternion deltaRotation => Quaternion.identity;
         public Vector3 velocity => Vector3.zero;
         public Vector3 angularVelocity => Vector3.zero;
-        public Vector3 rootPosition => transform.position;
-        public Quaternion rootRotation => transform.rotation;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -231,7 +219,6 @@ namespace UnityEngine
             }
         }
 
-        public int parameterCount => m_ParamOrder.Count;
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) { var p = Get(id, null, AnimatorControllerParameterType.Float, true); p.f = value; p.dampVelocity = 0f; }
@@ -342,9 +329,6 @@ namespace UnityEngine
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => Info(layerIndex);
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public bool IsInTransition(int layerIndex) => false;
-        public bool HasState(int layerIndex, int stateID) => false;
 
         // The rig transform the humanoid avatar maps to the bone; null without a humanoid avatar or mapping.
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)

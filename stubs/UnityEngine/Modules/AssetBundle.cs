@@ -126,7 +126,6 @@ namespace UnityEngine
             return r;
         }
 
-        public static AssetBundle[] GetAllLoadedAssetBundles() => s_Loaded.ToArray();
 
         public static void UnloadAllAssetBundles(bool unloadAllObjects)
         {
@@ -140,7 +139,6 @@ namespace UnityEngine
         }
 
         // ---- contents ----
-        public bool isStreamedSceneAssetBundle => m_Contents.scenes.Count > 0;
 
         public string[] GetAllScenePaths() => m_Contents.scenes.ToArray();
 
@@ -227,7 +225,6 @@ namespace UnityEngine
             m_Bundles[assetBundleName] = new Entry { hash = hash, deps = directDependencies ?? new string[0] };
         }
 
-        public string[] GetAllAssetBundles() => m_Order.ToArray();
 
         public string[] GetAllAssetBundlesWithVariant()
         {
@@ -236,7 +233,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public Hash128 GetAssetBundleHash(string assetBundleName) => m_Bundles.TryGetValue(assetBundleName, out var e) ? e.hash : default;
 
         public string[] GetDirectDependencies(string assetBundleName) => m_Bundles.TryGetValue(assetBundleName, out var e) ? (string[])e.deps.Clone() : new string[0];
 

@@ -21,15 +21,9 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public DepthTextureMode depthTextureMode { get; set; }
         public bool useOcclusionCulling { get; set; } = true;
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
         public int targetDisplay { get; set; }
-        public float[] layerCullDistances { get; set; } = new float[32];
 
         // Cameras are only current while rendering, which never happens here.
         public static Camera current => null;
@@ -55,7 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount => allCameras.Length;
 
         // ---- the view ----
         float TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -87,7 +80,6 @@ namespace UnityEngine
             set => m_Aspect = value;
         }
 
-        public void ResetAspect() => m_Aspect = -1f;
 
         // View space looks down -z, as the engine's does; the transform's scale plays no part.
         public Matrix4x4 worldToCameraMatrix
@@ -100,7 +92,6 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
         public Matrix4x4 projectionMatrix
         {
@@ -141,7 +132,6 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
@@ -165,7 +155,6 @@ namespace UnityEngine
 
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 
-        public void Render() { }
     }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
@@ -176,11 +165,8 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
     }
 
@@ -197,7 +183,6 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling = true) { }
         public static void DrawGUITexture(Rect screenRect, Texture texture) { }
         public static void DrawGUITexture(Rect screenRect, Texture texture, Material mat) { }
     }

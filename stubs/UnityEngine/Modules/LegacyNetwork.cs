@@ -75,7 +75,6 @@ namespace UnityEngine
         public bool isDone => Time.frameCount > m_Frame;
         public int time => isDone && m_Local ? 0 : -1;
 
-        public void DestroyPing() { }
 
         static bool IsOwnAddress(string address)
         {

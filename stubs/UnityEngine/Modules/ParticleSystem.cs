@@ -46,13 +46,6 @@ namespace UnityEngine
             public float duration { get => m_System.m_Duration; set => m_System.m_Duration = Math.Max(0.05f, value); }
             public bool loop { get => m_System.m_Loop; set => m_System.m_Loop = value; }
             public bool playOnAwake { get => m_System.m_PlayOnAwake; set => m_System.m_PlayOnAwake = value; }
-            public float simulationSpeed { get => m_System.m_SimulationSpeed; set => m_System.m_SimulationSpeed = value; }
-            public MinMaxCurve startDelay { get => m_System.m_StartDelay; set => m_System.m_StartDelay = value; }
-            public MinMaxCurve startLifetime { get => m_System.m_StartLifetime; set => m_System.m_StartLifetime = value; }
-            public MinMaxCurve startSpeed { get => m_System.m_StartSpeed; set => m_System.m_StartSpeed = value; }
-            public MinMaxCurve startSize { get => m_System.m_StartSize; set => m_System.m_StartSize = value; }
-            public MinMaxGradient startColor { get => m_System.m_StartColor; set => m_System.m_StartColor = value; }
-            public int maxParticles { get => m_System.m_MaxParticles; set => m_System.m_MaxParticles = value; }
         }
 
         public struct EmissionModule
@@ -61,7 +54,6 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem s) { m_System = s; }
 
             public bool enabled { get => m_System.m_EmissionEnabled; set => m_System.m_EmissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get => m_System.m_RateOverTime; set => m_System.m_RateOverTime = value; }
         }
 
         internal float m_Duration = 5f, m_SimulationSpeed = 1f;
@@ -76,10 +68,8 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(this);
 
         public float time { get; set; }
-        public int particleCount => 0;
         public bool isPlaying => m_Playing && !m_Paused;
         public bool isPaused => m_Paused;
-        public bool isEmitting => m_Emitting && !m_Paused;
         public bool isStopped => !m_Playing && !m_Paused;
         public bool IsAlive(bool withChildren = true) => isPlaying;
 
@@ -115,7 +105,6 @@ namespace UnityEngine
 
         public void Clear(bool withChildren = true) { }
 
-        public void Emit(int count) { }
 
         public void Simulate(float t, bool withChildren = true, bool restart = true)
         {

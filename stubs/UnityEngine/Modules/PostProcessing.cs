@@ -23,7 +23,6 @@ namespace UnityEngine.PostProcessing
         public DepthOfFieldModel depthOfField = new DepthOfFieldModel();
         public EyeAdaptationModel eyeAdaptation = new EyeAdaptationModel();
         public BloomModel bloom = new BloomModel();
-        public MotionBlurModel motionBlur = new MotionBlurModel();
         public ColorGradingModel colorGrading = new ColorGradingModel();
         public VignetteModel vignette = new VignetteModel();
     }

@@ -49,7 +49,6 @@ namespace UnityEngine
         }
 
         public int renderQueue { get; set; } = 2000;
-        public bool isSupported => true;
     }
 
     public class Material : Object
@@ -86,8 +85,6 @@ namespace UnityEngine
         }
 
         public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -189,8 +186,6 @@ namespace UnityEngine
         }
 
         public int blendShapeCount => m_BlendShapes.Count;
-        public string GetBlendShapeName(int shapeIndex) => m_BlendShapes[shapeIndex];
-        public int GetBlendShapeIndex(string blendShapeName) => m_BlendShapes.IndexOf(blendShapeName);
 
         public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
         {
@@ -287,7 +282,6 @@ namespace UnityEngine
             set { sharedMaterials = value; m_Instanced = true; }
         }
 
-        public bool HasPropertyBlock() => m_Block != null && !m_Block.isEmpty;
 
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
@@ -328,10 +322,8 @@ namespace UnityEngine
         readonly Dictionary<int, float> m_BlendWeights = new Dictionary<int, float>();
 
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
         public SkinQuality quality { get; set; }
         public bool updateWhenOffscreen { get; set; }
-        public Bounds localBounds { get; set; }
 
         public Transform[] bones
         {
@@ -349,7 +341,6 @@ namespace UnityEngine
             m_BlendWeights[index] = value;
         }
 
-        public float GetBlendShapeWeight(int index) => m_BlendWeights.TryGetValue(index, out float w) ? w : 0f;
 
         internal override Mesh RenderedMesh() => sharedMesh;
     }
@@ -375,8 +366,6 @@ namespace UnityEngine
         Renderer[][] m_Renderers = new Renderer[0][];
 
         public bool enabled { get; set; } = true;
-        public int lodCount => m_Heights.Length;
-        public Vector3 localReferencePoint { get; set; }
         public float size { get; set; } = 1f;
 
         public LOD[] GetLODs()

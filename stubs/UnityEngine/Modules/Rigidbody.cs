@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool detectCollisions { get; set; } = true;
@@ -24,7 +23,6 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public float maxAngularVelocity { get; set; } = 7f;
         public float sleepThreshold { get; set; } = kSleepEnergy;
         public Vector3 centerOfMass { get; set; }
         public Vector3 worldCenterOfMass => transform != null ? transform.TransformPoint(centerOfMass) : centerOfMass;
@@ -84,7 +82,6 @@ namespace UnityEngine
 
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
 
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
 
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
@@ -130,7 +127,6 @@ namespace UnityEngine
             m_Sleeping = true;
         }
 
-        public void WakeUp() => m_Sleeping = false;
 
         // A body rests when put to sleep, when kinematic (nothing moves it), or when it has no motion
         // and nothing pulls on it. A dynamic body under gravity never comes to rest: the world has no
@@ -148,15 +144,8 @@ namespace UnityEngine
 
     public class Joint : Component
     {
-        public Rigidbody connectedBody { get; set; }
         public Vector3 anchor { get; set; }
-        public Vector3 connectedAnchor { get; set; }
         public Vector3 axis { get; set; } = Vector3.right;
-        public bool autoConfigureConnectedAnchor { get; set; } = true;
-        public float breakForce { get; set; } = float.PositiveInfinity;
-        public float breakTorque { get; set; } = float.PositiveInfinity;
-        public bool enableCollision { get; set; }
-        public bool enablePreprocessing { get; set; } = true;
     }
 
     public class CharacterJoint : Joint { }

@@ -19,7 +19,6 @@ namespace UnityEngine.Video
         public ulong frameCount => (ulong)Math.Max(0.0, Math.Round(length * frameRate));
         public uint width { get; set; }
         public uint height { get; set; }
-        public string originalPath { get; set; } = string.Empty;
     }
 
     public class VideoPlayer : Behaviour
@@ -39,14 +38,9 @@ namespace UnityEngine.Video
         public VideoSource source { get; set; } = VideoSource.VideoClip;
         public bool playOnAwake { get; set; } = true;
         public bool isLooping { get; set; }
-        public bool waitForFirstFrame { get; set; } = true;
-        public bool skipOnDrop { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.CameraFarPlane;
-        public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
-        public Camera targetCamera { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public float targetCameraAlpha { get; set; } = 1f;
         public double time { get; set; }
 
         public VideoClip clip
@@ -63,7 +57,6 @@ namespace UnityEngine.Video
 
         public bool isPlaying => m_Playing && !m_Paused;
         public bool isPaused => m_Paused;
-        public bool isPrepared => m_Prepared;
         public double length => source == VideoSource.VideoClip && m_Clip != null ? m_Clip.length : 0.0;
         public ulong frameCount => source == VideoSource.VideoClip && m_Clip != null ? m_Clip.frameCount : 0UL;
         public double frameRate => source == VideoSource.VideoClip && m_Clip != null ? m_Clip.frameRate : 0.0;

@@ -26,7 +26,6 @@ namespace UnityEngine.Networking.Types
             catch (Exception) { array = new byte[k_Length]; }
         }
 
-        public string GetByteString() => Convert.ToBase64String(array);
 
         public bool IsValid()
         {
@@ -46,7 +45,6 @@ namespace UnityEngine.Networking.Types
 
         Utility() { }
 
-        public static SourceID GetSourceID() => s_SourceID;
         public static void SetAppID(AppID newAppID) { s_ProgramAppID = newAppID; }
         public static AppID GetAppID() => s_ProgramAppID;
         public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) { s_Tokens[netId] = accessToken; }
@@ -89,11 +87,7 @@ namespace UnityEngine.Networking.Match
         public NetworkID networkId { get; protected set; } = NetworkID.Invalid;
         public NodeID hostNodeId { get; protected set; } = NodeID.Invalid;
         public string name { get; protected set; }
-        public int averageEloScore { get; protected set; }
         public int maxSize { get; protected set; }
-        public int currentSize { get; protected set; }
-        public bool isPrivate { get; protected set; }
-        public Dictionary<string, long> matchAttributes { get; protected set; }
         public int domain { get; protected set; }
     }
 
@@ -106,7 +100,6 @@ namespace UnityEngine.Networking.Match
 
         public Uri baseUri { get; set; } = new Uri("https://mm.unet.unity3d.com");
 
-        public void SetProgramAppID(AppID programAppID) => Utility.SetAppID(programAppID);
 
         public Coroutine CreateMatch(string matchName, uint matchSize, bool matchAdvertise, string matchPassword, string publicClientAddress,
             string privateClientAddress, int eloScoreForMatch, int requestDomain, DataResponseDelegate<MatchInfo> callback)

@@ -173,9 +173,7 @@ namespace UnityEngine.Networking
                 return s_CmdHandlerDelegates.TryGetValue(cmdHash, out var inv) ? inv.invokeType + ":" + inv.name : cmdHash.ToString();
         }
 
-        public virtual bool InvokeCommand(int cmdHash, NetworkReader reader) => InvokeLocal(cmdHash, reader);
         public virtual bool InvokeRPC(int cmdHash, NetworkReader reader) => InvokeLocal(cmdHash, reader);
-        public virtual bool InvokeSyncList(int cmdHash, NetworkReader reader) => InvokeLocal(cmdHash, reader);
 
         bool InvokeLocal(int cmdHash, NetworkReader reader)
         {

@@ -25,7 +25,6 @@ namespace UnityEngine.Networking
         internal readonly HashSet<NetworkInstanceId> m_Known = new HashSet<NetworkInstanceId>();
         internal bool m_IsLocalClient;
 
-        public static List<NetworkClient> allClients => s_Clients;
         public static bool active => s_IsActive;
 
         public NetworkClient()

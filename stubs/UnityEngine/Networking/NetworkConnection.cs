@@ -68,7 +68,6 @@ namespace UnityEngine.Networking
 
         internal void SetHandlers(Dictionary<short, NetworkMessageDelegate> handlers) { m_Handlers = handlers; }
 
-        public bool CheckHandler(short msgType) => m_Handlers != null && m_Handlers.ContainsKey(msgType);
 
         public bool InvokeHandlerNoData(short msgType) => InvokeHandler(msgType, null, 0);
 
@@ -96,9 +95,7 @@ namespace UnityEngine.Networking
 
         public void UnregisterHandler(short msgType) { m_Handlers?.Remove(msgType); }
 
-        public bool SetChannelOption(int channelId, ChannelOption option, int value) => true;
         public void SetMaxDelay(float seconds) { }
-        public void FlushChannels() { }
 
         public virtual bool Send(short msgType, MessageBase msg) => SendByChannel(msgType, msg, Channels.DefaultReliable);
         public virtual bool SendUnreliable(short msgType, MessageBase msg) => SendByChannel(msgType, msg, Channels.DefaultUnreliable);

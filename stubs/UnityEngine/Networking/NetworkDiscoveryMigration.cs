@@ -39,12 +39,7 @@ namespace UnityEngine.Networking
         Dictionary<string, NetworkBroadcastResult> m_BroadcastsReceived;
         static int s_NextHostId = 1;
 
-        public int broadcastPort { get => m_BroadcastPort; set => m_BroadcastPort = value; }
-        public int broadcastKey { get => m_BroadcastKey; set => m_BroadcastKey = value; }
-        public int broadcastVersion { get => m_BroadcastVersion; set => m_BroadcastVersion = value; }
-        public int broadcastSubVersion { get => m_BroadcastSubVersion; set => m_BroadcastSubVersion = value; }
         public int broadcastInterval { get => m_BroadcastInterval; set => m_BroadcastInterval = value; }
-        public bool useNetworkManager { get => m_UseNetworkManager; set => m_UseNetworkManager = value; }
         public string broadcastData { get => m_BroadcastData; set => m_BroadcastData = value; }
         public bool showGUI { get => m_ShowGUI; set => m_ShowGUI = value; }
         public int offsetX { get => m_OffsetX; set => m_OffsetX = value; }
@@ -186,20 +181,13 @@ namespace UnityEngine.Networking
         PeerInfoMessage[] m_Peers;
         readonly Dictionary<int, ConnectionPendingPlayers> m_PendingPlayers = new Dictionary<int, ConnectionPendingPlayers>();
 
-        public bool hostMigration { get => m_HostMigration; set => m_HostMigration = value; }
         public bool showGUI { get => m_ShowGUI; set => m_ShowGUI = value; }
         public int offsetX { get => m_OffsetX; set => m_OffsetX = value; }
         public int offsetY { get => m_OffsetY; set => m_OffsetY = value; }
         public NetworkClient client => m_Client;
-        public bool waitingToBecomeNewHost { get => m_WaitingToBecomeNewHost; set => m_WaitingToBecomeNewHost = value; }
-        public bool waitingReconnectToNewHost { get => m_WaitingReconnectToNewHost; set => m_WaitingReconnectToNewHost = value; }
-        public bool disconnectedFromHost => m_DisconnectedFromHost;
-        public bool hostWasShutdown => m_HostWasShutdown;
         public MatchInfo matchInfo => m_MatchInfo;
         public int oldServerConnectionId => m_OldServerConnectionId;
-        public string newHostAddress { get => m_NewHostAddress; set => m_NewHostAddress = value; }
         public PeerInfoMessage[] peers => m_Peers;
-        public Dictionary<int, ConnectionPendingPlayers> pendingPlayers => m_PendingPlayers;
 
         void Start() => Reset(ClientScene.ReconnectIdInvalid);
 

@@ -64,7 +64,6 @@ namespace UnityEngine.Networking
 
         internal void SetDynamicAssetId(NetworkHash128 newAssetId) { m_AssetId = newAssetId; }
 
-        public void ForceSceneId(int newSceneId) { m_SceneId = new NetworkSceneId((uint)newSceneId); }
 
         static NetworkIdentity()
         {

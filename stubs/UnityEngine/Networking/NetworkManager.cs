@@ -58,8 +58,6 @@ namespace UnityEngine.Networking
         static string s_Address;
 
         public int networkPort { get => m_NetworkPort; set => m_NetworkPort = value; }
-        public bool serverBindToIP { get => m_ServerBindToIP; set => m_ServerBindToIP = value; }
-        public string serverBindAddress { get => m_ServerBindAddress; set => m_ServerBindAddress = value; }
         public string networkAddress { get => m_NetworkAddress; set => m_NetworkAddress = value; }
         public bool dontDestroyOnLoad { get => m_DontDestroyOnLoad; set => m_DontDestroyOnLoad = value; }
         public bool runInBackground { get => m_RunInBackground; set => m_RunInBackground = value; }
@@ -75,27 +73,14 @@ namespace UnityEngine.Networking
             }
         }
         public GameObject playerPrefab { get => m_PlayerPrefab; set => m_PlayerPrefab = value; }
-        public bool autoCreatePlayer { get => m_AutoCreatePlayer; set => m_AutoCreatePlayer = value; }
-        public PlayerSpawnMethod playerSpawnMethod { get => m_PlayerSpawnMethod; set => m_PlayerSpawnMethod = value; }
         public string offlineScene { get => m_OfflineScene; set => m_OfflineScene = value; }
         public string onlineScene { get => m_OnlineScene; set => m_OnlineScene = value; }
-        public List<GameObject> spawnPrefabs => m_SpawnPrefabs;
-        public List<Transform> startPositions => s_StartPositions;
-        public bool customConfig { get => m_CustomConfig; set => m_CustomConfig = value; }
-        public ConnectionConfig connectionConfig => m_ConnectionConfig ?? (m_ConnectionConfig = new ConnectionConfig());
-        public GlobalConfig globalConfig => m_GlobalConfig ?? (m_GlobalConfig = new GlobalConfig());
         public int maxConnections { get => m_MaxConnections; set => m_MaxConnections = value; }
-        public List<QosType> channels => m_Channels;
         public bool useWebSockets { get => m_UseWebSockets; set => m_UseWebSockets = value; }
         public bool useSimulator { get => m_UseSimulator; set => m_UseSimulator = value; }
         public int simulatedLatency { get => m_SimulatedLatency; set => m_SimulatedLatency = value; }
         public float packetLossPercentage { get => m_PacketLossPercentage; set => m_PacketLossPercentage = value; }
-        public int maxBufferedPackets { get => m_MaxBufferedPackets; set => m_MaxBufferedPackets = value; }
-        public bool allowFragmentation { get => m_AllowFragmentation; set => m_AllowFragmentation = value; }
-        public string matchHost { get => m_MatchHost; set => m_MatchHost = value; }
-        public int matchPort { get => m_MatchPort; set => m_MatchPort = value; }
         public bool clientLoadedScene { get; set; }
-        public NetworkMigrationManager migrationManager => m_MigrationManager;
 
         public int numPlayers
         {
@@ -385,8 +370,6 @@ namespace UnityEngine.Networking
         }
 
         // ---- start positions ----
-        public static void RegisterStartPosition(Transform start) => s_StartPositions.Add(start);
-        public static void UnRegisterStartPosition(Transform start) => s_StartPositions.Remove(start);
 
         public Transform GetStartPosition()
         {
@@ -616,7 +599,6 @@ namespace UnityEngine.Networking
             else if (LogFilter.logError) Debug.LogError("Create Failed:" + extendedInfo);
         }
 
-        public virtual void OnMatchList(bool success, string extendedInfo, List<MatchInfoSnapshot> matchList) { matches = matchList; }
 
         public virtual void OnMatchJoined(bool success, string extendedInfo, MatchInfo matchInfo)
         {
@@ -624,9 +606,7 @@ namespace UnityEngine.Networking
             else if (LogFilter.logError) Debug.LogError("Join Failed:" + extendedInfo);
         }
 
-        public virtual void OnDestroyMatch(bool success, string extendedInfo) { }
         public virtual void OnDropConnection(bool success, string extendedInfo) { }
-        public virtual void OnSetMatchAttributes(bool success, string extendedInfo) { }
     }
 
     // Debug buttons of the engine's editor: nothing is drawn here.

@@ -26,7 +26,6 @@ namespace UnityEngine.Networking
             return copy;
         }
 
-        public byte[] AsArray() => m_Buffer;
         internal ArraySegment<byte> AsArraySegment() => new ArraySegment<byte>(m_Buffer, 0, m_Pos);
         internal int Length => m_Pos;
 

@@ -27,12 +27,9 @@ namespace UnityEngine.Networking
 
         public static bool active => s_Active;
         public static bool localClientActive => s_LocalClientActive;
-        public static bool dontListen { get => s_DontListen; set => s_DontListen = value; }
         public static bool useWebSockets { get; set; }
-        public static bool sendPeerInfo { get; set; } = true;
         public static float maxDelay { get; set; } = 0.1f;
         public static int listenPort => s_ListenPort;
-        public static int serverHostId => s_Active && !s_DontListen ? 0 : -1;
         public static HostTopology hostTopology => s_Topology;
         public static int numChannels => s_Topology == null ? 2 : s_Topology.DefaultConfig.ChannelCount;
 
@@ -297,7 +294,6 @@ namespace UnityEngine.Networking
 
         // ---- sending ----
         public static bool SendToAll(short msgType, MessageBase msg) => SendByChannelToAll(msgType, msg, Channels.DefaultReliable);
-        public static bool SendUnreliableToAll(short msgType, MessageBase msg) => SendByChannelToAll(msgType, msg, Channels.DefaultUnreliable);
 
         public static bool SendByChannelToAll(short msgType, MessageBase msg, int channelId)
         {
@@ -307,8 +303,6 @@ namespace UnityEngine.Networking
             return ok;
         }
 
-        public static bool SendToReady(GameObject contextObj, short msgType, MessageBase msg) => SendByChannelToReady(contextObj, msgType, msg, Channels.DefaultReliable);
-        public static bool SendUnreliableToReady(GameObject contextObj, short msgType, MessageBase msg) => SendByChannelToReady(contextObj, msgType, msg, Channels.DefaultUnreliable);
 
         public static bool SendByChannelToReady(GameObject contextObj, short msgType, MessageBase msg, int channelId)
         {

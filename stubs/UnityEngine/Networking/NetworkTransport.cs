@@ -19,7 +19,6 @@ namespace UnityEngine.Networking
 
         internal static void CountReceive() { s_IncomingPackets++; }
 
-        public static bool IsStarted => true;
 
         public static void Init() { Loopback.Hook(); }
         public static void Init(GlobalConfig config) { Loopback.Hook(); }
@@ -39,9 +38,6 @@ namespace UnityEngine.Networking
         public static int GetOutgoingPacketCount() => s_OutgoingPackets;
         public static int GetIncomingPacketCountForAllHosts() => s_IncomingPackets;
         public static int GetOutgoingUserBytesCount() => s_OutgoingUserBytes;
-        public static int GetOutgoingFullBytesCount() => s_OutgoingFullBytes;
-        public static int GetIncomingPacketLossCountForAllHosts() => 0;
-        public static int GetOutgoingMessageCount() => s_OutgoingPackets;
 
         // Loopback packets arrive on the next frame: no measurable round trip.
         public static int GetCurrentRTT(int hostId, int connectionId, out byte error)
@@ -56,8 +52,6 @@ namespace UnityEngine.Networking
             return false;
         }
 
-        public static void SetBroadcastCredentials(int hostId, int key, int version, int subversion, out byte error) { error = 0; }
-        public static void StopBroadcastDiscovery() { foreach (var d in NetworkDiscovery.s_Running.ToArray()) if (d.isServer) d.StopBroadcast(); }
     }
 
     // The wire of this process: every send becomes a queued delivery, run after the update phase of each frame.

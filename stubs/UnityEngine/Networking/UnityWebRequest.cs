@@ -7,11 +7,6 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         const string k_NoNetwork = "Cannot resolve destination host";
         internal static readonly List<UnityWebRequest> s_InFlight = new List<UnityWebRequest>();
@@ -24,24 +19,14 @@ namespace UnityEngine.Networking
         public Uri uri { get => url == null ? null : new Uri(url); set => url = value?.ToString(); }
         public string method { get; set; } = kHttpVerbGET;
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public string error { get; private set; }
-        public long responseCode => 0;
         public bool isDone => m_Done;
         public bool isNetworkError { get; private set; }
-        public bool isHttpError => false;
         public bool isError => isNetworkError;
-        public bool isModifiable => !m_Sent;
-        public float downloadProgress => m_Done ? 1f : -1f;
-        public float uploadProgress => m_Done ? 1f : -1f;
-        public ulong downloadedBytes => 0;
-        public ulong uploadedBytes => 0;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
@@ -57,10 +42,6 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public void SetRequestHeader(string name, string value) { m_RequestHeaders[name] = value; }
-        public string GetRequestHeader(string name) => m_RequestHeaders.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name) => null;
-        public Dictionary<string, string> GetResponseHeaders() => null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -137,7 +118,6 @@ namespace UnityEngine.Networking
         protected override byte[] GetData() => m_Received.ToArray();
         protected override string GetText() => System.Text.Encoding.UTF8.GetString(m_Received.ToArray());
 
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public class UploadHandler : IDisposable

@@ -16,10 +16,8 @@ namespace UnityEngine
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public bool overrideSorting { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = value; Drive(); } }
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
         public int targetDisplay { get; set; }
 
         // The outermost canvas above (or at) this one.
@@ -56,7 +54,6 @@ namespace UnityEngine
             rt.localScale = new Vector3(s, s, s);
         }
 
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -91,13 +88,11 @@ namespace UnityEngine
         float m_Alpha = 1f;
 
         public bool cull { get; set; }
-        public bool hasMoved => false;
         public int materialCount { get; set; }
 
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) { m_Alpha = alpha; }
-        public float GetAlpha() => m_Alpha;
         public void Clear() { }
     }
 }

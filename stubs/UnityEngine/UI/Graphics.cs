@@ -16,10 +16,8 @@ namespace UnityEngine.UI
         public static Material defaultGraphicMaterial => s_DefaultUI ??= new Material(new Shader("UI/Default", "_Color", "_MainTex"));
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => null;
         public int depth => -1;
 
@@ -35,11 +33,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetAllDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public virtual void SetNativeSize() { }
 
         // Nothing is animated: the renderer takes the target at once.
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
@@ -61,8 +54,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_Maskable = true;
 
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
-        public bool isMaskingGraphic { get; set; }
     }
 
     public class Image : MaskableGraphic
@@ -77,12 +68,7 @@ namespace UnityEngine.UI
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
         Sprite m_OverrideSprite;
         public Type type { get; set; } = Type.Simple;
-        public bool preserveAspect { get; set; }
-        public bool fillCenter { get; set; } = true;
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
     }
 
     public class RawImage : MaskableGraphic
@@ -92,7 +78,6 @@ namespace UnityEngine.UI
 
         public Texture texture { get => m_Texture; set => m_Texture = value; }
         public override Texture mainTexture => m_Texture;
-        public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
     }
 
     public class Text : MaskableGraphic
@@ -102,7 +87,6 @@ namespace UnityEngine.UI
         public virtual string text { get => m_Text; set => m_Text = value ?? string.Empty; }
         public int fontSize { get; set; } = 14;
         public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
         public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
         public float lineSpacing { get; set; } = 1f;
 
@@ -149,9 +133,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_ShowMaskGraphic = true;
 
-        public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
         public RectTransform rectTransform => transform as RectTransform;
         public Graphic graphic => GetComponent<Graphic>();
-        public virtual bool MaskEnabled() => IsActive() && graphic != null;
     }
 }

@@ -33,20 +33,12 @@ namespace UnityEngine.UI
         [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
-        public TextAnchor childAlignment { get => m_ChildAlignment; set => m_ChildAlignment = value; }
         protected RectTransform rectTransform => transform as RectTransform;
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -61,24 +53,15 @@ namespace UnityEngine.UI
 
         [SerializeField] int m_ConstraintCount = 2;
 
-        public Corner startCorner { get; set; } = Corner.UpperLeft;
-        public Axis startAxis { get; set; } = Axis.Horizontal;
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; } = Vector2.zero;
         public Constraint constraint { get; set; } = Constraint.Flexible;
-        public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = Math.Max(1, value); }
     }
 
     public class LayoutElement : UIBehaviour
     {
-        public virtual bool ignoreLayout { get; set; }
-        public virtual float minWidth { get; set; } = -1f;
-        public virtual float minHeight { get; set; } = -1f;
         public virtual float preferredWidth { get; set; } = -1f;
         public virtual float preferredHeight { get; set; } = -1f;
-        public virtual float flexibleWidth { get; set; } = -1f;
-        public virtual float flexibleHeight { get; set; } = -1f;
-        public virtual int layoutPriority { get; set; } = 1;
     }
 
     public class ContentSizeFitter : UIBehaviour
@@ -88,15 +71,11 @@ namespace UnityEngine.UI
         public FitMode horizontalFit { get; set; } = FitMode.Unconstrained;
         public FitMode verticalFit { get; set; } = FitMode.Unconstrained;
 
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
     }
 
     // Layout is not computed here: rebuilding leaves every rect as the game set it.
     public static class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     public class CanvasScaler : UIBehaviour
@@ -141,8 +120,6 @@ namespace UnityEngine.UI
     {
         public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
 
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; } = BlockingObjects.None;
 
         public override Camera eventCamera
         {

@@ -184,7 +184,6 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
 
-        public void ForceUpdateRectTransforms() { }
     }
 
     public static class RectTransformUtility

@@ -63,7 +63,6 @@ namespace UnityEngine.UI
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public Transition transition { get => m_Transition; set => m_Transition = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         public Animator animator => GetComponent<Animator>();
 
@@ -175,7 +174,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleGroup m_Group;
 
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -260,7 +258,6 @@ namespace UnityEngine.UI
         }
 
         public bool AnyTogglesOn() => m_Toggles.Exists(t => t != null && t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.FindAll(t => t != null && t.isOn);
 
         public void SetAllTogglesOff(bool sendCallback = true)
         {
@@ -285,7 +282,6 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; } = Direction.LeftToRight;
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
@@ -335,7 +331,6 @@ namespace UnityEngine.UI
         public Direction direction { get; set; } = Direction.LeftToRight;
         public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public int numberOfSteps { get => m_NumberOfSteps; set { m_NumberOfSteps = value; Set(m_Value, true); } }
 
         public float value
         {

@@ -51,21 +51,6 @@ namespace I2.Loc
             }
         }
 
-        public static string CurrentLanguageCode
-        {
-            get
-            {
-                Init();
-                int i = IndexOfLanguage(s_Current);
-                return i < 0 ? "" : s_Codes[i];
-            }
-            set
-            {
-                Init();
-                int i = s_Codes.FindIndex(c => string.Equals(c, value, StringComparison.OrdinalIgnoreCase));
-                if (i >= 0) CurrentLanguage = s_Languages[i];
-            }
-        }
 
         public static List<string> GetAllLanguages(bool SkipDisabled = true)
         {
@@ -73,18 +58,8 @@ namespace I2.Loc
             return new List<string>(s_Languages);
         }
 
-        public static List<string> GetAllLanguagesCode(bool allowRegions = true, bool SkipDisabled = true)
-        {
-            Init();
-            return new List<string>(s_Codes);
-        }
 
 
-        public static List<string> GetTermsList()
-        {
-            Init();
-            return new List<string>(s_Terms.Keys);
-        }
 
         /// <summary>The term's text in the current language (or the one given); false when the term or its text is missing.</summary>
         public static bool TryGetTermTranslation(string Term, out string Translation, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null, string overrideLanguage = null)

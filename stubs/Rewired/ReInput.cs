@@ -144,31 +144,7 @@ namespace Rewired
                 return false;
             }
 
-            /// <summary>Plugs in a joystick (given to player 0, with its default maps) and raises ControllerConnectedEvent.</summary>
-            public Joystick AddJoystick(string name)
-            {
-                int id = 0;
-                while (joysticks.Exists(j => j.id == id)) id++;
-                Joystick joy = new Joystick(id, name);
-                joysticks.Add(joy);
-                Player p = ReInput.players.GetPlayer(0);
-                if (p != null) p.controllers.AddController(joy);
-                RaiseConnected(joy, true);
-                return joy;
-            }
 
-            /// <summary>Unplugs a joystick, raising ControllerPreDisconnectEvent and ControllerDisconnectedEvent.</summary>
-            public void RemoveJoystick(int joystickId)
-            {
-                Joystick joy = joysticks.Find(j => j.id == joystickId);
-                if (joy == null) return;
-                joy.isConnected = false;
-                ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(joy.name, joy.id, joy.type);
-                if (ControllerPreDisconnectEvent != null) ControllerPreDisconnectEvent(args);
-                joysticks.Remove(joy);
-                foreach (Player p in ReInput.players.AllPlayers) p.controllers.RemoveController(joy);
-                if (ControllerDisconnectedEvent != null) ControllerDisconnectedEvent(args);
-            }
         }
 
         public class MappingHelper

@@ -28,13 +28,6 @@ namespace Steamworks
 	[CallbackIdentity(201)]
 	public struct GSClientApprove_t { public const int k_iCallback = 201; public CSteamID m_SteamID; public CSteamID m_OwnerSteamID; }
 
-	[CallbackIdentity(202)]
-	public struct GSClientDeny_t
-	{
-		public const int k_iCallback = 202;
-		public CSteamID m_SteamID;
-		public EDenyReason m_eDenyReason;
-	}
 
 
 	// ---- friends ----

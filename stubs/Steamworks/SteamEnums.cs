@@ -122,25 +122,7 @@ namespace Steamworks
 		k_ELobbyComparisonNotEqual = 3,
 	}
 
-	public enum ELobbyDistanceFilter
-	{
-		k_ELobbyDistanceFilterClose,
-		k_ELobbyDistanceFilterDefault,
-		k_ELobbyDistanceFilterFar,
-		k_ELobbyDistanceFilterWorldwide,
-	}
 
-	public enum EPersonaState
-	{
-		k_EPersonaStateOffline = 0,
-		k_EPersonaStateOnline = 1,
-		k_EPersonaStateBusy = 2,
-		k_EPersonaStateAway = 3,
-		k_EPersonaStateSnooze = 4,
-		k_EPersonaStateLookingToTrade = 5,
-		k_EPersonaStateLookingToPlay = 6,
-		k_EPersonaStateMax,
-	}
 
 	[Flags]
 	public enum EPersonaChange

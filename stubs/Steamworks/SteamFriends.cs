@@ -133,12 +133,6 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) return ownedForTests.TryGetValue(appID.m_AppId, out bool owned) && owned;
 		}
 
-		/// <summary>The game language set for the user (STEAM_LANGUAGE, else "english").</summary>
-		public static string GetCurrentGameLanguage()
-		{
-			string language = Environment.GetEnvironmentVariable("STEAM_LANGUAGE");
-			return string.IsNullOrEmpty(language) ? "english" : language;
-		}
 
 	}
 }

@@ -248,19 +248,7 @@ namespace Steamworks
 			SteamAuth.End(SteamDispatch.Server, steamID);
 		}
 
-		/// <summary>The older auth path: true (and GSClientApprove_t later) when the ticket is one this stand-in issued.</summary>
-		public static bool SendUserConnectAndAuthenticate(uint unIPClient, byte[] pvAuthBlob, uint cubAuthBlobSize, out CSteamID pSteamIDUser)
-		{
-			if (!SteamAuth.Validate(pvAuthBlob, (int)cubAuthBlobSize, out pSteamIDUser)) return false;
-			AddPlayer(pSteamIDUser);
-			SteamDispatch.Post(SteamDispatch.Server, new GSClientApprove_t { m_SteamID = pSteamIDUser, m_OwnerSteamID = pSteamIDUser });
-			return true;
-		}
 
-		public static void SendUserDisconnect(CSteamID steamIDUser)
-		{
-			RemovePlayer(steamIDUser);
-		}
 
 		/// <summary>Sets the name and score shown for a connected user; false if the user is not on this server.</summary>
 		public static bool BUpdateUserData(CSteamID steamIDUser, string pchPlayerName, uint uScore)

@@ -66,8 +66,6 @@ namespace Steamworks
 		public EAccountType GetEAccountType() => (EAccountType)((m_SteamID >> 52) & 0xF);
 		public EUniverse GetEUniverse() => (EUniverse)((m_SteamID >> 56) & 0xFF);
 
-		public bool BAnonGameServerAccount() => GetEAccountType() == EAccountType.k_EAccountTypeAnonGameServer;
-		public bool BChatAccount() => GetEAccountType() == EAccountType.k_EAccountTypeChat;
 
 		public bool IsValid()
 		{

@@ -168,167 +168,23 @@ namespace Steamworks
 			}
 		}
 
-		public static CSteamID GetLobbyOwner(CSteamID steamIDLobby)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = FindMine(steamIDLobby);
-				return lobby != null ? new CSteamID(lobby.Owner) : CSteamID.Nil;
-			}
-		}
 
-		public static int GetLobbyMemberLimit(CSteamID steamIDLobby)
-		{
-			lock (SteamDispatch.Gate) return Find(steamIDLobby)?.MaxMembers ?? 0;
-		}
 
-		public static bool SetLobbyMemberLimit(CSteamID steamIDLobby, int cMaxMembers)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = Find(steamIDLobby);
-				if (lobby == null || lobby.Owner != Me || cMaxMembers < 1) return false;
-				lobby.MaxMembers = cMaxMembers;
-			}
-			PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
-			return true;
-		}
 
-		public static bool SetLobbyJoinable(CSteamID steamIDLobby, bool bLobbyJoinable)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = Find(steamIDLobby);
-				if (lobby == null || lobby.Owner != Me) return false;
-				lobby.Joinable = bLobbyJoinable;
-				return true;
-			}
-		}
 
-		public static bool SetLobbyType(CSteamID steamIDLobby, ELobbyType eLobbyType)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = Find(steamIDLobby);
-				if (lobby == null || lobby.Owner != Me) return false;
-				lobby.Type = eLobbyType;
-				return true;
-			}
-		}
 
-		/// <summary>Only the local user is in this process, so an invitation goes out and nothing comes back.</summary>
-		public static bool InviteUserToLobby(CSteamID steamIDLobby, CSteamID steamIDInvitee)
-		{
-			lock (SteamDispatch.Gate) return FindMine(steamIDLobby) != null && steamIDInvitee.IsValid();
-		}
 
 		// ---- lobby and member data ----
 
-		public static bool SetLobbyData(CSteamID steamIDLobby, string pchKey, string pchValue)
-		{
-			if (string.IsNullOrEmpty(pchKey)) return false;
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = FindMine(steamIDLobby);
-				if (lobby == null || lobby.Owner != Me) return false;
-				lobby.Data[pchKey] = pchValue ?? string.Empty;
-			}
-			PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
-			return true;
-		}
 
-		public static string GetLobbyData(CSteamID steamIDLobby, string pchKey)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = Find(steamIDLobby);
-				return lobby != null && pchKey != null && lobby.Data.TryGetValue(pchKey, out string value) ? value : string.Empty;
-			}
-		}
 
-		public static bool DeleteLobbyData(CSteamID steamIDLobby, string pchKey)
-		{
-			bool removed;
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = FindMine(steamIDLobby);
-				if (lobby == null || lobby.Owner != Me || pchKey == null) return false;
-				removed = lobby.Data.Remove(pchKey);
-			}
-			if (removed) PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
-			return true;
-		}
 
-		public static void SetLobbyMemberData(CSteamID steamIDLobby, string pchKey, string pchValue)
-		{
-			if (string.IsNullOrEmpty(pchKey)) return;
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = FindMine(steamIDLobby);
-				if (lobby == null) return;
-				if (!lobby.MemberData.TryGetValue(Me, out Dictionary<string, string> data)) lobby.MemberData[Me] = data = new Dictionary<string, string>();
-				data[pchKey] = pchValue ?? string.Empty;
-			}
-			PostDataUpdate(steamIDLobby.m_SteamID, Me, true);
-		}
 
-		public static string GetLobbyMemberData(CSteamID steamIDLobby, CSteamID steamIDUser, string pchKey)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = FindMine(steamIDLobby);
-				if (lobby == null || pchKey == null || !lobby.MemberData.TryGetValue(steamIDUser.m_SteamID, out Dictionary<string, string> data)) return string.Empty;
-				return data.TryGetValue(pchKey, out string value) ? value : string.Empty;
-			}
-		}
 
-		/// <summary>False when the local user is already in the lobby (its data is current); otherwise LobbyDataUpdate_t follows.</summary>
-		public static bool RequestLobbyData(CSteamID steamIDLobby)
-		{
-			bool exists;
-			lock (SteamDispatch.Gate)
-			{
-				if (FindMine(steamIDLobby) != null) return false;
-				exists = Find(steamIDLobby) != null;
-			}
-			PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, exists);
-			return true;
-		}
 
 		// ---- the lobby's game server ----
 
-		public static void SetLobbyGameServer(CSteamID steamIDLobby, uint unGameServerIP, ushort unGameServerPort, CSteamID steamIDGameServer)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = FindMine(steamIDLobby);
-				if (lobby == null || lobby.Owner != Me) return;
-				lobby.HasGameServer = true;
-				lobby.ServerIP = unGameServerIP;
-				lobby.ServerPort = unGameServerPort;
-				lobby.ServerId = steamIDGameServer.m_SteamID;
-			}
-			SteamDispatch.Post(SteamDispatch.Client, new LobbyGameCreated_t
-			{
-				m_ulSteamIDLobby = steamIDLobby.m_SteamID,
-				m_ulSteamIDGameServer = steamIDGameServer.m_SteamID,
-				m_unIP = unGameServerIP,
-				m_usPort = unGameServerPort,
-			});
-		}
 
-		public static bool GetLobbyGameServer(CSteamID steamIDLobby, out uint punGameServerIP, out ushort punGameServerPort, out CSteamID psteamIDGameServer)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				Lobby lobby = Find(steamIDLobby);
-				bool has = lobby != null && lobby.HasGameServer;
-				punGameServerIP = has ? lobby.ServerIP : 0;
-				punGameServerPort = has ? lobby.ServerPort : (ushort)0;
-				psteamIDGameServer = has ? new CSteamID(lobby.ServerId) : CSteamID.Nil;
-				return has;
-			}
-		}
 
 		// ---- chat ----
 
@@ -375,54 +231,12 @@ namespace Steamworks
 
 		// ---- lobby search ----
 
-		public static void AddRequestLobbyListStringFilter(string pchKeyToMatch, string pchValueToMatch, ELobbyComparison eComparisonType)
-		{
-			lock (SteamDispatch.Gate) filters.Add(new Filter { Key = pchKeyToMatch, Text = pchValueToMatch ?? string.Empty, Comparison = eComparisonType });
-		}
-
-		public static void AddRequestLobbyListNumericalFilter(string pchKeyToMatch, int nValueToMatch, ELobbyComparison eComparisonType)
-		{
-			lock (SteamDispatch.Gate) filters.Add(new Filter { Key = pchKeyToMatch, Number = nValueToMatch, Comparison = eComparisonType, Numeric = true });
-		}
-
-		public static void AddRequestLobbyListNearValueFilter(string pchKeyToMatch, int nValueToBeCloseTo)
-		{
-			lock (SteamDispatch.Gate) filters.Add(new Filter { Key = pchKeyToMatch, Number = nValueToBeCloseTo, Near = true });
-		}
-
-		public static void AddRequestLobbyListFilterSlotsAvailable(int nSlotsAvailable)
-		{
-			lock (SteamDispatch.Gate) filterSlots = nSlotsAvailable;
-		}
 
 
-		public static void AddRequestLobbyListResultCountFilter(int cMaxResults)
-		{
-			lock (SteamDispatch.Gate) filterCount = cMaxResults;
-		}
 
-		/// <summary>Finds the public, joinable lobbies that pass the filters added since the last request; LobbyMatchList_t follows.</summary>
-		public static SteamAPICall_t RequestLobbyList()
-		{
-			List<ulong> found;
-			lock (SteamDispatch.Gate)
-			{
-				IEnumerable<Lobby> matches = lobbies.Values.Where(l => l.Type == ELobbyType.k_ELobbyTypePublic && l.Joinable
-					&& (filterSlots < 0 || l.MaxMembers - l.Members.Count >= filterSlots)
-					&& filters.All(f => f.Near || Passes(l, f)));
-				foreach (Filter near in filters.Where(f => f.Near).Reverse())
-				{
-					Filter f = near;
-					matches = matches.OrderBy(l => int.TryParse(Value(l, f.Key), out int n) ? Math.Abs((long)n - f.Number) : long.MaxValue);
-				}
-				found = matches.Select(l => l.Id).ToList();
-				if (filterCount >= 0 && found.Count > filterCount) found.RemoveRange(filterCount, found.Count - filterCount);
-				filters.Clear();
-				filterSlots = filterCount = -1;
-			}
-			SteamDispatch.Enqueue(SteamDispatch.Client, () => { lock (SteamDispatch.Gate) lastLobbyList = found; });
-			return SteamDispatch.PostCall(new LobbyMatchList_t { m_nLobbiesMatching = (uint)found.Count }, true);
-		}
+
+
+
 
 		private static string Value(Lobby lobby, string key) => key != null && lobby.Data.TryGetValue(key, out string v) ? v : string.Empty;
 
@@ -448,9 +262,5 @@ namespace Steamworks
 			return false;
 		}
 
-		public static CSteamID GetLobbyByIndex(int iLobby)
-		{
-			lock (SteamDispatch.Gate) return iLobby >= 0 && iLobby < lastLobbyList.Count ? new CSteamID(lastLobbyList[iLobby]) : CSteamID.Nil;
-		}
 	}
 }

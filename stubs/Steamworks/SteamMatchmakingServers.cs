@@ -196,20 +196,10 @@ namespace Steamworks
 		public static HServerListRequest RequestInternetServerList(AppId_t iApp, MatchMakingKeyValuePair_t[] ppchFilters, uint nFilters, ISteamMatchmakingServerListResponse pRequestServersResponse)
 			=> StartList(ListKind.Internet, iApp, ppchFilters, nFilters, pRequestServersResponse);
 
-		public static HServerListRequest RequestLANServerList(AppId_t iApp, ISteamMatchmakingServerListResponse pRequestServersResponse)
-			=> StartList(ListKind.LAN, iApp, null, 0, pRequestServersResponse);
 
-		public static HServerListRequest RequestFriendsServerList(AppId_t iApp, MatchMakingKeyValuePair_t[] ppchFilters, uint nFilters, ISteamMatchmakingServerListResponse pRequestServersResponse)
-			=> StartList(ListKind.Friends, iApp, ppchFilters, nFilters, pRequestServersResponse);
 
-		public static HServerListRequest RequestFavoritesServerList(AppId_t iApp, MatchMakingKeyValuePair_t[] ppchFilters, uint nFilters, ISteamMatchmakingServerListResponse pRequestServersResponse)
-			=> StartList(ListKind.Favorites, iApp, ppchFilters, nFilters, pRequestServersResponse);
 
-		public static HServerListRequest RequestHistoryServerList(AppId_t iApp, MatchMakingKeyValuePair_t[] ppchFilters, uint nFilters, ISteamMatchmakingServerListResponse pRequestServersResponse)
-			=> StartList(ListKind.History, iApp, ppchFilters, nFilters, pRequestServersResponse);
 
-		public static HServerListRequest RequestSpectatorServerList(AppId_t iApp, MatchMakingKeyValuePair_t[] ppchFilters, uint nFilters, ISteamMatchmakingServerListResponse pRequestServersResponse)
-			=> StartList(ListKind.Spectator, iApp, ppchFilters, nFilters, pRequestServersResponse);
 
 		private static HServerListRequest StartList(ListKind kind, AppId_t app, MatchMakingKeyValuePair_t[] filters, uint count, ISteamMatchmakingServerListResponse response)
 		{
@@ -342,25 +332,8 @@ namespace Steamworks
 			if (request != null) lock (SteamDispatch.Gate) request.Refreshing = false;
 		}
 
-		public static void RefreshQuery(HServerListRequest hRequest)
-		{
-			ListRequest request = Get(hRequest);
-			if (request != null) Refresh(hRequest, request);
-		}
 
-		public static bool IsRefreshing(HServerListRequest hRequest)
-		{
-			ListRequest request = Get(hRequest);
-			if (request == null) return false;
-			lock (SteamDispatch.Gate) return request.Refreshing;
-		}
 
-		public static int GetServerCount(HServerListRequest hRequest)
-		{
-			ListRequest request = Get(hRequest);
-			if (request == null) return 0;
-			lock (SteamDispatch.Gate) return request.Servers.Count;
-		}
 
 		// ---- single-server queries ----
 
@@ -382,8 +355,6 @@ namespace Steamworks
 			return new HServerQuery(id);
 		}
 
-		public static HServerQuery PingServer(uint unIP, ushort usPort, ISteamMatchmakingPingResponse pRequestServersResponse)
-			=> ServerDetails(unIP, usPort, pRequestServersResponse);
 
 		/// <summary>The in-process server's details if it answers on ip:queryPort, else ServerFailedToRespond.</summary>
 		public static HServerQuery ServerDetails(uint unIP, ushort usPort, ISteamMatchmakingPingResponse pRequestServersResponse)
@@ -411,20 +382,6 @@ namespace Steamworks
 			});
 		}
 
-		public static HServerQuery PlayerDetails(uint unIP, ushort usPort, ISteamMatchmakingPlayersResponse pRequestServersResponse)
-		{
-			if (pRequestServersResponse == null) return HServerQuery.Invalid;
-			return StartQuery(live =>
-			{
-				if (!SteamGameServer.Answers(unIP, usPort, true)) { pRequestServersResponse.OnPlayersFailedToRespond(); return; }
-				foreach (Tuple<string, int, float> player in SteamGameServer.PlayerList())
-				{
-					if (!live()) return;
-					pRequestServersResponse.OnAddPlayerToList(player.Item1, player.Item2, player.Item3);
-				}
-				if (live()) pRequestServersResponse.OnPlayersRefreshComplete();
-			});
-		}
 
 		public static void CancelServerQuery(HServerQuery hServerQuery)
 		{

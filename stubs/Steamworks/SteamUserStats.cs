@@ -163,17 +163,6 @@ namespace Steamworks
 			}
 		}
 
-		public static bool ClearAchievement(string pchName)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				if (!statsReceived || string.IsNullOrEmpty(pchName)) return false;
-				Know(pchName);
-				current.Achievements[pchName] = 0;
-				unlockedSinceStore.Remove(pchName);
-				return true;
-			}
-		}
 
 		/// <summary>No achievement schema ships with the game: the name is the API name, other attributes are empty.</summary>
 		public static string GetAchievementDisplayAttribute(string pchName, string pchKey)
@@ -187,27 +176,8 @@ namespace Steamworks
 			}
 		}
 
-		public static uint GetNumAchievements()
-		{
-			lock (SteamDispatch.Gate) return (uint)achievementOrder.Count;
-		}
 
-		public static string GetAchievementName(uint iAchievement)
-		{
-			lock (SteamDispatch.Gate) return iAchievement < achievementOrder.Count ? achievementOrder[(int)iAchievement] : string.Empty;
-		}
 
-		public static bool IndicateAchievementProgress(string pchName, uint nCurProgress, uint nMaxProgress)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				if (!statsReceived || string.IsNullOrEmpty(pchName) || nCurProgress >= nMaxProgress) return false;
-				Know(pchName);
-				if (current.Achievements[pchName] != 0) return false;
-			}
-			SteamDispatch.Post(SteamDispatch.Client, new UserAchievementStored_t { m_nGameID = SteamSession.GameId, m_rgchAchievementName = pchName, m_nCurProgress = nCurProgress, m_nMaxProgress = nMaxProgress });
-			return true;
-		}
 
 		/// <summary>Stores the stats (to the json file); UserStatsStored_t, and UserAchievementStored_t per new unlock, follow.</summary>
 		public static bool StoreStats()
@@ -316,20 +286,8 @@ namespace Steamworks
 			return FindResult(board);
 		}
 
-		public static string GetLeaderboardName(SteamLeaderboard_t hSteamLeaderboard)
-		{
-			lock (SteamDispatch.Gate) return GetBoard(hSteamLeaderboard)?.Name ?? string.Empty;
-		}
 
-		public static int GetLeaderboardEntryCount(SteamLeaderboard_t hSteamLeaderboard)
-		{
-			lock (SteamDispatch.Gate) return GetBoard(hSteamLeaderboard)?.Scores.Count ?? 0;
-		}
 
-		public static ELeaderboardSortMethod GetLeaderboardSortMethod(SteamLeaderboard_t hSteamLeaderboard)
-		{
-			lock (SteamDispatch.Gate) return GetBoard(hSteamLeaderboard)?.Sort ?? ELeaderboardSortMethod.k_ELeaderboardSortMethodNone;
-		}
 
 		public static ELeaderboardDisplayType GetLeaderboardDisplayType(SteamLeaderboard_t hSteamLeaderboard)
 		{

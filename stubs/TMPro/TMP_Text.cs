@@ -17,12 +17,6 @@ namespace TMPro
         CaplineLeft, Capline, CaplineRight, CaplineJustified, CaplineFlush, CaplineGeoAligned
     }
 
-    [Flags]
-    public enum FontStyles
-    {
-        Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16,
-        SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512
-    }
 
     public class TMP_FontAsset : ScriptableObject { }
 
@@ -84,10 +78,6 @@ namespace TMPro
             set { Color c = color; c.a = value; color = c; }
         }
 
-        public TMP_TextInfo textInfo
-        {
-            get { if (m_TextInfo == null) UpdateTextInfo(); return m_TextInfo; }
-        }
 
         // No glyphs are laid out: half an em per character, 1.2 em per line.
         public float preferredWidth => TextEstimate.Width(m_text, m_fontSize, m_isRichText);

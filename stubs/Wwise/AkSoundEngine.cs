@@ -249,11 +249,6 @@ public static class AkSoundEngine
         return AKRESULT.AK_Success;
     }
 
-    public static float GetObjectOcclusion(GameObject gameObject)
-    {
-        (float, float) v;
-        return s_Occlusion.TryGetValue(gameObject, out v) ? v.Item2 : 0f;
-    }
 
     /// <summary>Ends the events posted before this frame (or stopped) and delivers their end-of-event callbacks.</summary>
     internal static void EndFinishedEvents()

@@ -84,10 +84,6 @@ namespace UnityEngine
 
         public static void Assert(bool condition, object message, Object context) => Assert(condition, message);
 
-        public static void AssertFormat(bool condition, string format, params object[] args)
-        {
-            if (!condition) Write(LogType.Assert, Format(format, args), Environment.StackTrace);
-        }
 
         public static void Break() => Write(LogType.Warning, "Debug.Break called (no editor to pause).", null);
 

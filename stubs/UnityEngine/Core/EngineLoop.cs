@@ -309,16 +309,6 @@ namespace UnityEngine
             if (s_QuitRequested && !s_QuitHandled) HandleQuit();
         }
 
-        // Sends OnApplicationFocus / OnApplicationPause to every running script.
-        public static void SendApplicationMessage(string message, bool value)
-        {
-            foreach (var c in s_Scripts.ToArray())
-            {
-                if (!c.IsRunning || !(c is MonoBehaviour)) continue;
-                var m = Messages.Pick(c.GetType(), message, value);
-                if (m != null) Messages.Invoke(m, c, m.GetParameters().Length == 0 ? null : new object[] { value });
-            }
-        }
 
         // Destroys every object and resets time, scenes, the quit flag and registered resources; the event handlers of the destroyed objects go with them.
         public static void Reset()

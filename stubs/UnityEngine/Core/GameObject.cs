@@ -42,10 +42,6 @@ namespace UnityEngine
                     if (t != null && !typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
 
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            return new GameObject(type.ToString());
-        }
 
         public GameObject gameObject => this;
         public Transform transform => m_Transform;
@@ -429,12 +425,5 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in EngineLoop.AllGameObjects())
-                if (go.activeInHierarchy && go.m_Tag == tag) list.Add(go);
-            return list.ToArray();
-        }
     }
 }

@@ -126,10 +126,6 @@ namespace UnityEngine
             lock (s_Lock) { if (Values.Remove(key)) Write(); }
         }
 
-        public static void DeleteAll()
-        {
-            lock (s_Lock) { Values.Clear(); Write(); }
-        }
 
         public static void Save()
         {

@@ -128,12 +128,6 @@ namespace UnityEngine
         }
 
 
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
     }
 
     public static class Caching

@@ -359,21 +359,7 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        [Obsolete]
-        public static bool UnloadScene(string sceneName)
-        {
-            var r = GetSceneByName(sceneName).Record;
-            if (r == null) return false;
-            DoUnload(r);
-            return true;
-        }
 
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            var r = scene.Record;
-            if (go == null || r == null || !r.isLoaded || go.transform.parent != null) return;
-            go.MoveToScene(r);
-        }
 
         public static Scene CreateScene(string sceneName)
         {

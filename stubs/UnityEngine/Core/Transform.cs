@@ -97,19 +97,9 @@ namespace UnityEngine
         }
 
 
-        public void DetachChildren()
-        {
-            foreach (var ch in m_Children.ToArray()) ch.SetParent(null, true);
-        }
 
         List<Transform> SiblingList => m_Parent != null ? m_Parent.m_Children : null;
 
-        public int GetSiblingIndex()
-        {
-            if (m_Parent != null) return RefList.IndexOf(m_Parent.m_Children, this);
-            var roots = m_GameObject.m_Scene?.roots;
-            return roots == null ? 0 : Math.Max(0, RefList.IndexOf(roots, m_GameObject));
-        }
 
         public void SetSiblingIndex(int index)
         {
@@ -148,11 +138,6 @@ namespace UnityEngine
             set { m_LocalScale = value; hasChanged = true; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
 
         // ---- world values ----
         public Vector3 position
@@ -277,12 +262,6 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);

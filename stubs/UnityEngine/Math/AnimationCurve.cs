@@ -71,13 +71,6 @@ namespace UnityEngine
             return m_Keys.Count - 1;
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            int at = AddKey(key);
-            if (at < 0) { m_Keys.Insert(index, key); return index; }
-            return at;
-        }
 
 
         // Gives the key the slope running between its neighbours, in and out alike.

@@ -116,11 +116,6 @@ namespace UnityEngine
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
 
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
 
 
         public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
@@ -238,17 +233,5 @@ namespace UnityEngine
             return new Plane(n / len, v.w / len);
         }
 
-        // False when the box lies wholly behind any plane.
-        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-        {
-            Vector3 c = bounds.center, e = bounds.extents;
-            for (int i = 0; i < planes.Length; i++)
-            {
-                Vector3 n = planes[i].normal;
-                float reach = Math.Abs(n.x) * e.x + Math.Abs(n.y) * e.y + Math.Abs(n.z) * e.z;
-                if (Vector3.Dot(n, c) + planes[i].distance + reach < 0f) return false;
-            }
-            return true;
-        }
     }
 }

@@ -93,18 +93,6 @@ namespace UnityEngine
         // No smoothing here, so the raw value is the value set.
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
-        public static bool anyKey
-        {
-            get
-            {
-                lock (gate)
-                {
-                    foreach (var s in keys.Values) if (s.held) return true;
-                    foreach (var s in buttons.Values) if (s.held) return true;
-                    return false;
-                }
-            }
-        }
 
         public static bool anyKeyDown
         {
@@ -121,15 +109,6 @@ namespace UnityEngine
             }
         }
 
-        public static void ResetInputAxes()
-        {
-            lock (gate)
-            {
-                foreach (var s in keys.Values) s.Set(false);
-                foreach (var s in buttons.Values) s.Set(false);
-                axes.Clear();
-            }
-        }
 
         // Unity's key names, e.g. "a", "1", "[1]", "left shift", "space", "f1", "mouse 0", "joystick 1 button 0".
         static KeyCode KeyFromName(string name)

@@ -38,11 +38,6 @@ namespace UnityEngine
             lock (layerNames) layerNames[layer] = name ?? "";
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer > 31) return "";
-            lock (layerNames) return layerNames[layer];
-        }
 
         public static int NameToLayer(string layerName)
         {

@@ -87,12 +87,6 @@ namespace UnityEngine
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
         public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
 
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) delta -= 360f;
-            return a + delta * Clamp01(t);
-        }
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {
@@ -100,19 +94,7 @@ namespace UnityEngine
             return current + Sign(target - current) * maxDelta;
         }
 
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta) return target;
-            return MoveTowards(current, current + delta, maxDelta);
-        }
 
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
-        }
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
@@ -180,13 +162,6 @@ namespace UnityEngine
             int p = 1;
             while (p < value && p > 0) p <<= 1;
             return p;
-        }
-        public static int ClosestPowerOfTwo(int value)
-        {
-            if (value <= 1) return 1;
-            int upper = NextPowerOfTwo(value);
-            int lower = upper >> 1;
-            return (value - lower) < (upper - value) ? lower : upper;
         }
 
         // Two-dimensional gradient noise, roughly 0..1, smooth and repeatable; integer points give 0.5.

@@ -6,11 +6,6 @@ namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
 
-    public enum ObstacleAvoidanceType
-    {
-        NoObstacleAvoidance = 0, LowQualityObstacleAvoidance = 1, MedQualityObstacleAvoidance = 2,
-        GoodQualityObstacleAvoidance = 3, HighQualityObstacleAvoidance = 4
-    }
 
     public enum NavMeshObstacleShape { Capsule = 0, Box = 1 }
 
@@ -40,12 +35,6 @@ namespace UnityEngine.AI
 
         public void ClearCorners() => m_Corners = new Vector3[0];
 
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            int n = Math.Min(results.Length, m_Corners.Length);
-            Array.Copy(m_Corners, results, n);
-            return n;
-        }
 
         internal NavMeshPath Copy()
         {
@@ -145,11 +134,6 @@ namespace UnityEngine.AI
             set => m_Path = value != null ? value.Copy() : new NavMeshPath();
         }
 
-        public bool SetPath(NavMeshPath path)
-        {
-            m_Path = new NavMeshPath();
-            return false;
-        }
 
         public void ResetPath() => m_Path = new NavMeshPath();
 
@@ -180,11 +164,6 @@ namespace UnityEngine.AI
         public void SetAreaCost(int areaIndex, float areaCost) => m_AreaCosts[areaIndex] = areaCost;
         public float GetAreaCost(int areaIndex) => m_AreaCosts.TryGetValue(areaIndex, out float c) ? c : NavMesh.GetAreaCost(areaIndex);
 
-        public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit)
-        {
-            hit = NavMeshHit.None;
-            return false;
-        }
 
         public bool FindClosestEdge(out NavMeshHit hit) => NavMesh.FindClosestEdge(transform.position, out hit, areaMask);
     }

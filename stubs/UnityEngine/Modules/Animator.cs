@@ -106,11 +106,6 @@ namespace UnityEngine
         public float speed => m_Speed;
         public bool loop => m_Loop;
 
-        public bool IsName(string name)
-        {
-            int h = Animator.StringToHash(name);
-            return h == m_Short || h == m_Full;
-        }
 
     }
 

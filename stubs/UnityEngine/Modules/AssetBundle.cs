@@ -142,12 +142,6 @@ namespace UnityEngine
 
         public string[] GetAllScenePaths() => m_Contents.scenes.ToArray();
 
-        public string[] GetAllAssetNames()
-        {
-            var names = new string[m_Contents.assets.Count];
-            for (int i = 0; i < names.Length; i++) names[i] = m_Contents.assets[i].name.ToLowerInvariant();
-            return names;
-        }
 
         public bool Contains(string name) => Find(name, typeof(Object)) != null;
 
@@ -226,12 +220,6 @@ namespace UnityEngine
         }
 
 
-        public string[] GetAllAssetBundlesWithVariant()
-        {
-            var list = new List<string>();
-            foreach (var n in m_Order) if (n.IndexOf('.') >= 0) list.Add(n);
-            return list.ToArray();
-        }
 
 
         public string[] GetDirectDependencies(string assetBundleName) => m_Bundles.TryGetValue(assetBundleName, out var e) ? (string[])e.deps.Clone() : new string[0];

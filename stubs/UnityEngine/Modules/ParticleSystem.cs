@@ -106,15 +106,6 @@ namespace UnityEngine
         public void Clear(bool withChildren = true) { }
 
 
-        public void Simulate(float t, bool withChildren = true, bool restart = true)
-        {
-            foreach (var ps in Targets(withChildren))
-            {
-                if (restart) ps.time = 0f;
-                ps.Advance(t);
-                if (!ps.m_Playing) { ps.m_Playing = true; ps.m_Paused = true; }
-            }
-        }
 
         void Advance(float dt)
         {

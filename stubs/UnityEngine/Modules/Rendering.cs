@@ -78,11 +78,6 @@ namespace UnityEngine
             set => m_RenderQueue = value;
         }
 
-        public string[] shaderKeywords
-        {
-            get => m_Keywords.ToArray();
-            set { m_Keywords.Clear(); if (value != null) foreach (var k in value) EnableKeyword(k); }
-        }
 
         public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
 
@@ -142,7 +137,6 @@ namespace UnityEngine
     {
         readonly Dictionary<int, object> m_Values = new Dictionary<int, object>();
 
-        public bool isEmpty => m_Values.Count == 0;
         public void Clear() => m_Values.Clear();
         internal void CopyFrom(MaterialPropertyBlock other) { m_Values.Clear(); foreach (var kv in other.m_Values) m_Values[kv.Key] = kv.Value; }
 
@@ -187,10 +181,6 @@ namespace UnityEngine
 
         public int blendShapeCount => m_BlendShapes.Count;
 
-        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
-        {
-            if (!m_BlendShapes.Contains(shapeName)) m_BlendShapes.Add(shapeName);
-        }
 
         public void Clear()
         {
@@ -283,18 +273,7 @@ namespace UnityEngine
         }
 
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            properties.Clear();
-            if (m_Block != null) properties.CopyFrom(m_Block);
-        }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (properties == null) { m_Block = null; return; }
-            m_Block = new MaterialPropertyBlock();
-            m_Block.CopyFrom(properties);
-        }
 
         // World box around the mesh drawn; a renderer with no mesh is a point at its position.
         public Bounds bounds
@@ -376,18 +355,5 @@ namespace UnityEngine
             return lods;
         }
 
-        public void SetLODs(LOD[] lods)
-        {
-            int n = lods != null ? lods.Length : 0;
-            m_Heights = new float[n];
-            m_Fades = new float[n];
-            m_Renderers = new Renderer[n][];
-            for (int i = 0; i < n; i++)
-            {
-                m_Heights[i] = lods[i].screenRelativeTransitionHeight;
-                m_Fades[i] = lods[i].fadeTransitionWidth;
-                m_Renderers[i] = lods[i].renderers != null ? (Renderer[])lods[i].renderers.Clone() : new Renderer[0];
-            }
-        }
     }
 }

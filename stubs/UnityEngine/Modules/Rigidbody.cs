@@ -15,11 +15,6 @@ namespace UnityEngine
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool detectCollisions { get; set; } = true;
-        public bool freezeRotation
-        {
-            get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
-            set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation;
-        }
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
@@ -98,27 +93,8 @@ namespace UnityEngine
             AddTorque(Vector3.Cross(arm, force), mode);
         }
 
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
-        {
-            Vector3 dir = worldCenterOfMass - explosionPosition;
-            float dist = dir.magnitude;
-            if (explosionRadius > 0f && dist > explosionRadius) return;
-            float falloff = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
-            dir.y += upwardsModifier;
-            AddForce(dir.normalized * explosionForce * falloff, mode);
-        }
 
-        public void MovePosition(Vector3 position)
-        {
-            transform.position = position;
-            m_Sleeping = false;
-        }
 
-        public void MoveRotation(Quaternion rot)
-        {
-            transform.rotation = rot;
-            m_Sleeping = false;
-        }
 
         public void Sleep()
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
 
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, DefaultHDR = 9, ARGBFloat = 11, RFloat = 14, RHalf = 15, R8 = 16 }
 
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 
@@ -85,18 +84,7 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) m_Pixels[(y + j) * m_Width + x + i] = colors[j * blockWidth + i];
         }
 
-        public Color32[] GetPixels32()
-        {
-            var r = new Color32[m_Pixels.Length];
-            for (int k = 0; k < r.Length; k++) r[k] = m_Pixels[k];
-            return r;
-        }
 
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be width * height.");
-            for (int k = 0; k < colors.Length; k++) m_Pixels[k] = colors[k];
-        }
 
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
@@ -188,8 +176,6 @@ namespace UnityEngine
         public bool Create() { m_Created = true; return true; }
         public void Release() => m_Created = false;
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
-            => new RenderTexture(width, height, depthBuffer, format);
     }
 
     public class Sprite : Object

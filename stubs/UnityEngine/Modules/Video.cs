@@ -7,7 +7,6 @@ namespace UnityEngine.Video
 
     public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
 
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
 
     public class VideoClip : Object
     {
@@ -76,12 +75,6 @@ namespace UnityEngine.Video
             return false;
         }
 
-        public void Prepare()
-        {
-            if (m_Prepared || !CanPrepare()) return;
-            m_Prepared = true;
-            m_PreparePending = true;
-        }
 
         public void Play()
         {

@@ -45,7 +45,6 @@ namespace UnityEngine.Networking.Types
 
         Utility() { }
 
-        public static void SetAppID(AppID newAppID) { s_ProgramAppID = newAppID; }
         public static AppID GetAppID() => s_ProgramAppID;
         public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) { s_Tokens[netId] = accessToken; }
 

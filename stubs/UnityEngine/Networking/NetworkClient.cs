@@ -105,15 +105,6 @@ namespace UnityEngine.Networking
             Loopback.Post(() => { if (m_Connection == conn) OnTransportDisconnect(NetworkError.Timeout); });
         }
 
-        public bool ReconnectToNewHost(string serverIp, int serverPort)
-        {
-            if (!active) { if (LogFilter.logError) Debug.LogError("Reconnect - NetworkClient must be active"); return false; }
-            if (m_Connection == null) { if (LogFilter.logError) Debug.LogError("Reconnect - no old connection exists"); return false; }
-            m_Connection.Disconnect();
-            m_Connection = null;
-            Connect(serverIp, serverPort);
-            return true;
-        }
 
         void PrepareForConnect()
         {
@@ -502,14 +493,6 @@ namespace UnityEngine.Networking
             RegisterSpawnHandler(uv.assetId, spawnHandler, unspawnHandler);
         }
 
-        public static void UnregisterPrefab(GameObject prefab)
-        {
-            var uv = prefab == null ? null : prefab.GetComponent<NetworkIdentity>();
-            if (uv == null) return;
-            s_GuidToPrefab.Remove(uv.assetId);
-            s_SpawnHandlers.Remove(uv.assetId);
-            s_UnspawnHandlers.Remove(uv.assetId);
-        }
 
         public static void RegisterSpawnHandler(NetworkHash128 assetId, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
         {
@@ -522,11 +505,6 @@ namespace UnityEngine.Networking
             s_UnspawnHandlers[assetId] = unspawnHandler;
         }
 
-        public static void UnregisterSpawnHandler(NetworkHash128 assetId)
-        {
-            s_SpawnHandlers.Remove(assetId);
-            s_UnspawnHandlers.Remove(assetId);
-        }
 
         public static void ClearSpawners()
         {

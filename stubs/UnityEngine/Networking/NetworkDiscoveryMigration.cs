@@ -307,18 +307,6 @@ namespace UnityEngine.Networking
             m_HostWasShutdown = true;
         }
 
-        public bool BecomeNewHost(int port)
-        {
-            NetworkServer.Listen(port);
-            if (NetworkManager.singleton != null)
-            {
-                NetworkManager.singleton.networkPort = port;
-                NetworkManager.singleton.isNetworkActive = true;
-                NetworkManager.singleton.client = ClientScene.ConnectLocalServer();
-            }
-            Reset(ClientScene.ReconnectIdHost);
-            return NetworkServer.active;
-        }
 
         public void ReconnectObjectForConnection(NetworkConnection newConnection, GameObject oldObject, int oldConnectionId)
         {

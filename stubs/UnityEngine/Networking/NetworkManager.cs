@@ -586,12 +586,6 @@ namespace UnityEngine.Networking
             matches = null;
         }
 
-        public void SetMatchHost(string newHost, int port, bool https)
-        {
-            m_MatchHost = newHost;
-            m_MatchPort = port;
-            if (matchMaker != null) matchMaker.baseUri = new Uri((https ? "https://" : "http://") + newHost + ":" + port);
-        }
 
         public virtual void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo)
         {

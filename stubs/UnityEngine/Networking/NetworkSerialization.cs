@@ -350,12 +350,6 @@ namespace UnityEngine.Networking
         // clients sharing the server's objects apply it once.
         internal int serial;
 
-        public static string Dump(byte[] payload, int sz)
-        {
-            var sb = new StringBuilder("[");
-            for (int i = 0; i < sz && payload != null && i < payload.Length; i++) sb.Append(payload[i]).Append(' ');
-            return sb.Append(']').ToString();
-        }
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {

@@ -309,17 +309,7 @@ namespace UnityEngine.Networking
             return SendBytesToReadyInternal(contextObj, Pack(msgType, msg), channelId, 0);
         }
 
-        public static void SendWriterToReady(GameObject contextObj, NetworkWriter writer, int channelId)
-        {
-            SendBytesToReadyInternal(contextObj, writer.ToArray(), channelId, 0);
-        }
 
-        public static void SendBytesToReady(GameObject contextObj, byte[] buffer, int numBytes, int channelId)
-        {
-            var copy = new byte[numBytes];
-            Buffer.BlockCopy(buffer, 0, copy, 0, numBytes);
-            SendBytesToReadyInternal(contextObj, copy, channelId, 0);
-        }
 
         internal static bool SendBytesToReadyInternal(GameObject contextObj, byte[] bytes, int channelId, int serial)
         {
@@ -349,13 +339,6 @@ namespace UnityEngine.Networking
             if (LogFilter.logError) Debug.LogError("Failed to send message to connection ID '" + connectionId + ", not found in connection list");
         }
 
-        public static void SendToClientOfPlayer(GameObject player, short msgType, MessageBase msg)
-        {
-            foreach (var conn in OrderedConnections())
-                foreach (var pc in conn.playerControllers)
-                    if (pc.IsValid && pc.gameObject == player) { conn.Send(msgType, msg); return; }
-            if (LogFilter.logError) Debug.LogError("Failed to send message to player object '" + player + ", not found in connection list");
-        }
 
         static byte[] Pack(short msgType, MessageBase msg)
         {
@@ -555,14 +538,6 @@ namespace UnityEngine.Networking
             DestroyObject(uv, true);
         }
 
-        public static void UnSpawn(GameObject obj)
-        {
-            if (obj == null) return;
-            var uv = obj.GetComponent<NetworkIdentity>();
-            if (uv == null) return;
-            DestroyObject(uv, false);
-            uv.Reset();
-        }
 
         internal static void DestroyObject(NetworkIdentity uv, bool destroyServerObject)
         {
@@ -626,29 +601,6 @@ namespace UnityEngine.Networking
             return AddPlayerForConnection(conn, player, playerControllerId);
         }
 
-        public static bool ReplacePlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
-        {
-            if (conn == null || player == null) return false;
-            var uv = player.GetComponent<NetworkIdentity>();
-            if (uv == null)
-            {
-                if (LogFilter.logError) Debug.LogError("ReplacePlayer: playerGameObject has no NetworkIdentity. Please add a NetworkIdentity to " + player);
-                return false;
-            }
-            if (!CheckPlayerControllerIdForConnection(conn, playerControllerId)) return false;
-            if (conn.GetPlayerController(playerControllerId, out var old) && old.unetView != null)
-            {
-                old.unetView.SetNotLocalPlayer();
-                old.unetView.ClearClientOwner();
-            }
-            var pc = new PlayerController(player, playerControllerId);
-            conn.SetPlayerController(pc);
-            uv.SetConnectionToClient(conn, playerControllerId);
-            if (SetupLocalPlayerForConnection(conn, uv, pc)) return true;
-            FinishPlayerForConnection(conn, uv, player);
-            if (uv.localPlayerAuthority) uv.SetClientOwner(conn);
-            return true;
-        }
 
         static bool CheckPlayerControllerIdForConnection(NetworkConnection conn, short playerControllerId)
         {

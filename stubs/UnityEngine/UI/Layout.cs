@@ -47,7 +47,6 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
         public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
@@ -73,10 +72,6 @@ namespace UnityEngine.UI
 
     }
 
-    // Layout is not computed here: rebuilding leaves every rect as the game set it.
-    public static class LayoutRebuilder
-    {
-    }
 
     public class CanvasScaler : UIBehaviour
     {
@@ -118,7 +113,6 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
 
 
         public override Camera eventCamera

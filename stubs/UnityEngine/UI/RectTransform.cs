@@ -69,23 +69,8 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); Vector3 lp = localPosition; localPosition = new Vector3(lp.x, lp.y, value.z); }
-        }
 
-        public Vector2 anchorMin
-        {
-            get => m_AnchorMin;
-            set { Vector2 a = anchoredPosition; m_AnchorMin = value; anchoredPosition = a; }
-        }
 
-        public Vector2 anchorMax
-        {
-            get => m_AnchorMax;
-            set { Vector2 a = anchoredPosition; m_AnchorMax = value; anchoredPosition = a; }
-        }
 
         public Vector2 sizeDelta
         {
@@ -142,21 +127,6 @@ namespace UnityEngine
             m_SizeDelta = sd;
         }
 
-        // Anchors both ends to one edge of the parent, inset by `inset`, with the given size along that axis.
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            Vector2 amin = m_AnchorMin, amax = m_AnchorMax, sd = m_SizeDelta, a = anchoredPosition;
-            if (axis == 0) { amin.x = anchor; amax.x = anchor; sd.x = size; }
-            else { amin.y = anchor; amax.y = anchor; sd.y = size; }
-            m_AnchorMin = amin; m_AnchorMax = amax; m_SizeDelta = sd;
-            float p = axis == 0 ? m_Pivot.x : m_Pivot.y;
-            float pos = end ? -inset - size * (1f - p) : inset + size * p;
-            if (axis == 0) a.x = pos; else a.y = pos;
-            anchoredPosition = a;
-        }
 
         // Corners in the order bottom-left, top-left, top-right, bottom-right.
         public void GetLocalCorners(Vector3[] fourCornersArray)

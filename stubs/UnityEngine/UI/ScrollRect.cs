@@ -8,7 +8,6 @@ namespace UnityEngine.UI
 {
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
 
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }

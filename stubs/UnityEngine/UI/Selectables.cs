@@ -166,7 +166,6 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
 
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
@@ -259,14 +258,6 @@ namespace UnityEngine.UI
 
         public bool AnyTogglesOn() => m_Toggles.Exists(t => t != null && t.isOn);
 
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray())
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            m_AllowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable
@@ -292,11 +283,6 @@ namespace UnityEngine.UI
 
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 

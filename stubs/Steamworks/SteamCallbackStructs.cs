@@ -93,9 +93,7 @@ namespace Steamworks
 	{
 		public const int k_iCallback = 509;
 		public ulong m_ulSteamIDLobby;
-		public ulong m_ulSteamIDGameServer;
 		public uint m_unIP;
-		public ushort m_usPort;
 	}
 
 	[CallbackIdentity(510)]

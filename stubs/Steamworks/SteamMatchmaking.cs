@@ -22,10 +22,6 @@ namespace Steamworks
 			public readonly Dictionary<string, string> Data = new Dictionary<string, string>();
 			public readonly Dictionary<ulong, Dictionary<string, string>> MemberData = new Dictionary<ulong, Dictionary<string, string>>();
 			public readonly List<ChatEntry> Chat = new List<ChatEntry>();
-			public bool HasGameServer;
-			public uint ServerIP;
-			public ushort ServerPort;
-			public ulong ServerId;
 		}
 
 		private sealed class Filter { public string Key; public string Text; public int Number; public ELobbyComparison Comparison; public bool Numeric; public bool Near; }

@@ -27,7 +27,6 @@ namespace UnityEngine
         public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
-        public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
 
         public float this[int index]
         {

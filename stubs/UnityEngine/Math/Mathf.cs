@@ -85,7 +85,6 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-        public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
 
 
         public static float MoveTowards(float current, float target, float maxDelta)
@@ -156,13 +155,6 @@ namespace UnityEngine
             return delta;
         }
 
-        public static int NextPowerOfTwo(int value)
-        {
-            if (value <= 1) return 1;
-            int p = 1;
-            while (p < value && p > 0) p <<= 1;
-            return p;
-        }
 
         // Two-dimensional gradient noise, roughly 0..1, smooth and repeatable; integer points give 0.5.
         public static float PerlinNoise(float x, float y)

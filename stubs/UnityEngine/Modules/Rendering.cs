@@ -79,7 +79,6 @@ namespace UnityEngine
         }
 
 
-        public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {

@@ -278,7 +278,6 @@ namespace UnityEngine.Networking
         internal static NetworkClient s_Primary;
 
         public const int ReconnectIdInvalid = -1;
-        public const int ReconnectIdHost = 0;
 
         public static List<PlayerController> localPlayers => s_LocalPlayers;
         public static bool ready => s_IsReady;

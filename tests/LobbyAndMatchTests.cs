@@ -10,6 +10,8 @@ using ProjectX.Networking;
 using ProjectX.Player;
 using ProjectX.Ragdoll;
 using ProjectX.UI;
+using ProjectX.Utils;
+using ProjectX.Utils.DebugMap;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
@@ -208,6 +210,49 @@ public class LobbyAndMatchTests : GameTest
         host.ToggleIsReady();
         host.ToggleIsReady();                                // the host's own client is already in it
         Assert.Equal(new[] { guest }, joining);
+    }
+
+    // ---- parts joined in the lobby: the host's start key, the debug map, the UI loading debug switch ----
+
+    [Fact]
+    public void The_host_s_start_key_starts_the_game_the_debug_map_shows_the_current_level_and_ui_loading_debug_is_a_switch_and_command()
+    {
+        undo.Add(() => SELDELOR.UI.SceneManagement.UISceneManager.bDebug = false);
+        Create<SELDELOR.Utils.CommandLine>("CommandLine", ("useOverride", true), ("overrideCommandLine", new[] { "-ui_loading_debug" }));
+        Create<SELDELOR.UI.SceneManagement.UISceneManager>();
+        Frames(1);
+        Assert.True(SELDELOR.UI.SceneManagement.UISceneManager.bDebug);
+        Assert.Equal(CCommandExecResults.Success, UConsoleDB.ExecuteFromInput("ui_loading_debug"));
+        Assert.False(SELDELOR.UI.SceneManagement.UISceneManager.bDebug);
+        Assert.Contains("UI Scene Manager debug: OFF", Log);
+
+        Host();
+        Set(LevelManager.Instance, "_isHost", true);
+        Set(LevelManager.Instance, "currentLevel", LevelType.Dancehall);
+        Create<Lobby>();
+        Frames(2);
+        Assert.Equal(GameState.LobbyWaiting, States().CurrentState);
+        Input.SetKey(KeyCode.P, true);
+        Frames(1);
+        Input.SetKey(KeyCode.P, false);
+        Frames(2);
+        Assert.NotEqual(GameState.LobbyWaiting, States().CurrentState);   // the request, taken by LobbyWaiting
+
+        DM_LevelData level = new DM_LevelData();
+        Set(level, "level", LevelType.Dancehall);
+        Set(level, "allFloors", new List<DM_FloorData> { new DM_FloorData(), new DM_FloorData() });
+        GameObject template = new GameObject("Floor", typeof(RectTransform));
+        template.SetActive(false);
+        DM_UIMapFloor floor = template.AddComponent<DM_UIMapFloor>();
+        Set(floor, "mapImage", template.AddComponent<UnityEngine.UI.RawImage>());
+        GameObject map = new GameObject("DebugMap", typeof(RectTransform));
+        map.SetActive(false);
+        UIDebugMap debugMap = map.AddComponent<UIDebugMap>();
+        Set(debugMap, "floorTemplate", floor);
+        Set(debugMap, "allLevels", new List<DM_LevelData> { level });
+        map.SetActive(true);
+        Assert.Equal(LevelType.Dancehall, debugMap.CurrentLevel);
+        Assert.Equal(2, map.transform.childCount);
     }
 
     // ---- N6: the kill messages and their remapping on each client ----

@@ -154,6 +154,21 @@ public class SettingsTests : GameTest
         Assert.Equal(50, view.data.winningScore);
         Assert.Equal(File.ReadAllText(file), JsonUtility.ToJson(view.data));
 
+        // A file holding only a name takes every other value from the default config, and the
+        // list view's re-write of it keeps none of the config loaded before.
+        string partial = Path.Combine(Application.persistentDataPath, "ServerConfigs", "Partial.json");
+        File.WriteAllText(partial, "{\"serverName\":\"Partial\"}");
+        manager.DropdownRequestsOptionsData(false);
+        manager.DropdownSelected(1 + options.IndexOf("Partial"), true);
+        Assert.Equal("Partial", view.data.serverName);
+        Assert.Equal(string.Empty, view.data.password);
+        Assert.Equal(0, view.data.numberOfBots);
+        Assert.DoesNotContain("secret", File.ReadAllText(partial));
+        Assert.Equal(string.Empty, manager.DefaultConfig.serverName);
+        File.Delete(partial);
+        manager.DropdownRequestsOptionsData(false);
+        manager.DropdownSelected(1 + options.IndexOf("Friday"), true);
+
         int selected = -1;
         manager.SetDropdownSelected += i => selected = i;
         manager.DeletePresetButton();

@@ -92,9 +92,7 @@ namespace ServerConfigList
             // If we're default-constructed, we should have data passed through from the manager
             if (Singleton<ServerConfigManager>.Instance != null)
             {
-                // This rebinds only the local parameter, so the caller's object is never replaced;
-                // the port is written into the manager's DefaultConfig itself.
-                soData = Singleton<ServerConfigManager>.Instance.DefaultConfig;
+                ServerConfig.Copy(Singleton<ServerConfigManager>.Instance.DefaultConfig, ref soData);
                 soData.serverPort = Singleton<ServerConfigManager>.Instance.DefaultServerPort;
             }
         }

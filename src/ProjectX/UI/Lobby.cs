@@ -47,6 +47,7 @@ namespace ProjectX.UI
 
 		public void StartGame()
 		{
+			Opsive.ThirdPersonController.EventHandler.ExecuteEvent(EventSystem.Events.GetEventIDString(EventSystem.EventID.RequestStartGame));
 		}
     	}
 }

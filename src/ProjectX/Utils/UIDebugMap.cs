@@ -41,8 +41,8 @@ namespace ProjectX.Utils
 		}
 
 		/// <summary>
-		/// Without a LevelManager the inspector level is shown at startup; otherwise SetUpForLevel
-		/// is expected to be called from outside.
+		/// Without a LevelManager the inspector level is shown at startup; otherwise the
+		/// LevelManager's current level.
 		/// </summary>
 		void Awake()
 		{
@@ -50,6 +50,10 @@ namespace ProjectX.Utils
 			if( LevelManager.Instance == null )
 			{
 				SetUpForLevel( currentLevel );
+			}
+			else
+			{
+				SetUpForLevel( LevelManager.Instance.CurrentLevel );
 			}
 		}
 

@@ -144,6 +144,9 @@ namespace SELDELOR.UI.SceneManagement
 			if( bDebug )
 				Debug.Log( "UISceneManager - Initialise" );
 
+			CheckCommandLineArguments( );
+			InitialiseConCommands( );
+
 			sceneAssetBundle = uiFrontendAssetBundle;
 			groupDataAssetBundle = uiFrontendGroupDataAssetBundle;
 			InitializeSourceURL( );

@@ -58,11 +58,6 @@ public class CVar
         SetValue(value.ToString(System.Globalization.CultureInfo.InvariantCulture), notify);
     }
 
-    public void SetValue(float value, bool notify = true)
-    {
-        SetValue(value.ToString(System.Globalization.CultureInfo.InvariantCulture), notify);
-    }
-
     /// <summary>
     /// Sets the value from text: "2" gives iVal 2 and fVal 2, "0.5" gives fVal 0.5 and iVal 0.
     /// </summary>

@@ -110,15 +110,7 @@ public class SteamManager : MonoBehaviour
 		instance = this;
 		DontDestroyOnLoad(gameObject);
 
-		try
-		{
-			initialized = SteamAPI.Init();
-		}
-		catch (System.DllNotFoundException e)
-		{
-			Debug.LogError("SteamManager - the Steam API library could not be loaded: " + e.Message);
-			initialized = false;
-		}
+		initialized = SteamAPI.Init();
 
 		if (!initialized)
 		{

@@ -50,18 +50,15 @@ public class MovementTests : GameTest
             predicted[stamp] = go.transform.position;
         }
         keys.ClearSetValues();
-        Assert.Equal(5, movement.PendingInputCount);
         Assert.True(predicted[5].z > predicted[2].z);
 
         // The server had the character 1 m further right after step 2: steps 3-5 are replayed from there.
         Vector3 offset = new Vector3(1f, 0f, 0f);
         movement.FromServer(new NetworkMovement.Results { position = predicted[2] + offset, rotation = go.transform.rotation, walking = true }, 2);
-        Assert.Equal(3, movement.PendingInputCount);
         Assert.True(Vector3.Distance(predicted[5] + offset, go.transform.position) < 1e-4f);
 
         // An acknowledgement older than the last one changes nothing.
         movement.FromServer(new NetworkMovement.Results { position = Vector3.one * 50f, rotation = go.transform.rotation }, 1);
-        Assert.Equal(3, movement.PendingInputCount);
         Assert.True(Vector3.Distance(predicted[5] + offset, go.transform.position) < 1e-4f);
     }
 

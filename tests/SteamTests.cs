@@ -111,6 +111,8 @@ public class SteamTests : GameTest
     public void The_deluxe_DLC_counts_as_owned_only_when_Steam_says_the_user_owns_it()
     {
         AppId_t deluxe = new AppId_t(700001);
+        Environment.SetEnvironmentVariable("SteamAppId", "700001");   // no setting of the running app passes the check
+        undo.Add(() => Environment.SetEnvironmentVariable("SteamAppId", null));
         SteamManager steam = Create<SteamManager>(null, ("deluxeDLCAppID", deluxe.m_AppId));
         Assert.False(steam.HasDeluxeDLC());
         try

@@ -118,14 +118,10 @@ namespace Steamworks
 		}
 
 
-		/// <summary>The running game is owned; any other app or DLC is not, unless a test says so.</summary>
+		/// <summary>No app or DLC is owned, unless a test says so.</summary>
 		public static bool BIsSubscribedApp(AppId_t appID)
 		{
-			lock (SteamDispatch.Gate)
-			{
-				if (ownedForTests.TryGetValue(appID.m_AppId, out bool owned)) return owned;
-			}
-			return appID == SteamSession.AppId && SteamSession.ClientInitialized;
+			lock (SteamDispatch.Gate) return ownedForTests.TryGetValue(appID.m_AppId, out bool owned) && owned;
 		}
 
 		public static bool BIsDlcInstalled(AppId_t appID)

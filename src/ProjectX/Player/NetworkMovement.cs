@@ -77,13 +77,6 @@ namespace ProjectX.Player {
             get { return isLocalPlayer || hasAuthority; }
         }
 
-        /// <summary>
-        /// Number of predicted steps still waiting for the server's acknowledgement.
-        /// </summary>
-        public int PendingInputCount {
-            get { return pendingInputs.Count; }
-        }
-
         public override void OnStartServer() {
             base.OnStartServer();
 

@@ -1,11 +1,32 @@
+using System.Collections.Generic;
 using System.IO;
 using ProjectX;
 using SELDELOR.Utils;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BootTests : GameTest
 {
+    [Fact]
+    public void The_start_reaches_the_splash_and_its_loading_screen_keeping_the_boot_managers_with_the_console_answering()
+    {
+        var shown = new List<bool>();
+        ProjectX.UI.XUILoadingScreenManager.UILoadingScreenEnabledHandler onShown = shown.Add;
+        ProjectX.UI.XUILoadingScreenManager.UILoadingScreenEnabled += onShown;
+        undo.Add(() => ProjectX.UI.XUILoadingScreenManager.UILoadingScreenEnabled -= onShown);
+
+        BootScene.Load();
+        GameObject[] persistent = GameObject.Find("UNetManager").scene.GetRootGameObjects();
+        for (int i = 0; i < 1200 && !shown.Contains(true); i++) Frames();
+
+        Assert.Equal(BootScene.SplashSceneName, SceneManager.GetActiveScene().name);
+        Assert.Contains(true, shown);
+        Assert.All(persistent, go => Assert.True(go != null));
+        Assert.Equal(CCommandExecResults.Success, UConsoleDB.ExecuteFromInput("help"));
+        Assert.Contains(Log, l => l.StartsWith("next_level"));
+    }
+
     [Fact]
     public void Game_config_takes_the_region_from_the_line_after_its_key()
     {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's UNet NetworkBehaviour: network state of a script, SyncVar dirty bits, and Command/ClientRpc dispatch through registered delegates or, lacking the post-compile weaver, by reflection, so the game's scripts run outside the engine.
+// Stand-in for the Unity engine's UNet NetworkBehaviour: network state of a script, SyncVar dirty bits and hooks, and Command/ClientRpc dispatch through registered delegates or, lacking the post-compile weaver, by reflection, so the game's scripts run outside the engine.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -74,6 +74,67 @@ namespace UnityEngine.Networking
         }
 
         public void SetDirtyBit(uint dirtyBit) { m_SyncVarDirtyBits |= dirtyBit; }
+
+        // ---- SyncVar hooks: lacking a weaver, a hooked field written in source form is watched from frame to frame ----
+        sealed class HookedSyncVar { public FieldInfo field; public MethodInfo hook; }
+        static readonly Dictionary<Type, List<HookedSyncVar>> s_HookedSyncVars = new Dictionary<Type, List<HookedSyncVar>>();
+        object[] m_SyncVarValues;
+
+        // The [SyncVar(hook = ...)] fields of a type and their hooks; a field with its weaver-form setter
+        // (a Network<field> property, which calls the hook itself) is left out.
+        static List<HookedSyncVar> HookedSyncVars(Type type)
+        {
+            lock (s_HookedSyncVars)
+            {
+                if (s_HookedSyncVars.TryGetValue(type, out var list)) return list;
+                list = new List<HookedSyncVar>();
+                const BindingFlags declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                for (var t = type; t != null && t != typeof(NetworkBehaviour); t = t.BaseType)
+                    foreach (var f in t.GetFields(declared))
+                    {
+                        var hookName = ((SyncVarAttribute)Attribute.GetCustomAttribute(f, typeof(SyncVarAttribute)))?.hook;
+                        if (string.IsNullOrEmpty(hookName) || t.GetProperty("Network" + f.Name, declared) != null) continue;
+                        MethodInfo hook = null;
+                        for (var h = t; h != null && hook == null; h = h.BaseType)
+                            foreach (var m in h.GetMethods(declared))
+                                if (m.Name == hookName && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsAssignableFrom(f.FieldType)) { hook = m; break; }
+                        if (hook != null) list.Add(new HookedSyncVar { field = f, hook = hook });
+                        else if (LogFilter.logError) Debug.LogError("No SyncVar hook " + hookName + " on " + t.Name + " for " + f.Name);
+                    }
+                s_HookedSyncVars[type] = list;
+                return list;
+            }
+        }
+
+        // At spawn: the values a client starts from, no hook called.
+        internal void TakeSyncVarValues()
+        {
+            var vars = HookedSyncVars(GetType());
+            m_SyncVarValues = new object[vars.Count];
+            for (int i = 0; i < vars.Count; i++) m_SyncVarValues[i] = vars[i].field.GetValue(this);
+        }
+
+        // Each frame, with a client active: a value changed since reaches its hook with the old one back in the field,
+        // then is stored unless the hook stored one itself.
+        internal void RunSyncVarHooks()
+        {
+            if (m_SyncVarValues == null) return;
+            var vars = HookedSyncVars(GetType());
+            for (int i = 0; i < vars.Count; i++)
+            {
+                var field = vars[i].field;
+                object old = m_SyncVarValues[i], value = field.GetValue(this);
+                if (Equals(old, value)) continue;
+                if (NetworkClient.active)
+                {
+                    field.SetValue(this, old);
+                    try { vars[i].hook.Invoke(this, new[] { value }); }
+                    catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, this); }
+                    if (Equals(field.GetValue(this), old)) field.SetValue(this, value);
+                }
+                m_SyncVarValues[i] = field.GetValue(this);
+            }
+        }
 
         public void ClearAllDirtyBits()
         {

@@ -145,6 +145,7 @@ namespace UnityEngine.Networking
                 OnStartClient();
             }
             if (m_HasAuthority) OnStartAuthority();
+            foreach (var comp in Behaviours) comp.TakeSyncVarValues();
         }
 
         internal void OnStartClient()

@@ -660,7 +660,7 @@ namespace UnityEngine.Networking
             conn.playerControllers.Clear();
         }
 
-        // ---- per frame: send dirty SyncVars of every spawned object ----
+        // ---- per frame: run the hooks of changed SyncVars and send dirty SyncVars of every spawned object ----
         internal static void Update()
         {
             if (!s_Active) return;
@@ -668,7 +668,12 @@ namespace UnityEngine.Networking
             {
                 var uv = kv.Value;
                 if (uv == null || uv.gameObject == null) { s_Objects.Remove(kv.Key); continue; }
-                try { uv.UNetUpdate(); }
+                try
+                {
+                    foreach (var comp in uv.Behaviours)
+                        if (comp != null) comp.RunSyncVarHooks();
+                    uv.UNetUpdate();
+                }
                 catch (Exception e) { Debug.LogException(e, uv); }
             }
         }

@@ -1,8 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using ProjectX;
+using ProjectX.CoreGameLoop;
+using ProjectX.Data;
+using ProjectX.Networking;
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Networking.NetworkSystem;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -173,6 +180,75 @@ public abstract class GameTest : IDisposable
         Set(go.AddComponent<ProjectX.MessageNetworkManager>(), "networkMessageData", messages);
         go.SetActive(true);
         return net;
+    }
+
+    const int HostPort = 7840;
+    protected ServerConfigList.ServerConfig config;
+
+    /// <summary>
+    /// The boot scene's network objects and a "Lobby" level with spawn points; the host started as
+    /// LevelManager does. With a level, the level's GameManager is spawned (it opens the game to
+    /// connections in its Start) and players get their lobby data. The player prefab is filled by
+    /// <paramref name="player"/> when given.
+    /// </summary>
+    protected UNetManager Host(bool level = true, int minPlayers = 8, ServerType type = ServerType.Listen, string password = "", Action<GameObject> player = null, params NetworkMessageType[] shown)
+    {
+        LobbyLevel(4);
+        config = ScriptableObject.CreateInstance<ServerConfigList.ServerConfig>();
+        Create<ServerConfigList.ServerConfigManager>(null, ("serverConfigPresets", new[] { config })).CurrentServerConfig = config;
+        GameData gameData = ScriptableObject.CreateInstance<GameData>();
+        gameData.minNumberOfPlayers = minPlayers;
+        Create<GameDataManager>(null, ("quarryAssData", ScriptableObject.CreateInstance<QuarryAssignmentData>()), ("gameData", gameData));
+        Create<BrareBex.Achievements.AchievementsManager>();   // the boot scene's managers
+        Create<ProjectX.PlayerXP.PlayerXPManager>(null, ("xpToNextLevelCurve", AnimationCurve.Linear(0, 1000, 100, 1000)), ("roundTo", 1000), ("maxLevel", 5));
+        NetworkMessageData messages = ScriptableObject.CreateInstance<NetworkMessageData>();
+        messages.messageDatas = shown.Select(t => new NetworkMessageData.MessageData { messageType = t }).ToList();
+
+        LobbyPlayerData lobbyData = NetworkPrefab<LobbyPlayerData>("LobbyPlayerData");
+        lobbyData.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
+        UNetManager net = NetworkManagerObject(messages, level ? lobbyData : null);
+        player?.Invoke(net.playerPrefab);
+        Frames(2);
+
+        Assert.True(net.CreateGame(HostPort, type, "Lobby", "Test", ProjectX.Levels.LevelType.None, 0, password));
+        net.StartGame();
+        Frames(3);
+        if (level)
+        {
+            GameObject game = new GameObject("GameManager");
+            game.SetActive(false);
+            game.AddComponent<NetworkIdentity>();
+            GameManager manager = game.AddComponent<GameManager>();
+            Set(manager, "rewardManagerPrefab", NetworkPrefab<RewardManager>("RewardManager"));
+            Set(manager, "gameStatsManagerPrefab", NetworkPrefab<GameStatsManager>("GameStatsManager"));
+            Set(manager, "uiManagerPrefab", NetworkPrefab<UINetworkManager>("UINetworkManager"));
+            Set(manager, "messageNetworkManagerPrefab", NetworkPrefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
+            Set(manager, "exposureManagerPrefab", NetworkPrefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
+            game.SetActive(true);
+            NetworkServer.Spawn(game);
+            Frames(2);
+        }
+        config = ServerConfigList.ServerConfigManager.Instance.CurrentServerConfig;   // rebuilt from the lobby's copy
+        return net;
+    }
+
+    /// <summary>A client of this process joining the host as the game's client does: connect, details, add player.</summary>
+    protected static NetworkClient Join(ulong lobbyID = 0, int frames = 70, Action<NetworkClient> listen = null)
+    {
+        NetworkClient remote = new NetworkClient();
+        listen?.Invoke(remote);
+        remote.Connect("127.0.0.1", HostPort);
+        Frames(2);
+        remote.Send((short)FavourNetworkMsgType.ClientDetailsMessage, new ClientDetailsMessage { lobbyID = lobbyID });
+        remote.Send(MsgType.AddPlayer, new AddPlayerMessage());
+        Frames(frames);
+        return remote;
+    }
+
+    protected static ProjectX.Player.XPlayer PlayerOf(NetworkClient remote)
+    {
+        var controllers = NetworkServer.connections[remote.connection.connectionId]?.playerControllers;
+        return controllers == null || controllers.Count == 0 ? null : controllers[0].gameObject.GetComponent<ProjectX.Player.XPlayer>();
     }
 
     /// <summary>A new object under the parent.</summary>

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using ProjectX;
 using ProjectX.CoreGameLoop;
-using ProjectX.Data;
 using ProjectX.EventSystem;
-using ProjectX.Levels;
 using ProjectX.Networking;
 using ProjectX.Player;
 using ProjectX.Ragdoll;
 using ProjectX.UI;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using EventHandler = Opsive.ThirdPersonController.EventHandler;
@@ -25,73 +22,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class LobbyAndMatchTests : GameTest
 {
-    const int Port = 7840;
-    ServerConfigList.ServerConfig config;
-
-    /// <summary>
-    /// The boot scene's network objects and a "Lobby" level with spawn points; the host started as
-    /// LevelManager does. With a level, the level's GameManager is spawned (it opens the game to
-    /// connections in its Start) and players get their lobby data.
-    /// </summary>
-    UNetManager Host(bool level = true, int minPlayers = 8, ServerType type = ServerType.Listen, string password = "", params NetworkMessageType[] shown)
-    {
-        LobbyLevel(4);
-        config = ScriptableObject.CreateInstance<ServerConfigList.ServerConfig>();
-        Create<ServerConfigList.ServerConfigManager>(null, ("serverConfigPresets", new[] { config })).CurrentServerConfig = config;
-        GameData gameData = ScriptableObject.CreateInstance<GameData>();
-        gameData.minNumberOfPlayers = minPlayers;
-        Create<GameDataManager>(null, ("quarryAssData", ScriptableObject.CreateInstance<QuarryAssignmentData>()), ("gameData", gameData));
-        Create<BrareBex.Achievements.AchievementsManager>();   // the boot scene's managers
-        Create<ProjectX.PlayerXP.PlayerXPManager>(null, ("xpToNextLevelCurve", AnimationCurve.Linear(0, 1000, 100, 1000)), ("roundTo", 1000), ("maxLevel", 5));
-        NetworkMessageData messages = ScriptableObject.CreateInstance<NetworkMessageData>();
-        messages.messageDatas = shown.Select(t => new NetworkMessageData.MessageData { messageType = t }).ToList();
-
-        LobbyPlayerData lobbyData = NetworkPrefab<LobbyPlayerData>("LobbyPlayerData");
-        lobbyData.GetComponent<NetworkIdentity>().localPlayerAuthority = true;
-        UNetManager net = NetworkManagerObject(messages, level ? lobbyData : null);
-        Frames(2);
-
-        Assert.True(net.CreateGame(Port, type, "Lobby", "Test", LevelType.None, 0, password));
-        net.StartGame();
-        Frames(3);
-        if (level)
-        {
-            GameObject game = new GameObject("GameManager");
-            game.SetActive(false);
-            game.AddComponent<NetworkIdentity>();
-            GameManager manager = game.AddComponent<GameManager>();
-            Set(manager, "rewardManagerPrefab", NetworkPrefab<RewardManager>("RewardManager"));
-            Set(manager, "gameStatsManagerPrefab", NetworkPrefab<GameStatsManager>("GameStatsManager"));
-            Set(manager, "uiManagerPrefab", NetworkPrefab<UINetworkManager>("UINetworkManager"));
-            Set(manager, "messageNetworkManagerPrefab", NetworkPrefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
-            Set(manager, "exposureManagerPrefab", NetworkPrefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
-            game.SetActive(true);
-            NetworkServer.Spawn(game);
-            Frames(2);
-        }
-        config = ServerConfigList.ServerConfigManager.Instance.CurrentServerConfig;   // rebuilt from the lobby's copy
-        return net;
-    }
-
-    /// <summary>A client of this process joining the host as the game's client does: connect, details, add player.</summary>
-    static NetworkClient Join(ulong lobbyID = 0, int frames = 70, Action<NetworkClient> listen = null)
-    {
-        NetworkClient remote = new NetworkClient();
-        listen?.Invoke(remote);
-        remote.Connect("127.0.0.1", Port);
-        Frames(2);
-        remote.Send((short)FavourNetworkMsgType.ClientDetailsMessage, new ClientDetailsMessage { lobbyID = lobbyID });
-        remote.Send(MsgType.AddPlayer, new AddPlayerMessage());
-        Frames(frames);
-        return remote;
-    }
-
-    static XPlayer PlayerOf(NetworkClient remote)
-    {
-        var controllers = NetworkServer.connections[remote.connection.connectionId]?.playerControllers;
-        return controllers == null || controllers.Count == 0 ? null : controllers[0].gameObject.GetComponent<XPlayer>();
-    }
-
     // ---- N2: admission ----
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using ProjectX;
 using ProjectX.CoreGameLoop;
 using ProjectX.EventSystem;
+using ProjectX.Levels;
 using ProjectX.Networking;
 using ProjectX.Player;
 using ProjectX.Ragdoll;

@@ -21,9 +21,10 @@ public abstract class GameTest : IDisposable
 
     static GameTest()
     {
-        // Web requests the game makes (its public-address lookup) go to a closed port of this
-        // machine, never out; the local DynamoDB server is reached directly.
+        // Web requests the game makes (its public-address lookup, its internet check) go to a closed
+        // port of this machine, never out; the local DynamoDB server is reached directly.
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:9");
+        Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:9");
         Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
     }
 

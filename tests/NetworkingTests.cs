@@ -1,4 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using ProjectX;
 using ProjectX.CoreGameLoop;
 using ProjectX.EventSystem;
@@ -100,5 +107,33 @@ public class NetworkingTests : GameTest
         Assert.Equal(NetworkMessageType.Humiliate, shown.messageType);
         Assert.Equal(hostPlayer, (uint)shown.values[0]);
         Assert.Equal(remotePlayer, (uint)shown.values[1]);
+    }
+
+    [Fact]
+    public void The_internet_check_at_launch_tries_the_backup_site_when_the_first_gives_no_answer()
+    {
+        // A proxy of this machine that turns down every tunnel, noting where each one was to go.
+        TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+        proxy.Start();
+        IWebProxy before = HttpClient.DefaultProxy;
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+        undo.Add(() => { HttpClient.DefaultProxy = before; proxy.Stop(); });
+        List<string> asked = new List<string>();
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                using TcpClient client = await proxy.AcceptTcpClientAsync();
+                NetworkStream stream = client.GetStream();
+                lock (asked) asked.Add(new StreamReader(stream).ReadLine());
+                await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 502 Bad Gateway\r\nContent-Length: 0\r\n\r\n"));
+            }
+        });
+
+        UNetManager net = NetworkManagerObject(ScriptableObject.CreateInstance<NetworkMessageData>());
+        for (int i = 0; i < 500 && asked.Count < 2; i++) { Frames(); Thread.Sleep(10); }
+
+        Assert.Equal(new[] { "CONNECT www.google.com:443 HTTP/1.1", "CONNECT www.amazon.com:443 HTTP/1.1" }, asked);
+        Assert.False(net.HadInternetConnectionAtLaunch);
     }
 }

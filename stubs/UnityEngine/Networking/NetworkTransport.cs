@@ -23,7 +23,7 @@ namespace UnityEngine.Networking
         public static void Init() { Loopback.Hook(); }
         public static void Init(GlobalConfig config) { Loopback.Hook(); }
 
-        // Tears down every server, client, pending packet and request of this process (the engine's state between runs).
+        // Tears down every server, client and pending packet of this process (the engine's state between runs).
         public static void Shutdown()
         {
             NetworkClient.ShutdownAll();
@@ -31,7 +31,6 @@ namespace UnityEngine.Networking
             NetworkManager.ResetStatics();
             Loopback.Clear();
             NetworkDiscovery.s_Running.Clear();
-            UnityWebRequest.s_InFlight.Clear();
             NetworkIdentity.clientAuthorityCallback = null;
         }
 
@@ -112,7 +111,6 @@ namespace UnityEngine.Networking
                 try { NetworkServer.Update(); } catch (Exception e) { Debug.LogException(e); }
                 try { NetworkManager.UpdateScene(); } catch (Exception e) { Debug.LogException(e); }
                 try { NetworkDiscovery.Tick(); } catch (Exception e) { Debug.LogException(e); }
-                try { UnityWebRequest.Tick(); } catch (Exception e) { Debug.LogException(e); }
             }
             finally { s_Pumping = false; }
         }

@@ -175,6 +175,47 @@ public abstract class GameTest : IDisposable
         return net;
     }
 
+    /// <summary>The level's weapon manager, knowing one weapon: the bat, of the bludgeon set.</summary>
+    protected static ProjectX.Weapons.WeaponManager BatWeapons()
+    {
+        ProjectX.Weapons.WeaponTypeData bat = new ProjectX.Weapons.WeaponTypeData();
+        Set(bat, "weaponType", ProjectX.Weapons.WeaponType.BaseballBat);
+        Set(bat, "weaponSet", ProjectX.Weapons.WeaponSet.Bludgeon);
+        ProjectX.Weapons.WeaponSetData bludgeon = new ProjectX.Weapons.WeaponSetData();
+        Set(bludgeon, "weaponSet", ProjectX.Weapons.WeaponSet.Bludgeon);
+        Set(bludgeon, "attackAnimLength", 1f);
+        Set(bludgeon, "deathAnimLength", 1f);
+        return Create<ProjectX.Weapons.WeaponManager>(null, ("weaponsData", Asset<ProjectX.Weapons.WeaponsData>(
+            ("weaponTypeData", new List<ProjectX.Weapons.WeaponTypeData> { bat }), ("weaponSetData", new List<ProjectX.Weapons.WeaponSetData> { bludgeon }))));
+    }
+
+    /// <summary>
+    /// A player carrying a bat, with its attack ability (then the other abilities given) driven by its
+    /// character abilities; spawned when a server runs.
+    /// </summary>
+    protected static ProjectX.Player.XPlayer ArmedPlayer(string name, params Type[] otherAbilities)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        go.AddComponent<UnityEngine.Networking.NetworkIdentity>();
+        ProjectX.Player.XPlayer player = go.AddComponent<ProjectX.Player.XPlayer>();
+        go.AddComponent<ProjectX.Player.PlayerKill>();
+        ProjectX.Weapons.PlayerWeapons weapons = go.AddComponent<ProjectX.Weapons.PlayerWeapons>();
+        Set(weapons, "currentWeaponType", ProjectX.Weapons.WeaponType.BaseballBat);
+        Set(weapons, "currentWeaponSet", ProjectX.Weapons.WeaponSet.Bludgeon);
+        ProjectX.Abilities.XPlayerAttack attack = go.AddComponent<ProjectX.Abilities.XPlayerAttack>();
+        Set(attack, "attackFrontAnimState", "Attack");
+        List<Opsive.ThirdPersonController.Abilities.Ability> abilities = new List<Opsive.ThirdPersonController.Abilities.Ability> { attack };
+        foreach (Type other in otherAbilities)
+            abilities.Add((Opsive.ThirdPersonController.Abilities.Ability)go.AddComponent(other));
+        Set(go.AddComponent<ProjectX.Abilities.PlayerAbilities>(), "m_Abilities", abilities.ToArray());
+        go.AddComponent<Opsive.ThirdPersonController.AnimatorMonitor>();
+        go.SetActive(true);
+        if (UnityEngine.Networking.NetworkServer.active)
+            UnityEngine.Networking.NetworkServer.Spawn(go);
+        return player;
+    }
+
     /// <summary>A new object under the parent.</summary>
     protected static GameObject Child(GameObject parent, string name)
     {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using ProjectX;
 using ProjectX.Abilities;
-using ProjectX.Weapons;
 using ProjectX.CoreGameLoop;
 using ProjectX.Data;
 using ProjectX.EventSystem;
@@ -145,37 +144,16 @@ public class JoinedPartsTests : GameTest
         return go;
     }
 
-    /// <summary>A player carrying a bat, with its attack ability driven by its character abilities.</summary>
-    static GameObject Attacker(string name) => Networked(name, go =>
-    {
-        go.AddComponent<XPlayer>();
-        go.AddComponent<PlayerKill>();
-        PlayerWeapons weapons = go.AddComponent<PlayerWeapons>();
-        Set(weapons, "currentWeaponType", WeaponType.BaseballBat);
-        Set(weapons, "currentWeaponSet", WeaponSet.Bludgeon);
-        XPlayerAttack attack = go.AddComponent<XPlayerAttack>();
-        Set(attack, "attackFrontAnimState", "Attack");
-        Set(go.AddComponent<PlayerAbilities>(), "m_Abilities", new Opsive.ThirdPersonController.Abilities.Ability[] { attack });
-        go.AddComponent<Opsive.ThirdPersonController.AnimatorMonitor>();
-    });
-
     [Fact]
     public void The_direction_the_server_starts_an_attack_with_picks_the_attacker_s_animation()
     {
         Networked("GameManager", go => go.AddComponent<GameManager>());
         Create<SELDELOR.AI.NPCManager>();
-        WeaponTypeData bat = new WeaponTypeData();
-        Set(bat, "weaponType", WeaponType.BaseballBat); Set(bat, "weaponSet", WeaponSet.Bludgeon);
-        WeaponSetData bludgeon = new WeaponSetData();
-        Set(bludgeon, "weaponSet", WeaponSet.Bludgeon); Set(bludgeon, "attackAnimLength", 1f); Set(bludgeon, "deathAnimLength", 1f);
-        WeaponsData weaponsData = ScriptableObject.CreateInstance<WeaponsData>();
-        Set(weaponsData, "weaponTypeData", new List<WeaponTypeData> { bat });
-        Set(weaponsData, "weaponSetData", new List<WeaponSetData> { bludgeon });
-        Create<WeaponManager>(null, ("weaponsData", weaponsData));
+        BatWeapons();
         Frames(1);
         Assert.True(NetworkServer.Listen(Port + 1));
         Networked("ExposureManager", go => Set(go.AddComponent<ExposureManager>(), "exposureData", ScriptableObject.CreateInstance<ExposureData>()));
-        GameObject front = Attacker("Front"), still = Attacker("Still");
+        GameObject front = ArmedPlayer("Front").gameObject, still = ArmedPlayer("Still").gameObject;
         GameObject victim = Networked("Victim", go => { go.AddComponent<XPlayer>(); go.AddComponent<PlayerKill>(); });
         Frames(1);
 

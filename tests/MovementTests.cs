@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using ProjectX.Abilities;
 using ProjectX.AI;
@@ -78,46 +79,73 @@ public class MovementTests : GameTest
     }
 
     /// <summary>PlayerKill's server check, as ServerStartAttack calls it on the attacker's object.</summary>
-    static bool ServerTryStartAttack(XPlayer attacker, uint victimID, out bool doFailedAttack)
+    static bool ServerTryStartAttack(XPlayer attacker, uint victimID, out bool doFailedAttack, out bool usedRiposte, out bool doStunAttack)
     {
         MethodInfo check = typeof(PlayerKill).GetMethod("ServerTryStartAttack", BindingFlags.Instance | BindingFlags.NonPublic);
         object[] args = { attacker.netId, new NetworkInstanceId(victimID), default(AttackDirectionState), Vector3.zero, Quaternion.identity, false, false, false };
         bool started = (bool)check.Invoke(attacker.GetComponent<PlayerKill>(), args);
-        doFailedAttack = (bool)args[6];
+        (usedRiposte, doFailedAttack, doStunAttack) = ((bool)args[5], (bool)args[6], (bool)args[7]);
         return started;
     }
 
     [Fact]
-    public void The_servers_attack_check_refuses_a_missing_dead_claimed_or_innocent_victim()
+    public void The_servers_attack_check_starts_a_quarry_kill_a_hunter_stun_or_a_riposte_and_refuses_a_missing_dead_claimed_or_innocent_victim()
     {
         GameManager game = Networked<GameManager>("GameManager");
         Networked<ProjectX.LobbyNetworkManager>("LobbyNetworkManager");
         Create<SELDELOR.AI.NPCManager>();
+        Create<ServerConfigList.ServerConfigManager>().CurrentServerConfig = Asset<ServerConfigList.ServerConfig>();
+        BatWeapons();
         Frames(1);
         Assert.True(NetworkServer.Listen(7801));
-        // The attacker has no attack ability: an attack that passed every check would go on to it (and throw).
-        XPlayer attacker = Networked<XPlayer>("Attacker", typeof(PlayerKill));
-        XPlayer victim = Networked<XPlayer>("Victim", typeof(PlayerKill));
-        XPlayer rival = Networked<XPlayer>("Rival", typeof(PlayerKill));
+        Networked<ExposureManager>("ExposureManager");
+        XPlayer attacker = ArmedPlayer("Attacker"), victim = ArmedPlayer("Victim"), rival = ArmedPlayer("Rival", typeof(XPlayerRiposte));
         NPC bystander = Networked<NPC>("Bystander", typeof(BehaviorDesigner.Runtime.BehaviorTree));
         Frames(1);
         // The state manager GameManager.OnStartServer makes first (its prefab spawns need a whole host).
         Set(game, "gameStateManager", new GameStateManager());
 
-        Assert.False(ServerTryStartAttack(attacker, 999, out bool failed));
+        Assert.False(ServerTryStartAttack(attacker, 999, out bool failed, out _, out _));
         Assert.False(failed);
 
-        Assert.False(ServerTryStartAttack(attacker, bystander.netId.Value, out failed));
+        Assert.False(ServerTryStartAttack(attacker, bystander.netId.Value, out failed, out _, out _));
         Assert.True(failed);
 
         victim.DeathPendingKillerID = rival.PlayerID;
-        Assert.False(ServerTryStartAttack(attacker, victim.PlayerID, out failed));
+        Assert.False(ServerTryStartAttack(attacker, victim.PlayerID, out failed, out _, out _));
         Assert.False(failed);
         victim.DeathPendingKillerID = 0;
 
+        // A round runs, ringing attacker -> victim -> rival -> attacker.
+        Set(Get(game, "gameStateManager"), "currentState", GameState.GameInProgress);
+        game.QuarryManager.StartGame(new List<uint> { attacker.PlayerID, victim.PlayerID, rival.PlayerID });
+        undo.Add(game.QuarryManager.GameEnd);
+        XPlayerAttack attack = attacker.GetComponent<XPlayerAttack>();
+
+        // The attack on one's quarry starts, as the server's StartAttack runs it: the victim's death is pending on the attacker.
+        attacker.GetComponent<PlayerKill>().StartAttack(attacker.netId, victim.gameObject, default, 0f, Vector3.zero, Quaternion.identity, true, false);
+        Assert.Equal(attacker.PlayerID, victim.DeathPendingKillerID);
+        Assert.Same(victim.gameObject, attack.Victim);
+        Assert.False(attack.UseStunAttack);
+
+        // The check alone from here (it does not look at an attack already running). An attack on one's hunter is a stun.
+        Assert.True(ServerTryStartAttack(attacker, rival.PlayerID, out _, out bool riposte, out bool stun));
+        Assert.Equal((false, true), (riposte, stun));
+        Assert.Same(rival.gameObject, attack.Victim);
+        Assert.True(attack.UseStunAttack);
+
+        // With its riposte up the victim turns the attack on the attacker.
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.ServerStartLevel), rival.PlayerID);
+        Frames(1);
+        Assert.True(rival.GetComponent<PlayerAbilities>().ServerTryStartAbility(rival.GetComponent<XPlayerRiposte>()));
+        Assert.True(ServerTryStartAttack(attacker, rival.PlayerID, out _, out riposte, out _));
+        Assert.True(riposte);
+        Assert.Same(attacker.gameObject, rival.GetComponent<XPlayerAttack>().Victim);
+        Assert.False(attack.IsActive);
+
         EventHandler.ExecuteEvent(victim.gameObject, Events.GetEventIDString(EventID.Die), new KillData());
         Assert.False(victim.IsAlive);
-        Assert.False(ServerTryStartAttack(attacker, victim.PlayerID, out failed));
+        Assert.False(ServerTryStartAttack(attacker, victim.PlayerID, out failed, out _, out _));
         Assert.False(failed);
     }
 }

@@ -3,13 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using BrareBex.UIListView;
+using I2.Loc;
 using ProjectX;
 using ProjectX.CoreGameLoop;
 using ProjectX.Data;
 using ProjectX.Networking;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -234,11 +238,11 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>A client of this process joining the host as the game's client does: connect, details, add player.</summary>
-    protected static NetworkClient Join(ulong lobbyID = 0, int frames = 70, Action<NetworkClient> listen = null)
+    protected static NetworkClient Join(ulong lobbyID = 0, int frames = 70, Action<NetworkClient> listen = null, int port = HostPort)
     {
         NetworkClient remote = new NetworkClient();
         listen?.Invoke(remote);
-        remote.Connect("127.0.0.1", HostPort);
+        remote.Connect("127.0.0.1", port);
         Frames(2);
         remote.Send((short)FavourNetworkMsgType.ClientDetailsMessage, new ClientDetailsMessage { lobbyID = lobbyID });
         remote.Send(MsgType.AddPlayer, new AddPlayerMessage());
@@ -316,6 +320,33 @@ public abstract class GameTest : IDisposable
             Set(popup, field, value);
         go.SetActive(true);
         return popup;
+    }
+
+    /// <summary>The row prefabs every list view takes, made in code.</summary>
+    protected static (string, object)[] RowPrefabs()
+    {
+        GameObject titleHolder = new GameObject("Title (asset)");
+        titleHolder.SetActive(false);
+        GameObject titleGo = Child(titleHolder, "Title");
+        UIListViewTitleElement title = titleGo.AddComponent<UIListViewTitleElement>();
+        Set(title, "TextLocalisationElement", Child(titleGo, "Text").AddComponent<Localize>());
+        return new (string, object)[] { ("titlePrefab", title),
+            ("inputElementPrefab", Row<UIListViewInputElement>((go, r) => r.tmpInputField = Child(go, "Field").AddComponent<TMP_InputField>())),
+            ("sliderElementPrefab", Row<UIListViewSliderElement>((go, r) =>
+            {
+                r.sliderField = Child(go, "Slider").AddComponent<Slider>();
+                r.minValue = Child(go, "Min").AddComponent<TextMeshProUGUI>();
+                r.maxValue = Child(go, "Max").AddComponent<TextMeshProUGUI>();
+                r.currentValue = Child(go, "Value").AddComponent<TextMeshProUGUI>();
+            })),
+            ("toggleElementPrefab", Row<UIListViewToggleElement>((go, r) => { r.toggleField = Child(go, "Toggle").AddComponent<Toggle>(); r.toggleField.graphic = Child(go, "Check").AddComponent<Image>(); })),
+            ("dropdownElementPrefab", Row<UIListViewDropdownElement>((go, r) => r.tmpDropdownField = Child(go, "Dropdown").AddComponent<TMP_Dropdown>())),
+            ("remapControlElementPrefab", Row<UIListViewRemapControlElement>((go, r) =>
+            {
+                Set(r, "actionNameLabel", Child(go, "Action").AddComponent<TextMeshProUGUI>());
+                Set(r, "remapButton", Child(go, "Button").AddComponent<Button>());
+                Set(r, "remapButtonLabel", Child(go, "Key").AddComponent<TextMeshProUGUI>());
+            })) };
     }
 
     /// <summary>A list-view row prefab (kept inactive, as an asset is) with its title text and localised title.</summary>

@@ -77,12 +77,7 @@ public class NetworkingTests : GameTest
     public void A_humiliation_resolved_on_the_host_reaches_the_clients_with_killer_and_victim()
     {
         UNetManager net = StartListenHost(NetworkMessageType.Humiliate);
-        NetworkClient remote = new NetworkClient();
-        remote.Connect("127.0.0.1", Port);
-        Frames(2);
-        remote.Send((short)FavourNetworkMsgType.ClientDetailsMessage, new ClientDetailsMessage());
-        remote.Send(MsgType.AddPlayer, new AddPlayerMessage());
-        Frames(70);
+        NetworkClient remote = Join(port: Port);
         uint hostPlayer = PlayerManager.Instance.LocalPlayerID;
         uint remotePlayer = ServerConnection(remote.connection.connectionId).playerControllers[0].gameObject.GetComponent<XPlayer>().PlayerID;
 

@@ -45,33 +45,6 @@ public class OptionsAndLoadoutTests : GameTest
     }
 
 
-    /// <summary>The row prefabs every list view takes, made in code.</summary>
-    static (string, object)[] RowPrefabs()
-    {
-        GameObject titleHolder = new GameObject("Title (asset)");
-        titleHolder.SetActive(false);
-        GameObject titleGo = Child(titleHolder, "Title");
-        UIListViewTitleElement title = titleGo.AddComponent<UIListViewTitleElement>();
-        Set(title, "TextLocalisationElement", Child(titleGo, "Text").AddComponent<Localize>());
-        return new (string, object)[] { ("titlePrefab", title),
-            ("inputElementPrefab", Row<UIListViewInputElement>((go, r) => r.tmpInputField = Child(go, "Field").AddComponent<TMP_InputField>())),
-            ("sliderElementPrefab", Row<UIListViewSliderElement>((go, r) =>
-            {
-                r.sliderField = Child(go, "Slider").AddComponent<Slider>();
-                r.minValue = Child(go, "Min").AddComponent<TextMeshProUGUI>();
-                r.maxValue = Child(go, "Max").AddComponent<TextMeshProUGUI>();
-                r.currentValue = Child(go, "Value").AddComponent<TextMeshProUGUI>();
-            })),
-            ("toggleElementPrefab", Row<UIListViewToggleElement>((go, r) => { r.toggleField = Child(go, "Toggle").AddComponent<Toggle>(); r.toggleField.graphic = Child(go, "Check").AddComponent<Image>(); })),
-            ("dropdownElementPrefab", Row<UIListViewDropdownElement>((go, r) => r.tmpDropdownField = Child(go, "Dropdown").AddComponent<TMP_Dropdown>())),
-            ("remapControlElementPrefab", Row<UIListViewRemapControlElement>((go, r) =>
-            {
-                Set(r, "actionNameLabel", Child(go, "Action").AddComponent<TextMeshProUGUI>());
-                Set(r, "remapButton", Child(go, "Button").AddComponent<Button>());
-                Set(r, "remapButtonLabel", Child(go, "Key").AddComponent<TextMeshProUGUI>());
-            })) };
-    }
-
     static SettingsConfig Defaults()
     {
         SettingsConfig c = ScriptableObject.CreateInstance<SettingsConfig>();

@@ -231,18 +231,12 @@ public class ScreensTests : GameTest
     public void Chat_typed_on_the_host_or_by_a_client_as_itself_reaches_everyone_and_a_forged_sender_or_a_draft_does_not()
     {
         Host();
-        NetworkClient remote = new NetworkClient();
         var atRemote = new List<(uint, string)>();
-        remote.RegisterHandler((short)FavourNetworkMsgType.GenericMessage, m =>
+        NetworkClient remote = Join(port: Port, listen: r => r.RegisterHandler((short)FavourNetworkMsgType.GenericMessage, m =>
         {
             ChatRecord record = (ChatRecord)Get(GenericMessage.ReadData(m.ReadMessage<ByteMessage>().data), "chatInfo");
             atRemote.Add((record.PlayerID, record.Message));
-        });
-        remote.Connect("127.0.0.1", Port);
-        Frames(2);
-        remote.Send((short)FavourNetworkMsgType.ClientDetailsMessage, new ClientDetailsMessage());
-        remote.Send(MsgType.AddPlayer, new AddPlayerMessage());
-        Frames(70);
+        }));
         uint hostPlayer = PlayerManager.Instance.LocalPlayerID;
         uint remotePlayer = NetworkServer.connections[remote.connection.connectionId].playerControllers[0].gameObject.GetComponent<XPlayer>().PlayerID;
 
@@ -291,22 +285,7 @@ public class ScreensTests : GameTest
     /// <summary>The create-server screen's list view over a server config, with every row prefab made in code; it builds its rows on its first frame.</summary>
     static ServerConfigListView ListView(ServerConfig data)
     {
-        GameObject titleHolder = new GameObject("Title (asset)");
-        titleHolder.SetActive(false);
-        GameObject titleGo = Child(titleHolder, "Title");
-        UIListViewTitleElement title = titleGo.AddComponent<UIListViewTitleElement>();
-        Set(title, "TextLocalisationElement", Child(titleGo, "Text").AddComponent<Localize>());
-        var view = Create<ServerConfigListView>("ServerConfigListView", ("data", data), ("localisationCategory", "Server"), ("titlePrefab", title),
-            ("inputElementPrefab", Row<UIListViewInputElement>((go, r) => r.tmpInputField = Child(go, "Field").AddComponent<TMP_InputField>())),
-            ("sliderElementPrefab", Row<UIListViewSliderElement>((go, r) =>
-            {
-                r.sliderField = Child(go, "Slider").AddComponent<Slider>();
-                r.minValue = Child(go, "Min").AddComponent<TextMeshProUGUI>();
-                r.maxValue = Child(go, "Max").AddComponent<TextMeshProUGUI>();
-                r.currentValue = Child(go, "Value").AddComponent<TextMeshProUGUI>();
-            })),
-            ("toggleElementPrefab", Row<UIListViewToggleElement>((go, r) => { r.toggleField = Child(go, "Toggle").AddComponent<Toggle>(); r.toggleField.graphic = Child(go, "Check").AddComponent<Image>(); })),
-            ("dropdownElementPrefab", Row<UIListViewDropdownElement>((go, r) => r.tmpDropdownField = Child(go, "Dropdown").AddComponent<TMP_Dropdown>())));
+        var view = Create<ServerConfigListView>("ServerConfigListView", RowPrefabs().Concat(new (string, object)[] { ("data", data), ("localisationCategory", "Server") }).ToArray());
         Frames(1);
         return view;
     }

@@ -45,6 +45,7 @@ public abstract class GameTest : IDisposable
         undo.ForEach(u => u());
         Application.logMessageReceived -= OnLog;
         UnityEngine.Networking.NetworkTransport.Shutdown();
+        ProjectX.Networking.UNetManager.hasShutdownNetwork = false;   // a dedicated server sets it for the rest of its process
         EngineLoop.Reset();
         try { Directory.Delete(Folder, true); } catch (IOException) { }
     }
@@ -152,6 +153,17 @@ public abstract class GameTest : IDisposable
         ProjectX.Levels.LevelsData levels = ScriptableObject.CreateInstance<ProjectX.Levels.LevelsData>();
         levels.levelData = new List<ProjectX.Levels.LevelData>();
         Create<ProjectX.Levels.LevelManager>("LevelManager", ("levelsData", levels));
+    }
+
+    /// <summary>A level manager whose one level is Dancehall, its scene loaded directly (no asset bundles).</summary>
+    protected static void DancehallLevel()
+    {
+        ProjectX.Levels.LevelData dancehall = new ProjectX.Levels.LevelData();
+        Set(dancehall, "levelType", ProjectX.Levels.LevelType.Dancehall);
+        Set(dancehall, "assetName", "Dancehall");
+        ProjectX.Levels.LevelsData levels = ScriptableObject.CreateInstance<ProjectX.Levels.LevelsData>();
+        levels.levelData = new List<ProjectX.Levels.LevelData> { dancehall };
+        Create<ProjectX.Levels.LevelManager>("LevelManager", ("levelsData", levels), ("LoadScenesDirectNoAssetBundles", true));
     }
 
     /// <summary>

@@ -37,12 +37,7 @@ public class JoinTests : GameTest
         foreach (var (name, value) in switches) commandLine.SetParamValue(name, value);
         Create<SteamManager>();
         Create<MatchmakingManager>();
-        LevelData dancehall = new LevelData();
-        Set(dancehall, "levelType", LevelType.Dancehall);
-        Set(dancehall, "assetName", "Dancehall");
-        LevelsData levels = ScriptableObject.CreateInstance<LevelsData>();
-        levels.levelData = new List<LevelData> { dancehall };
-        Create<LevelManager>("LevelManager", ("levelsData", levels), ("LoadScenesDirectNoAssetBundles", true));
+        DancehallLevel();
 
         GameObject go = new GameObject("UNetManager");
         go.tag = "UNetManager";

@@ -25,7 +25,6 @@ namespace BehaviorDesigner.Runtime
         private int tick;
         private TaskStatus executionStatus = TaskStatus.Inactive;
 
-        public int Group;
         public bool StartWhenEnabled = true;
         public bool PauseWhenDisabled;
         public bool RestartWhenComplete;
@@ -37,9 +36,6 @@ namespace BehaviorDesigner.Runtime
         public Task RootTask { get { return rootTask; } set { rootTask = value; initialized = false; } }
 
         public TaskStatus ExecutionStatus { get { return executionStatus; } }
-
-        public bool IsRunning { get { return executing && !paused; } }
-
 
         public SharedVariable GetVariable(string name)
         {
@@ -68,19 +64,6 @@ namespace BehaviorDesigner.Runtime
         {
             SharedVariable v = GetVariable(name);
             if (v != null) v.SetValue(value);
-        }
-
-        public T FindTask<T>() where T : Task
-        {
-            foreach (Task t in AllTasks()) if (t is T) return (T)t;
-            return null;
-        }
-
-        public List<T> FindTasks<T>() where T : Task
-        {
-            List<T> list = new List<T>();
-            foreach (Task t in AllTasks()) if (t is T) list.Add((T)t);
-            return list;
         }
 
         protected virtual void Start()

@@ -16,7 +16,6 @@ namespace BehaviorDesigner.Runtime
 
         public abstract object GetValue();
         public abstract void SetValue(object value);
-        public abstract System.Type ValueType { get; }
     }
 
     public abstract class SharedVariable<T> : SharedVariable
@@ -28,8 +27,6 @@ namespace BehaviorDesigner.Runtime
         public override object GetValue() { return mValue; }
 
         public override void SetValue(object value) { mValue = value == null ? default(T) : (T)value; }
-
-        public override System.Type ValueType { get { return typeof(T); } }
 
         public override string ToString() { return mValue == null ? "(null)" : mValue.ToString(); }
     }
@@ -67,6 +64,5 @@ namespace BehaviorDesigner.Runtime
 
     public class SharedGameObject : SharedVariable<GameObject>
     {
-        public static implicit operator SharedGameObject(GameObject value) { return new SharedGameObject { mValue = value }; }
     }
 }

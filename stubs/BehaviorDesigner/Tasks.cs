@@ -26,8 +26,6 @@ namespace BehaviorDesigner.Runtime.Tasks
         public Behavior Owner { get { return owner; } set { owner = value; } }
         public string FriendlyName { get { return friendlyName; } set { friendlyName = value; } }
         public bool Disabled { get { return disabled; } set { disabled = value; } }
-        /// <summary>True from OnStart until OnEnd.</summary>
-        public bool IsRunning { get { return isRunning; } }
 
         public virtual void OnAwake() { }
         public virtual void OnStart() { }
@@ -76,8 +74,6 @@ namespace BehaviorDesigner.Runtime.Tasks
             list.Clear();
         }
 
-        protected void StopCoroutine(Coroutine routine) { if (owner != null && routine != null) owner.StopCoroutine(routine); }
-
         private MethodInfo FindMethod(string name)
         {
             for (System.Type t = GetType(); t != null; t = t.BaseType)
@@ -104,7 +100,6 @@ namespace BehaviorDesigner.Runtime.Tasks
 
         public void AddChild(Task child) { children.Add(child); }
 
-        public virtual int MaxChildren() { return int.MaxValue; }
         public virtual int CurrentChildIndex() { return 0; }
         public virtual bool CanExecute() { return false; }
         public virtual void OnChildExecuted(TaskStatus childStatus) { }
@@ -121,7 +116,6 @@ namespace BehaviorDesigner.Runtime.Tasks
     {
         private TaskStatus executionStatus = TaskStatus.Inactive;
 
-        public override int MaxChildren() { return 1; }
         public override bool CanExecute() { return executionStatus == TaskStatus.Inactive || executionStatus == TaskStatus.Running; }
         public override void OnChildExecuted(TaskStatus childStatus) { executionStatus = childStatus; }
         public override void OnEnd() { executionStatus = TaskStatus.Inactive; }
@@ -137,20 +131,6 @@ namespace BehaviorDesigner.Runtime.Tasks
 
         public override int CurrentChildIndex() { return currentChildIndex; }
         public override bool CanExecute() { return currentChildIndex < children.Count && executionStatus != TaskStatus.Failure; }
-        public override void OnChildExecuted(TaskStatus childStatus) { currentChildIndex++; executionStatus = childStatus; }
-        public override void OnEnd() { executionStatus = TaskStatus.Inactive; currentChildIndex = 0; }
-    }
-
-    /// <summary>Runs its children in order until one succeeds.</summary>
-    public class Selector : Composite
-    {
-        private int currentChildIndex;
-        private TaskStatus executionStatus = TaskStatus.Inactive;
-
-        public Selector() { }
-
-        public override int CurrentChildIndex() { return currentChildIndex; }
-        public override bool CanExecute() { return currentChildIndex < children.Count && executionStatus != TaskStatus.Success; }
         public override void OnChildExecuted(TaskStatus childStatus) { currentChildIndex++; executionStatus = childStatus; }
         public override void OnEnd() { executionStatus = TaskStatus.Inactive; currentChildIndex = 0; }
     }

@@ -269,8 +269,6 @@ namespace I2.Loc
     public static class ScriptLocalization
     {
         public static string Get(string Term) { return LocalizationManager.GetTranslation(Term); }
-
-        public static string Get(string Term, bool FixForRTL) { return LocalizationManager.GetTranslation(Term, FixForRTL); }
     }
 
     /// <summary>Marks a string field as holding a term (the editor shows a popup of the terms).</summary>

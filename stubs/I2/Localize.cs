@@ -48,13 +48,6 @@ namespace I2.Loc
             OnLocalize(true);
         }
 
-        public void SetTerm(string primary, string secondary)
-        {
-            if (!string.IsNullOrEmpty(primary)) mTerm = primary;
-            mTermSecondary = secondary;
-            OnLocalize(true);
-        }
-
         public void OnLocalize(bool Force = false)
         {
             if (!Force && (!enabled || !gameObject.activeInHierarchy)) return;

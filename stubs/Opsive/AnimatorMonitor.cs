@@ -111,13 +111,5 @@ namespace Opsive.ThirdPersonController
         {
             return false;
         }
-
-        /// <summary>
-        /// Receiver of animation events: executes the named event on the character.
-        /// </summary>
-        public void ExecuteEvent(string eventName)
-        {
-            EventHandler.ExecuteEvent(m_Character != null ? m_Character : gameObject, eventName);
-        }
     }
 }

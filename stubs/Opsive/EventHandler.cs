@@ -161,19 +161,15 @@ namespace Opsive.ThirdPersonController
         public static void RegisterEvent<T1>(object obj, string eventName, Action<T1> handler) { if (obj != null) { Add(obj, eventName, handler); } }
         public static void RegisterEvent<T1, T2>(object obj, string eventName, Action<T1, T2> handler) { if (obj != null) { Add(obj, eventName, handler); } }
         public static void RegisterEvent<T1, T2, T3>(object obj, string eventName, Action<T1, T2, T3> handler) { if (obj != null) { Add(obj, eventName, handler); } }
-        public static void RegisterEvent<T1, T2, T3, T4>(object obj, string eventName, Action<T1, T2, T3, T4> handler) { if (obj != null) { Add(obj, eventName, handler); } }
 
         public static void UnregisterEvent(object obj, string eventName, Action handler) { if (obj != null) { Remove(obj, eventName, handler); } }
         public static void UnregisterEvent<T1>(object obj, string eventName, Action<T1> handler) { if (obj != null) { Remove(obj, eventName, handler); } }
         public static void UnregisterEvent<T1, T2>(object obj, string eventName, Action<T1, T2> handler) { if (obj != null) { Remove(obj, eventName, handler); } }
         public static void UnregisterEvent<T1, T2, T3>(object obj, string eventName, Action<T1, T2, T3> handler) { if (obj != null) { Remove(obj, eventName, handler); } }
-        public static void UnregisterEvent<T1, T2, T3, T4>(object obj, string eventName, Action<T1, T2, T3, T4> handler) { if (obj != null) { Remove(obj, eventName, handler); } }
 
         public static void ExecuteEvent(object obj, string eventName) { if (obj != null) { Run(Handlers(obj, eventName)); } }
         public static void ExecuteEvent<T1>(object obj, string eventName, T1 arg1) { if (obj != null) { Run(Handlers(obj, eventName), arg1); } }
         public static void ExecuteEvent<T1, T2>(object obj, string eventName, T1 arg1, T2 arg2) { if (obj != null) { Run(Handlers(obj, eventName), arg1, arg2); } }
-        public static void ExecuteEvent<T1, T2, T3>(object obj, string eventName, T1 arg1, T2 arg2, T3 arg3) { if (obj != null) { Run(Handlers(obj, eventName), arg1, arg2, arg3); } }
-        public static void ExecuteEvent<T1, T2, T3, T4>(object obj, string eventName, T1 arg1, T2 arg2, T3 arg3, T4 arg4) { if (obj != null) { Run(Handlers(obj, eventName), arg1, arg2, arg3, arg4); } }
         #endregion
 
         #region Invocation

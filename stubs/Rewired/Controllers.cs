@@ -55,7 +55,7 @@ namespace Rewired
 
     public class Mouse : Controller
     {
-        public const int AxisX = 0, AxisY = 1, Wheel = 2, LeftButton = 3, RightButton = 4;
+        public const int AxisX = 0, AxisY = 1, Wheel = 2, LeftButton = 3;
         private static readonly string[] s_Names = { "Mouse Horizontal", "Mouse Vertical", "Mouse Wheel", "Left Mouse Button", "Right Mouse Button", "Mouse Button 3", "Mouse Button 4", "Mouse Button 5", "Mouse Button 6", "Mouse Button 7" };
         private static readonly string[] s_Axes = { "Mouse X", "Mouse Y", "Mouse ScrollWheel" };
 
@@ -158,8 +158,6 @@ namespace Rewired
         public int id { get; private set; }
         public ControllerType controllerType { get; private set; }
         public int controllerId { get; private set; }
-        public int categoryId { get; private set; }
-        public int layoutId { get; private set; }
         public string categoryName { get; private set; }
         public string layoutName { get; private set; }
         public bool enabled { get; set; }

@@ -25,7 +25,6 @@ namespace Rewired
 
         public int id { get; private set; }
         public string name { get; private set; }
-        public string descriptiveName { get { return name; } }
         public bool isPlaying { get; set; }
         public ControllerHelper controllers { get; private set; }
 
@@ -41,9 +40,6 @@ namespace Rewired
         // ----- setting values (host and tests) -----
 
         public void SetButton(int actionId, bool pressed) { State(actionId).set = pressed ? 1f : 0f; }
-        public void SetButton(string actionName, bool pressed) { int a = ActionId(actionName); if (a >= 0) SetButton(a, pressed); }
-        public void SetAxis(int actionId, float value) { State(actionId).set = Mathf.Clamp(value, -1f, 1f); }
-        public void SetAxis(string actionName, float value) { int a = ActionId(actionName); if (a >= 0) SetAxis(a, value); }
         /// <summary>Releases everything set with SetButton/SetAxis.</summary>
         public void ClearSetValues() { foreach (ActionState s in states.Values) s.set = 0f; }
 
@@ -135,11 +131,8 @@ namespace Rewired
                 maps = new MapHelper(this);
             }
 
-            public Keyboard Keyboard { get { return (Keyboard)held.Find(c => c.type == ControllerType.Keyboard); } }
-            public Mouse Mouse { get { return (Mouse)held.Find(c => c.type == ControllerType.Mouse); } }
             public IList<Joystick> Joysticks { get { return held.FindAll(c => c is Joystick).ConvertAll(c => (Joystick)c).AsReadOnly(); } }
             public int joystickCount { get { return held.FindAll(c => c is Joystick).Count; } }
-            public int controllerCount { get { return held.Count; } }
             public IList<Controller> Controllers { get { return held.AsReadOnly(); } }
 
             public Controller GetController(ControllerType type, int controllerId)
@@ -203,26 +196,11 @@ namespace Rewired
                 return MapsOf(c).Find(m => m.categoryName == categoryName && m.layoutName == layoutName);
             }
 
-            public ControllerMap GetMap(ControllerType type, int controllerId, int categoryId, int layoutId)
-            {
-                return categoryId == 0 && layoutId == 0 ? GetMap(type, controllerId, DefaultMaps.Category, DefaultMaps.Layout) : null;
-            }
-
             /// <summary>Puts the default maps back on every controller of the type, dropping changes.</summary>
             public void LoadDefaultMaps(ControllerType type)
             {
                 foreach (Controller c in helper.Controllers)
                     if (c.type == type) maps[c] = new List<ControllerMap> { DefaultMaps.Create(c) };
-            }
-
-            public void SetMapsEnabled(bool state, string categoryName)
-            {
-                foreach (ControllerMap m in GetAllMaps()) if (m.categoryName == categoryName) m.enabled = state;
-            }
-
-            public void SetMapsEnabled(bool state, string categoryName, string layoutName)
-            {
-                foreach (ControllerMap m in GetAllMaps()) if (m.categoryName == categoryName && m.layoutName == layoutName) m.enabled = state;
             }
         }
     }

@@ -17,13 +17,6 @@ namespace Rewired
         public readonly string name;
         public readonly int controllerId;
         public readonly ControllerType controllerType;
-
-        public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-        {
-            this.name = name;
-            this.controllerId = controllerId;
-            this.controllerType = controllerType;
-        }
     }
 
     /// <summary>An action of the input configuration.</summary>
@@ -84,14 +77,6 @@ namespace Rewired
         /// <summary>Forgets the players and what they read, as the engine starts over (the frame count restarts with it).</summary>
         internal static void Reset() { s_Ready = false; }
 
-        internal static void RaiseConnected(Controller c, bool connected)
-        {
-            ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(c.name, c.id, c.type);
-            if (connected) { if (ControllerConnectedEvent != null) ControllerConnectedEvent(args); return; }
-            if (ControllerPreDisconnectEvent != null) ControllerPreDisconnectEvent(args);
-            if (ControllerDisconnectedEvent != null) ControllerDisconnectedEvent(args);
-        }
-
         public class PlayerHelper
         {
             private readonly List<Player> players = new List<Player>();
@@ -99,18 +84,10 @@ namespace Rewired
             internal void Add(Player p) { players.Add(p); }
 
             public IList<Player> AllPlayers { get { return players.AsReadOnly(); } }
-            public IList<Player> Players { get { return players.AsReadOnly(); } }
-            public int playerCount { get { return players.Count; } }
 
             public Player GetPlayer(int playerId)
             {
                 foreach (Player p in players) if (p.id == playerId) return p;
-                return null;
-            }
-
-            public Player GetPlayer(string name)
-            {
-                foreach (Player p in players) if (p.name == name) return p;
                 return null;
             }
         }
@@ -121,8 +98,6 @@ namespace Rewired
 
             public Keyboard Keyboard { get; private set; }
             public Mouse Mouse { get; private set; }
-            public IList<Joystick> Joysticks { get { return joysticks.AsReadOnly(); } }
-            public int joystickCount { get { return joysticks.Count; } }
 
             internal ControllerHelper()
             {
@@ -152,12 +127,6 @@ namespace Rewired
             private List<InputAction> actions;
 
             public IEnumerable<InputAction> Actions { get { return ActionList; } }
-
-            public InputAction GetAction(int actionId)
-            {
-                foreach (InputAction a in ActionList) if (a.id == actionId) return a;
-                return null;
-            }
 
             /// <summary>By name or descriptive name, ignoring case, spaces and underscores.</summary>
             public InputAction GetAction(string actionName)

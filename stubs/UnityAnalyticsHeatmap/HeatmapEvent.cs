@@ -18,9 +18,6 @@ namespace UnityAnalyticsHeatmap
 
         private static readonly List<Record> s_Sent = new List<Record>();
 
-        /// <summary>The events sent so far (the last MaxRecorded), oldest first.</summary>
-        public static IList<Record> Sent { get { return s_Sent.AsReadOnly(); } }
-
         /// <summary>A point with its time and rotation about the y axis.</summary>
         public static AnalyticsResult SendYRot(string eventName, Vector3 v, float time, float rotation, Dictionary<string, object> options = null)
         {

@@ -77,7 +77,6 @@ public static class AkSoundEngine
     private static readonly Dictionary<string, float> s_GlobalRTPC = new Dictionary<string, float>();
     private static readonly Dictionary<(GameObject, string), float> s_ObjectRTPC = new Dictionary<(GameObject, string), float>();
     private static readonly Dictionary<(GameObject, string), string> s_Switches = new Dictionary<(GameObject, string), string>();
-    private static readonly Dictionary<string, string> s_States = new Dictionary<string, string>();
     private static readonly Dictionary<string, int> s_Banks = new Dictionary<string, int>();
     private static readonly Dictionary<GameObject, (float obstruction, float occlusion)> s_Occlusion = new Dictionary<GameObject, (float, float)>();
     private static Dictionary<uint, string> s_EventNames;
@@ -144,30 +143,16 @@ public static class AkSoundEngine
         return s_EventNames.TryGetValue(id, out n) ? n : id.ToString();
     }
 
-    /// <summary>True while the event is "playing", which is until the frame after it was posted unless stopped.</summary>
-    public static bool IsPlaying(uint playingID)
-    {
-        foreach (Playing p in s_Playing) if (p.posted.playingID == playingID && !p.stopped) return true;
-        return false;
-    }
-
     /// <summary>Stops the object's events; their end-of-event callbacks still come on the next frame.</summary>
     public static void StopAll(GameObject gameObject)
     {
         foreach (Playing p in s_Playing) if (p.posted.gameObject == gameObject) p.stopped = true;
     }
 
-    public static void StopAll()
-    {
-        foreach (Playing p in s_Playing) p.stopped = true;
-    }
-
     public static void StopPlayingID(uint playingID, int transitionDuration)
     {
         foreach (Playing p in s_Playing) if (p.posted.playingID == playingID) p.stopped = true;
     }
-
-    public static void StopPlayingID(uint playingID) { StopPlayingID(playingID, 0); }
 
     public static void CancelEventCallback(uint playingID)
     {
@@ -180,34 +165,9 @@ public static class AkSoundEngine
         return AKRESULT.AK_Success;
     }
 
-    public static string GetSwitch(string switchGroup, GameObject gameObject)
-    {
-        string s;
-        return s_Switches.TryGetValue((gameObject, switchGroup), out s) ? s : null;
-    }
-
-    public static AKRESULT SetState(string stateGroup, string state)
-    {
-        s_States[stateGroup] = state;
-        return AKRESULT.AK_Success;
-    }
-
-    public static string GetState(string stateGroup)
-    {
-        string s;
-        return s_States.TryGetValue(stateGroup, out s) ? s : null;
-    }
-
     public static AKRESULT SetRTPCValue(string rtpcName, float value)
     {
         s_GlobalRTPC[rtpcName] = value;
-        return AKRESULT.AK_Success;
-    }
-
-    public static AKRESULT SetRTPCValue(string rtpcName, float value, GameObject gameObject)
-    {
-        if (gameObject == null) return SetRTPCValue(rtpcName, value);
-        s_ObjectRTPC[(gameObject, rtpcName)] = value;
         return AKRESULT.AK_Success;
     }
 

@@ -2,16 +2,16 @@
 namespace Steamworks
 {
 	// ---- user / game server connection ----
-	[CallbackIdentity(101)] public struct SteamServersConnected_t { public const int k_iCallback = 101; }
+	[CallbackIdentity(101)] public struct SteamServersConnected_t { }
 
 	[CallbackIdentity(102)]
-	public struct SteamServerConnectFailure_t { public const int k_iCallback = 102; public EResult m_eResult; public bool m_bStillRetrying; }
+	public struct SteamServerConnectFailure_t { }
 
 	[CallbackIdentity(103)]
-	public struct SteamServersDisconnected_t { public const int k_iCallback = 103; public EResult m_eResult; }
+	public struct SteamServersDisconnected_t { public EResult m_eResult; }
 
 	[CallbackIdentity(115)]
-	public struct GSPolicyResponse_t { public const int k_iCallback = 115; public byte m_bSecure; }
+	public struct GSPolicyResponse_t { public byte m_bSecure; }
 
 	[CallbackIdentity(143)]
 	public struct ValidateAuthTicketResponse_t
@@ -25,20 +25,15 @@ namespace Steamworks
 	[CallbackIdentity(163)]
 	public struct GetAuthSessionTicketResponse_t { public const int k_iCallback = 163; public HAuthTicket m_hAuthTicket; public EResult m_eResult; }
 
-	[CallbackIdentity(201)]
-	public struct GSClientApprove_t { public const int k_iCallback = 201; public CSteamID m_SteamID; public CSteamID m_OwnerSteamID; }
-
-
-
 	// ---- friends ----
 	[CallbackIdentity(304)]
-	public struct PersonaStateChange_t { public const int k_iCallback = 304; public ulong m_ulSteamID; public EPersonaChange m_nChangeFlags; }
+	public struct PersonaStateChange_t { public ulong m_ulSteamID; public EPersonaChange m_nChangeFlags; }
 
 	[CallbackIdentity(332)]
 	public struct GameServerChangeRequested_t { public const int k_iCallback = 332; public string m_rgchServer; public string m_rgchPassword; }
 
 	[CallbackIdentity(333)]
-	public struct GameLobbyJoinRequested_t { public const int k_iCallback = 333; public CSteamID m_steamIDLobby; public CSteamID m_steamIDFriend; }
+	public struct GameLobbyJoinRequested_t { public CSteamID m_steamIDLobby; }
 
 	[CallbackIdentity(337)]
 	public struct GameRichPresenceJoinRequested_t { public const int k_iCallback = 337; public CSteamID m_steamIDFriend; public string m_rgchConnect; }
@@ -49,29 +44,26 @@ namespace Steamworks
 		public uint m_unGameIP;
 		public ushort m_usGamePort;
 		public ushort m_usQueryPort;
-		public CSteamID m_steamIDLobby;
 	}
 
 	// ---- lobbies ----
 	[CallbackIdentity(503)]
-	public struct LobbyInvite_t { public const int k_iCallback = 503; public ulong m_ulSteamIDUser; public ulong m_ulSteamIDLobby; public ulong m_ulGameID; }
+	public struct LobbyInvite_t { public ulong m_ulSteamIDLobby; }
 
 	[CallbackIdentity(504)]
 	public struct LobbyEnter_t
 	{
-		public const int k_iCallback = 504;
 		public ulong m_ulSteamIDLobby;
 		public bool m_bLocked;
 		public uint m_EChatRoomEnterResponse;
 	}
 
 	[CallbackIdentity(505)]
-	public struct LobbyDataUpdate_t { public const int k_iCallback = 505; public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
+	public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
 
 	[CallbackIdentity(506)]
 	public struct LobbyChatUpdate_t
 	{
-		public const int k_iCallback = 506;
 		public ulong m_ulSteamIDLobby;
 		public ulong m_ulSteamIDUserChanged;
 		public ulong m_ulSteamIDMakingChange;
@@ -81,7 +73,6 @@ namespace Steamworks
 	[CallbackIdentity(507)]
 	public struct LobbyChatMsg_t
 	{
-		public const int k_iCallback = 507;
 		public ulong m_ulSteamIDLobby;
 		public ulong m_ulSteamIDUser;
 		public byte m_eChatEntryType;
@@ -91,31 +82,24 @@ namespace Steamworks
 	[CallbackIdentity(509)]
 	public struct LobbyGameCreated_t
 	{
-		public const int k_iCallback = 509;
-		public ulong m_ulSteamIDLobby;
-		public uint m_unIP;
 	}
 
-	[CallbackIdentity(510)]
-	public struct LobbyMatchList_t { public const int k_iCallback = 510; public uint m_nLobbiesMatching; }
-
 	[CallbackIdentity(512)]
-	public struct LobbyKicked_t { public const int k_iCallback = 512; public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDAdmin; public byte m_bKickedDueToDisconnect; }
+	public struct LobbyKicked_t { public ulong m_ulSteamIDLobby; }
 
 	[CallbackIdentity(513)]
-	public struct LobbyCreated_t { public const int k_iCallback = 513; public EResult m_eResult; public ulong m_ulSteamIDLobby; }
+	public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
 
 	// ---- stats, achievements, leaderboards ----
 	[CallbackIdentity(1101)]
-	public struct UserStatsReceived_t { public const int k_iCallback = 1101; public ulong m_nGameID; public EResult m_eResult; public CSteamID m_steamIDUser; }
+	public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; public CSteamID m_steamIDUser; }
 
 	[CallbackIdentity(1102)]
-	public struct UserStatsStored_t { public const int k_iCallback = 1102; public ulong m_nGameID; public EResult m_eResult; }
+	public struct UserStatsStored_t { public ulong m_nGameID; public EResult m_eResult; }
 
 	[CallbackIdentity(1103)]
 	public struct UserAchievementStored_t
 	{
-		public const int k_iCallback = 1103;
 		public ulong m_nGameID;
 		public string m_rgchAchievementName;
 		public uint m_nCurProgress;
@@ -123,12 +107,11 @@ namespace Steamworks
 	}
 
 	[CallbackIdentity(1104)]
-	public struct LeaderboardFindResult_t { public const int k_iCallback = 1104; public SteamLeaderboard_t m_hSteamLeaderboard; public byte m_bLeaderboardFound; }
+	public struct LeaderboardFindResult_t { public SteamLeaderboard_t m_hSteamLeaderboard; public byte m_bLeaderboardFound; }
 
 	[CallbackIdentity(1105)]
 	public struct LeaderboardScoresDownloaded_t
 	{
-		public const int k_iCallback = 1105;
 		public SteamLeaderboard_t m_hSteamLeaderboard;
 		public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
 		public int m_cEntryCount;
@@ -137,7 +120,6 @@ namespace Steamworks
 	[CallbackIdentity(1106)]
 	public struct LeaderboardScoreUploaded_t
 	{
-		public const int k_iCallback = 1106;
 		public byte m_bSuccess;
 		public SteamLeaderboard_t m_hSteamLeaderboard;
 		public int m_nScore;
@@ -156,21 +138,13 @@ namespace Steamworks
 
 	// ---- P2P networking ----
 	[CallbackIdentity(1202)]
-	public struct P2PSessionRequest_t { public const int k_iCallback = 1202; public CSteamID m_steamIDRemote; }
+	public struct P2PSessionRequest_t { public CSteamID m_steamIDRemote; }
 
 	[CallbackIdentity(1203)]
-	public struct P2PSessionConnectFail_t { public const int k_iCallback = 1203; public CSteamID m_steamIDRemote; public byte m_eP2PSessionError; }
-
-	public struct P2PSessionState_t
-	{
-		public byte m_bConnectionActive;
-		public byte m_bConnecting;
-		public byte m_eP2PSessionError;
-		public uint m_nRemoteIP;
-	}
+	public struct P2PSessionConnectFail_t { public CSteamID m_steamIDRemote; public byte m_eP2PSessionError; }
 
 	// ---- controller ----
 	public struct ControllerDigitalActionData_t { public byte bState; public byte bActive; }
 
-	public struct ControllerAnalogActionData_t { public EControllerSourceMode eMode; public float x; public float y; public byte bActive; }
+	public struct ControllerAnalogActionData_t { public float x; public float y; }
 }

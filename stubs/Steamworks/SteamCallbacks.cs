@@ -116,11 +116,6 @@ namespace Steamworks
 				if (callResults.TryGetValue(handle, out ICallbackTarget current) && current == target) callResults.Remove(handle);
 			}
 		}
-
-		internal static bool IsCallResultPending(ulong handle, ICallbackTarget target)
-		{
-			lock (Gate) return callResults.TryGetValue(handle, out ICallbackTarget current) && current == target;
-		}
 	}
 
 	/// <summary>A handler for every callback of type T; it stays registered until Unregister or Dispose.</summary>
@@ -184,8 +179,6 @@ namespace Steamworks
 		private event APIDispatchDelegate m_Func;
 		private SteamAPICall_t m_hAPICall = SteamAPICall_t.Invalid;
 
-		public SteamAPICall_t Handle => m_hAPICall;
-
 		public static CallResult<T> Create(APIDispatchDelegate func = null) => new CallResult<T>(func);
 
 		public CallResult(APIDispatchDelegate func = null)
@@ -200,11 +193,6 @@ namespace Steamworks
 			if (m_hAPICall != SteamAPICall_t.Invalid) SteamDispatch.ClearCallResult(m_hAPICall.m_SteamAPICall, this);
 			m_hAPICall = hAPICall;
 			if (hAPICall != SteamAPICall_t.Invalid) SteamDispatch.SetCallResult(hAPICall.m_SteamAPICall, this);
-		}
-
-		public bool IsActive()
-		{
-			return m_hAPICall != SteamAPICall_t.Invalid && SteamDispatch.IsCallResultPending(m_hAPICall.m_SteamAPICall, this);
 		}
 
 		public void Cancel()

@@ -16,12 +16,6 @@ namespace Steamworks
 			return true;
 		}
 
-		public static bool Shutdown()
-		{
-			initialized = false;
-			return true;
-		}
-
 		public static void RunFrame() { }
 
 		/// <summary>Writes no handles and returns 0: no controller is connected.</summary>

@@ -112,18 +112,6 @@ namespace Steamworks
 		k_ELobbyTypeInvisible = 3,
 	}
 
-	public enum ELobbyComparison
-	{
-		k_ELobbyComparisonEqualToOrLessThan = -2,
-		k_ELobbyComparisonLessThan = -1,
-		k_ELobbyComparisonEqual = 0,
-		k_ELobbyComparisonGreaterThan = 1,
-		k_ELobbyComparisonEqualToOrGreaterThan = 2,
-		k_ELobbyComparisonNotEqual = 3,
-	}
-
-
-
 	[Flags]
 	public enum EPersonaChange
 	{
@@ -200,26 +188,6 @@ namespace Steamworks
 		k_EAuthSessionResponseAuthTicketInvalidAlreadyUsed = 7,
 		k_EAuthSessionResponseAuthTicketInvalid = 8,
 		k_EAuthSessionResponsePublisherIssuedBan = 9,
-	}
-
-	public enum EDenyReason
-	{
-		k_EDenyInvalid = 0,
-		k_EDenyInvalidVersion = 1,
-		k_EDenyGeneric = 2,
-		k_EDenyNotLoggedOn = 3,
-		k_EDenyNoLicense = 4,
-		k_EDenyCheater = 5,
-		k_EDenyLoggedInElseWhere = 6,
-		k_EDenyUnknownText = 7,
-		k_EDenyIncompatibleAnticheat = 8,
-		k_EDenyMemoryCorruption = 9,
-		k_EDenyIncompatibleSoftware = 10,
-		k_EDenySteamConnectionLost = 11,
-		k_EDenySteamConnectionError = 12,
-		k_EDenySteamResponseTimedOut = 13,
-		k_EDenySteamValidationStalled = 14,
-		k_EDenySteamOwnerLeftGuestUser = 15,
 	}
 
 	public enum EServerMode
@@ -309,21 +277,6 @@ namespace Steamworks
 		k_EControllerActionOrigin_Gyro_Yaw,
 		k_EControllerActionOrigin_Gyro_Roll,
 		k_EControllerActionOrigin_Count,
-	}
-
-	public enum EControllerSourceMode
-	{
-		k_EControllerSourceMode_None,
-		k_EControllerSourceMode_Dpad,
-		k_EControllerSourceMode_Buttons,
-		k_EControllerSourceMode_FourButtons,
-		k_EControllerSourceMode_AbsoluteMouse,
-		k_EControllerSourceMode_RelativeMouse,
-		k_EControllerSourceMode_JoystickMove,
-		k_EControllerSourceMode_JoystickCamera,
-		k_EControllerSourceMode_ScrollWheel,
-		k_EControllerSourceMode_Trigger,
-		k_EControllerSourceMode_TouchMenu,
 	}
 
 	public enum ECheckFileSignature

@@ -7,11 +7,11 @@ namespace Steamworks
 {
 	public static class SteamGameServer
 	{
-		private sealed class Player { public string Name = string.Empty; public uint Score; public DateTime Joined = DateTime.UtcNow; }
+		private sealed class Player { public string Name = string.Empty; public uint Score; }
 
 		private static bool running, loggedOn, heartbeats, dedicated, passworded;
 		private static uint bindIP, flags;
-		private static ushort gamePort, queryPort, spectatorPort;
+		private static ushort gamePort, queryPort;
 		private static EServerMode mode;
 		private static string version = string.Empty, product = string.Empty, description = string.Empty, modDir = string.Empty;
 		private static string serverName = string.Empty, mapName = string.Empty, tags = string.Empty, gameData = string.Empty, region = string.Empty;
@@ -128,15 +128,6 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) return new List<KeyValuePair<string, string>>(keyValues);
 		}
 
-		internal static List<Tuple<string, int, float>> PlayerList()
-		{
-			var list = new List<Tuple<string, int, float>>();
-			lock (SteamDispatch.Gate)
-				foreach (Player p in players.Values)
-					list.Add(Tuple.Create(p.Name, (int)p.Score, (float)(DateTime.UtcNow - p.Joined).TotalSeconds));
-			return list;
-		}
-
 		private static int VersionNumber(string text)
 		{
 			string digits = string.Empty;
@@ -228,8 +219,6 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) steamId = CSteamID.Nil;
 			SteamDispatch.Post(SteamDispatch.Server, new SteamServersDisconnected_t { m_eResult = EResult.k_EResultOK });
 		}
-
-		public static bool BLoggedOn() { lock (SteamDispatch.Gate) return loggedOn; }
 
 		public static bool BSecure() { lock (SteamDispatch.Gate) return loggedOn && mode == EServerMode.eServerModeAuthenticationAndSecure; }
 

@@ -33,10 +33,6 @@ namespace Steamworks
 		public override bool Equals(object other) => other is AccountID_t o && o.m_AccountID == m_AccountID;
 		public bool Equals(AccountID_t other) => other.m_AccountID == m_AccountID;
 		public override int GetHashCode() => m_AccountID.GetHashCode();
-		public static bool operator ==(AccountID_t x, AccountID_t y) => x.m_AccountID == y.m_AccountID;
-		public static bool operator !=(AccountID_t x, AccountID_t y) => x.m_AccountID != y.m_AccountID;
-		public static explicit operator AccountID_t(uint value) => new AccountID_t(value);
-		public static explicit operator uint(AccountID_t that) => that.m_AccountID;
 	}
 
 	/// <summary>64-bit Steam id: universe (8 bits) | account type (4) | instance (20) | account id (32).</summary>
@@ -51,9 +47,6 @@ namespace Steamworks
 		public ulong m_SteamID;
 
 		public CSteamID(ulong ulSteamID) { m_SteamID = ulSteamID; }
-
-		public CSteamID(AccountID_t unAccountID, EUniverse eUniverse, EAccountType eAccountType)
-			: this(unAccountID, eAccountType == EAccountType.k_EAccountTypeIndividual ? 1u : 0u, eUniverse, eAccountType) { }
 
 		public CSteamID(AccountID_t unAccountID, uint unAccountInstance, EUniverse eUniverse, EAccountType eAccountType)
 		{
@@ -86,40 +79,28 @@ namespace Steamworks
 		public int CompareTo(CSteamID other) => m_SteamID.CompareTo(other.m_SteamID);
 		public static bool operator ==(CSteamID x, CSteamID y) => x.m_SteamID == y.m_SteamID;
 		public static bool operator !=(CSteamID x, CSteamID y) => x.m_SteamID != y.m_SteamID;
-		public static explicit operator CSteamID(ulong value) => new CSteamID(value);
-		public static explicit operator ulong(CSteamID that) => that.m_SteamID;
 	}
 
 	/// <summary>Game id: for a plain app it is the app id in the low 24 bits, type 0.</summary>
 	[Serializable]
 	public struct CGameID : IEquatable<CGameID>
 	{
-		public enum EGameIDType { k_EGameIDTypeApp = 0, k_EGameIDTypeGameMod = 1, k_EGameIDTypeShortcut = 2, k_EGameIDTypeP2P = 3 }
-
 		public ulong m_GameID;
 
-		public CGameID(ulong GameID) { m_GameID = GameID; }
 		public CGameID(AppId_t nAppID) { m_GameID = nAppID.m_AppId & 0xFFFFFFu; }
 
 		public AppId_t AppID() => new AppId_t((uint)(m_GameID & 0xFFFFFF));
-		public EGameIDType Type() => (EGameIDType)((m_GameID >> 24) & 0xFF);
-		public bool IsValid() => Type() == EGameIDType.k_EGameIDTypeApp ? AppID() != AppId_t.Invalid : m_GameID != 0;
-		public void Reset() { m_GameID = 0; }
 
 		public override string ToString() => m_GameID.ToString();
 		public override bool Equals(object other) => other is CGameID o && o.m_GameID == m_GameID;
 		public bool Equals(CGameID other) => other.m_GameID == m_GameID;
 		public override int GetHashCode() => m_GameID.GetHashCode();
-		public static bool operator ==(CGameID x, CGameID y) => x.m_GameID == y.m_GameID;
-		public static bool operator !=(CGameID x, CGameID y) => x.m_GameID != y.m_GameID;
-		public static explicit operator CGameID(ulong value) => new CGameID(value);
 		public static explicit operator ulong(CGameID that) => that.m_GameID;
 	}
 
 	[Serializable]
 	public struct AppId_t : IEquatable<AppId_t>, IComparable<AppId_t>
 	{
-		public static readonly AppId_t Invalid = new AppId_t(0);
 		public uint m_AppId;
 		public AppId_t(uint value) { m_AppId = value; }
 		public override string ToString() => m_AppId.ToString();
@@ -129,8 +110,6 @@ namespace Steamworks
 		public int CompareTo(AppId_t other) => m_AppId.CompareTo(other.m_AppId);
 		public static bool operator ==(AppId_t x, AppId_t y) => x.m_AppId == y.m_AppId;
 		public static bool operator !=(AppId_t x, AppId_t y) => x.m_AppId != y.m_AppId;
-		public static explicit operator AppId_t(uint value) => new AppId_t(value);
-		public static explicit operator uint(AppId_t that) => that.m_AppId;
 	}
 
 	[Serializable]
@@ -145,8 +124,6 @@ namespace Steamworks
 		public override int GetHashCode() => m_HAuthTicket.GetHashCode();
 		public static bool operator ==(HAuthTicket x, HAuthTicket y) => x.m_HAuthTicket == y.m_HAuthTicket;
 		public static bool operator !=(HAuthTicket x, HAuthTicket y) => x.m_HAuthTicket != y.m_HAuthTicket;
-		public static explicit operator HAuthTicket(uint value) => new HAuthTicket(value);
-		public static explicit operator uint(HAuthTicket that) => that.m_HAuthTicket;
 	}
 
 	public struct HServerListRequest : IEquatable<HServerListRequest>
@@ -160,8 +137,6 @@ namespace Steamworks
 		public override int GetHashCode() => m_HServerListRequest.GetHashCode();
 		public static bool operator ==(HServerListRequest x, HServerListRequest y) => x.m_HServerListRequest == y.m_HServerListRequest;
 		public static bool operator !=(HServerListRequest x, HServerListRequest y) => x.m_HServerListRequest != y.m_HServerListRequest;
-		public static explicit operator HServerListRequest(IntPtr value) => new HServerListRequest(value);
-		public static explicit operator IntPtr(HServerListRequest that) => that.m_HServerListRequest;
 	}
 
 	public struct HServerQuery : IEquatable<HServerQuery>
@@ -175,8 +150,6 @@ namespace Steamworks
 		public override int GetHashCode() => m_HServerQuery.GetHashCode();
 		public static bool operator ==(HServerQuery x, HServerQuery y) => x.m_HServerQuery == y.m_HServerQuery;
 		public static bool operator !=(HServerQuery x, HServerQuery y) => x.m_HServerQuery != y.m_HServerQuery;
-		public static explicit operator HServerQuery(int value) => new HServerQuery(value);
-		public static explicit operator int(HServerQuery that) => that.m_HServerQuery;
 	}
 
 	public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
@@ -190,8 +163,6 @@ namespace Steamworks
 		public override int GetHashCode() => m_SteamAPICall.GetHashCode();
 		public static bool operator ==(SteamAPICall_t x, SteamAPICall_t y) => x.m_SteamAPICall == y.m_SteamAPICall;
 		public static bool operator !=(SteamAPICall_t x, SteamAPICall_t y) => x.m_SteamAPICall != y.m_SteamAPICall;
-		public static explicit operator SteamAPICall_t(ulong value) => new SteamAPICall_t(value);
-		public static explicit operator ulong(SteamAPICall_t that) => that.m_SteamAPICall;
 	}
 
 	public struct SteamLeaderboard_t : IEquatable<SteamLeaderboard_t>
@@ -202,10 +173,6 @@ namespace Steamworks
 		public override bool Equals(object other) => other is SteamLeaderboard_t o && o.m_SteamLeaderboard == m_SteamLeaderboard;
 		public bool Equals(SteamLeaderboard_t other) => other.m_SteamLeaderboard == m_SteamLeaderboard;
 		public override int GetHashCode() => m_SteamLeaderboard.GetHashCode();
-		public static bool operator ==(SteamLeaderboard_t x, SteamLeaderboard_t y) => x.m_SteamLeaderboard == y.m_SteamLeaderboard;
-		public static bool operator !=(SteamLeaderboard_t x, SteamLeaderboard_t y) => x.m_SteamLeaderboard != y.m_SteamLeaderboard;
-		public static explicit operator SteamLeaderboard_t(ulong value) => new SteamLeaderboard_t(value);
-		public static explicit operator ulong(SteamLeaderboard_t that) => that.m_SteamLeaderboard;
 	}
 
 	public struct SteamLeaderboardEntries_t : IEquatable<SteamLeaderboardEntries_t>
@@ -216,24 +183,15 @@ namespace Steamworks
 		public override bool Equals(object other) => other is SteamLeaderboardEntries_t o && o.m_SteamLeaderboardEntries == m_SteamLeaderboardEntries;
 		public bool Equals(SteamLeaderboardEntries_t other) => other.m_SteamLeaderboardEntries == m_SteamLeaderboardEntries;
 		public override int GetHashCode() => m_SteamLeaderboardEntries.GetHashCode();
-		public static bool operator ==(SteamLeaderboardEntries_t x, SteamLeaderboardEntries_t y) => x.m_SteamLeaderboardEntries == y.m_SteamLeaderboardEntries;
-		public static bool operator !=(SteamLeaderboardEntries_t x, SteamLeaderboardEntries_t y) => x.m_SteamLeaderboardEntries != y.m_SteamLeaderboardEntries;
-		public static explicit operator SteamLeaderboardEntries_t(ulong value) => new SteamLeaderboardEntries_t(value);
-		public static explicit operator ulong(SteamLeaderboardEntries_t that) => that.m_SteamLeaderboardEntries;
 	}
 
 	public struct ControllerHandle_t : IEquatable<ControllerHandle_t>
 	{
 		public ulong m_ControllerHandle;
-		public ControllerHandle_t(ulong value) { m_ControllerHandle = value; }
 		public override string ToString() => m_ControllerHandle.ToString();
 		public override bool Equals(object other) => other is ControllerHandle_t o && o.m_ControllerHandle == m_ControllerHandle;
 		public bool Equals(ControllerHandle_t other) => other.m_ControllerHandle == m_ControllerHandle;
 		public override int GetHashCode() => m_ControllerHandle.GetHashCode();
-		public static bool operator ==(ControllerHandle_t x, ControllerHandle_t y) => x.m_ControllerHandle == y.m_ControllerHandle;
-		public static bool operator !=(ControllerHandle_t x, ControllerHandle_t y) => x.m_ControllerHandle != y.m_ControllerHandle;
-		public static explicit operator ControllerHandle_t(ulong value) => new ControllerHandle_t(value);
-		public static explicit operator ulong(ControllerHandle_t that) => that.m_ControllerHandle;
 	}
 
 	public struct ControllerActionSetHandle_t : IEquatable<ControllerActionSetHandle_t>
@@ -246,8 +204,6 @@ namespace Steamworks
 		public override int GetHashCode() => m_ControllerActionSetHandle.GetHashCode();
 		public static bool operator ==(ControllerActionSetHandle_t x, ControllerActionSetHandle_t y) => x.m_ControllerActionSetHandle == y.m_ControllerActionSetHandle;
 		public static bool operator !=(ControllerActionSetHandle_t x, ControllerActionSetHandle_t y) => x.m_ControllerActionSetHandle != y.m_ControllerActionSetHandle;
-		public static explicit operator ControllerActionSetHandle_t(ulong value) => new ControllerActionSetHandle_t(value);
-		public static explicit operator ulong(ControllerActionSetHandle_t that) => that.m_ControllerActionSetHandle;
 	}
 
 	public struct ControllerDigitalActionHandle_t : IEquatable<ControllerDigitalActionHandle_t>
@@ -258,10 +214,6 @@ namespace Steamworks
 		public override bool Equals(object other) => other is ControllerDigitalActionHandle_t o && o.m_ControllerDigitalActionHandle == m_ControllerDigitalActionHandle;
 		public bool Equals(ControllerDigitalActionHandle_t other) => other.m_ControllerDigitalActionHandle == m_ControllerDigitalActionHandle;
 		public override int GetHashCode() => m_ControllerDigitalActionHandle.GetHashCode();
-		public static bool operator ==(ControllerDigitalActionHandle_t x, ControllerDigitalActionHandle_t y) => x.m_ControllerDigitalActionHandle == y.m_ControllerDigitalActionHandle;
-		public static bool operator !=(ControllerDigitalActionHandle_t x, ControllerDigitalActionHandle_t y) => x.m_ControllerDigitalActionHandle != y.m_ControllerDigitalActionHandle;
-		public static explicit operator ControllerDigitalActionHandle_t(ulong value) => new ControllerDigitalActionHandle_t(value);
-		public static explicit operator ulong(ControllerDigitalActionHandle_t that) => that.m_ControllerDigitalActionHandle;
 	}
 
 	public struct ControllerAnalogActionHandle_t : IEquatable<ControllerAnalogActionHandle_t>
@@ -274,7 +226,5 @@ namespace Steamworks
 		public override int GetHashCode() => m_ControllerAnalogActionHandle.GetHashCode();
 		public static bool operator ==(ControllerAnalogActionHandle_t x, ControllerAnalogActionHandle_t y) => x.m_ControllerAnalogActionHandle == y.m_ControllerAnalogActionHandle;
 		public static bool operator !=(ControllerAnalogActionHandle_t x, ControllerAnalogActionHandle_t y) => x.m_ControllerAnalogActionHandle != y.m_ControllerAnalogActionHandle;
-		public static explicit operator ControllerAnalogActionHandle_t(ulong value) => new ControllerAnalogActionHandle_t(value);
-		public static explicit operator ulong(ControllerAnalogActionHandle_t that) => that.m_ControllerAnalogActionHandle;
 	}
 }

@@ -19,17 +19,11 @@ namespace Steamworks
 			public bool Joinable = true;
 			public ulong Owner;
 			public readonly List<ulong> Members = new List<ulong>();
-			public readonly Dictionary<string, string> Data = new Dictionary<string, string>();
 			public readonly Dictionary<ulong, Dictionary<string, string>> MemberData = new Dictionary<ulong, Dictionary<string, string>>();
 			public readonly List<ChatEntry> Chat = new List<ChatEntry>();
 		}
 
-		private sealed class Filter { public string Key; public string Text; public int Number; public ELobbyComparison Comparison; public bool Numeric; public bool Near; }
-
 		private static readonly Dictionary<ulong, Lobby> lobbies = new Dictionary<ulong, Lobby>();
-		private static readonly List<Filter> filters = new List<Filter>();
-		private static int filterSlots = -1, filterCount = -1;
-		private static List<ulong> lastLobbyList = new List<ulong>();
 		private static uint nextLobby = 1;
 
 		private static ulong Me => SteamSession.UserId.m_SteamID;
@@ -226,37 +220,5 @@ namespace Steamworks
 		}
 
 		// ---- lobby search ----
-
-
-
-
-
-
-
-
-		private static string Value(Lobby lobby, string key) => key != null && lobby.Data.TryGetValue(key, out string v) ? v : string.Empty;
-
-		private static bool Passes(Lobby lobby, Filter f)
-		{
-			string value = Value(lobby, f.Key);
-			int cmp;
-			if (f.Numeric)
-			{
-				if (!int.TryParse(value, out int n)) return false;
-				cmp = n.CompareTo(f.Number);
-			}
-			else cmp = string.Compare(value, f.Text, StringComparison.Ordinal);
-			switch (f.Comparison)
-			{
-				case ELobbyComparison.k_ELobbyComparisonEqualToOrLessThan: return cmp <= 0;
-				case ELobbyComparison.k_ELobbyComparisonLessThan: return cmp < 0;
-				case ELobbyComparison.k_ELobbyComparisonEqual: return cmp == 0;
-				case ELobbyComparison.k_ELobbyComparisonGreaterThan: return cmp > 0;
-				case ELobbyComparison.k_ELobbyComparisonEqualToOrGreaterThan: return cmp >= 0;
-				case ELobbyComparison.k_ELobbyComparisonNotEqual: return cmp != 0;
-			}
-			return false;
-		}
-
 	}
 }

@@ -9,12 +9,6 @@ namespace Steamworks
 	{
 		public string m_szKey;
 		public string m_szValue;
-
-		public MatchMakingKeyValuePair_t(string strKey, string strValue)
-		{
-			m_szKey = strKey;
-			m_szValue = strValue;
-		}
 	}
 
 	/// <summary>A server address; the IP is a host-order number (a.b.c.d = a&lt;&lt;24 | b&lt;&lt;16 | c&lt;&lt;8 | d).</summary>
@@ -44,8 +38,6 @@ namespace Steamworks
 
 		public override bool Equals(object other) => other is servernetadr_t o && o.m_unIP == m_unIP && o.m_usQueryPort == m_usQueryPort && o.m_usConnectionPort == m_usConnectionPort;
 		public override int GetHashCode() => m_unIP.GetHashCode() + m_usQueryPort.GetHashCode() + m_usConnectionPort.GetHashCode();
-		public static bool operator ==(servernetadr_t x, servernetadr_t y) => x.Equals(y);
-		public static bool operator !=(servernetadr_t x, servernetadr_t y) => !x.Equals(y);
 	}
 
 	/// <summary>What the server browser knows of one server.</summary>
@@ -100,50 +92,7 @@ namespace Steamworks
 		}
 
 		internal void OnServerResponded(HServerListRequest hRequest, int iServer) => m_ServerResponded(hRequest, iServer);
-		internal void OnServerFailedToRespond(HServerListRequest hRequest, int iServer) => m_ServerFailedToRespond(hRequest, iServer);
 		internal void OnRefreshComplete(HServerListRequest hRequest, EMatchMakingServerResponse response) => m_RefreshComplete(hRequest, response);
-	}
-
-	public class ISteamMatchmakingPingResponse
-	{
-		public delegate void ServerResponded(gameserveritem_t server);
-		public delegate void ServerFailedToRespond();
-
-		private readonly ServerResponded m_ServerResponded;
-		private readonly ServerFailedToRespond m_ServerFailedToRespond;
-
-		public ISteamMatchmakingPingResponse(ServerResponded onServerResponded, ServerFailedToRespond onServerFailedToRespond)
-		{
-			if (onServerResponded == null || onServerFailedToRespond == null) throw new ArgumentNullException();
-			m_ServerResponded = onServerResponded;
-			m_ServerFailedToRespond = onServerFailedToRespond;
-		}
-
-		internal void OnServerResponded(gameserveritem_t server) => m_ServerResponded(server);
-		internal void OnServerFailedToRespond() => m_ServerFailedToRespond();
-	}
-
-	public class ISteamMatchmakingPlayersResponse
-	{
-		public delegate void AddPlayerToList(string pchName, int nScore, float flTimePlayed);
-		public delegate void PlayersFailedToRespond();
-		public delegate void PlayersRefreshComplete();
-
-		private readonly AddPlayerToList m_AddPlayerToList;
-		private readonly PlayersFailedToRespond m_PlayersFailedToRespond;
-		private readonly PlayersRefreshComplete m_PlayersRefreshComplete;
-
-		public ISteamMatchmakingPlayersResponse(AddPlayerToList onAddPlayerToList, PlayersFailedToRespond onPlayersFailedToRespond, PlayersRefreshComplete onPlayersRefreshComplete)
-		{
-			if (onAddPlayerToList == null || onPlayersFailedToRespond == null || onPlayersRefreshComplete == null) throw new ArgumentNullException();
-			m_AddPlayerToList = onAddPlayerToList;
-			m_PlayersFailedToRespond = onPlayersFailedToRespond;
-			m_PlayersRefreshComplete = onPlayersRefreshComplete;
-		}
-
-		internal void OnAddPlayerToList(string name, int score, float time) => m_AddPlayerToList(name, score, time);
-		internal void OnPlayersFailedToRespond() => m_PlayersFailedToRespond();
-		internal void OnPlayersRefreshComplete() => m_PlayersRefreshComplete();
 	}
 
 	public class ISteamMatchmakingRulesResponse
@@ -355,17 +304,6 @@ namespace Steamworks
 			return new HServerQuery(id);
 		}
 
-
-		/// <summary>The in-process server's details if it answers on ip:queryPort, else ServerFailedToRespond.</summary>
-		public static HServerQuery ServerDetails(uint unIP, ushort usPort, ISteamMatchmakingPingResponse pRequestServersResponse)
-		{
-			if (pRequestServersResponse == null) return HServerQuery.Invalid;
-			return StartQuery(live =>
-			{
-				if (SteamGameServer.Answers(unIP, usPort, true)) pRequestServersResponse.OnServerResponded(SteamGameServer.Snapshot());
-				else pRequestServersResponse.OnServerFailedToRespond();
-			});
-		}
 
 		public static HServerQuery ServerRules(uint unIP, ushort usPort, ISteamMatchmakingRulesResponse pRequestServersResponse)
 		{

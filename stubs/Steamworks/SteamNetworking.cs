@@ -120,23 +120,6 @@ namespace Steamworks
 			}
 		}
 
-		internal static bool State(int side, CSteamID remote, out P2PSessionState_t state)
-		{
-			ulong self = Self(side).m_SteamID;
-			state = default(P2PSessionState_t);
-			lock (SteamDispatch.Gate)
-			{
-				bool active = accepted.TryGetValue(self, out HashSet<ulong> a) && a.Contains(remote.m_SteamID);
-				bool pending = requested.TryGetValue(self, out HashSet<ulong> r) && r.Contains(remote.m_SteamID);
-				if (!active && !pending) return false;
-				state.m_bConnectionActive = (byte)(active && SideOf(remote) >= 0 ? 1 : 0);
-				state.m_bConnecting = (byte)(active ? 0 : 1);
-				state.m_eP2PSessionError = (byte)(SideOf(remote) >= 0 ? EP2PSessionError.k_EP2PSessionErrorNone : EP2PSessionError.k_EP2PSessionErrorDestinationNotLoggedIn);
-				state.m_nRemoteIP = 0x7F000001;
-				return true;
-			}
-		}
-
 		/// <summary>Forgets the sessions and packets of a side whose id goes away (game server logged off or shut down).</summary>
 		internal static void DropEndpoint(int side)
 		{
@@ -165,9 +148,6 @@ namespace Steamworks
 		public static bool AcceptP2PSessionWithUser(CSteamID steamIDRemote) => SteamNetworkingCore.Accept(SteamDispatch.Client, steamIDRemote);
 
 		public static bool CloseP2PSessionWithUser(CSteamID steamIDRemote) => SteamNetworkingCore.Close(SteamDispatch.Client, steamIDRemote);
-
-		public static bool GetP2PSessionState(CSteamID steamIDRemote, out P2PSessionState_t pConnectionState)
-			=> SteamNetworkingCore.State(SteamDispatch.Client, steamIDRemote, out pConnectionState);
 	}
 
 	public static class SteamGameServerNetworking
@@ -184,8 +164,5 @@ namespace Steamworks
 		public static bool AcceptP2PSessionWithUser(CSteamID steamIDRemote) => SteamNetworkingCore.Accept(SteamDispatch.Server, steamIDRemote);
 
 		public static bool CloseP2PSessionWithUser(CSteamID steamIDRemote) => SteamNetworkingCore.Close(SteamDispatch.Server, steamIDRemote);
-
-		public static bool GetP2PSessionState(CSteamID steamIDRemote, out P2PSessionState_t pConnectionState)
-			=> SteamNetworkingCore.State(SteamDispatch.Server, steamIDRemote, out pConnectionState);
 	}
 }

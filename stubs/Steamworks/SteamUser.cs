@@ -59,14 +59,6 @@ namespace Steamworks
 			return EBeginAuthSessionResult.k_EBeginAuthSessionResultOK;
 		}
 
-		/// <summary>The older connect call of game servers: true and the ticket's owner if the ticket is one of ours and not cancelled.</summary>
-		internal static bool Validate(byte[] pAuthTicket, int cbAuthTicket, out CSteamID owner)
-		{
-			Ticket ticket = Find(pAuthTicket, cbAuthTicket);
-			owner = ticket != null && !ticket.Cancelled ? ticket.Owner : CSteamID.Nil;
-			return ticket != null && !ticket.Cancelled;
-		}
-
 		internal static void End(int side, CSteamID steamID)
 		{
 			bool removed;
@@ -117,22 +109,10 @@ namespace Steamworks
 
 		public static CSteamID GetSteamID() => SteamSession.UserId;
 
-		public static bool BLoggedOn() => SteamSession.ClientInitialized;
-
 		/// <summary>Writes a ticket for the local user into pTicket and returns its handle; GetAuthSessionTicketResponse_t follows.</summary>
 		public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
 		{
 			return SteamAuth.Issue(pTicket, cbMaxTicket, out pcbTicket);
-		}
-
-		public static EBeginAuthSessionResult BeginAuthSession(byte[] pAuthTicket, int cbAuthTicket, CSteamID steamID)
-		{
-			return SteamAuth.Begin(SteamDispatch.Client, pAuthTicket, cbAuthTicket, steamID);
-		}
-
-		public static void EndAuthSession(CSteamID steamID)
-		{
-			SteamAuth.End(SteamDispatch.Client, steamID);
 		}
 
 		public static void CancelAuthTicket(HAuthTicket hAuthTicket)

@@ -98,33 +98,12 @@ namespace Steamworks
 			}
 		}
 
-		public static bool GetStat(string pchName, out float pData)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				pData = 0f;
-				if (!statsReceived || string.IsNullOrEmpty(pchName) || current.Ints.ContainsKey(pchName)) return false;
-				current.Floats.TryGetValue(pchName, out pData);
-				return true;
-			}
-		}
-
 		public static bool SetStat(string pchName, int nData)
 		{
 			lock (SteamDispatch.Gate)
 			{
 				if (!statsReceived || string.IsNullOrEmpty(pchName) || current.Floats.ContainsKey(pchName)) return false;
 				current.Ints[pchName] = nData;
-				return true;
-			}
-		}
-
-		public static bool SetStat(string pchName, float fData)
-		{
-			lock (SteamDispatch.Gate)
-			{
-				if (!statsReceived || string.IsNullOrEmpty(pchName) || current.Ints.ContainsKey(pchName)) return false;
-				current.Floats[pchName] = fData;
 				return true;
 			}
 		}

@@ -7,19 +7,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions
-    {
-        TopLeft, Top, TopRight, TopJustified, TopFlush, TopGeoAligned,
-        Left, Center, Right, Justified, Flush, CenterGeoAligned,
-        BottomLeft, Bottom, BottomRight, BottomJustified, BottomFlush, BottomGeoAligned,
-        BaselineLeft, Baseline, BaselineRight, BaselineJustified, BaselineFlush, BaselineGeoAligned,
-        MidlineLeft, Midline, MidlineRight, MidlineJustified, MidlineFlush, MidlineGeoAligned,
-        CaplineLeft, Capline, CaplineRight, CaplineJustified, CaplineFlush, CaplineGeoAligned
-    }
-
-
-    public class TMP_FontAsset : ScriptableObject { }
-
     // What the last text update produced: counts of the visible characters, words and lines.
     public class TMP_TextInfo
     {
@@ -68,8 +55,6 @@ namespace TMPro
         }
 
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public TMP_FontAsset font { get; set; }
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool havePropertiesChanged { get; set; }
 
         public float alpha
@@ -82,8 +67,6 @@ namespace TMPro
         // No glyphs are laid out: half an em per character, 1.2 em per line.
         public float preferredWidth => TextEstimate.Width(m_text, m_fontSize, m_isRichText);
         public float preferredHeight => TextEstimate.Height(m_text, m_fontSize, m_isRichText);
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
-        public Vector2 GetPreferredValues(string text) => new Vector2(TextEstimate.Width(text, m_fontSize, m_isRichText), TextEstimate.Height(text, m_fontSize, m_isRichText));
 
         public string GetParsedText() => m_isRichText ? TextEstimate.StripTags(m_text) : m_text;
 
@@ -93,14 +76,8 @@ namespace TMPro
             m_TextInfo.Update(GetParsedText());
         }
 
-        public void ForceMeshUpdate() { UpdateTextInfo(); havePropertiesChanged = false; }
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) => ForceMeshUpdate();
-
         public void SetText(string sourceText, bool syncTextInputBox = true) => text = sourceText;
         public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0, 0f, 0f);
-        public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1, 0f);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
-        public void SetText(StringBuilder sourceText) => text = sourceText != null ? sourceText.ToString() : string.Empty;
 
         // "{n}" writes argument n; "{n:d}" writes it with d decimals.
         static string Format(string source, float a0, float a1, float a2)
@@ -133,6 +110,4 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-
-    public class TextMeshPro : TMP_Text { }
 }

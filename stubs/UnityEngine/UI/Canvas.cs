@@ -12,13 +12,7 @@ namespace UnityEngine
 
         public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; Drive(); } }
         public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
         public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = value; Drive(); } }
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public int targetDisplay { get; set; }
 
         // The outermost canvas above (or at) this one.
         public Canvas rootCanvas
@@ -84,14 +78,8 @@ namespace UnityEngine
 
     public sealed class CanvasRenderer : Component
     {
-        Color m_Color = Color.white;
         float m_Alpha = 1f;
 
-        public bool cull { get; set; }
-        public int materialCount { get; set; }
-
-        public void SetColor(Color color) { m_Color = color; }
-        public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) { m_Alpha = alpha; }
         public void Clear() { }
     }

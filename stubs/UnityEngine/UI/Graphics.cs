@@ -11,18 +11,14 @@ namespace UnityEngine.UI
 
         [SerializeField] protected Material m_Material;
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
 
         public static Material defaultGraphicMaterial => s_DefaultUI ??= new Material(new Shader("UI/Default", "_Color", "_MainTex"));
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
-        public virtual Texture mainTexture => null;
-        public int depth => -1;
 
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
 
         public CanvasRenderer canvasRenderer
         {
@@ -34,49 +30,27 @@ namespace UnityEngine.UI
         }
 
 
-        // Nothing is animated: the renderer takes the target at once.
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
-        {
-            if (!useRGB && !useAlpha) return;
-            Color cur = canvasRenderer.GetColor();
-            Color c = targetColor;
-            if (!useRGB) { c.r = cur.r; c.g = cur.g; c.b = cur.b; }
-            if (!useAlpha) c.a = cur.a;
-            canvasRenderer.SetColor(c);
-        }
-
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] bool m_Maskable = true;
-
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1f;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
-        Sprite m_OverrideSprite;
-        public Type type { get; set; } = Type.Simple;
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
     }
 
     public class RawImage : MaskableGraphic
     {
         [SerializeField] Texture m_Texture;
-        [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public override Texture mainTexture => m_Texture;
     }
 
     public class Text : MaskableGraphic
@@ -84,14 +58,6 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = string.Empty;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? string.Empty; }
-        public int fontSize { get; set; } = 14;
-        public bool supportRichText { get; set; } = true;
-        public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-        public float lineSpacing { get; set; } = 1f;
-
-        // No font is rasterised: the size is estimated as half an em per character and 1.2 em per line.
-        public virtual float preferredWidth => TextEstimate.Width(m_Text, fontSize, supportRichText);
-        public virtual float preferredHeight => TextEstimate.Height(m_Text, fontSize, supportRichText) * lineSpacing;
     }
 
     internal static class TextEstimate
@@ -126,13 +92,5 @@ namespace UnityEngine.UI
             if (plain.Length == 0) return 0f;
             return plain.Split('\n').Length * fontSize * 1.2f;
         }
-    }
-
-    public class Mask : UIBehaviour
-    {
-        [SerializeField] bool m_ShowMaskGraphic = true;
-
-        public RectTransform rectTransform => transform as RectTransform;
-        public Graphic graphic => GetComponent<Graphic>();
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public bool isFocused => m_Focused;
 
         // The text is filtered by the content type; setting the same text raises nothing.
         public string text

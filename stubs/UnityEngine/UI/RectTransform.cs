@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
         public enum Axis { Horizontal = 0, Vertical = 1 }
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -84,40 +83,6 @@ namespace UnityEngine
             set { Vector2 a = anchoredPosition; m_Pivot = value; anchoredPosition = a; }
         }
 
-        public Vector2 offsetMin
-        {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector2(a.x - m_SizeDelta.x * m_Pivot.x, a.y - m_SizeDelta.y * m_Pivot.y);
-            }
-            set
-            {
-                Vector2 o = offsetMin;
-                Vector2 d = new Vector2(value.x - o.x, value.y - o.y);
-                Vector2 a = anchoredPosition;
-                m_SizeDelta = new Vector2(m_SizeDelta.x - d.x, m_SizeDelta.y - d.y);
-                anchoredPosition = new Vector2(a.x + d.x * (1f - m_Pivot.x), a.y + d.y * (1f - m_Pivot.y));
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector2(a.x + m_SizeDelta.x * (1f - m_Pivot.x), a.y + m_SizeDelta.y * (1f - m_Pivot.y));
-            }
-            set
-            {
-                Vector2 o = offsetMax;
-                Vector2 d = new Vector2(value.x - o.x, value.y - o.y);
-                Vector2 a = anchoredPosition;
-                m_SizeDelta = new Vector2(m_SizeDelta.x + d.x, m_SizeDelta.y + d.y);
-                anchoredPosition = new Vector2(a.x + d.x * m_Pivot.x, a.y + d.y * m_Pivot.y);
-            }
-        }
-
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             Vector2 ps = ParentRect().size;
@@ -163,53 +128,6 @@ namespace UnityEngine
             if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
             Vector3 s = cam.WorldToScreenPoint(worldPoint);
             return new Vector2(s.x, s.y);
-        }
-
-        // Without a camera (an overlay canvas) the screen point is a line along +z through (x, y).
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = Vector3.zero;
-            if (rect == null) return false;
-            Vector3 origin, dir;
-            ScreenRay(cam, screenPoint, out origin, out dir);
-            Vector3 normal = rect.rotation * Vector3.back;
-            float denom = Vector3.Dot(dir, normal);
-            if (Mathf.Abs(denom) < 1e-6f) return false;
-            float t = Vector3.Dot(rect.position - origin, normal) / denom;
-            if (cam != null && t < 0f) return false;
-            worldPoint = origin + dir * t;
-            return true;
-        }
-
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = Vector2.zero;
-            Vector3 world;
-            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out world)) return false;
-            Vector3 l = rect.InverseTransformPoint(world);
-            localPoint = new Vector2(l.x, l.y);
-            return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
-        }
-
-        static void ScreenRay(Camera cam, Vector2 screenPoint, out Vector3 origin, out Vector3 dir)
-        {
-            if (cam == null)
-            {
-                origin = new Vector3(screenPoint.x, screenPoint.y, 0f);
-                dir = Vector3.forward;
-                return;
-            }
-            Ray ray = cam.ScreenPointToRay(new Vector3(screenPoint.x, screenPoint.y, 0f));
-            origin = ray.origin;
-            dir = ray.direction;
         }
     }
 }

@@ -16,14 +16,10 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
-        public RectTransform content { get => m_Content; set => m_Content = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public bool inertia { get; set; } = true;
         public float scrollSensitivity { get; set; } = 1f;
         public Vector2 velocity { get; set; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         RectTransform ViewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 

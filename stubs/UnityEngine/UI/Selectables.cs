@@ -22,48 +22,17 @@ namespace UnityEngine.UI
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
-    [Serializable]
-    public struct ColorBlock
-    {
-        public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
-        public float fadeDuration { get; set; }
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1f, 1f, 1f, 1f),
-            highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f
-        };
-    }
-
     public class Selectable : UIBehaviour,
         IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
-
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
-        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] Transition m_Transition = Transition.ColorTint;
-        [SerializeField] Graphic m_TargetGraphic;
 
         protected bool isPointerInside { get; set; }
         protected bool isPointerDown { get; set; }
         protected bool hasSelection { get; set; }
 
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
-        public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public Transition transition { get => m_Transition; set => m_Transition = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         public Animator animator => GetComponent<Animator>();
 
         public bool interactable
@@ -176,18 +145,6 @@ namespace UnityEngine.UI
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set
-            {
-                if (m_Group != null) m_Group.UnregisterToggle(this);
-                m_Group = value;
-                if (m_Group != null && IsActive()) m_Group.RegisterToggle(this);
-                if (m_Group != null && m_IsOn && IsActive()) m_Group.NotifyToggleOn(this);
-            }
-        }
-
         public bool isOn { get => m_IsOn; set => Set(value, true); }
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
@@ -262,8 +219,6 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
@@ -273,8 +228,6 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform handleRect { get; set; }
-        public Direction direction { get; set; } = Direction.LeftToRight;
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
@@ -283,8 +236,6 @@ namespace UnityEngine.UI
 
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
 
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         float ClampValue(float input)
         {
@@ -303,40 +254,5 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
-        [Serializable]
-        public class ScrollEvent : UnityEvent<float> { }
-
-        [SerializeField] float m_Value;
-        [SerializeField] float m_Size = 0.2f;
-        [SerializeField] int m_NumberOfSteps;
-        [SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public RectTransform handleRect { get; set; }
-        public Direction direction { get; set; } = Direction.LeftToRight;
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-
-        public float value
-        {
-            get
-            {
-                float v = m_Value;
-                if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
-                return v;
-            }
-            set => Set(value, true);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        void Set(float input, bool sendCallback)
-        {
-            float old = value;
-            m_Value = Mathf.Clamp01(input);
-            if (old == value) return;
-            if (sendCallback) m_OnValueChanged.Invoke(value);
-        }
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine.AI
     public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
 
 
-    public enum NavMeshObstacleShape { Capsule = 0, Box = 1 }
-
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
@@ -33,9 +31,6 @@ namespace UnityEngine.AI
         public Vector3[] corners => (Vector3[])m_Corners.Clone();
         public NavMeshPathStatus status { get; internal set; }
 
-        public void ClearCorners() => m_Corners = new Vector3[0];
-
-
         internal NavMeshPath Copy()
         {
             return new NavMeshPath { m_Corners = (Vector3[])m_Corners.Clone(), status = status };
@@ -48,38 +43,12 @@ namespace UnityEngine.AI
 
         // Only the areas every project starts with; a baked nav mesh with more areas is not part of this world.
         static readonly string[] s_BuiltInAreas = { "Walkable", "Not Walkable", "Jump" };
-        static readonly float[] s_AreaCosts = BuildCosts();
-
-        static float[] BuildCosts()
-        {
-            var c = new float[32];
-            for (int i = 0; i < c.Length; i++) c[i] = 1f;
-            c[2] = 2f;
-            return c;
-        }
-
 
         public static int GetAreaFromName(string areaName) => Array.IndexOf(s_BuiltInAreas, areaName);
-
-        public static float GetAreaCost(int areaIndex) => areaIndex >= 0 && areaIndex < 32 ? s_AreaCosts[areaIndex] : 0f;
-        public static void SetAreaCost(int areaIndex, float cost) { if (areaIndex >= 0 && areaIndex < 32) s_AreaCosts[areaIndex] = cost; }
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = NavMeshHit.None;
-            return false;
-        }
-
-        public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
-        {
-            hit = NavMeshHit.None;
-            return false;
-        }
-
-        public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
-        {
-            path.ClearCorners();
-            path.status = NavMeshPathStatus.PathInvalid;
             return false;
         }
     }
@@ -94,16 +63,12 @@ namespace UnityEngine.AI
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public bool autoBraking { get; set; } = true;
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool updateUpAxis { get; set; } = true;
         public bool isStopped { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int areaMask { get; set; } = NavMesh.AllAreas;
         public Vector3 velocity { get; set; }
 
         public bool isOnNavMesh => false;
@@ -113,12 +78,6 @@ namespace UnityEngine.AI
 
         // Off the nav mesh the distance to the goal is unknown.
         public float remainingDistance => float.PositiveInfinity;
-
-        public Vector3 destination
-        {
-            get => m_Destination;
-            set => SetDestination(value);
-        }
 
         // The target is kept, but with no nav mesh there is no path to it.
         public bool SetDestination(Vector3 target)
@@ -136,8 +95,6 @@ namespace UnityEngine.AI
 
 
         public void ResetPath() => m_Path = new NavMeshPath();
-
-        public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
 
         public Vector3 nextPosition
         {
@@ -159,22 +116,10 @@ namespace UnityEngine.AI
             return false;
         }
 
-        public void Move(Vector3 offset) => nextPosition = nextPosition + offset;
-
         public void SetAreaCost(int areaIndex, float areaCost) => m_AreaCosts[areaIndex] = areaCost;
-        public float GetAreaCost(int areaIndex) => m_AreaCosts.TryGetValue(areaIndex, out float c) ? c : NavMesh.GetAreaCost(areaIndex);
-
-
-        public bool FindClosestEdge(out NavMeshHit hit) => NavMesh.FindClosestEdge(transform.position, out hit, areaMask);
     }
 
     public class NavMeshObstacle : Behaviour
     {
-        public NavMeshObstacleShape shape { get; set; }
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public Vector3 velocity { get; set; }
     }
 }

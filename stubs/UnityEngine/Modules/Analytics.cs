@@ -15,8 +15,6 @@ namespace UnityEngine.Analytics
     {
         public static bool enabled { get; set; } = true;
 
-        public static AnalyticsResult CustomEvent(string customEventName) => CustomEvent(customEventName, (IDictionary<string, object>)null);
-
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             if (string.IsNullOrEmpty(customEventName)) return AnalyticsResult.InvalidData;
@@ -44,14 +42,7 @@ namespace UnityEngine
 
         public static event UpdatedEventHandler Updated;
 
-        // Asks the service again; nothing comes back, and the (empty) settings are reported as updated.
-        public static void ForceUpdate() => Updated?.Invoke();
-
-        public static bool HasKey(string key) => false;
-
-        public static int GetInt(string key, int defaultValue = 0) => defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => defaultValue;
         public static bool GetBool(string key, bool defaultValue = false) => defaultValue;
-        public static string GetString(string key, string defaultValue = "") => defaultValue;
     }
 }

@@ -29,11 +29,8 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public AnimationClip() { }
-        public AnimationClip(string name, float length) { this.name = name; this.length = length; }
 
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
-        public bool isLooping { get; set; }
     }
 
     public class RuntimeAnimatorController : Object
@@ -41,11 +38,6 @@ namespace UnityEngine
         internal readonly List<AnimationClip> m_Clips = new List<AnimationClip>();
 
         public RuntimeAnimatorController() { }
-        public RuntimeAnimatorController(string name, params AnimationClip[] clips)
-        {
-            this.name = name;
-            if (clips != null) m_Clips.AddRange(clips);
-        }
 
     }
 
@@ -64,10 +56,8 @@ namespace UnityEngine
     public class Avatar : Object
     {
         public Avatar() { }
-        public Avatar(string name, bool isHuman) { this.name = name; this.isHuman = isHuman; }
 
         public bool isHuman { get; set; }
-        public bool isValid => true;
         public HumanDescription humanDescription { get; set; }
 
         internal string BoneName(HumanBodyBones bone)
@@ -82,31 +72,13 @@ namespace UnityEngine
         }
     }
 
-    public class AnimatorControllerParameter
-    {
-        public string name { get; set; }
-        public int nameHash => Animator.StringToHash(name);
-        public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
-    }
-
     public struct AnimatorStateInfo
     {
-        internal int m_Short, m_Full, m_Tag;
+        internal int m_Short, m_Full;
         internal float m_NormalizedTime, m_Length, m_Speed, m_SpeedMultiplier;
-        internal bool m_Loop;
 
         public int shortNameHash => m_Short;
         public int fullPathHash => m_Full;
-        public int nameHash => m_Full;
-        public float normalizedTime => m_NormalizedTime;
-        public float length => m_Length;
-        public float speed => m_Speed;
-        public bool loop => m_Loop;
-
-
     }
 
     public class Animator : Behaviour
@@ -173,11 +145,8 @@ namespace UnityEngine
         public AnimatorCullingMode cullingMode { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool isHuman => avatar != null && avatar.isHuman;
         public Vector3 deltaPosition => Vector3.zero;
         public Quaternion deltaRotation => Quaternion.identity;
-        public Vector3 velocity => Vector3.zero;
-        public Vector3 angularVelocity => Vector3.zero;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -200,26 +169,10 @@ namespace UnityEngine
             return p;
         }
 
-        public AnimatorControllerParameter[] parameters
-        {
-            get
-            {
-                var list = new AnimatorControllerParameter[m_ParamOrder.Count];
-                for (int k = 0; k < list.Length; k++)
-                {
-                    var p = m_Params[m_ParamOrder[k]];
-                    list[k] = new AnimatorControllerParameter { name = p.name, type = p.type, defaultFloat = p.f, defaultInt = p.i, defaultBool = p.b };
-                }
-                return list;
-            }
-        }
-
-
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) { var p = Get(id, null, AnimatorControllerParameterType.Float, true); p.f = value; p.dampVelocity = 0f; }
 
         // Moves the value toward the target with a critically damped spring of the given time.
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(StringToHash(name), value, dampTime, deltaTime);
         public void SetFloat(int id, float value, float dampTime, float deltaTime)
         {
             var p = Get(id, null, AnimatorControllerParameterType.Float, true);
@@ -233,15 +186,10 @@ namespace UnityEngine
             p.f = value + (change + temp) * exp;
         }
 
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => Get(id, null, AnimatorControllerParameterType.Float, false)?.f ?? 0f;
 
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetInteger(int id, int value) => Get(id, null, AnimatorControllerParameterType.Int, true).i = value;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => Get(id, null, AnimatorControllerParameterType.Int, false)?.i ?? 0;
 
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => Get(id, null, AnimatorControllerParameterType.Bool, true).b = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => Get(id, null, AnimatorControllerParameterType.Bool, false)?.b ?? false;
@@ -249,8 +197,6 @@ namespace UnityEngine
         // A trigger stays set until a transition consumes it or it is reset; there is no state machine to consume it.
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => Get(id, null, AnimatorControllerParameterType.Trigger, true).b = true;
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => Get(id, null, AnimatorControllerParameterType.Trigger, true).b = false;
 
         // ---- layers and states ----
         LayerState Layer(int layer)
@@ -269,14 +215,6 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Enter(stateName, 0, layer, normalizedTime, false);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => Enter(null, stateNameHash, layer, normalizedTime, false);
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) => Enter(stateName, 0, layer, fixedTime, true);
-        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity) => Enter(null, stateNameHash, layer, fixedTime, true);
-
-        // With nothing to blend, a cross-fade lands in the new state at once.
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Enter(stateName, 0, layer, normalizedTimeOffset, false);
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Enter(null, stateHashName, layer, normalizedTimeOffset, false);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Enter(stateName, 0, layer, fixedTimeOffset, true);
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Enter(null, stateHashName, layer, fixedTimeOffset, true);
 
         // Records the state on the layer. A name with dots is a full path ("Base Layer.Move.Idle");
         // a short name on layer 0 gets the path "Base Layer.<name>". An inactive Animator ignores the call.

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { m_U0 = u32_0; m_U1 = u32_1; m_U2 = u32_2; m_U3 = u32_3; }
 
-        public bool isValid => m_U0 != 0 || m_U1 != 0 || m_U2 != 0 || m_U3 != 0;
-
         public static Hash128 Compute(string data)
         {
             byte[] h = MD5.HashData(Encoding.UTF8.GetBytes(data ?? string.Empty));
@@ -30,23 +28,9 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        public static Hash128 Parse(string hashString)
-        {
-            var u = new uint[4];
-            string s = (hashString ?? string.Empty).PadRight(32, '0');
-            for (int i = 0; i < 16; i++)
-            {
-                uint v = uint.TryParse(s.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber, null, out uint b) ? b : 0u;
-                u[i / 4] |= v << (8 * (i % 4));
-            }
-            return new Hash128(u[0], u[1], u[2], u[3]);
-        }
-
         public bool Equals(Hash128 other) => m_U0 == other.m_U0 && m_U1 == other.m_U1 && m_U2 == other.m_U2 && m_U3 == other.m_U3;
         public override bool Equals(object obj) => obj is Hash128 h && Equals(h);
         public override int GetHashCode() => HashCode.Combine(m_U0, m_U1, m_U2, m_U3);
-        public static bool operator ==(Hash128 a, Hash128 b) => a.Equals(b);
-        public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
@@ -78,8 +62,6 @@ namespace UnityEngine
 
         // Declares what the bundle file of that name holds: assets (found by their names) and scene paths.
         // A path declares one file only (bundles of one name in several folders, e.g. each set's manifest).
-        public static void Register(string bundleName, params Object[] assets) => Register(bundleName, null, assets);
-
         public static void Register(string bundleName, string[] scenePaths, params Object[] assets)
         {
             bundleName = Key(bundleName);
@@ -93,9 +75,6 @@ namespace UnityEngine
         static string Key(string bundleName) => bundleName.IndexOfAny(new[] { '/', '\\' }) >= 0 ? Path.GetFullPath(bundleName) : bundleName;
 
         // ---- opening ----
-        public static AssetBundle LoadFromFile(string path) => LoadFromFile(path, 0u, 0ul);
-        public static AssetBundle LoadFromFile(string path, uint crc) => LoadFromFile(path, crc, 0ul);
-
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
@@ -117,7 +96,6 @@ namespace UnityEngine
         }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => LoadFromFileAsync(path, 0u, 0ul);
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) => LoadFromFileAsync(path, crc, 0ul);
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
         {
@@ -143,8 +121,6 @@ namespace UnityEngine
         public string[] GetAllScenePaths() => m_Contents.scenes.ToArray();
 
 
-        public bool Contains(string name) => Find(name, typeof(Object)) != null;
-
         Object Find(string name, Type type)
         {
             if (m_Unloaded || name == null) return null;
@@ -155,45 +131,12 @@ namespace UnityEngine
             return null;
         }
 
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public Object LoadAsset(string name, Type type) => Find(name, type ?? typeof(Object));
-        public T LoadAsset<T>(string name) where T : Object => (T)Find(name, typeof(T));
-
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
-
-        public Object[] LoadAllAssets(Type type)
-        {
-            var list = new List<Object>();
-            if (!m_Unloaded) foreach (var a in m_Contents.assets) if (a != null && type.IsInstanceOfType(a)) list.Add(a);
-            return list.ToArray();
-        }
-
-        public T[] LoadAllAssets<T>() where T : Object
-        {
-            var all = LoadAllAssets(typeof(T));
-            var r = new T[all.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = (T)all[i];
-            return r;
-        }
-
-        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             var asset = LoadAsset(name, type);
             var r = new AssetBundleRequest { asset = asset, allAssets = asset != null ? new[] { asset } : new Object[0] };
-            r.Complete();
-            return r;
-        }
-
-        public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
-        public AssetBundleRequest LoadAllAssetsAsync<T>() => LoadAllAssetsAsync(typeof(T));
-
-        public AssetBundleRequest LoadAllAssetsAsync(Type type)
-        {
-            var all = LoadAllAssets(type);
-            var r = new AssetBundleRequest { asset = all.Length > 0 ? all[0] : null, allAssets = all };
             r.Complete();
             return r;
         }

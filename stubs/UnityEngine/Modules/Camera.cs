@@ -15,12 +15,9 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public bool useOcclusionCulling { get; set; } = true;
-        public int targetDisplay { get; set; }
 
         // Cameras are only current while rendering, which never happens here.
         public static Camera current => null;
@@ -109,48 +106,11 @@ namespace UnityEngine
             Rect p = pixelRect;
             return new Vector3(p.x + v.x * p.width, p.y + v.y * p.height, v.z);
         }
-
-        // z is the distance in front of the camera.
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            float d = position.z;
-            float halfH = orthographic ? orthographicSize : d * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
-            float halfW = halfH * aspect;
-            Vector3 local = new Vector3((position.x * 2f - 1f) * halfW, (position.y * 2f - 1f) * halfH, d);
-            return transform.position + transform.rotation * local;
-        }
-
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            Rect p = pixelRect;
-            return new Vector3(p.width > 0f ? (position.x - p.x) / p.width : 0f, p.height > 0f ? (position.y - p.y) / p.height : 0f, position.z);
-        }
-
-
-        // Rays start on the near plane.
-        public Ray ViewportPointToRay(Vector3 position)
-        {
-            Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            Vector3 dir = orthographic ? transform.forward : near - transform.position;
-            return new Ray(near, dir);
-        }
-
-        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
-
     }
-
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
 
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
         public float range { get; set; } = 10f;
-        public LightShadows shadows { get; set; }
-        public int cullingMask { get; set; } = -1;
     }
 
     // Editor drawing aids: nothing is drawn; the colour and matrix are kept.
@@ -161,12 +121,10 @@ namespace UnityEngine
 
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawRay(Ray r) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawGUITexture(Rect screenRect, Texture texture) { }
-        public static void DrawGUITexture(Rect screenRect, Texture texture, Material mat) { }
     }
 }

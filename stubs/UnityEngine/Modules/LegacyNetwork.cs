@@ -27,34 +27,23 @@ namespace UnityEngine
         readonly string m_Ip;
         readonly int m_Port;
 
-        public NetworkPlayer(string ip, int port) { m_Index = -1; m_Ip = ip ?? string.Empty; m_Port = port; }
-
         public string ipAddress => m_Ip ?? string.Empty;
         public int port => m_Port;
-        public string externalIP => ipAddress;
-        public int externalPort => m_Port;
-        public string guid => m_Index.ToString();
 
         public override string ToString() => m_Index.ToString();
         public override bool Equals(object other) => other is NetworkPlayer p && p.m_Index == m_Index && p.ipAddress == ipAddress && p.m_Port == m_Port;
         public override int GetHashCode() => HashCode.Combine(m_Index, ipAddress, m_Port);
-        public static bool operator ==(NetworkPlayer a, NetworkPlayer b) => a.Equals(b);
-        public static bool operator !=(NetworkPlayer a, NetworkPlayer b) => !a.Equals(b);
     }
 
     public struct NetworkMessageInfo
     {
         public NetworkPlayer sender { get; set; }
-        public double timestamp { get; set; }
     }
 
     public static class Network
     {
         // Seconds since the engine started; with no session this is the local clock.
         public static double time => Time.realtimeSinceStartup;
-        public static bool isClient => false;
-        public static bool isServer => false;
-        public static NetworkPlayer[] connections => new NetworkPlayer[0];
     }
 
     // An echo request to an address. The answer comes a frame later: this machine's own addresses answer

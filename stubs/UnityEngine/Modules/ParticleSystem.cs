@@ -5,73 +5,26 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-
     public class ParticleSystem : Component
     {
-        public struct MinMaxCurve
-        {
-            public ParticleSystemCurveMode mode;
-            public float constantMin, constantMax;
-
-            public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; }
-            public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-
-            public float constant { get => constantMax; set { constantMin = constantMax = value; mode = ParticleSystemCurveMode.Constant; } }
-
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-        }
-
-        public struct MinMaxGradient
-        {
-            public ParticleSystemGradientMode mode;
-            public Color colorMin, colorMax;
-
-            public MinMaxGradient(Color color) { mode = ParticleSystemGradientMode.Color; colorMin = colorMax = color; }
-            public MinMaxGradient(Color min, Color max) { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
-
-            public Color color { get => colorMax; set { colorMin = colorMax = value; mode = ParticleSystemGradientMode.Color; } }
-
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-        }
-
         // Module structs are views onto their system: setting a property on a copy changes the system.
         public struct MainModule
         {
             readonly ParticleSystem m_System;
             internal MainModule(ParticleSystem s) { m_System = s; }
 
-            public float duration { get => m_System.m_Duration; set => m_System.m_Duration = Math.Max(0.05f, value); }
-            public bool loop { get => m_System.m_Loop; set => m_System.m_Loop = value; }
             public bool playOnAwake { get => m_System.m_PlayOnAwake; set => m_System.m_PlayOnAwake = value; }
         }
 
-        public struct EmissionModule
-        {
-            readonly ParticleSystem m_System;
-            internal EmissionModule(ParticleSystem s) { m_System = s; }
-
-            public bool enabled { get => m_System.m_EmissionEnabled; set => m_System.m_EmissionEnabled = value; }
-        }
-
         internal float m_Duration = 5f, m_SimulationSpeed = 1f;
-        internal bool m_Loop = true, m_PlayOnAwake = true, m_EmissionEnabled = true;
-        internal MinMaxCurve m_StartDelay = 0f, m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_RateOverTime = 10f;
-        internal MinMaxGradient m_StartColor = Color.white;
-        internal int m_MaxParticles = 1000;
+        internal bool m_Loop = true, m_PlayOnAwake = true;
 
         bool m_Playing, m_Paused, m_Emitting;
 
         public MainModule main => new MainModule(this);
-        public EmissionModule emission => new EmissionModule(this);
 
         public float time { get; set; }
         public bool isPlaying => m_Playing && !m_Paused;
-        public bool isPaused => m_Paused;
-        public bool isStopped => !m_Playing && !m_Paused;
-        public bool IsAlive(bool withChildren = true) => isPlaying;
 
         ParticleSystem[] Targets(bool withChildren) => withChildren && gameObject != null ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
 
@@ -84,11 +37,6 @@ namespace UnityEngine
                 ps.m_Playing = true;
                 ps.m_Emitting = true;
             }
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (var ps in Targets(withChildren)) if (ps.m_Playing) ps.m_Paused = true;
         }
 
         // With no particles alive, stopping emission leaves nothing to wait for.

@@ -4,7 +4,6 @@ namespace UnityEngine.PostProcessing
     public abstract class PostProcessingModel
     {
         public bool enabled { get; set; }
-        public virtual void Reset() => enabled = false;
     }
 
     public class AntialiasingModel : PostProcessingModel { }
@@ -12,7 +11,6 @@ namespace UnityEngine.PostProcessing
     public class DepthOfFieldModel : PostProcessingModel { }
     public class EyeAdaptationModel : PostProcessingModel { }
     public class BloomModel : PostProcessingModel { }
-    public class MotionBlurModel : PostProcessingModel { }
     public class ColorGradingModel : PostProcessingModel { }
     public class VignetteModel : PostProcessingModel { }
 

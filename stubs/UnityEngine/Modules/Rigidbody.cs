@@ -11,7 +11,6 @@ namespace UnityEngine
         bool m_Sleeping;
 
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool detectCollisions { get; set; } = true;
@@ -32,18 +31,6 @@ namespace UnityEngine
         {
             get => m_AngularVelocity;
             set { m_AngularVelocity = Constrain(value, true); if (value.sqrMagnitude > 0f) m_Sleeping = false; }
-        }
-
-        public Vector3 position
-        {
-            get => transform.position;
-            set => transform.position = value;
-        }
-
-        public Quaternion rotation
-        {
-            get => transform.rotation;
-            set => transform.rotation = value;
         }
 
         Vector3 Constrain(Vector3 v, bool rotational)
@@ -75,9 +62,6 @@ namespace UnityEngine
             m_Sleeping = false;
         }
 
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-
-
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
@@ -96,14 +80,6 @@ namespace UnityEngine
 
 
 
-        public void Sleep()
-        {
-            m_Velocity = Vector3.zero;
-            m_AngularVelocity = Vector3.zero;
-            m_Sleeping = true;
-        }
-
-
         // A body rests when put to sleep, when kinematic (nothing moves it), or when it has no motion
         // and nothing pulls on it. A dynamic body under gravity never comes to rest: the world has no
         // ground to land on.
@@ -120,11 +96,5 @@ namespace UnityEngine
 
     public class Joint : Component
     {
-        public Vector3 anchor { get; set; }
-        public Vector3 axis { get; set; } = Vector3.right;
     }
-
-    public class CharacterJoint : Joint { }
-    public class FixedJoint : Joint { }
-    public class HingeJoint : Joint { }
 }

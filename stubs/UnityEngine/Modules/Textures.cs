@@ -13,15 +13,12 @@ namespace UnityEngine
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, DefaultHDR = 9, ARGBFloat = 11, RFloat = 14, RHalf = 15, R8 = 16 }
 
 
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-
     public class Texture : Object
     {
         internal int m_Width, m_Height;
 
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -32,7 +29,6 @@ namespace UnityEngine
         public int mipmapCount { get; private set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
@@ -47,13 +43,6 @@ namespace UnityEngine
         public override int width { get => m_Width; set => throw new NotSupportedException("Texture2D width is read-only; use Resize."); }
         public override int height { get => m_Height; set => throw new NotSupportedException("Texture2D height is read-only; use Resize."); }
 
-        int Index(int x, int y)
-        {
-            x = wrapMode == TextureWrapMode.Repeat ? ((x % m_Width) + m_Width) % m_Width : Math.Clamp(x, 0, m_Width - 1);
-            y = wrapMode == TextureWrapMode.Repeat ? ((y % m_Height) + m_Height) % m_Height : Math.Clamp(y, 0, m_Height - 1);
-            return y * m_Width + x;
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
@@ -61,41 +50,7 @@ namespace UnityEngine
         }
 
 
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = m_Pixels[(y + j) * m_Width + x + i];
-            return r;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be width * height.");
-            Array.Copy(colors, m_Pixels, colors.Length);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least blockWidth * blockHeight.");
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) m_Pixels[(y + j) * m_Width + x + i] = colors[j * blockWidth + i];
-        }
-
-
-
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-
-        public bool Resize(int width, int height)
-        {
-            m_Width = width;
-            m_Height = height;
-            m_Pixels = new Color[width * height];
-            return true;
-        }
 
         static int BytesPerPixel(TextureFormat f)
         {
@@ -129,34 +84,10 @@ namespace UnityEngine
                 }
             }
         }
-
-        public byte[] GetRawTextureData()
-        {
-            int bpp = BytesPerPixel(format);
-            if (bpp == 0) throw new NotSupportedException("GetRawTextureData: texture format " + format + " is not supported by this stand-in.");
-            var data = new byte[m_Pixels.Length * bpp];
-            for (int p = 0; p < m_Pixels.Length; p++)
-            {
-                Color32 c = m_Pixels[p];
-                int o = p * bpp;
-                switch (format)
-                {
-                    case TextureFormat.Alpha8: data[o] = c.a; break;
-                    case TextureFormat.R8: data[o] = c.r; break;
-                    case TextureFormat.RGB24: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; break;
-                    case TextureFormat.RGBA32: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; data[o + 3] = c.a; break;
-                    case TextureFormat.ARGB32: data[o] = c.a; data[o + 1] = c.r; data[o + 2] = c.g; data[o + 3] = c.b; break;
-                    case TextureFormat.BGRA32: data[o] = c.b; data[o + 1] = c.g; data[o + 2] = c.r; data[o + 3] = c.a; break;
-                }
-            }
-            return data;
-        }
     }
 
     public class RenderTexture : Texture
     {
-        bool m_Created;
-
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
@@ -169,13 +100,6 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-
-        public static RenderTexture active { get; set; }
-
-        public bool Create() { m_Created = true; return true; }
-        public void Release() => m_Created = false;
-
     }
 
     public class Sprite : Object
@@ -185,17 +109,6 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
-        public bool packed => false;
-
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = new Vector2(rect.width, rect.height) / pixelsPerUnit;
-                Vector2 centre = (new Vector2(rect.width * 0.5f, rect.height * 0.5f) - pivot) / pixelsPerUnit;
-                return new Bounds(new Vector3(centre.x, centre.y, 0f), new Vector3(size.x, size.y, 0f));
-            }
-        }
 
         // pivot is given relative to the rect (0..1) and kept in pixels, as the engine does.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)

@@ -5,19 +5,12 @@ namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip = 0, Url = 1 }
 
-    public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
-
-
     public class VideoClip : Object
     {
         public VideoClip() { }
         public VideoClip(string name, double length) { this.name = name; this.length = length; }
 
         public double length { get; set; }
-        public double frameRate { get; set; } = 30.0;
-        public ulong frameCount => (ulong)Math.Max(0.0, Math.Round(length * frameRate));
-        public uint width { get; set; }
-        public uint height { get; set; }
     }
 
     public class VideoPlayer : Behaviour
@@ -38,8 +31,6 @@ namespace UnityEngine.Video
         public bool playOnAwake { get; set; } = true;
         public bool isLooping { get; set; }
         public float playbackSpeed { get; set; } = 1f;
-        public VideoRenderMode renderMode { get; set; } = VideoRenderMode.CameraFarPlane;
-        public RenderTexture targetTexture { get; set; }
         public double time { get; set; }
 
         public VideoClip clip
@@ -48,18 +39,8 @@ namespace UnityEngine.Video
             set { if (!ReferenceEquals(m_Clip, value)) { Halt(); m_Clip = value; } }
         }
 
-        public string url
-        {
-            get => m_Url;
-            set { if (m_Url != value) { Halt(); m_Url = value ?? string.Empty; } }
-        }
-
         public bool isPlaying => m_Playing && !m_Paused;
-        public bool isPaused => m_Paused;
         public double length => source == VideoSource.VideoClip && m_Clip != null ? m_Clip.length : 0.0;
-        public ulong frameCount => source == VideoSource.VideoClip && m_Clip != null ? m_Clip.frameCount : 0UL;
-        public double frameRate => source == VideoSource.VideoClip && m_Clip != null ? m_Clip.frameRate : 0.0;
-        public long frame => (long)Math.Floor(time * frameRate);
 
         void Halt()
         {

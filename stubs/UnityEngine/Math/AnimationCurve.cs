@@ -50,45 +50,6 @@ namespace UnityEngine
                 m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
             }
         }
-        public int length { get { return m_Keys.Count; } }
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index >= 0) SmoothTangents(index, 0f);
-            return index;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Count; i++)
-            {
-                if (m_Keys[i].time == key.time) return -1;
-                if (m_Keys[i].time > key.time) { m_Keys.Insert(i, key); return i; }
-            }
-            m_Keys.Add(key);
-            return m_Keys.Count - 1;
-        }
-
-
-
-        // Gives the key the slope running between its neighbours, in and out alike.
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index < 0 || index >= m_Keys.Count) return;
-            Keyframe k = m_Keys[index];
-            float slope = 0f;
-            if (m_Keys.Count > 1)
-            {
-                Keyframe prev = m_Keys[Math.Max(0, index - 1)], next = m_Keys[Math.Min(m_Keys.Count - 1, index + 1)];
-                float dt = next.time - prev.time;
-                if (dt > 0f) slope = (next.value - prev.value) / dt;
-            }
-            k.inTangent = slope;
-            k.outTangent = slope;
-            m_Keys[index] = k;
-        }
 
         public float Evaluate(float time)
         {
@@ -141,11 +102,6 @@ namespace UnityEngine
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
         }
     }
 }

@@ -49,7 +49,6 @@ namespace UnityEngine
         }
 
         public static int GetQualityLevel() { return s_Level; }
-        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
             index = Mathf.Clamp(index, 0, levels.Length - 1);

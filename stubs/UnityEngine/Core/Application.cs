@@ -4,13 +4,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, PS4 = 25, XboxOne = 27, Switch = 32
-    }
-
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -33,16 +26,11 @@ namespace UnityEngine
         }
 
         public static string productName { get; set; } = Env("UNITY_PRODUCT_NAME") ?? "Game";
-        public static string version { get; set; } = Env("UNITY_APP_VERSION") ?? "1.0";
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isFocused { get; set; } = true;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
-            OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 
         static string Env(string name)
         {

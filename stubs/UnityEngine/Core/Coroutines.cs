@@ -40,40 +40,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntil = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0f) m_WaitUntil = Time.realtimeSinceStartup + waitTime;
-                bool wait = Time.realtimeSinceStartup < m_WaitUntil;
-                if (!wait) m_WaitUntil = -1f;
-                return wait;
-            }
-        }
-
-        public override void Reset() { m_WaitUntil = -1f; }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> m_Completed;
@@ -81,18 +47,7 @@ namespace UnityEngine
 
         public bool isDone { get => m_IsDone; internal set => m_IsDone = value; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone) value?.Invoke(this);
-                else m_Completed += value;
-            }
-            remove { m_Completed -= value; }
-        }
 
         // Marks the operation finished and raises completed (used by the engine parts that run operations).
         internal void Complete()
@@ -138,12 +93,6 @@ namespace UnityEngine
         {
             foreach (var co in s_All)
                 if (co.owner == (object)owner && !co.done && (co.rootRoutine == routine || co.stack.Contains(routine))) Stop(co);
-        }
-
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (var co in s_All)
-                if (co.owner == (object)owner && !co.done && co.methodName == methodName) Stop(co);
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -262,28 +211,11 @@ namespace UnityEngine
 
         internal static void Clear() => s_Entries.Clear();
 
-        internal static void Add(MonoBehaviour owner, string method, float delay, float repeat)
-        {
-            if (Messages.FindNoArg(owner.GetType(), method) == null)
-            {
-                Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + method + " couldn't be called.");
-                return;
-            }
-            s_Entries.Add(new Entry { owner = owner, method = method, time = Time.time + Math.Max(0f, delay), repeat = repeat });
-        }
-
         internal static void Cancel(MonoBehaviour owner, string method)
         {
             foreach (var e in s_Entries)
                 if (e.owner == (object)owner && (method == null || e.method == method)) e.cancelled = true;
             s_Entries.RemoveAll(e => e.cancelled);
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            foreach (var e in s_Entries)
-                if (!e.cancelled && e.owner == (object)owner && (method == null || e.method == method)) return true;
-            return false;
         }
 
         internal static void Tick()

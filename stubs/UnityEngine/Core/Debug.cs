@@ -67,33 +67,9 @@ namespace UnityEngine
             catch (FormatException) { return format; }
         }
 
-        public static void Assert(bool condition)
-        {
-            if (!condition) Write(LogType.Assert, "Assertion failed", Environment.StackTrace);
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) Write(LogType.Assert, Str(message), Environment.StackTrace);
-        }
-
-        public static void Assert(bool condition, string message)
-        {
-            if (!condition) Write(LogType.Assert, message, Environment.StackTrace);
-        }
-
-        public static void Assert(bool condition, object message, Object context) => Assert(condition, message);
-
-
         public static void Break() => Write(LogType.Warning, "Debug.Break called (no editor to pause).", null);
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
     }
 }

@@ -113,36 +113,5 @@ namespace UnityEngine
             }
             return null;
         }
-
-        // Calls methodName on every enabled component of go that has it; returns whether any receiver existed.
-        internal static bool Send(GameObject go, string methodName, object value)
-        {
-            if (go == null || go.m_Destroyed) return false;
-            bool any = false;
-            foreach (var c in go.m_Components.ToArray())
-            {
-                if (c.m_Destroyed) continue;
-                if (!(c is MonoBehaviour)) continue;
-                var m = Pick(c.GetType(), methodName, value);
-                if (m == null) continue;
-                any = true;
-                var ps = m.GetParameters();
-                var r = Invoke(m, c, ps.Length == 0 ? null : new[] { value });
-                if (r is IEnumerator e && c is MonoBehaviour mb) mb.StartCoroutine(e);
-            }
-            return any;
-        }
-
-        internal static MethodInfo Pick(Type type, string name, object value)
-        {
-            MethodInfo noArg = null;
-            foreach (var m in FindAll(type, name))
-            {
-                var ps = m.GetParameters();
-                if (ps.Length == 1 && (value == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(value))) return m;
-                if (ps.Length == 0) noArg = m;
-            }
-            return noArg;
-        }
     }
 }

@@ -19,37 +19,8 @@ namespace UnityEngine
             return Coroutines.Start(this, routine, null);
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Messages.Pick(GetType(), methodName, value);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
-            {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
-                return null;
-            }
-            var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return Coroutines.Start(this, e, methodName);
-        }
-
-
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
-        public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
-
-        public void Invoke(string methodName, float time) => Invoker.Add(this, methodName, time, -1f);
-        public void CancelInvoke() => Invoker.Cancel(this, null);
-        public void CancelInvoke(string methodName) => Invoker.Cancel(this, methodName);
-        public bool IsInvoking() => Invoker.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Invoker.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -58,22 +29,6 @@ namespace UnityEngine
         internal bool m_EnableCalled;
 
         public ScriptableObject() { }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = null;
-                try
-                {
-                    foreach (var tt in asm.GetTypes())
-                        if ((tt.Name == className || tt.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(tt)) { t = tt; break; }
-                }
-                catch (System.Reflection.ReflectionTypeLoadException) { }
-                if (t != null) return CreateInstance(t);
-            }
-            return null;
-        }
 
         public static ScriptableObject CreateInstance(Type type)
         {

@@ -7,11 +7,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public class PlayerPrefs
     {
         static readonly object s_Lock = new object();
@@ -92,7 +87,6 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? string.Empty);
 
         public static int GetInt(string key) => GetInt(key, 0);
@@ -100,13 +94,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue)
         {
             lock (s_Lock) return Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        }
-
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            lock (s_Lock) return Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         }
 
         public static string GetString(string key) => GetString(key, string.Empty);

@@ -25,15 +25,8 @@ namespace UnityEngine
         }
 
         public string text => m_Text ??= Encoding.UTF8.GetString(m_Bytes);
-        public byte[] bytes => m_Bytes;
-        public long dataSize => m_Bytes.Length;
 
         public override string ToString() => text;
-    }
-
-    public sealed class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 
     public static class Resources
@@ -46,11 +39,7 @@ namespace UnityEngine
         // Makes obj loadable as Resources.Load(path) (host/ and tests put here what the game's Resources folders held).
         public static void Register(string path, Object obj) => s_Registered[Norm(path)] = obj;
 
-        public static void Unregister(string path) => s_Registered.Remove(Norm(path));
-
         internal static void Reset() => s_Registered.Clear();
-
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
@@ -81,61 +70,12 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var all = LoadAll(path, typeof(T));
-            var r = new T[all.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = (T)all[i];
-            return r;
-        }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            var p = Norm(path);
-            var list = new List<Object>();
-            foreach (var kv in s_Registered)
-            {
-                bool under = p.Length == 0 || kv.Key.Equals(p, StringComparison.OrdinalIgnoreCase)
-                    || kv.Key.StartsWith(p + "/", StringComparison.OrdinalIgnoreCase);
-                if (under && Object.IsAlive(kv.Value) && systemTypeInstance.IsInstanceOfType(kv.Value)) list.Add(kv.Value);
-            }
-            if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
-            {
-                var dir = Path.Combine(Application.dataPath, "Resources", p);
-                if (Directory.Exists(dir))
-                    foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-                    {
-                        if (Array.IndexOf(s_TextExtensions, Path.GetExtension(f).ToLowerInvariant()) < 0) continue;
-                        var a = new TextAsset(File.ReadAllBytes(f));
-                        a.name = Path.GetFileNameWithoutExtension(f);
-                        list.Add(a);
-                    }
-            }
-            return list.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var req = new ResourceRequest { asset = Load(path, type) };
-            req.Complete();
-            return req;
-        }
-
-
     }
 
     public static class Caching
     {
         // The folder downloaded bundles are cached in (temporaryCachePath/Cache).
         public static string cachePath => Path.Combine(Application.temporaryCachePath, "Cache");
-
-        public static bool ready => true;
 
         public static bool CleanCache()
         {

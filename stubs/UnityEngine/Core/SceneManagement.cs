@@ -7,8 +7,6 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
     internal sealed class SceneRecord
     {
         internal int handle;
@@ -26,12 +24,8 @@ namespace UnityEngine.SceneManagement
 
         internal SceneRecord Record => SceneManager.Find(m_Handle);
 
-        public int handle => m_Handle;
         public string name => Record?.name;
-        public string path => Record == null ? null : "Assets/Scenes/" + Record.name + ".unity";
-        public int buildIndex => Record?.buildIndex ?? -1;
         public bool isLoaded => Record?.isLoaded ?? false;
-        public bool isDirty => false;
 
         public bool IsValid() => Record != null;
 
@@ -40,12 +34,6 @@ namespace UnityEngine.SceneManagement
             var r = Record;
             if (r == null) return new GameObject[0];
             return r.roots.FindAll(g => !g.m_Destroyed).ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
         }
 
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
@@ -263,13 +251,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        static string NameForIndex(int index)
-        {
-            if (index >= 0 && index < s_BuildScenes.Count) return NameOf(s_BuildScenes[index]);
-            Debug.LogError("Scene with build index " + index + " couldn't be loaded because it is not in the build settings.");
-            return null;
-        }
-
         // ---- the engine's API ----
         public static int sceneCount { get { var _ = ActiveRecord; return s_Loaded.Count; } }
 
@@ -302,26 +283,11 @@ namespace UnityEngine.SceneManagement
         }
 
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            var _ = ActiveRecord;
-            foreach (var r in s_Loaded) if (r.buildIndex == buildIndex) return new Scene(r.handle);
-            return default;
-        }
-
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             s_Pending.Add(() => DoLoad(sceneName, mode, null));
-        }
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            var n = NameForIndex(sceneBuildIndex);
-            if (n != null) LoadScene(n, mode);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
@@ -333,18 +299,7 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            var n = NameForIndex(sceneBuildIndex);
-            return n == null ? null : LoadSceneAsync(n, mode);
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadRecord(scene.Record);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadRecord(scene.Record);
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadRecord(GetSceneByName(sceneName).Record);
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadRecord(GetSceneByBuildIndex(sceneBuildIndex).Record);
 
         static AsyncOperation UnloadRecord(SceneRecord r)
         {

@@ -9,9 +9,7 @@ namespace UnityEngine.EventSystems
     {
         protected bool m_Used;
 
-        public virtual void Reset() { m_Used = false; }
         public virtual void Use() { m_Used = true; }
-        public virtual bool used => m_Used;
     }
 
     public class BaseEventData : AbstractEventData
@@ -19,9 +17,6 @@ namespace UnityEngine.EventSystems
         readonly EventSystem m_EventSystem;
 
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        // The event system the event came from (may be null when the scene has none).
-        protected EventSystem eventSystem => m_EventSystem;
 
         public GameObject selectedObject
         {
@@ -49,14 +44,12 @@ namespace UnityEngine.EventSystems
             button = InputButton.Left;
         }
 
-        public GameObject pointerEnter { get; set; }
         public bool eligibleForClick { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
         public bool useDragThreshold { get; set; }
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
 
     }
@@ -65,16 +58,5 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public BaseRaycaster module;
-        public float distance;
-        public float index;
-        public int depth;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-
-        public bool isValid => module != null && gameObject != null;
-
-        public void Clear() { this = default; }
     }
 }

@@ -16,24 +16,14 @@ namespace UnityEngine.EventSystems
 
     }
 
-    // Finds what lies under a pointer. Nothing is drawn here, so a raycast hits nothing.
-    public abstract class BaseRaycaster : UIBehaviour
-    {
-        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
-        public abstract Camera eventCamera { get; }
-    }
-
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
 
         [SerializeField] GameObject m_FirstSelected;
-        [SerializeField] bool m_sendNavigationEvents = true;
-        [SerializeField] int m_DragThreshold = 10;
 
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;
-        bool m_HasFocus = true;
 
         public static EventSystem current
         {
@@ -47,7 +37,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject => m_CurrentSelected;
         public bool alreadySelecting => m_SelectionGuard;
-        public bool isFocused => m_HasFocus;
 
         protected override void OnEnable()
         {
@@ -88,18 +77,6 @@ namespace UnityEngine.EventSystems
                 if (selected != null) EventDispatch.Send<ISelectHandler>(selected, h => h.OnSelect(data));
             }
             finally { m_SelectionGuard = false; }
-        }
-
-        // No pointer is over any UI here: nothing is drawn.
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
-
-        // Asks every active raycaster; none of them hits anything in an undrawn world.
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            foreach (var r in FindObjectsOfType<BaseRaycaster>())
-                if (r != null && r.IsActive()) r.Raycast(eventData, raycastResults);
         }
 
         public override string ToString() => "EventSystem, selected: " + (m_CurrentSelected != null ? m_CurrentSelected.name : "none");

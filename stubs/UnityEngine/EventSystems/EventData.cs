@@ -3,13 +3,8 @@ using UnityEngine;
 
 namespace UnityEngine.EventSystems
 {
-    public enum MoveDirection { Left, Up, Right, Down, None }
-
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-
-        public virtual void Use() { m_Used = true; }
     }
 
     public class BaseEventData : AbstractEventData
@@ -17,19 +12,6 @@ namespace UnityEngine.EventSystems
         readonly EventSystem m_EventSystem;
 
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        public GameObject selectedObject
-        {
-            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
-    }
-
-    public class AxisEventData : BaseEventData
-    {
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
-
-        public MoveDirection moveDir { get; set; }
     }
 
     public class PointerEventData : BaseEventData
@@ -48,7 +30,6 @@ namespace UnityEngine.EventSystems
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public bool useDragThreshold { get; set; }
         public InputButton button { get; set; }
 

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
 
         [Serializable]
@@ -18,7 +18,6 @@ namespace UnityEngine.UI
 
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public float scrollSensitivity { get; set; } = 1f;
         public Vector2 velocity { get; set; }
 
         RectTransform ViewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
@@ -78,7 +77,6 @@ namespace UnityEngine.UI
         }
 
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => velocity = Vector2.zero;
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
 
@@ -87,14 +85,6 @@ namespace UnityEngine.UI
         {
             if (eventData.button != PointerEventData.InputButton.Left || m_Content == null || !IsActive()) return;
             MoveContent(eventData.delta);
-        }
-
-        public virtual void OnScroll(PointerEventData eventData)
-        {
-            if (m_Content == null || !IsActive()) return;
-            // Scrolling down (negative y) brings lower content into view, so the content moves up.
-            Vector2 d = eventData.scrollDelta;
-            MoveContent(new Vector2(d.x, -d.y) * scrollSensitivity);
         }
 
         void MoveContent(Vector2 delta)

@@ -14,16 +14,12 @@ namespace UnityEngine.UI
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         public Mode mode { get; set; }
-        public Selectable selectOnUp { get; set; }
-        public Selectable selectOnDown { get; set; }
-        public Selectable selectOnLeft { get; set; }
-        public Selectable selectOnRight { get; set; }
 
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
     public class Selectable : UIBehaviour,
-        IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+        IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
@@ -59,40 +55,12 @@ namespace UnityEngine.UI
             es.SetSelectedGameObject(gameObject);
         }
 
-        public virtual Selectable FindSelectableOnUp() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnUp : null;
-        public virtual Selectable FindSelectableOnDown() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnDown : null;
-        public virtual Selectable FindSelectableOnLeft() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnLeft : null;
-        public virtual Selectable FindSelectableOnRight() => (m_Navigation.mode & Navigation.Mode.Explicit) != 0 ? m_Navigation.selectOnRight : null;
-
-        public virtual void OnMove(AxisEventData eventData)
-        {
-            Selectable next = null;
-            switch (eventData.moveDir)
-            {
-                case MoveDirection.Up: next = FindSelectableOnUp(); break;
-                case MoveDirection.Down: next = FindSelectableOnDown(); break;
-                case MoveDirection.Left: next = FindSelectableOnLeft(); break;
-                case MoveDirection.Right: next = FindSelectableOnRight(); break;
-            }
-            if (next != null && next.IsActive())
-            {
-                eventData.selectedObject = next.gameObject;
-                eventData.Use();
-            }
-        }
-
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
                 EventSystem.current.SetSelectedGameObject(gameObject, eventData);
             isPointerDown = true;
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            isPointerDown = false;
         }
 
         public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }

@@ -6,22 +6,19 @@ namespace BehaviorDesigner.Runtime.Tasks
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class TaskCategoryAttribute : Attribute
     {
-        public readonly string Category;
-        public TaskCategoryAttribute(string category) { Category = category; }
+        public TaskCategoryAttribute(string category) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class TaskDescriptionAttribute : Attribute
     {
-        public readonly string Description;
-        public TaskDescriptionAttribute(string description) { Description = description; }
+        public TaskDescriptionAttribute(string description) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public class TaskIconAttribute : Attribute
     {
-        public readonly string IconPath;
-        public TaskIconAttribute(string iconPath) { IconPath = iconPath; }
+        public TaskIconAttribute(string iconPath) { }
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
@@ -30,7 +27,6 @@ namespace BehaviorDesigner.Runtime.Tasks
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
     public class TooltipAttribute : Attribute
     {
-        public readonly string Tooltip;
-        public TooltipAttribute(string tooltip) { Tooltip = tooltip; }
+        public TooltipAttribute(string tooltip) { }
     }
 }

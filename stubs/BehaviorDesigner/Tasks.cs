@@ -1,4 +1,4 @@
-// Stand-in for Behavior Designer's task classes (Task, Action, Conditional, ParentTask, Composite, Decorator, Sequence, Selector, ConditionalEvaluator, TaskStatus), so the game's behaviour trees run outside the engine.
+// Stand-in for Behavior Designer's task classes (Task, Action, Conditional, ParentTask, Composite, Decorator, Sequence, ConditionalEvaluator, TaskStatus), so the game's behaviour trees run outside the engine.
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;

@@ -30,10 +30,8 @@ namespace I2.Loc
         public static List<ILocalizationParamsManager> ParamManagers = new List<ILocalizationParamsManager>();
 
         private static List<string> s_Languages;
-        private static List<string> s_Codes;
         private static Dictionary<string, string[]> s_Terms;
         private static string s_Current;
-        private static string s_SourcePath;
         internal static readonly List<Localize> s_Components = new List<Localize>();
 
 
@@ -140,12 +138,9 @@ namespace I2.Loc
         public static void LoadCsv(string path)
         {
             s_Languages = new List<string>();
-            s_Codes = new List<string>();
             s_Terms = new Dictionary<string, string[]>();
-            s_SourcePath = null;
             if (path != null && File.Exists(path))
             {
-                s_SourcePath = path;
                 Parse(File.ReadAllText(path));
             }
             string saved = PlayerPrefs.GetString(LanguagePrefKey, "");
@@ -185,16 +180,11 @@ namespace I2.Loc
             {
                 string h = header[c].Trim();
                 if (h.Length == 0 || h.Equals("Type", StringComparison.OrdinalIgnoreCase) || h.Equals("Desc", StringComparison.OrdinalIgnoreCase)) continue;
-                string name = h, code = null;
+                string name = h;
                 int b = h.IndexOf('[');
-                if (b > 0 && h.EndsWith("]"))
-                {
-                    name = h.Substring(0, b).Trim();
-                    code = h.Substring(b + 1, h.Length - b - 2).Trim();
-                }
+                if (b > 0 && h.EndsWith("]")) name = h.Substring(0, b).Trim();
                 langColumns.Add(c);
                 s_Languages.Add(name);
-                s_Codes.Add(code ?? CodeOf(name));
             }
             for (int r = 1; r < rows.Count; r++)
             {
@@ -240,29 +230,6 @@ namespace I2.Loc
             if (field.Length > 0 || row.Count > 0) { row.Add(field.ToString()); rows.Add(row); }
             return rows;
         }
-
-        private static string CodeOf(string language)
-        {
-            switch (language.ToLowerInvariant())
-            {
-                case "english": return "en";
-                case "french": return "fr";
-                case "german": return "de";
-                case "spanish": return "es";
-                case "italian": return "it";
-                case "portuguese": return "pt";
-                case "brazilian portuguese": case "portuguese (brazil)": return "pt-BR";
-                case "russian": return "ru";
-                case "polish": return "pl";
-                case "dutch": return "nl";
-                case "turkish": return "tr";
-                case "japanese": return "ja";
-                case "korean": return "ko";
-                case "chinese": case "chinese (simplified)": return "zh-CN";
-                case "chinese (traditional)": return "zh-TW";
-                default: return language.Length >= 2 ? language.Substring(0, 2).ToLowerInvariant() : language;
-            }
-        }
     }
 
     /// <summary>Script access to the terms: Get answers null for a term with no text.</summary>
@@ -274,8 +241,6 @@ namespace I2.Loc
     /// <summary>Marks a string field as holding a term (the editor shows a popup of the terms).</summary>
     public class TermsPopup : PropertyAttribute
     {
-        public string Filter { get; private set; }
-
-        public TermsPopup(string filter = null) { Filter = filter; }
+        public TermsPopup(string filter = null) { }
     }
 }

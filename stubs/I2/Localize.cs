@@ -23,9 +23,6 @@ namespace I2.Loc
         /// <summary>The secondary term (the font asset's name); kept, as no fonts are drawn here.</summary>
         public string SecondaryTerm { get { return mTermSecondary; } set { mTermSecondary = value; } }
 
-        /// <summary>The text this component shows after its last localisation.</summary>
-        public string Translation { get; private set; }
-
         private void Awake()
         {
             if (!LocalizationManager.s_Components.Contains(this)) LocalizationManager.s_Components.Add(this);
@@ -58,7 +55,6 @@ namespace I2.Loc
             string text;
             if (!LocalizationManager.TryGetTermTranslation(mTerm, out text)) return;
             text = (TermPrefix ?? "") + LocalizationManager.ApplyParameters(text, gameObject) + (TermSuffix ?? "");
-            Translation = text;
 
             TMPro.TMP_Text tmp = GetComponent<TMPro.TMP_Text>();
             if (tmp != null) { tmp.text = text; return; }

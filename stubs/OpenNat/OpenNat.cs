@@ -10,20 +10,14 @@ namespace Open.Nat
     /// <summary>A port mapping on a router.</summary>
     public class Mapping
     {
-        public Protocol Protocol { get; private set; }
         public int PrivatePort { get; private set; }
         public int PublicPort { get; private set; }
-        public int Lifetime { get; private set; }
-        public string Description { get; private set; }
         public DateTime Expiration { get; private set; }
 
         public Mapping(Protocol protocol, int privatePort, int publicPort, int lifetime, string description)
         {
-            Protocol = protocol;
             PrivatePort = privatePort;
             PublicPort = publicPort;
-            Lifetime = lifetime;
-            Description = description;
             Expiration = lifetime <= 0 || lifetime == int.MaxValue ? DateTime.MaxValue : DateTime.Now.AddSeconds(lifetime);
         }
     }

@@ -20,7 +20,6 @@ namespace Opsive.ThirdPersonController
 
         private float m_ForwardInput, m_ForwardTarget, m_ForwardDamp;
         private float m_HorizontalInput, m_HorizontalTarget, m_HorizontalDamp;
-        private float m_Yaw;
         private string m_BaseLayerState = string.Empty;
 
         public int BaseLayerIndex { get { return 0; } }
@@ -54,7 +53,6 @@ namespace Opsive.ThirdPersonController
 
         public void SetYawValue(float value)
         {
-            m_Yaw = value;
             Apply(YawName, value);
         }
 

@@ -101,7 +101,6 @@ namespace Rewired
         public AxisRange axisRange { get; internal set; }
         public Pole axisContribution { get; internal set; }
         public bool enabled { get; set; }
-        public ControllerMap controllerMap { get; internal set; }
 
         internal ActionElementMap()
         {
@@ -138,7 +137,6 @@ namespace Rewired
     /// <summary>What an element map should become (made by the input mapper, or by hand).</summary>
     public class ElementAssignment
     {
-        public ControllerType controllerType;
         public ControllerElementType elementType;
         public int elementIdentifierId;
         public AxisRange axisRange;
@@ -152,10 +150,8 @@ namespace Rewired
     /// <summary>The bindings of one controller for one category and layout.</summary>
     public class ControllerMap
     {
-        private static int s_NextId = 1;
         private readonly List<ActionElementMap> maps = new List<ActionElementMap>();
 
-        public int id { get; private set; }
         public ControllerType controllerType { get; private set; }
         public int controllerId { get; private set; }
         public string categoryName { get; private set; }
@@ -168,7 +164,6 @@ namespace Rewired
 
         internal ControllerMap(ControllerType type, int controllerId, string category, string layout)
         {
-            id = s_NextId++;
             controllerType = type;
             this.controllerId = controllerId;
             categoryName = category;
@@ -196,7 +191,7 @@ namespace Rewired
             ActionElementMap map = assignment.elementMapId >= 0 ? GetElementMap(assignment.elementMapId) : null;
             if (map == null)
             {
-                map = new ActionElementMap { controllerMap = this };
+                map = new ActionElementMap();
                 maps.Add(map);
             }
             map.CopyFrom(assignment, controller);
@@ -212,7 +207,7 @@ namespace Rewired
 
         internal ActionElementMap Add(int actionId, ControllerElementType type, int elementIdentifierId, KeyCode key, AxisRange range, Pole contribution)
         {
-            ElementAssignment a = new ElementAssignment { actionId = actionId, elementType = type, elementIdentifierId = elementIdentifierId, keyboardKey = key, axisRange = range, axisContribution = contribution, controllerType = controllerType };
+            ElementAssignment a = new ElementAssignment { actionId = actionId, elementType = type, elementIdentifierId = elementIdentifierId, keyboardKey = key, axisRange = range, axisContribution = contribution };
             ReplaceOrCreateElementMap(a);
             return maps[maps.Count - 1];
         }

@@ -35,12 +35,10 @@ namespace Rewired
         public class InputMappedEventData
         {
             public ActionElementMap actionElementMap;
-            public InputMapper inputMapper;
         }
 
         public class ConflictFoundEventData
         {
-            public InputMapper inputMapper;
             public ElementAssignment assignment;
             public List<ActionElementMap> conflicts;
             public Action<ConflictResponse> responseCallback;
@@ -48,7 +46,6 @@ namespace Rewired
 
         public class StoppedEventData
         {
-            public InputMapper inputMapper;
         }
 
         private static readonly List<InputMapper> s_Active = new List<InputMapper>();
@@ -86,7 +83,7 @@ namespace Rewired
             context = null;
             pending = null;
             s_Active.Remove(this);
-            if (StoppedEvent != null) StoppedEvent(new StoppedEventData { inputMapper = this });
+            if (StoppedEvent != null) StoppedEvent(new StoppedEventData());
         }
 
         public void RemoveAllEventListeners()
@@ -114,7 +111,6 @@ namespace Rewired
             ControllerMap map = context.controllerMap;
             ElementAssignment a = new ElementAssignment
             {
-                controllerType = map.controllerType,
                 elementType = type,
                 elementIdentifierId = element,
                 keyboardKey = key,
@@ -132,7 +128,7 @@ namespace Rewired
             if (conflicts.Count > 0 && ConflictFoundEvent != null)
             {
                 status = Status.Waiting;
-                ConflictFoundEventData data = new ConflictFoundEventData { inputMapper = this, assignment = a, conflicts = conflicts };
+                ConflictFoundEventData data = new ConflictFoundEventData { assignment = a, conflicts = conflicts };
                 data.responseCallback = r => Respond(data, r);
                 pending = data;
                 ConflictFoundEvent(data);
@@ -161,7 +157,7 @@ namespace Rewired
             if (remove != null) foreach (ActionElementMap m in remove) map.DeleteElementMap(m.id);
             map.ReplaceOrCreateElementMap(a);
             ActionElementMap result = map.GetElementMap(a.elementMapId);
-            if (InputMappedEvent != null) InputMappedEvent(new InputMappedEventData { actionElementMap = result, inputMapper = this });
+            if (InputMappedEvent != null) InputMappedEvent(new InputMappedEventData { actionElementMap = result });
             Stop();
         }
 

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Rewired
 {
     /// <summary>
-    /// A player. An action's value is what was set with SetButton/SetAxis, else what its bound keys, mouse buttons and
+    /// A player. An action's value is what was set with SetButton, else what its bound keys, mouse buttons and
     /// mouse axes read through UnityEngine.Input; with nothing set or pressed, buttons are up and axes 0.
     /// Down/Up compare with the value seen the last frame the action was read.
     /// </summary>
@@ -24,14 +24,12 @@ namespace Rewired
         private readonly Dictionary<int, ActionState> states = new Dictionary<int, ActionState>();
 
         public int id { get; private set; }
-        public string name { get; private set; }
         public bool isPlaying { get; set; }
         public ControllerHelper controllers { get; private set; }
 
         internal Player(int id, string name, params Controller[] initial)
         {
             this.id = id;
-            this.name = name;
             isPlaying = true;
             controllers = new ControllerHelper(this);
             foreach (Controller c in initial) controllers.AddController(c);
@@ -40,7 +38,7 @@ namespace Rewired
         // ----- setting values (host and tests) -----
 
         public void SetButton(int actionId, bool pressed) { State(actionId).set = pressed ? 1f : 0f; }
-        /// <summary>Releases everything set with SetButton/SetAxis.</summary>
+        /// <summary>Releases everything set with SetButton.</summary>
         public void ClearSetValues() { foreach (ActionState s in states.Values) s.set = 0f; }
 
         // ----- reading -----

@@ -25,16 +25,12 @@ namespace Rewired
         public int id { get; private set; }
         public string name { get; private set; }
         public string descriptiveName { get; private set; }
-        public string categoryName { get; private set; }
-        public InputActionType type { get; private set; }
 
         public InputAction(int id, string name, string descriptiveName, string categoryName, InputActionType type)
         {
             this.id = id;
             this.name = name;
             this.descriptiveName = descriptiveName;
-            this.categoryName = categoryName;
-            this.type = type;
         }
 
         public override string ToString() { return name; }

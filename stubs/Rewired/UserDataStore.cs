@@ -87,7 +87,7 @@ namespace Rewired.Data
                     bool ok = true;
                     for (int i = 0; i < 6 && ok; i++) ok = int.TryParse(f[i], NumberStyles.Integer, CultureInfo.InvariantCulture, out v[i]);
                     if (!ok) continue;
-                    loaded.Add(new ElementAssignment { controllerType = controllerType, actionId = v[0], elementType = (ControllerElementType)v[1], elementIdentifierId = v[2], keyboardKey = (KeyCode)v[3], axisRange = (AxisRange)v[4], axisContribution = (Pole)v[5] });
+                    loaded.Add(new ElementAssignment { actionId = v[0], elementType = (ControllerElementType)v[1], elementIdentifierId = v[2], keyboardKey = (KeyCode)v[3], axisRange = (AxisRange)v[4], axisContribution = (Pole)v[5] });
                 }
                 map.ClearElementMaps();
                 foreach (ElementAssignment a in loaded) map.ReplaceOrCreateElementMap(a);

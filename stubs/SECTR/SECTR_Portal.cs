@@ -7,11 +7,8 @@ using UnityEngine;
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class SECTR_ToolTip : PropertyAttribute
 {
-    public string TipText { get; private set; }
-    public bool DevOnly { get; private set; }
-
-    public SECTR_ToolTip(string tipText) { TipText = tipText; }
-    public SECTR_ToolTip(string tipText, bool devOnly) { TipText = tipText; DevOnly = devOnly; }
+    public SECTR_ToolTip(string tipText) { }
+    public SECTR_ToolTip(string tipText, bool devOnly) { }
 }
 
 /// <summary>The opening joining two sectors; it lists itself in the Portals of both while enabled.</summary>

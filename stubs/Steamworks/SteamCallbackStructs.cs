@@ -8,10 +8,10 @@ namespace Steamworks
 	public struct SteamServerConnectFailure_t { }
 
 	[CallbackIdentity(103)]
-	public struct SteamServersDisconnected_t { public EResult m_eResult; }
+	public struct SteamServersDisconnected_t { }
 
 	[CallbackIdentity(115)]
-	public struct GSPolicyResponse_t { public byte m_bSecure; }
+	public struct GSPolicyResponse_t { }
 
 	[CallbackIdentity(143)]
 	public struct ValidateAuthTicketResponse_t
@@ -41,9 +41,6 @@ namespace Steamworks
 	public struct FriendGameInfo_t
 	{
 		public CGameID m_gameID;
-		public uint m_unGameIP;
-		public ushort m_usGamePort;
-		public ushort m_usQueryPort;
 	}
 
 	// ---- lobbies ----
@@ -54,18 +51,16 @@ namespace Steamworks
 	public struct LobbyEnter_t
 	{
 		public ulong m_ulSteamIDLobby;
-		public bool m_bLocked;
 		public uint m_EChatRoomEnterResponse;
 	}
 
 	[CallbackIdentity(505)]
-	public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; public ulong m_ulSteamIDMember; public byte m_bSuccess; }
+	public struct LobbyDataUpdate_t { public ulong m_ulSteamIDLobby; }
 
 	[CallbackIdentity(506)]
 	public struct LobbyChatUpdate_t
 	{
 		public ulong m_ulSteamIDLobby;
-		public ulong m_ulSteamIDUserChanged;
 		public ulong m_ulSteamIDMakingChange;
 		public uint m_rgfChatMemberStateChange;
 	}
@@ -74,8 +69,6 @@ namespace Steamworks
 	public struct LobbyChatMsg_t
 	{
 		public ulong m_ulSteamIDLobby;
-		public ulong m_ulSteamIDUser;
-		public byte m_eChatEntryType;
 		public uint m_iChatID;
 	}
 
@@ -88,11 +81,11 @@ namespace Steamworks
 	public struct LobbyKicked_t { public ulong m_ulSteamIDLobby; }
 
 	[CallbackIdentity(513)]
-	public struct LobbyCreated_t { public EResult m_eResult; public ulong m_ulSteamIDLobby; }
+	public struct LobbyCreated_t { public ulong m_ulSteamIDLobby; }
 
 	// ---- stats, achievements, leaderboards ----
 	[CallbackIdentity(1101)]
-	public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; public CSteamID m_steamIDUser; }
+	public struct UserStatsReceived_t { public ulong m_nGameID; public EResult m_eResult; }
 
 	[CallbackIdentity(1102)]
 	public struct UserStatsStored_t { public ulong m_nGameID; public EResult m_eResult; }
@@ -121,11 +114,6 @@ namespace Steamworks
 	public struct LeaderboardScoreUploaded_t
 	{
 		public byte m_bSuccess;
-		public SteamLeaderboard_t m_hSteamLeaderboard;
-		public int m_nScore;
-		public byte m_bScoreChanged;
-		public int m_nGlobalRankNew;
-		public int m_nGlobalRankPrevious;
 	}
 
 	public struct LeaderboardEntry_t
@@ -133,7 +121,6 @@ namespace Steamworks
 		public CSteamID m_steamIDUser;
 		public int m_nGlobalRank;
 		public int m_nScore;
-		public int m_cDetails;
 	}
 
 	// ---- P2P networking ----
@@ -141,7 +128,7 @@ namespace Steamworks
 	public struct P2PSessionRequest_t { public CSteamID m_steamIDRemote; }
 
 	[CallbackIdentity(1203)]
-	public struct P2PSessionConnectFail_t { public CSteamID m_steamIDRemote; public byte m_eP2PSessionError; }
+	public struct P2PSessionConnectFail_t { public CSteamID m_steamIDRemote; }
 
 	// ---- controller ----
 	public struct ControllerDigitalActionData_t { public byte bState; public byte bActive; }

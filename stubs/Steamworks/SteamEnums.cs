@@ -156,16 +156,6 @@ namespace Steamworks
 		k_EP2PSendReliableWithBuffering = 3,
 	}
 
-	public enum EP2PSessionError
-	{
-		k_EP2PSessionErrorNone = 0,
-		k_EP2PSessionErrorNotRunningApp = 1,
-		k_EP2PSessionErrorNoRightsToApp = 2,
-		k_EP2PSessionErrorDestinationNotLoggedIn = 3,
-		k_EP2PSessionErrorTimeout = 4,
-		k_EP2PSessionErrorMax = 5,
-	}
-
 	public enum EBeginAuthSessionResult
 	{
 		k_EBeginAuthSessionResultOK = 0,

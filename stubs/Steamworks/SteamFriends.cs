@@ -32,9 +32,6 @@ namespace Steamworks
 			lock (SteamDispatch.Gate)
 			{
 				pFriendGameInfo.m_gameID = new CGameID(SteamSession.AppId);
-				pFriendGameInfo.m_unGameIP = SteamUser.advertisedIP;
-				pFriendGameInfo.m_usGamePort = SteamUser.advertisedPort;
-				pFriendGameInfo.m_usQueryPort = SteamUser.advertisedPort;
 			}
 			return true;
 		}

@@ -7,19 +7,17 @@ namespace Steamworks
 {
 	public static class SteamGameServer
 	{
-		private sealed class Player { public string Name = string.Empty; public uint Score; }
-
 		private static bool running, loggedOn, heartbeats, dedicated, passworded;
-		private static uint bindIP, flags;
+		private static uint bindIP;
 		private static ushort gamePort, queryPort;
 		private static EServerMode mode;
-		private static string version = string.Empty, product = string.Empty, description = string.Empty, modDir = string.Empty;
-		private static string serverName = string.Empty, mapName = string.Empty, tags = string.Empty, gameData = string.Empty, region = string.Empty;
-		private static int maxPlayers, botPlayers;
+		private static string description = string.Empty, modDir = string.Empty;
+		private static string serverName = string.Empty, mapName = string.Empty, tags = string.Empty;
+		private static int maxPlayers;
 		private static AppId_t appId;
 		private static CSteamID steamId = CSteamID.Nil;
 		private static readonly Dictionary<string, string> keyValues = new Dictionary<string, string>();
-		private static readonly Dictionary<ulong, Player> players = new Dictionary<ulong, Player>();
+		private static readonly HashSet<ulong> players = new HashSet<ulong>();
 
 		internal static bool Start(uint unIP, ushort usSteamPort, ushort usGamePort, ushort usQueryPort, EServerMode eServerMode, string pchVersionString)
 		{
@@ -34,11 +32,10 @@ namespace Steamworks
 				gamePort = usGamePort;
 				queryPort = usQueryPort == 0xFFFF ? usGamePort : usQueryPort;
 				mode = eServerMode;
-				version = pchVersionString ?? string.Empty;
 				appId = SteamSession.AppId;
 				steamId = CSteamID.Nil;
-				serverName = product = description = modDir = mapName = tags = gameData = region = string.Empty;
-				maxPlayers = botPlayers = 0;
+				serverName = description = modDir = mapName = tags = string.Empty;
+				maxPlayers = 0;
 				dedicated = passworded = false;
 				keyValues.Clear();
 				players.Clear();
@@ -104,14 +101,11 @@ namespace Steamworks
 				var item = new gameserveritem_t();
 				item.m_NetAdr.Init(PublicIP(), queryPort, gamePort);
 				item.m_nPing = 0;
-				item.m_bHadSuccessfulResponse = true;
 				item.m_nAppID = appId.m_AppId;
 				item.m_nPlayers = players.Count;
 				item.m_nMaxPlayers = maxPlayers;
-				item.m_nBotPlayers = botPlayers;
 				item.m_bPassword = passworded;
 				item.m_bSecure = loggedOn && mode == EServerMode.eServerModeAuthenticationAndSecure;
-				item.m_nServerVersion = VersionNumber(version);
 				item.m_steamID = steamId;
 				item.SetGameDir(modDir);
 				item.SetMap(mapName);
@@ -128,16 +122,9 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) return new List<KeyValuePair<string, string>>(keyValues);
 		}
 
-		private static int VersionNumber(string text)
-		{
-			string digits = string.Empty;
-			foreach (char c in text) if (char.IsDigit(c)) digits += c;
-			return int.TryParse(digits, out int n) ? n : 0;
-		}
-
 		internal static void AddPlayer(CSteamID id)
 		{
-			lock (SteamDispatch.Gate) if (!players.ContainsKey(id.m_SteamID)) players[id.m_SteamID] = new Player();
+			lock (SteamDispatch.Gate) players.Add(id.m_SteamID);
 		}
 
 		internal static void RemovePlayer(CSteamID id)
@@ -155,23 +142,21 @@ namespace Steamworks
 				if (unIP != 0) bindIP = unIP;
 				if (usGamePort != 0) gamePort = usGamePort;
 				if (usQueryPort != 0) queryPort = usQueryPort == 0xFFFF ? gamePort : usQueryPort;
-				flags = unFlags;
 				appId = nGameAppId;
-				if (pchVersionString != null) version = pchVersionString;
 				dedicated = (unFlags & Constants.k_unServerFlagDedicated) != 0;
 				passworded = (unFlags & Constants.k_unServerFlagPassworded) != 0;
 				return true;
 			}
 		}
 
-		public static void SetProduct(string pszProduct) { lock (SteamDispatch.Gate) product = pszProduct ?? string.Empty; }
+		public static void SetProduct(string pszProduct) { }
 		public static void SetGameDescription(string pszGameDescription) { lock (SteamDispatch.Gate) description = pszGameDescription ?? string.Empty; }
 		public static void SetModDir(string pszModDir) { lock (SteamDispatch.Gate) modDir = pszModDir ?? string.Empty; }
 		public static void SetDedicatedServer(bool bDedicated) { lock (SteamDispatch.Gate) dedicated = bDedicated; }
 		public static void SetServerName(string pszServerName) { lock (SteamDispatch.Gate) serverName = pszServerName ?? string.Empty; }
 		public static void SetMapName(string pszMapName) { lock (SteamDispatch.Gate) mapName = pszMapName ?? string.Empty; }
 		public static void SetMaxPlayerCount(int cPlayersMax) { lock (SteamDispatch.Gate) maxPlayers = cPlayersMax; }
-		public static void SetBotPlayerCount(int cBotplayers) { lock (SteamDispatch.Gate) botPlayers = cBotplayers; }
+		public static void SetBotPlayerCount(int cBotplayers) { }
 		public static void SetPasswordProtected(bool bPasswordProtected) { lock (SteamDispatch.Gate) passworded = bPasswordProtected; }
 
 		/// <summary>Tags longer than Steam's 128-character limit are cut, as Steam does.</summary>
@@ -205,7 +190,7 @@ namespace Steamworks
 				secure = mode == EServerMode.eServerModeAuthenticationAndSecure;
 			}
 			SteamDispatch.Post(SteamDispatch.Server, new SteamServersConnected_t());
-			SteamDispatch.Post(SteamDispatch.Server, new GSPolicyResponse_t { m_bSecure = (byte)(secure ? 1 : 0) });
+			SteamDispatch.Post(SteamDispatch.Server, new GSPolicyResponse_t());
 		}
 
 		public static void LogOff()
@@ -217,7 +202,7 @@ namespace Steamworks
 			}
 			SteamNetworkingCore.DropEndpoint(SteamDispatch.Server);
 			lock (SteamDispatch.Gate) steamId = CSteamID.Nil;
-			SteamDispatch.Post(SteamDispatch.Server, new SteamServersDisconnected_t { m_eResult = EResult.k_EResultOK });
+			SteamDispatch.Post(SteamDispatch.Server, new SteamServersDisconnected_t());
 		}
 
 		public static bool BSecure() { lock (SteamDispatch.Gate) return loggedOn && mode == EServerMode.eServerModeAuthenticationAndSecure; }
@@ -239,16 +224,10 @@ namespace Steamworks
 
 
 
-		/// <summary>Sets the name and score shown for a connected user; false if the user is not on this server.</summary>
+		/// <summary>Takes the name and score shown for a connected user (nothing here shows them); false if the user is not on this server.</summary>
 		public static bool BUpdateUserData(CSteamID steamIDUser, string pchPlayerName, uint uScore)
 		{
-			lock (SteamDispatch.Gate)
-			{
-				if (!players.TryGetValue(steamIDUser.m_SteamID, out Player player)) return false;
-				player.Name = pchPlayerName ?? string.Empty;
-				player.Score = uScore;
-				return true;
-			}
+			lock (SteamDispatch.Gate) return players.Contains(steamIDUser.m_SteamID);
 		}
 	}
 }

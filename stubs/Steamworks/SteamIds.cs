@@ -6,8 +6,7 @@ namespace Steamworks
 	[AttributeUsage(AttributeTargets.Struct, AllowMultiple = false)]
 	public sealed class CallbackIdentityAttribute : Attribute
 	{
-		public int Identity { get; set; }
-		public CallbackIdentityAttribute(int callbackNum) { Identity = callbackNum; }
+		public CallbackIdentityAttribute(int callbackNum) { }
 	}
 
 	public static class Constants

@@ -14,12 +14,10 @@ namespace Steamworks
 		private sealed class Lobby
 		{
 			public ulong Id;
-			public ELobbyType Type;
 			public int MaxMembers;
 			public bool Joinable = true;
 			public ulong Owner;
 			public readonly List<ulong> Members = new List<ulong>();
-			public readonly Dictionary<ulong, Dictionary<string, string>> MemberData = new Dictionary<ulong, Dictionary<string, string>>();
 			public readonly List<ChatEntry> Chat = new List<ChatEntry>();
 		}
 
@@ -41,7 +39,7 @@ namespace Steamworks
 
 		private static void PostDataUpdate(ulong lobby, ulong member, bool success)
 		{
-			SteamDispatch.Post(SteamDispatch.Client, new LobbyDataUpdate_t { m_ulSteamIDLobby = lobby, m_ulSteamIDMember = member, m_bSuccess = (byte)(success ? 1 : 0) });
+			SteamDispatch.Post(SteamDispatch.Client, new LobbyDataUpdate_t { m_ulSteamIDLobby = lobby });
 		}
 
 		// ---- creating, joining, leaving ----
@@ -50,16 +48,16 @@ namespace Steamworks
 		public static SteamAPICall_t CreateLobby(ELobbyType eLobbyType, int cMaxMembers)
 		{
 			if (cMaxMembers < 1 || cMaxMembers > 250)
-				return SteamDispatch.PostCall(new LobbyCreated_t { m_eResult = EResult.k_EResultInvalidParam }, true);
+				return SteamDispatch.PostCall(new LobbyCreated_t(), true);
 			ulong id;
 			lock (SteamDispatch.Gate)
 			{
 				id = new CSteamID(new AccountID_t(nextLobby++), CSteamID.LobbyInstanceFlag, EUniverse.k_EUniversePublic, EAccountType.k_EAccountTypeChat).m_SteamID;
-				var lobby = new Lobby { Id = id, Type = eLobbyType, MaxMembers = cMaxMembers, Owner = Me };
+				var lobby = new Lobby { Id = id, MaxMembers = cMaxMembers, Owner = Me };
 				lobby.Members.Add(Me);
 				lobbies[id] = lobby;
 			}
-			SteamAPICall_t call = SteamDispatch.PostCall(new LobbyCreated_t { m_eResult = EResult.k_EResultOK, m_ulSteamIDLobby = id }, true);
+			SteamAPICall_t call = SteamDispatch.PostCall(new LobbyCreated_t { m_ulSteamIDLobby = id }, true);
 			SteamDispatch.Post(SteamDispatch.Client, new LobbyEnter_t { m_ulSteamIDLobby = id, m_EChatRoomEnterResponse = (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess });
 			PostDataUpdate(id, id, true);
 			return call;
@@ -85,7 +83,7 @@ namespace Steamworks
 				}
 				locked = lobby != null && !lobby.Joinable;
 			}
-			SteamAPICall_t call = SteamDispatch.PostCall(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_bLocked = locked, m_EChatRoomEnterResponse = (uint)response }, true);
+			SteamAPICall_t call = SteamDispatch.PostCall(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_EChatRoomEnterResponse = (uint)response }, true);
 			if (entered) PostDataUpdate(steamIDLobby.m_SteamID, steamIDLobby.m_SteamID, true);
 			return call;
 		}
@@ -99,7 +97,6 @@ namespace Steamworks
 		private static void RemoveMember(ulong lobbyId, ulong member)
 		{
 			if (!lobbies.TryGetValue(lobbyId, out Lobby lobby) || !lobby.Members.Remove(member)) return;
-			lobby.MemberData.Remove(member);
 			if (lobby.Members.Count == 0) { lobbies.Remove(lobbyId); return; }
 			if (lobby.Owner == member) lobby.Owner = lobby.Members[0];
 		}
@@ -135,7 +132,6 @@ namespace Steamworks
 				SteamDispatch.Post(SteamDispatch.Client, new LobbyChatUpdate_t
 				{
 					m_ulSteamIDLobby = steamIDLobby.m_SteamID,
-					m_ulSteamIDUserChanged = steamIDMember.m_SteamID,
 					m_ulSteamIDMakingChange = steamIDMember.m_SteamID,
 					m_rgfChatMemberStateChange = (uint)(present ? EChatMemberStateChange.k_EChatMemberStateChangeEntered : EChatMemberStateChange.k_EChatMemberStateChangeLeft),
 				});
@@ -195,8 +191,6 @@ namespace Steamworks
 			SteamDispatch.Post(SteamDispatch.Client, new LobbyChatMsg_t
 			{
 				m_ulSteamIDLobby = steamIDLobby.m_SteamID,
-				m_ulSteamIDUser = Me,
-				m_eChatEntryType = (byte)EChatEntryType.k_EChatEntryTypeChatMsg,
 				m_iChatID = chatId,
 			});
 			return true;

@@ -45,17 +45,14 @@ namespace Steamworks
 	{
 		public servernetadr_t m_NetAdr;
 		public int m_nPing;
-		public bool m_bHadSuccessfulResponse;
 		private string m_szGameDir = string.Empty;
 		private string m_szMap = string.Empty;
 		private string m_szGameDescription = string.Empty;
 		public uint m_nAppID;
 		public int m_nPlayers;
 		public int m_nMaxPlayers;
-		public int m_nBotPlayers;
 		public bool m_bPassword;
 		public bool m_bSecure;
-		public int m_nServerVersion;
 		private string m_szServerName = string.Empty;
 		private string m_szGameTags = string.Empty;
 		public CSteamID m_steamID;
@@ -80,14 +77,12 @@ namespace Steamworks
 		public delegate void RefreshComplete(HServerListRequest hRequest, EMatchMakingServerResponse response);
 
 		private readonly ServerResponded m_ServerResponded;
-		private readonly ServerFailedToRespond m_ServerFailedToRespond;
 		private readonly RefreshComplete m_RefreshComplete;
 
 		public ISteamMatchmakingServerListResponse(ServerResponded onServerResponded, ServerFailedToRespond onServerFailedToRespond, RefreshComplete onRefreshComplete)
 		{
 			if (onServerResponded == null || onServerFailedToRespond == null || onRefreshComplete == null) throw new ArgumentNullException();
 			m_ServerResponded = onServerResponded;
-			m_ServerFailedToRespond = onServerFailedToRespond;
 			m_RefreshComplete = onRefreshComplete;
 		}
 

@@ -53,7 +53,7 @@ namespace Steamworks
 				}
 			}
 			if (target < 0)
-				SteamDispatch.Post(side, new P2PSessionConnectFail_t { m_steamIDRemote = remote, m_eP2PSessionError = (byte)EP2PSessionError.k_EP2PSessionErrorDestinationNotLoggedIn });
+				SteamDispatch.Post(side, new P2PSessionConnectFail_t { m_steamIDRemote = remote });
 			else if (askTarget)
 				SteamDispatch.Post(target, new P2PSessionRequest_t { m_steamIDRemote = self });
 			return true;

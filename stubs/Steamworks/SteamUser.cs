@@ -103,10 +103,6 @@ namespace Steamworks
 
 	public static class SteamUser
 	{
-		internal static CSteamID advertisedServer = CSteamID.Nil;
-		internal static uint advertisedIP;
-		internal static ushort advertisedPort;
-
 		public static CSteamID GetSteamID() => SteamSession.UserId;
 
 		/// <summary>Writes a ticket for the local user into pTicket and returns its handle; GetAuthSessionTicketResponse_t follows.</summary>
@@ -125,9 +121,6 @@ namespace Steamworks
 		{
 			lock (SteamDispatch.Gate)
 			{
-				advertisedServer = steamIDGameServer;
-				advertisedIP = unIPServer;
-				advertisedPort = usPortServer;
 			}
 		}
 	}

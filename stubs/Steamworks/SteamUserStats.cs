@@ -17,7 +17,6 @@ namespace Steamworks
 		}
 
 		private static StatsFile current = new StatsFile();
-		private static readonly List<string> achievementOrder = new List<string>();
 		private static readonly HashSet<string> unlockedSinceStore = new HashSet<string>();
 		private static bool statsReceived;
 
@@ -48,8 +47,6 @@ namespace Steamworks
 			lock (SteamDispatch.Gate)
 			{
 				current = loaded ?? new StatsFile();
-				achievementOrder.Clear();
-				achievementOrder.AddRange(current.Achievements.Keys);
 				unlockedSinceStore.Clear();
 				statsReceived = false;
 			}
@@ -71,11 +68,7 @@ namespace Steamworks
 
 		private static void Know(string achievement)
 		{
-			if (!current.Achievements.ContainsKey(achievement))
-			{
-				current.Achievements[achievement] = 0;
-				achievementOrder.Add(achievement);
-			}
+			if (!current.Achievements.ContainsKey(achievement)) current.Achievements[achievement] = 0;
 		}
 
 		/// <summary>Makes the stats readable; UserStatsReceived_t follows.</summary>
@@ -83,7 +76,7 @@ namespace Steamworks
 		{
 			if (!SteamSession.ClientInitialized) return false;
 			lock (SteamDispatch.Gate) statsReceived = true;
-			SteamDispatch.Post(SteamDispatch.Client, new UserStatsReceived_t { m_nGameID = SteamSession.GameId, m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamSession.UserId });
+			SteamDispatch.Post(SteamDispatch.Client, new UserStatsReceived_t { m_nGameID = SteamSession.GameId, m_eResult = EResult.k_EResultOK });
 			return true;
 		}
 
@@ -276,7 +269,7 @@ namespace Steamworks
 		/// <summary>Uploads the local user's score (KeepBest keeps the better one); LeaderboardScoreUploaded_t follows.</summary>
 		public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
 		{
-			var result = new LeaderboardScoreUploaded_t { m_hSteamLeaderboard = hSteamLeaderboard, m_nScore = nScore };
+			var result = new LeaderboardScoreUploaded_t();
 			lock (SteamDispatch.Gate)
 			{
 				Board board = GetBoard(hSteamLeaderboard);
@@ -284,17 +277,14 @@ namespace Steamworks
 				{
 					ulong me = SteamSession.UserId.m_SteamID;
 					result.m_bSuccess = 1;
-					result.m_nGlobalRankPrevious = board.RankOf(me);
 					board.Scores.TryGetValue(me, out Score existing);
 					bool replace = existing == null || eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate || board.Better(nScore, existing.Value);
 					if (replace)
 					{
 						int[] details = new int[Math.Min(cScoreDetailsCount, pScoreDetails?.Length ?? 0)];
 						if (details.Length > 0) Array.Copy(pScoreDetails, details, details.Length);
-						result.m_bScoreChanged = (byte)(existing == null || existing.Value != nScore ? 1 : 0);
 						board.Scores[me] = new Score { Value = nScore, Details = details, Order = ++uploadOrder };
 					}
-					result.m_nGlobalRankNew = board.RankOf(me);
 				}
 			}
 			return SteamDispatch.PostCall(result, false);
@@ -350,7 +340,7 @@ namespace Steamworks
 		{
 			return new Download
 			{
-				Entry = new LeaderboardEntry_t { m_steamIDUser = new CSteamID(s.Key), m_nGlobalRank = rank, m_nScore = s.Value.Value, m_cDetails = s.Value.Details.Length },
+				Entry = new LeaderboardEntry_t { m_steamIDUser = new CSteamID(s.Key), m_nGlobalRank = rank, m_nScore = s.Value.Value },
 				Details = s.Value.Details,
 			};
 		}

@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI, TextMeshPro) and their asset/enum types: text, formatting and settings are kept, nothing is rendered, so the game's scripts run outside the engine.
+// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI) and their text info: text, formatting and settings are kept, nothing is rendered, so the game's scripts run outside the engine.
 using System;
 using System.Globalization;
 using System.Text;
@@ -7,21 +7,17 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    // What the last text update produced: counts of the visible characters, words and lines.
+    // What the last text update produced: counts of the spaces and words.
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
-        public int characterCount;
         public int spaceCount;
         public int wordCount;
-        public int lineCount;
 
         public TMP_TextInfo() { }
-        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
+        public TMP_TextInfo(TMP_Text textComponent) { }
 
         internal void Update(string plain)
         {
-            characterCount = plain.Length;
             spaceCount = 0; wordCount = 0;
             bool inWord = false;
             foreach (char c in plain)
@@ -29,7 +25,6 @@ namespace TMPro
                 if (char.IsWhiteSpace(c)) { if (c == ' ') spaceCount++; inWord = false; }
                 else if (!inWord) { inWord = true; wordCount++; }
             }
-            lineCount = plain.Length == 0 ? 0 : plain.Split('\n').Length;
         }
     }
 
@@ -49,13 +44,11 @@ namespace TMPro
                 value = value ?? string.Empty;
                 if (m_text == value) return;
                 m_text = value;
-                havePropertiesChanged = true;
                 UpdateTextInfo();
             }
         }
 
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public bool havePropertiesChanged { get; set; }
 
         public float alpha
         {

@@ -17,9 +17,6 @@ public static class AkCallbackManager
     /// <summary>Info handed with AK_EndOfEvent.</summary>
     public class AkEventCallbackInfo
     {
-        public uint playingID;
-        public uint eventID;
-        public GameObject gameObj;
     }
 
     /// <summary>Info handed with AK_Marker (markers come from sound data, which is never played here).</summary>

@@ -44,8 +44,8 @@ public enum AkCallbackType
 }
 
 /// <summary>
-/// The sound engine. Every call is recorded and can be read back (PostedEvents, GetSwitch, GetState, GetRTPCValue,
-/// IsBankLoaded, IsPlaying); events have no length, so each one ends on the next frame, when its AK_EndOfEvent
+/// The sound engine. Every call is recorded and can be read back (PostedEvents, GetRTPCValue, IsBankLoaded);
+/// events have no length, so each one ends on the next frame, when its AK_EndOfEvent
 /// callback (if asked for) is delivered.
 /// </summary>
 public static class AkSoundEngine
@@ -57,7 +57,6 @@ public static class AkSoundEngine
     /// <summary>One posted event.</summary>
     public class PostedEvent
     {
-        public uint eventID;
         public string eventName;
         public GameObject gameObject;
         public uint playingID;
@@ -68,17 +67,13 @@ public static class AkSoundEngine
     {
         public PostedEvent posted;
         public AkCallbackManager.EventCallbackPackage package;
-        public uint flags;
         public bool stopped;
     }
 
     private static readonly List<PostedEvent> s_Posted = new List<PostedEvent>();
     private static readonly List<Playing> s_Playing = new List<Playing>();
     private static readonly Dictionary<string, float> s_GlobalRTPC = new Dictionary<string, float>();
-    private static readonly Dictionary<(GameObject, string), float> s_ObjectRTPC = new Dictionary<(GameObject, string), float>();
-    private static readonly Dictionary<(GameObject, string), string> s_Switches = new Dictionary<(GameObject, string), string>();
     private static readonly Dictionary<string, int> s_Banks = new Dictionary<string, int>();
-    private static readonly Dictionary<GameObject, (float obstruction, float occlusion)> s_Occlusion = new Dictionary<GameObject, (float, float)>();
     private static Dictionary<uint, string> s_EventNames;
     private static uint s_NextPlayingID = 1;
     private static GameObject s_Pump;
@@ -120,10 +115,10 @@ public static class AkSoundEngine
 
     private static uint Post(uint id, string name, GameObject gameObject, uint flags, AkCallbackManager.EventCallback callback, object cookie)
     {
-        PostedEvent e = new PostedEvent { eventID = id, eventName = name, gameObject = gameObject, playingID = s_NextPlayingID++, frame = Time.frameCount };
+        PostedEvent e = new PostedEvent { eventName = name, gameObject = gameObject, playingID = s_NextPlayingID++, frame = Time.frameCount };
         s_Posted.Add(e);
         if (s_Posted.Count > MaxRecorded) s_Posted.RemoveRange(0, s_Posted.Count - MaxRecorded);
-        Playing p = new Playing { posted = e, flags = flags };
+        Playing p = new Playing { posted = e };
         if (callback != null)
             p.package = new AkCallbackManager.EventCallbackPackage { m_Callback = callback, m_Cookie = cookie, m_playingID = e.playingID, m_bNotifyEndOfEvent = (flags & (uint)AkCallbackType.AK_EndOfEvent) != 0 };
         s_Playing.Add(p);
@@ -159,11 +154,7 @@ public static class AkSoundEngine
         foreach (Playing p in s_Playing) if (p.posted.playingID == playingID) p.package = null;
     }
 
-    public static AKRESULT SetSwitch(string switchGroup, string switchState, GameObject gameObject)
-    {
-        s_Switches[(gameObject, switchGroup)] = switchState;
-        return AKRESULT.AK_Success;
-    }
+    public static AKRESULT SetSwitch(string switchGroup, string switchState, GameObject gameObject) { return AKRESULT.AK_Success; }
 
     public static AKRESULT SetRTPCValue(string rtpcName, float value)
     {
@@ -171,10 +162,9 @@ public static class AkSoundEngine
         return AKRESULT.AK_Success;
     }
 
-    /// <summary>The value last set for the game object, else the global one; AK_IDNotFound if none was set.</summary>
+    /// <summary>The value last set (values are only set globally here); AK_IDNotFound if none was set.</summary>
     public static AKRESULT GetRTPCValue(string rtpcName, GameObject gameObject, out float value)
     {
-        if (gameObject != null && s_ObjectRTPC.TryGetValue((gameObject, rtpcName), out value)) return AKRESULT.AK_Success;
         if (s_GlobalRTPC.TryGetValue(rtpcName, out value)) return AKRESULT.AK_Success;
         value = 0f;
         return AKRESULT.AK_IDNotFound;
@@ -203,11 +193,7 @@ public static class AkSoundEngine
     /// <summary>The largest attenuation radius of the events on the object; no sound data is loaded, so 0.</summary>
     public static float GetMaxRadius(GameObject gameObject) { return 0f; }
 
-    public static AKRESULT SetObjectObstructionAndOcclusion(GameObject gameObject, uint listener, float obstructionLevel, float occlusionLevel)
-    {
-        s_Occlusion[gameObject] = (obstructionLevel, occlusionLevel);
-        return AKRESULT.AK_Success;
-    }
+    public static AKRESULT SetObjectObstructionAndOcclusion(GameObject gameObject, uint listener, float obstructionLevel, float occlusionLevel) { return AKRESULT.AK_Success; }
 
 
     /// <summary>Ends the events posted before this frame (or stopped) and delivers their end-of-event callbacks.</summary>
@@ -227,7 +213,7 @@ public static class AkSoundEngine
         {
             AkCallbackManager.EventCallbackPackage pkg = done[i].package;
             if (pkg == null || !pkg.m_bNotifyEndOfEvent) continue;
-            AkCallbackManager.AkEventCallbackInfo info = new AkCallbackManager.AkEventCallbackInfo { playingID = pkg.m_playingID, eventID = done[i].posted.eventID, gameObj = done[i].posted.gameObject };
+            AkCallbackManager.AkEventCallbackInfo info = new AkCallbackManager.AkEventCallbackInfo();
             try { pkg.m_Callback(pkg.m_Cookie, AkCallbackType.AK_EndOfEvent, info); }
             catch (Exception ex) { Debug.LogException(ex); }
         }

@@ -23,7 +23,6 @@ namespace Opsive.ThirdPersonController.Abilities
         [SerializeField] protected bool m_WaitForPos = false;
 
         protected GameObject m_GameObject;
-        protected Transform m_Transform;
         protected RigidbodyCharacterController m_Controller;
         protected AnimatorMonitor m_AnimatorMonitor;
         protected Animator m_Animator;
@@ -58,7 +57,6 @@ namespace Opsive.ThirdPersonController.Abilities
         protected virtual void Awake()
         {
             m_GameObject = gameObject;
-            m_Transform = transform;
             m_Controller = GetComponent<RigidbodyCharacterController>();
             m_AnimatorMonitor = GetComponent<AnimatorMonitor>();
             if (m_AnimatorMonitor == null) { m_AnimatorMonitor = GetComponentInChildren<AnimatorMonitor>(); }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's coroutines, yield instructions, AsyncOperation and Invoke scheduling, so the game's scripts run outside the engine.
+// Stand-in for the Unity engine's coroutines, yield instructions and AsyncOperation, so the game's scripts run outside the engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,6 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal IEnumerator rootRoutine;
-        internal string methodName;
         internal bool done;
         internal Coroutines.Wait wait;
         internal object waitOn;
@@ -46,14 +45,12 @@ namespace UnityEngine
         bool m_IsDone;
 
         public bool isDone { get => m_IsDone; internal set => m_IsDone = value; }
-        public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
 
         // Marks the operation finished and raises completed (used by the engine parts that run operations).
         internal void Complete()
         {
             if (m_IsDone) return;
-            progress = 1f;
             m_IsDone = true;
             var c = m_Completed;
             m_Completed = null;
@@ -75,7 +72,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
-            var co = new Coroutine { owner = owner, rootRoutine = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner, rootRoutine = routine };
             co.stack.Push(routine);
             s_All.Add(co);
             Advance(co);
@@ -193,49 +190,6 @@ namespace UnityEngine
                 if (resume && !co.done) Advance(co);
             }
             s_All.RemoveAll(c => c.done);
-        }
-    }
-
-    internal static class Invoker
-    {
-        sealed class Entry
-        {
-            internal MonoBehaviour owner;
-            internal string method;
-            internal float time;
-            internal float repeat;
-            internal bool cancelled;
-        }
-
-        static readonly List<Entry> s_Entries = new List<Entry>();
-
-        internal static void Clear() => s_Entries.Clear();
-
-        internal static void Cancel(MonoBehaviour owner, string method)
-        {
-            foreach (var e in s_Entries)
-                if (e.owner == (object)owner && (method == null || e.method == method)) e.cancelled = true;
-            s_Entries.RemoveAll(e => e.cancelled);
-        }
-
-        internal static void Tick()
-        {
-            if (s_Entries.Count == 0) return;
-            foreach (var e in s_Entries.ToArray())
-            {
-                if (e.cancelled) continue;
-                if (!Object.IsAlive(e.owner)) { e.cancelled = true; continue; }
-                if (Time.time < e.time) continue;
-                if (!e.owner.m_GameObject.activeInHierarchy && e.repeat <= 0f) continue;
-                if (e.repeat > 0f) e.time += e.repeat;
-                else e.cancelled = true;
-                if (e.owner.m_GameObject.activeInHierarchy)
-                {
-                    var m = Messages.FindNoArg(e.owner.GetType(), e.method);
-                    if (m != null) Messages.Invoke(m, e.owner, null);
-                }
-            }
-            s_Entries.RemoveAll(e => e.cancelled);
         }
     }
 }

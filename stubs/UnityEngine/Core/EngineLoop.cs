@@ -15,7 +15,6 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> s_Delayed = new List<(Object, float)>();
         static readonly List<Object> s_PendingDestroy = new List<Object>();
         static readonly ConcurrentQueue<Action> s_MainThread = new ConcurrentQueue<Action>();
-        static int s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
         static bool s_GameObjectsDirty;
         internal static bool s_QuitRequested;
         internal static int s_ExitCode;
@@ -151,11 +150,7 @@ namespace UnityEngine
             }
             if (notify && c.m_Awoken) Messages.Call(c, Messages.Kind.OnDestroy);
             c.m_Destroyed = true;
-            if (c is MonoBehaviour mb)
-            {
-                Coroutines.StopAll(mb);
-                Invoker.Cancel(mb, null);
-            }
+            if (c is MonoBehaviour mb) Coroutines.StopAll(mb);
             if (detach && c.m_GameObject != null) RefList.Remove(c.m_GameObject.m_Components, c);
             RefList.Remove(s_Scripts, c);
         }
@@ -263,7 +258,6 @@ namespace UnityEngine
             RunStarts();
             RunPhase(Messages.Kind.Update);
             Coroutines.Tick(false, false);
-            Invoker.Tick();
             try { AfterUpdate?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             RunPhase(Messages.Kind.LateUpdate);
             Coroutines.Tick(false, true);
@@ -325,13 +319,11 @@ namespace UnityEngine
             s_PendingDestroy.Clear();
             while (s_MainThread.TryDequeue(out _)) { }
             Coroutines.Clear();
-            Invoker.Clear();
             Time.Reset();
             s_FixedAccumulator = 0f;
             s_QuitRequested = false;
             s_QuitHandled = false;
             s_ExitCode = 0;
-            s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
             SceneManager.Reset();
             Resources.Reset();
             PlayerPrefs.Reset();

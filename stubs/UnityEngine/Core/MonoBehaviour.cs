@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's MonoBehaviour and ScriptableObject (coroutines, Invoke, asset objects), so the game's scripts run outside the engine.
+// Stand-in for the Unity engine's MonoBehaviour and ScriptableObject (coroutines, asset objects), so the game's scripts run outside the engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;

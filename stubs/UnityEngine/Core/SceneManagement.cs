@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
     {
         internal int handle;
         internal string name;
-        internal int buildIndex = -1;
         internal bool isLoaded;
         internal readonly List<GameObject> roots = new List<GameObject>();
     }
@@ -65,7 +64,6 @@ namespace UnityEngine.SceneManagement
         {
             s_BuildScenes.Clear();
             s_BuildScenes.AddRange(names);
-            foreach (var r in s_Records.Values) r.buildIndex = BuildIndexOf(r.name);
         }
 
         // Code that creates a scene's objects when it loads (scenes aren't written out; without a builder a scene loads empty).
@@ -77,7 +75,6 @@ namespace UnityEngine.SceneManagement
             if (s_Active != null && s_Active.roots.Count == 0 && s_Loaded.Count == 1)
             {
                 s_Active.name = name;
-                s_Active.buildIndex = BuildIndexOf(name);
                 return new Scene(s_Active.handle);
             }
             var r = NewRecord(name);
@@ -115,14 +112,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        static int BuildIndexOf(string name)
-        {
-            for (int i = 0; i < s_BuildScenes.Count; i++)
-                if (string.Equals(s_BuildScenes[i], name, StringComparison.OrdinalIgnoreCase)
-                    || s_BuildScenes[i].EndsWith("/" + name + ".unity", StringComparison.OrdinalIgnoreCase)) return i;
-            return -1;
-        }
-
         static string NameOf(string sceneNameOrPath)
         {
             var n = sceneNameOrPath ?? string.Empty;
@@ -135,7 +124,6 @@ namespace UnityEngine.SceneManagement
         static SceneRecord NewRecord(string name)
         {
             var r = new SceneRecord { handle = s_NextHandle++, name = NameOf(name), isLoaded = true };
-            r.buildIndex = BuildIndexOf(r.name);
             s_Records[r.handle] = r;
             return r;
         }
@@ -180,7 +168,6 @@ namespace UnityEngine.SceneManagement
         {
             if (op != null && !op.allowSceneActivation)
             {
-                op.progress = 0.9f;
                 s_Pending.Add(() => DoLoad(name, mode, op));
                 return;
             }

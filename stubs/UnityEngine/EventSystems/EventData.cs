@@ -1,4 +1,4 @@
-// Stand-in for the Unity UI event data (BaseEventData, PointerEventData, AxisEventData, RaycastResult), so the game's scripts run outside the engine.
+// Stand-in for the Unity UI event data (BaseEventData, PointerEventData, RaycastResult), so the game's scripts run outside the engine.
 using UnityEngine;
 
 namespace UnityEngine.EventSystems
@@ -9,9 +9,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData : AbstractEventData
     {
-        readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -20,17 +18,13 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
-            eligibleForClick = false;
             pointerId = -1;
-            useDragThreshold = true;
             button = InputButton.Left;
         }
 
-        public bool eligibleForClick { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public bool useDragThreshold { get; set; }
         public InputButton button { get; set; }
 
     }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     // No device is attached: every key, button and axis reads as idle until the host or a test sets it
-    // (SetKey, SetButton, SetAxis, SetMousePosition). A press or release is seen as "Down"/"Up" during the
+    // (SetKey, SetAxis). A press or release is seen as "Down"/"Up" during the
     // first frame (Time.frameCount) in which a script asks about it, and not in later frames.
     public sealed class Input
     {
@@ -54,12 +54,10 @@ namespace UnityEngine
         {
             lock (gate) { keys.Clear(); buttons.Clear(); axes.Clear(); }
             mousePosition = Vector3.zero;
-            inputString = "";
         }
 
         // Game side.
         public static Vector3 mousePosition { get; private set; }
-        public static string inputString { get; private set; } = "";
 
         public static bool GetKey(KeyCode key) { lock (gate) return keys.TryGetValue(key, out State s) && s.held; }
         public static bool GetKeyDown(KeyCode key) { lock (gate) return KeyState(key).Down(Frame); }

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     // Layer names: Unity's built-in ones (0-5) and the ones the game names, at the indices its code relies on
     // (13 Player, 17 Wall; Prop at 8, the sight-blocking layer shared by the game's line-of-sight masks).
-    // The host may name more with SetLayerName.
     [Serializable]
     public struct LayerMask
     {

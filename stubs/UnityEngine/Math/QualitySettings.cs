@@ -23,15 +23,14 @@ namespace UnityEngine
             public float lodBias;
             public int masterTextureLimit;
             public AnisotropicFiltering anisotropicFiltering;
-            public int antiAliasing;
         }
 
         static readonly Level[] levels =
         {
-            new Level { name = "Low", shadows = ShadowQuality.Disable, shadowResolution = ShadowResolution.Low, shadowDistance = 20f, shadowCascades = 1, pixelLightCount = 0, lodBias = 0.4f, masterTextureLimit = 1, anisotropicFiltering = AnisotropicFiltering.Disable, antiAliasing = 0 },
-            new Level { name = "Medium", shadows = ShadowQuality.HardOnly, shadowResolution = ShadowResolution.Medium, shadowDistance = 40f, shadowCascades = 2, pixelLightCount = 1, lodBias = 0.7f, masterTextureLimit = 0, anisotropicFiltering = AnisotropicFiltering.Enable, antiAliasing = 0 },
-            new Level { name = "High", shadows = ShadowQuality.All, shadowResolution = ShadowResolution.High, shadowDistance = 70f, shadowCascades = 2, pixelLightCount = 2, lodBias = 1f, masterTextureLimit = 0, anisotropicFiltering = AnisotropicFiltering.Enable, antiAliasing = 2 },
-            new Level { name = "Advanced", shadows = ShadowQuality.All, shadowResolution = ShadowResolution.VeryHigh, shadowDistance = 150f, shadowCascades = 4, pixelLightCount = 4, lodBias = 2f, masterTextureLimit = 0, anisotropicFiltering = AnisotropicFiltering.ForceEnable, antiAliasing = 4 },
+            new Level { name = "Low", shadows = ShadowQuality.Disable, shadowResolution = ShadowResolution.Low, shadowDistance = 20f, shadowCascades = 1, pixelLightCount = 0, lodBias = 0.4f, masterTextureLimit = 1, anisotropicFiltering = AnisotropicFiltering.Disable },
+            new Level { name = "Medium", shadows = ShadowQuality.HardOnly, shadowResolution = ShadowResolution.Medium, shadowDistance = 40f, shadowCascades = 2, pixelLightCount = 1, lodBias = 0.7f, masterTextureLimit = 0, anisotropicFiltering = AnisotropicFiltering.Enable },
+            new Level { name = "High", shadows = ShadowQuality.All, shadowResolution = ShadowResolution.High, shadowDistance = 70f, shadowCascades = 2, pixelLightCount = 2, lodBias = 1f, masterTextureLimit = 0, anisotropicFiltering = AnisotropicFiltering.Enable },
+            new Level { name = "Advanced", shadows = ShadowQuality.All, shadowResolution = ShadowResolution.VeryHigh, shadowDistance = 150f, shadowCascades = 4, pixelLightCount = 4, lodBias = 2f, masterTextureLimit = 0, anisotropicFiltering = AnisotropicFiltering.ForceEnable },
         };
 
         static int s_Level = -1;
@@ -64,7 +63,6 @@ namespace UnityEngine
             lodBias = l.lodBias;
             masterTextureLimit = l.masterTextureLimit;
             anisotropicFiltering = l.anisotropicFiltering;
-            antiAliasing = l.antiAliasing;
         }
 
         public static ShadowQuality shadows { get; set; }
@@ -77,7 +75,6 @@ namespace UnityEngine
         public static float lodBias { get; set; }
         public static int masterTextureLimit { get; set; }
         public static AnisotropicFiltering anisotropicFiltering { get; set; }
-        public static int antiAliasing { get; set; }
         public static int vSyncCount { get; set; } = 1;
     }
 }

@@ -10,14 +10,11 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
         public int mask { get; set; }
-        public bool hit { get; set; }
 
         internal static NavMeshHit None => new NavMeshHit
         {
-            position = Vector3.positiveInfinity, normal = Vector3.zero, distance = float.PositiveInfinity, mask = 0, hit = false
+            position = Vector3.positiveInfinity, mask = 0
         };
     }
 
@@ -56,10 +53,8 @@ namespace UnityEngine.AI
     // An agent off any nav mesh: it keeps what it is told, finds no path and does not move by itself.
     public class NavMeshAgent : Behaviour
     {
-        Vector3 m_Destination;
         Vector3? m_NextPosition;
         NavMeshPath m_Path = new NavMeshPath();
-        readonly Dictionary<int, float> m_AreaCosts = new Dictionary<int, float>();
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
@@ -79,10 +74,9 @@ namespace UnityEngine.AI
         // Off the nav mesh the distance to the goal is unknown.
         public float remainingDistance => float.PositiveInfinity;
 
-        // The target is kept, but with no nav mesh there is no path to it.
+        // With no nav mesh there is no path to the target.
         public bool SetDestination(Vector3 target)
         {
-            m_Destination = target;
             m_Path = new NavMeshPath();
             return false;
         }
@@ -116,7 +110,7 @@ namespace UnityEngine.AI
             return false;
         }
 
-        public void SetAreaCost(int areaIndex, float areaCost) => m_AreaCosts[areaIndex] = areaCost;
+        public void SetAreaCost(int areaIndex, float areaCost) { }
     }
 
     public class NavMeshObstacle : Behaviour

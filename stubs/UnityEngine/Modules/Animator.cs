@@ -75,7 +75,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_Short, m_Full;
-        internal float m_NormalizedTime, m_Length, m_Speed, m_SpeedMultiplier;
 
         public int shortNameHash => m_Short;
         public int fullPathHash => m_Full;
@@ -120,7 +119,6 @@ namespace UnityEngine
         sealed class Param
         {
             public string name;
-            public AnimatorControllerParameterType type;
             public float f, dampVelocity;
             public int i;
             public bool b;
@@ -136,7 +134,6 @@ namespace UnityEngine
         }
 
         readonly Dictionary<int, Param> m_Params = new Dictionary<int, Param>();
-        readonly List<int> m_ParamOrder = new List<int>();
         readonly Dictionary<int, LayerState> m_Layers = new Dictionary<int, LayerState>();
         RuntimeAnimatorController m_Controller;
 
@@ -163,9 +160,8 @@ namespace UnityEngine
         {
             if (m_Params.TryGetValue(id, out var p)) return p;
             if (!create) return null;
-            p = new Param { name = name ?? NameOf(id) ?? id.ToString(), type = type };
+            p = new Param { name = name ?? NameOf(id) ?? id.ToString() };
             m_Params[id] = p;
-            m_ParamOrder.Add(id);
             return p;
         }
 
@@ -252,12 +248,10 @@ namespace UnityEngine
 
         AnimatorStateInfo Info(int layer)
         {
-            if (!m_Layers.TryGetValue(layer < 0 ? 0 : layer, out var s)) return new AnimatorStateInfo { m_Length = 1f, m_Speed = 1f, m_SpeedMultiplier = 1f };
+            if (!m_Layers.TryGetValue(layer < 0 ? 0 : layer, out var s)) return new AnimatorStateInfo();
             return new AnimatorStateInfo
             {
-                m_Short = s.shortHash, m_Full = s.fullHash, m_Length = s.length,
-                m_NormalizedTime = s.length > 0f ? s.time / s.length : 0f,
-                m_Speed = 1f, m_SpeedMultiplier = 1f
+                m_Short = s.shortHash, m_Full = s.fullHash
             };
         }
 

@@ -41,7 +41,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets { get; internal set; } = new Object[0];
     }
 
     public class AssetBundle : Object
@@ -136,7 +135,7 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             var asset = LoadAsset(name, type);
-            var r = new AssetBundleRequest { asset = asset, allAssets = asset != null ? new[] { asset } : new Object[0] };
+            var r = new AssetBundleRequest { asset = asset };
             r.Complete();
             return r;
         }
@@ -147,19 +146,16 @@ namespace UnityEngine
     {
         sealed class Entry
         {
-            public Hash128 hash;
             public string[] deps;
         }
 
         readonly Dictionary<string, Entry> m_Bundles = new Dictionary<string, Entry>(StringComparer.OrdinalIgnoreCase);
-        readonly List<string> m_Order = new List<string>();
 
         public AssetBundleManifest() { name = "AssetBundleManifest"; }
 
         public void Add(string assetBundleName, Hash128 hash, params string[] directDependencies)
         {
-            if (!m_Bundles.ContainsKey(assetBundleName)) m_Order.Add(assetBundleName);
-            m_Bundles[assetBundleName] = new Entry { hash = hash, deps = directDependencies ?? new string[0] };
+            m_Bundles[assetBundleName] = new Entry { deps = directDependencies ?? new string[0] };
         }
 
 

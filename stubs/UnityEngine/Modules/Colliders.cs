@@ -46,7 +46,6 @@ namespace UnityEngine
 
         public bool isGrounded => false;
         public CollisionFlags collisionFlags { get; private set; }
-        public Vector3 velocity { get; private set; }
 
         public CollisionFlags Move(Vector3 motion)
         {
@@ -56,14 +55,8 @@ namespace UnityEngine
                 return CollisionFlags.None;
             }
             collisionFlags = CollisionFlags.None;
-            if (motion.magnitude < minMoveDistance)
-            {
-                velocity = Vector3.zero;
-                return collisionFlags;
-            }
+            if (motion.magnitude < minMoveDistance) return collisionFlags;
             transform.position = transform.position + motion;
-            float dt = Time.deltaTime;
-            velocity = dt > 0f ? motion / dt : Vector3.zero;
             return collisionFlags;
         }
     }

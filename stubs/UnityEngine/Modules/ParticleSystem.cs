@@ -19,7 +19,7 @@ namespace UnityEngine
         internal float m_Duration = 5f, m_SimulationSpeed = 1f;
         internal bool m_Loop = true, m_PlayOnAwake = true;
 
-        bool m_Playing, m_Paused, m_Emitting;
+        bool m_Playing, m_Paused;
 
         public MainModule main => new MainModule(this);
 
@@ -35,7 +35,6 @@ namespace UnityEngine
                 if (ps.m_Paused) { ps.m_Paused = false; continue; }
                 if (!ps.m_Playing) ps.time = 0f;
                 ps.m_Playing = true;
-                ps.m_Emitting = true;
             }
         }
 
@@ -46,7 +45,6 @@ namespace UnityEngine
             {
                 ps.m_Playing = false;
                 ps.m_Paused = false;
-                ps.m_Emitting = false;
                 ps.time = 0f;
             }
         }
@@ -63,7 +61,6 @@ namespace UnityEngine
             else
             {
                 time = m_Duration;
-                m_Emitting = false;
                 m_Playing = false;
             }
         }
@@ -80,7 +77,7 @@ namespace UnityEngine
 
         void OnDisable()
         {
-            m_Playing = m_Paused = m_Emitting = false;
+            m_Playing = m_Paused = false;
             time = 0f;
         }
     }

@@ -151,7 +151,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         Transform[] m_Bones = new Transform[0];
-        readonly Dictionary<int, float> m_BlendWeights = new Dictionary<int, float>();
 
         public Mesh sharedMesh { get; set; }
         public SkinQuality quality { get; set; }
@@ -168,37 +167,31 @@ namespace UnityEngine
             if (sharedMesh == null || index < 0 || index >= sharedMesh.blendShapeCount)
             {
                 Debug.LogError("SkinnedMeshRenderer.SetBlendShapeWeight: index " + index + " is out of bounds.");
-                return;
             }
-            m_BlendWeights[index] = value;
         }
     }
 
     public struct LOD
     {
-        public float screenRelativeTransitionHeight;
-        public float fadeTransitionWidth;
         public Renderer[] renderers;
 
         public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
         {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
             this.renderers = renderers;
-            fadeTransitionWidth = 0f;
         }
     }
 
     public class LODGroup : Component
     {
         // Kept as plain arrays so a copied group refers to the copy's own renderers.
-        float[] m_Heights = new float[0], m_Fades = new float[0];
+        float[] m_Heights = new float[0];
         Renderer[][] m_Renderers = new Renderer[0][];
 
         public LOD[] GetLODs()
         {
             var lods = new LOD[m_Heights.Length];
             for (int i = 0; i < lods.Length; i++)
-                lods[i] = new LOD(m_Heights[i], (Renderer[])m_Renderers[i].Clone()) { fadeTransitionWidth = m_Fades[i] };
+                lods[i] = new LOD(m_Heights[i], (Renderer[])m_Renderers[i].Clone());
             return lods;
         }
 

@@ -26,7 +26,6 @@ namespace UnityEngine
         Color[] m_Pixels;
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get; private set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
 
@@ -36,7 +35,6 @@ namespace UnityEngine
             m_Width = width;
             m_Height = height;
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             m_Pixels = new Color[width * height];
         }
 
@@ -94,35 +92,15 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            this.depth = depth;
-            this.format = format;
         }
-
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-
-        // pivot is given relative to the rect (0..1) and kept in pixels, as the engine does.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
         {
             if (texture == null) { Debug.LogError("Sprite.Create: texture is null."); return null; }
-            return new Sprite
-            {
-                name = texture.name,
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
-                border = border
-            };
+            return new Sprite { name = texture.name };
         }
     }
 

@@ -78,9 +78,7 @@ namespace UnityEngine
 
     public sealed class CanvasRenderer : Component
     {
-        float m_Alpha = 1f;
-
-        public void SetAlpha(float alpha) { m_Alpha = alpha; }
+        public void SetAlpha(float alpha) { }
         public void Clear() { }
     }
 }

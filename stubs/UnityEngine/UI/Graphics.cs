@@ -1,4 +1,4 @@
-// Stand-in for the Unity UI graphics (Graphic, MaskableGraphic, Image, RawImage, Text, Mask): they keep what the game sets, nothing is drawn, so the game's scripts run outside the engine.
+// Stand-in for the Unity UI graphics (Graphic, MaskableGraphic, Image, RawImage, Text): they keep what the game sets, nothing is drawn, so the game's scripts run outside the engine.
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -18,7 +18,6 @@ namespace UnityEngine.UI
 
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public Vector2 velocity { get; set; }
 
         RectTransform ViewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
@@ -63,7 +62,6 @@ namespace UnityEngine.UI
             Vector3 lp = m_Content.localPosition;
             if (axis == 0) lp.x += delta; else lp.y += delta;
             m_Content.localPosition = lp;
-            velocity = Vector2.zero;
             m_OnValueChanged.Invoke(normalizedPosition);
         }
 

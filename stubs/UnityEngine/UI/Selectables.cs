@@ -24,10 +24,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 
-        protected bool isPointerInside { get; set; }
-        protected bool isPointerDown { get; set; }
-        protected bool hasSelection { get; set; }
-
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
         public Animator animator => GetComponent<Animator>();
 
@@ -60,19 +56,15 @@ namespace UnityEngine.UI
             if (eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
                 EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            isPointerDown = true;
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
-        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
-        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
 
         protected override void OnDisable()
         {
-            isPointerInside = false;
-            isPointerDown = false;
-            hasSelection = false;
             base.OnDisable();
         }
     }

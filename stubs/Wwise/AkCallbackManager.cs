@@ -1,5 +1,4 @@
 // Stand-in for the Wwise Unity integration's AkCallbackManager (event callback delegate, callback package and info types), so the game's sound callbacks run outside the engine.
-using UnityEngine;
 
 public static class AkCallbackManager
 {

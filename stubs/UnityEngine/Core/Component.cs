@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's Component and Behaviour (attachment to a GameObject, enabled state, lifecycle bookkeeping), so the game's scripts run outside the engine.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

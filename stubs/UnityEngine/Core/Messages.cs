@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's script messaging: finds Awake/Start/Update... by reflection, so the game's scripts run outside the engine.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 

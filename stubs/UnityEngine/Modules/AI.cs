@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's navigation (UnityEngine.AI: NavMeshAgent, NavMesh, NavMeshPath, NavMeshObstacle), so the game's scripts run outside the engine; the world has no baked nav mesh, so no point is on it, no path is found and agents keep their settings and targets without moving.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's Camera, Light and Gizmos, so the game's scripts run outside the engine; a camera projects points for real from its transform and a perspective (or orthographic) view of the screen, but renders nothing.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's colliders and CharacterController, so the game's scripts run outside the engine; shapes keep their settings and report world bounds from the transform, and a CharacterController moves its transform without meeting anything.
-using System;
 
 namespace UnityEngine
 {

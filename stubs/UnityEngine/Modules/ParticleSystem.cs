@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's ParticleSystem, so the game's scripts run outside the engine; a system keeps its settings and its play/pause/stop state and runs its clock, but spawns no particles.
-using System;
 
 namespace UnityEngine
 {

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's physics queries (Physics, RaycastHit, Collision, PhysicMaterial and the physics enums), so the game's scripts run outside the engine; the world holds no physics scene, so every query hits nothing.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

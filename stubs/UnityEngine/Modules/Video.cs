@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's video playback (UnityEngine.Video), so the game's scripts run outside the engine; with no decoder, a player runs a clock over its clip's length and raises its events, and shows nothing.
-using System;
 
 namespace UnityEngine.Video
 {

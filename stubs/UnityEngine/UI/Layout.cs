@@ -1,6 +1,4 @@
 // Stand-in for the Unity UI layout components, CanvasScaler and GraphicRaycaster (settings kept; nothing is laid out or drawn, so a raycast hits nothing), so the game's scripts run outside the engine.
-using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

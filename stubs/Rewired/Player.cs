@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Rewired
 {
     /// <summary>
-    /// A player. An action's value is what was set with SetButton/SetAxis, else what its bound keys, mouse buttons and
+    /// A player. An action's value is what was set with SetButton, else what its bound keys, mouse buttons and
     /// mouse axes read through UnityEngine.Input; with nothing set or pressed, buttons are up and axes 0.
     /// Down/Up compare with the value seen the last frame the action was read.
     /// </summary>
@@ -24,15 +24,12 @@ namespace Rewired
         private readonly Dictionary<int, ActionState> states = new Dictionary<int, ActionState>();
 
         public int id { get; private set; }
-        public string name { get; private set; }
-        public string descriptiveName { get { return name; } }
         public bool isPlaying { get; set; }
         public ControllerHelper controllers { get; private set; }
 
         internal Player(int id, string name, params Controller[] initial)
         {
             this.id = id;
-            this.name = name;
             isPlaying = true;
             controllers = new ControllerHelper(this);
             foreach (Controller c in initial) controllers.AddController(c);
@@ -41,10 +38,7 @@ namespace Rewired
         // ----- setting values (host and tests) -----
 
         public void SetButton(int actionId, bool pressed) { State(actionId).set = pressed ? 1f : 0f; }
-        public void SetButton(string actionName, bool pressed) { int a = ActionId(actionName); if (a >= 0) SetButton(a, pressed); }
-        public void SetAxis(int actionId, float value) { State(actionId).set = Mathf.Clamp(value, -1f, 1f); }
-        public void SetAxis(string actionName, float value) { int a = ActionId(actionName); if (a >= 0) SetAxis(a, value); }
-        /// <summary>Releases everything set with SetButton/SetAxis.</summary>
+        /// <summary>Releases everything set with SetButton.</summary>
         public void ClearSetValues() { foreach (ActionState s in states.Values) s.set = 0f; }
 
         // ----- reading -----
@@ -135,11 +129,8 @@ namespace Rewired
                 maps = new MapHelper(this);
             }
 
-            public Keyboard Keyboard { get { return (Keyboard)held.Find(c => c.type == ControllerType.Keyboard); } }
-            public Mouse Mouse { get { return (Mouse)held.Find(c => c.type == ControllerType.Mouse); } }
             public IList<Joystick> Joysticks { get { return held.FindAll(c => c is Joystick).ConvertAll(c => (Joystick)c).AsReadOnly(); } }
             public int joystickCount { get { return held.FindAll(c => c is Joystick).Count; } }
-            public int controllerCount { get { return held.Count; } }
             public IList<Controller> Controllers { get { return held.AsReadOnly(); } }
 
             public Controller GetController(ControllerType type, int controllerId)
@@ -203,26 +194,11 @@ namespace Rewired
                 return MapsOf(c).Find(m => m.categoryName == categoryName && m.layoutName == layoutName);
             }
 
-            public ControllerMap GetMap(ControllerType type, int controllerId, int categoryId, int layoutId)
-            {
-                return categoryId == 0 && layoutId == 0 ? GetMap(type, controllerId, DefaultMaps.Category, DefaultMaps.Layout) : null;
-            }
-
             /// <summary>Puts the default maps back on every controller of the type, dropping changes.</summary>
             public void LoadDefaultMaps(ControllerType type)
             {
                 foreach (Controller c in helper.Controllers)
                     if (c.type == type) maps[c] = new List<ControllerMap> { DefaultMaps.Create(c) };
-            }
-
-            public void SetMapsEnabled(bool state, string categoryName)
-            {
-                foreach (ControllerMap m in GetAllMaps()) if (m.categoryName == categoryName) m.enabled = state;
-            }
-
-            public void SetMapsEnabled(bool state, string categoryName, string layoutName)
-            {
-                foreach (ControllerMap m in GetAllMaps()) if (m.categoryName == categoryName && m.layoutName == layoutName) m.enabled = state;
             }
         }
     }

@@ -1,5 +1,4 @@
 // Stand-in for the Wwise Unity integration's AkCallbackManager (event callback delegate, callback package and info types), so the game's sound callbacks run outside the engine.
-using UnityEngine;
 
 public static class AkCallbackManager
 {
@@ -17,9 +16,6 @@ public static class AkCallbackManager
     /// <summary>Info handed with AK_EndOfEvent.</summary>
     public class AkEventCallbackInfo
     {
-        public uint playingID;
-        public uint eventID;
-        public GameObject gameObj;
     }
 
     /// <summary>Info handed with AK_Marker (markers come from sound data, which is never played here).</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's coroutines, yield instructions, AsyncOperation and Invoke scheduling, so the game's scripts run outside the engine.
+// Stand-in for the Unity engine's coroutines, yield instructions and AsyncOperation, so the game's scripts run outside the engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,6 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal IEnumerator rootRoutine;
-        internal string methodName;
         internal bool done;
         internal Coroutines.Wait wait;
         internal object waitOn;
@@ -40,65 +39,18 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntil = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0f) m_WaitUntil = Time.realtimeSinceStartup + waitTime;
-                bool wait = Time.realtimeSinceStartup < m_WaitUntil;
-                if (!wait) m_WaitUntil = -1f;
-                return wait;
-            }
-        }
-
-        public override void Reset() { m_WaitUntil = -1f; }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> m_Completed;
         bool m_IsDone;
 
         public bool isDone { get => m_IsDone; internal set => m_IsDone = value; }
-        public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone) value?.Invoke(this);
-                else m_Completed += value;
-            }
-            remove { m_Completed -= value; }
-        }
 
         // Marks the operation finished and raises completed (used by the engine parts that run operations).
         internal void Complete()
         {
             if (m_IsDone) return;
-            progress = 1f;
             m_IsDone = true;
             var c = m_Completed;
             m_Completed = null;
@@ -120,7 +72,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
-            var co = new Coroutine { owner = owner, rootRoutine = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner, rootRoutine = routine };
             co.stack.Push(routine);
             s_All.Add(co);
             Advance(co);
@@ -138,12 +90,6 @@ namespace UnityEngine
         {
             foreach (var co in s_All)
                 if (co.owner == (object)owner && !co.done && (co.rootRoutine == routine || co.stack.Contains(routine))) Stop(co);
-        }
-
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (var co in s_All)
-                if (co.owner == (object)owner && !co.done && co.methodName == methodName) Stop(co);
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -244,66 +190,6 @@ namespace UnityEngine
                 if (resume && !co.done) Advance(co);
             }
             s_All.RemoveAll(c => c.done);
-        }
-    }
-
-    internal static class Invoker
-    {
-        sealed class Entry
-        {
-            internal MonoBehaviour owner;
-            internal string method;
-            internal float time;
-            internal float repeat;
-            internal bool cancelled;
-        }
-
-        static readonly List<Entry> s_Entries = new List<Entry>();
-
-        internal static void Clear() => s_Entries.Clear();
-
-        internal static void Add(MonoBehaviour owner, string method, float delay, float repeat)
-        {
-            if (Messages.FindNoArg(owner.GetType(), method) == null)
-            {
-                Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + method + " couldn't be called.");
-                return;
-            }
-            s_Entries.Add(new Entry { owner = owner, method = method, time = Time.time + Math.Max(0f, delay), repeat = repeat });
-        }
-
-        internal static void Cancel(MonoBehaviour owner, string method)
-        {
-            foreach (var e in s_Entries)
-                if (e.owner == (object)owner && (method == null || e.method == method)) e.cancelled = true;
-            s_Entries.RemoveAll(e => e.cancelled);
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            foreach (var e in s_Entries)
-                if (!e.cancelled && e.owner == (object)owner && (method == null || e.method == method)) return true;
-            return false;
-        }
-
-        internal static void Tick()
-        {
-            if (s_Entries.Count == 0) return;
-            foreach (var e in s_Entries.ToArray())
-            {
-                if (e.cancelled) continue;
-                if (!Object.IsAlive(e.owner)) { e.cancelled = true; continue; }
-                if (Time.time < e.time) continue;
-                if (!e.owner.m_GameObject.activeInHierarchy && e.repeat <= 0f) continue;
-                if (e.repeat > 0f) e.time += e.repeat;
-                else e.cancelled = true;
-                if (e.owner.m_GameObject.activeInHierarchy)
-                {
-                    var m = Messages.FindNoArg(e.owner.GetType(), e.method);
-                    if (m != null) Messages.Invoke(m, e.owner, null);
-                }
-            }
-            s_Entries.RemoveAll(e => e.cancelled);
         }
     }
 }

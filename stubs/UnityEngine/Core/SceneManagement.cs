@@ -7,13 +7,10 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
     internal sealed class SceneRecord
     {
         internal int handle;
         internal string name;
-        internal int buildIndex = -1;
         internal bool isLoaded;
         internal readonly List<GameObject> roots = new List<GameObject>();
     }
@@ -26,12 +23,8 @@ namespace UnityEngine.SceneManagement
 
         internal SceneRecord Record => SceneManager.Find(m_Handle);
 
-        public int handle => m_Handle;
         public string name => Record?.name;
-        public string path => Record == null ? null : "Assets/Scenes/" + Record.name + ".unity";
-        public int buildIndex => Record?.buildIndex ?? -1;
         public bool isLoaded => Record?.isLoaded ?? false;
-        public bool isDirty => false;
 
         public bool IsValid() => Record != null;
 
@@ -40,12 +33,6 @@ namespace UnityEngine.SceneManagement
             var r = Record;
             if (r == null) return new GameObject[0];
             return r.roots.FindAll(g => !g.m_Destroyed).ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
         }
 
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
@@ -77,7 +64,6 @@ namespace UnityEngine.SceneManagement
         {
             s_BuildScenes.Clear();
             s_BuildScenes.AddRange(names);
-            foreach (var r in s_Records.Values) r.buildIndex = BuildIndexOf(r.name);
         }
 
         // Code that creates a scene's objects when it loads (scenes aren't written out; without a builder a scene loads empty).
@@ -89,7 +75,6 @@ namespace UnityEngine.SceneManagement
             if (s_Active != null && s_Active.roots.Count == 0 && s_Loaded.Count == 1)
             {
                 s_Active.name = name;
-                s_Active.buildIndex = BuildIndexOf(name);
                 return new Scene(s_Active.handle);
             }
             var r = NewRecord(name);
@@ -127,14 +112,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        static int BuildIndexOf(string name)
-        {
-            for (int i = 0; i < s_BuildScenes.Count; i++)
-                if (string.Equals(s_BuildScenes[i], name, StringComparison.OrdinalIgnoreCase)
-                    || s_BuildScenes[i].EndsWith("/" + name + ".unity", StringComparison.OrdinalIgnoreCase)) return i;
-            return -1;
-        }
-
         static string NameOf(string sceneNameOrPath)
         {
             var n = sceneNameOrPath ?? string.Empty;
@@ -147,7 +124,6 @@ namespace UnityEngine.SceneManagement
         static SceneRecord NewRecord(string name)
         {
             var r = new SceneRecord { handle = s_NextHandle++, name = NameOf(name), isLoaded = true };
-            r.buildIndex = BuildIndexOf(r.name);
             s_Records[r.handle] = r;
             return r;
         }
@@ -192,7 +168,6 @@ namespace UnityEngine.SceneManagement
         {
             if (op != null && !op.allowSceneActivation)
             {
-                op.progress = 0.9f;
                 s_Pending.Add(() => DoLoad(name, mode, op));
                 return;
             }
@@ -263,13 +238,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        static string NameForIndex(int index)
-        {
-            if (index >= 0 && index < s_BuildScenes.Count) return NameOf(s_BuildScenes[index]);
-            Debug.LogError("Scene with build index " + index + " couldn't be loaded because it is not in the build settings.");
-            return null;
-        }
-
         // ---- the engine's API ----
         public static int sceneCount { get { var _ = ActiveRecord; return s_Loaded.Count; } }
 
@@ -302,26 +270,11 @@ namespace UnityEngine.SceneManagement
         }
 
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            var _ = ActiveRecord;
-            foreach (var r in s_Loaded) if (r.buildIndex == buildIndex) return new Scene(r.handle);
-            return default;
-        }
-
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             s_Pending.Add(() => DoLoad(sceneName, mode, null));
-        }
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            var n = NameForIndex(sceneBuildIndex);
-            if (n != null) LoadScene(n, mode);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
@@ -333,18 +286,7 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            var n = NameForIndex(sceneBuildIndex);
-            return n == null ? null : LoadSceneAsync(n, mode);
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadRecord(scene.Record);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadRecord(scene.Record);
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadRecord(GetSceneByName(sceneName).Record);
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadRecord(GetSceneByBuildIndex(sceneBuildIndex).Record);
 
         static AsyncOperation UnloadRecord(SceneRecord r)
         {

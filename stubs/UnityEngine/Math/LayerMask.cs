@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     // Layer names: Unity's built-in ones (0-5) and the ones the game names, at the indices its code relies on
     // (13 Player, 17 Wall; Prop at 8, the sight-blocking layer shared by the game's line-of-sight masks).
-    // The host may name more with SetLayerName.
     [Serializable]
     public struct LayerMask
     {
@@ -31,13 +30,6 @@ namespace UnityEngine
 
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
-        public static void SetLayerName(int layer, string name)
-        {
-            if (layer < 0 || layer > 31) throw new ArgumentOutOfRangeException("layer");
-            lock (layerNames) layerNames[layer] = name ?? "";
-        }
-
 
         public static int NameToLayer(string layerName)
         {

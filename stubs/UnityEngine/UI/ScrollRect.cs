@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
 
         [Serializable]
@@ -16,14 +16,8 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
-        public RectTransform content { get => m_Content; set => m_Content = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public bool inertia { get; set; } = true;
-        public float scrollSensitivity { get; set; } = 1f;
-        public Vector2 velocity { get; set; }
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         RectTransform ViewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
@@ -68,7 +62,6 @@ namespace UnityEngine.UI
             Vector3 lp = m_Content.localPosition;
             if (axis == 0) lp.x += delta; else lp.y += delta;
             m_Content.localPosition = lp;
-            velocity = Vector2.zero;
             m_OnValueChanged.Invoke(normalizedPosition);
         }
 
@@ -82,7 +75,6 @@ namespace UnityEngine.UI
         }
 
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => velocity = Vector2.zero;
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
 
@@ -91,14 +83,6 @@ namespace UnityEngine.UI
         {
             if (eventData.button != PointerEventData.InputButton.Left || m_Content == null || !IsActive()) return;
             MoveContent(eventData.delta);
-        }
-
-        public virtual void OnScroll(PointerEventData eventData)
-        {
-            if (m_Content == null || !IsActive()) return;
-            // Scrolling down (negative y) brings lower content into view, so the content moves up.
-            Vector2 d = eventData.scrollDelta;
-            MoveContent(new Vector2(d.x, -d.y) * scrollSensitivity);
         }
 
         void MoveContent(Vector2 delta)

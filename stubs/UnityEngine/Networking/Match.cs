@@ -7,10 +7,7 @@ using UnityEngine.Networking.Types;
 namespace UnityEngine.Networking.Types
 {
     public enum NetworkID : ulong { Invalid = ulong.MaxValue }
-    public enum SourceID : ulong { Invalid = ulong.MaxValue }
-    public enum AppID : ulong { Invalid = ulong.MaxValue }
     public enum NodeID : ushort { Invalid = 0 }
-    public enum HostPriority : int { Invalid = int.MaxValue }
 
     public class NetworkAccessToken
     {
@@ -18,21 +15,6 @@ namespace UnityEngine.Networking.Types
         public byte[] array;
 
         public NetworkAccessToken() { array = new byte[k_Length]; }
-        public NetworkAccessToken(byte[] array) { this.array = array; }
-
-        public NetworkAccessToken(string strArray)
-        {
-            try { array = Convert.FromBase64String(strArray); }
-            catch (Exception) { array = new byte[k_Length]; }
-        }
-
-
-        public bool IsValid()
-        {
-            if (array == null || array.Length != k_Length) return false;
-            foreach (var b in array) if (b != 0) return true;
-            return false;
-        }
     }
 
     // The engine's networking Utility (declared here rather than in UnityEngine.Networking, where its name would clash
@@ -40,12 +22,9 @@ namespace UnityEngine.Networking.Types
     public class Utility
     {
         static readonly Dictionary<NetworkID, NetworkAccessToken> s_Tokens = new Dictionary<NetworkID, NetworkAccessToken>();
-        static AppID s_ProgramAppID = AppID.Invalid;
-        static readonly SourceID s_SourceID = (SourceID)(ulong)new System.Random().Next(1, int.MaxValue);
 
         Utility() { }
 
-        public static AppID GetAppID() => s_ProgramAppID;
         public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) { s_Tokens[netId] = accessToken; }
 
         public static NetworkAccessToken GetAccessTokenForNetwork(NetworkID netId)
@@ -69,25 +48,12 @@ namespace UnityEngine.Networking.Match
 
         public MatchInfo() { }
 
-        public MatchInfo(MatchInfoSnapshot matchInfoSnapshot)
-        {
-            if (matchInfoSnapshot == null) return;
-            networkId = matchInfoSnapshot.networkId;
-            nodeId = matchInfoSnapshot.hostNodeId;
-            domain = matchInfoSnapshot.domain;
-        }
-
         public override string ToString() =>
             string.Format("{0} @ {1}:{2} [{3},{4}]", networkId, address, port, nodeId, usingRelay);
     }
 
     public class MatchInfoSnapshot
     {
-        public NetworkID networkId { get; protected set; } = NetworkID.Invalid;
-        public NodeID hostNodeId { get; protected set; } = NodeID.Invalid;
-        public string name { get; protected set; }
-        public int maxSize { get; protected set; }
-        public int domain { get; protected set; }
     }
 
     public class NetworkMatch : MonoBehaviour

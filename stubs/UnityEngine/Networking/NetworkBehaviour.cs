@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
 
         const float k_DefaultSendInterval = 0.1f;
 
-        public bool localPlayerAuthority => myView != null && myView.localPlayerAuthority;
         public bool isServer => myView != null && myView.isServer;
         public bool isClient => myView != null && myView.isClient;
         public bool isLocalPlayer => myView != null && myView.isLocalPlayer;
@@ -24,7 +23,6 @@ namespace UnityEngine.Networking
         public NetworkInstanceId netId => myView == null ? NetworkInstanceId.Zero : myView.netId;
         public NetworkConnection connectionToServer => myView?.connectionToServer;
         public NetworkConnection connectionToClient => myView?.connectionToClient;
-        public short playerControllerId => myView == null ? (short)-1 : myView.playerControllerId;
         protected uint syncVarDirtyBits => m_SyncVarDirtyBits;
         protected bool syncVarHookGuard { get => m_SyncVarGuard; set => m_SyncVarGuard = value; }
 
@@ -48,29 +46,6 @@ namespace UnityEngine.Networking
             if (!changed) return;
             fieldValue = value;
             SetDirtyBit(dirtyBit);
-        }
-
-        protected void SetSyncVarGameObject(GameObject newGameObject, ref GameObject gameObjectField, uint dirtyBit, ref NetworkInstanceId netIdField)
-        {
-            if (m_SyncVarGuard) return;
-            var newNetId = NetworkInstanceId.Zero;
-            if (newGameObject != null)
-            {
-                var uv = newGameObject.GetComponent<NetworkIdentity>();
-                if (uv != null)
-                {
-                    newNetId = uv.netId;
-                    if (newNetId.IsEmpty() && LogFilter.logWarn)
-                        Debug.LogWarning("SetSyncVarGameObject GameObject " + newGameObject + " has a zero netId. Maybe it is not spawned yet?");
-                }
-            }
-            var oldNetId = gameObjectField == null ? NetworkInstanceId.Zero : (gameObjectField.GetComponent<NetworkIdentity>()?.netId ?? NetworkInstanceId.Zero);
-            if (newNetId != oldNetId || newGameObject != gameObjectField)
-            {
-                SetDirtyBit(dirtyBit);
-                gameObjectField = newGameObject;
-                netIdField = newNetId;
-            }
         }
 
         public void SetDirtyBit(uint dirtyBit) { m_SyncVarDirtyBits |= dirtyBit; }
@@ -234,15 +209,6 @@ namespace UnityEngine.Networking
                 return s_CmdHandlerDelegates.TryGetValue(cmdHash, out var inv) ? inv.invokeType + ":" + inv.name : cmdHash.ToString();
         }
 
-        public virtual bool InvokeRPC(int cmdHash, NetworkReader reader) => InvokeLocal(cmdHash, reader);
-
-        bool InvokeLocal(int cmdHash, NetworkReader reader)
-        {
-            if (!GetInvoker(cmdHash, out var cls, out var fn) || !cls.IsInstanceOfType(this)) return false;
-            fn(this, reader);
-            return true;
-        }
-
         // Lacking a weaver, a call whose hash nobody registered is bound by name to the method (e.g. CmdFire),
         // whose arguments are read back in order from the message by their declared types.
         void EnsureInvoker(UNetInvokeType kind, NetworkWriter writer, string name)
@@ -366,20 +332,6 @@ namespace UnityEngine.Networking
             writer.FinishMessage();
             EnsureInvoker(UNetInvokeType.ClientRpc, writer, rpcName);
             NetworkServer.SendBytesToReadyInternal(gameObject, writer.ToArray(), channelId, NetworkServer.NewBroadcast(false));
-        }
-
-        protected void SendTargetRPCInternal(NetworkConnection conn, NetworkWriter writer, int channelId, string rpcName)
-        {
-            if (!isServer)
-            {
-                if (LogFilter.logWarn) Debug.LogWarning("TargetRpc call on un-spawned object");
-                return;
-            }
-            writer.FinishMessage();
-            EnsureInvoker(UNetInvokeType.ClientRpc, writer, rpcName);
-            int serial = NetworkServer.NewBroadcast(false);
-            if (conn.SendRaw(writer.ToArray(), channelId, serial)) NetworkServer.CountBroadcastSend(serial);
-            NetworkServer.EndBroadcastSend(serial);
         }
     }
 }

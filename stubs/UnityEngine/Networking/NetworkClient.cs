@@ -2,7 +2,6 @@
 // In one process a client's "copy" of a spawned object is the server's own object (as on a host): isServer and isClient are both
 // true on it, object broadcasts (Rpc, SyncList, SyncVar updates) run once per object, and only the primary client (the host's
 // local client, else the first client that readies) keeps ClientScene's state (localPlayers, objects, isLocalPlayer).
-using System;
 using System.Collections.Generic;
 using UnityEngine.Networking.NetworkSystem;
 
@@ -34,33 +33,13 @@ namespace UnityEngine.Networking
             s_IsActive = true;
         }
 
-        public NetworkClient(NetworkConnection conn) : this()
-        {
-            m_Connection = conn;
-            m_Connection.m_Client = this;
-            m_Connection.SetHandlers(m_Handlers);
-            m_AsyncConnect = conn.m_Connected ? ConnectState.Connected : ConnectState.None;
-            RegisterSystemHandlers(false);
-        }
-
-        public string serverIp => m_ServerIp;
-        public int serverPort => m_ServerPort;
         public NetworkConnection connection => m_Connection;
-        public Dictionary<short, NetworkMessageDelegate> handlers => m_Handlers;
-        public int numChannels => m_HostTopology == null ? 2 : m_HostTopology.DefaultConfig.ChannelCount;
-        public HostTopology hostTopology => m_HostTopology;
         public int hostPort { get => m_HostPort; set => m_HostPort = value; }
         public bool isConnected => m_AsyncConnect == ConnectState.Connected;
 
         public bool Configure(ConnectionConfig config, int maxConnections)
         {
             m_HostTopology = new HostTopology(config, maxConnections);
-            return true;
-        }
-
-        public bool Configure(HostTopology topology)
-        {
-            m_HostTopology = topology;
             return true;
         }
 
@@ -176,7 +155,6 @@ namespace UnityEngine.Networking
         }
 
         public bool Send(short msgType, MessageBase msg) => SendByChannel(msgType, msg, Channels.DefaultReliable);
-        public bool SendUnreliable(short msgType, MessageBase msg) => SendByChannel(msgType, msg, Channels.DefaultUnreliable);
 
         public bool SendByChannel(short msgType, MessageBase msg, int channelId)
         {
@@ -193,26 +171,6 @@ namespace UnityEngine.Networking
             return m_Connection.SendByChannel(msgType, msg, channelId);
         }
 
-        public bool SendWriter(NetworkWriter writer, int channelId)
-        {
-            if (m_Connection == null || m_AsyncConnect != ConnectState.Connected)
-            {
-                if (LogFilter.logError) Debug.LogError("NetworkClient SendWriter when not connected to a server");
-                return false;
-            }
-            return m_Connection.SendWriter(writer, channelId);
-        }
-
-        public bool SendBytes(byte[] data, int numBytes, int channelId)
-        {
-            if (m_Connection == null || m_AsyncConnect != ConnectState.Connected)
-            {
-                if (LogFilter.logError) Debug.LogError("NetworkClient SendBytes when not connected to a server");
-                return false;
-            }
-            return m_Connection.SendBytes(data, numBytes, channelId);
-        }
-
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             if (msgType <= MsgType.InternalHighest)
@@ -227,20 +185,6 @@ namespace UnityEngine.Networking
         internal void RegisterHandlerSafe(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
 
         public int GetRTT() => 0;
-        public void SetMaxDelay(float seconds) { }
-        public void ResetConnectionStats() { m_Connection?.ResetStats(); }
-
-        public void GetStatsOut(out int numMsgs, out int numBufferedMsgs, out int numBytes, out int lastBufferedPerSecond)
-        {
-            numMsgs = numBufferedMsgs = numBytes = lastBufferedPerSecond = 0;
-            m_Connection?.GetStatsOut(out numMsgs, out numBufferedMsgs, out numBytes, out lastBufferedPerSecond);
-        }
-
-        public void GetStatsIn(out int numMsgs, out int numBytes)
-        {
-            numMsgs = numBytes = 0;
-            m_Connection?.GetStatsIn(out numMsgs, out numBytes);
-        }
 
         public void Shutdown()
         {
@@ -280,11 +224,8 @@ namespace UnityEngine.Networking
         public const int ReconnectIdInvalid = -1;
 
         public static List<PlayerController> localPlayers => s_LocalPlayers;
-        public static bool ready => s_IsReady;
         public static NetworkConnection readyConnection => s_ReadyConnection;
         public static int reconnectId { get; private set; } = ReconnectIdInvalid;
-        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects => s_Objects;
-        public static Dictionary<NetworkHash128, GameObject> prefabs => s_GuidToPrefab;
 
         public static void SetReconnectId(int newReconnectId, PeerInfoMessage[] peers) { reconnectId = newReconnectId; }
 
@@ -331,7 +272,6 @@ namespace UnityEngine.Networking
         }
 
         public static bool AddPlayer(short playerControllerId) => AddPlayer(null, playerControllerId, null);
-        public static bool AddPlayer(NetworkConnection readyConn, short playerControllerId) => AddPlayer(readyConn, playerControllerId, null);
 
         public static bool AddPlayer(NetworkConnection readyConn, short playerControllerId, MessageBase extraMessage)
         {
@@ -473,37 +413,6 @@ namespace UnityEngine.Networking
             }
             s_GuidToPrefab[uv.assetId] = prefab;
         }
-
-        public static void RegisterPrefab(GameObject prefab, NetworkHash128 newAssetId)
-        {
-            var uv = prefab == null ? null : prefab.GetComponent<NetworkIdentity>();
-            if (uv != null) uv.SetDynamicAssetId(newAssetId);
-            RegisterPrefab(prefab);
-        }
-
-        public static void RegisterPrefab(GameObject prefab, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
-        {
-            var uv = prefab == null ? null : prefab.GetComponent<NetworkIdentity>();
-            if (uv == null)
-            {
-                if (LogFilter.logError) Debug.LogError("Could not register handler for '" + (prefab == null ? "null" : prefab.name) + "' since it contains no NetworkIdentity component");
-                return;
-            }
-            RegisterSpawnHandler(uv.assetId, spawnHandler, unspawnHandler);
-        }
-
-
-        public static void RegisterSpawnHandler(NetworkHash128 assetId, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
-        {
-            if (spawnHandler == null || unspawnHandler == null)
-            {
-                if (LogFilter.logError) Debug.LogError("RegisterSpawnHandler custom spawn function null for " + assetId);
-                return;
-            }
-            s_SpawnHandlers[assetId] = spawnHandler;
-            s_UnspawnHandlers[assetId] = unspawnHandler;
-        }
-
 
         public static void ClearSpawners()
         {

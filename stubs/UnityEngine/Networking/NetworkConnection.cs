@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's UNet NetworkConnection and PlayerController: one end of an in-process link that writes, carries and dispatches messages, so the game's scripts run outside the engine.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 
 namespace UnityEngine.Networking
 {
@@ -33,13 +32,6 @@ namespace UnityEngine.Networking
         public bool isConnected => m_Connected;
 
         public NetworkConnection() { }
-
-        public virtual void Initialize(string networkAddress, int networkHostId, int networkConnectionId, HostTopology hostTopology)
-        {
-            address = networkAddress;
-            hostId = networkHostId;
-            connectionId = networkConnectionId;
-        }
 
         public void Dispose()
         {
@@ -87,18 +79,9 @@ namespace UnityEngine.Networking
             return false;
         }
 
-        public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
-        {
-            if (m_Handlers == null) m_Handlers = new Dictionary<short, NetworkMessageDelegate>();
-            m_Handlers[msgType] = handler;
-        }
-
-        public void UnregisterHandler(short msgType) { m_Handlers?.Remove(msgType); }
-
         public void SetMaxDelay(float seconds) { }
 
         public virtual bool Send(short msgType, MessageBase msg) => SendByChannel(msgType, msg, Channels.DefaultReliable);
-        public virtual bool SendUnreliable(short msgType, MessageBase msg) => SendByChannel(msgType, msg, Channels.DefaultUnreliable);
 
         public virtual bool SendByChannel(short msgType, MessageBase msg, int channelId)
         {
@@ -107,13 +90,6 @@ namespace UnityEngine.Networking
             msg.Serialize(writer);
             writer.FinishMessage();
             return SendWriter(writer, channelId);
-        }
-
-        public virtual bool SendBytes(byte[] bytes, int numBytes, int channelId)
-        {
-            var copy = new byte[numBytes];
-            Buffer.BlockCopy(bytes, 0, copy, 0, numBytes);
-            return SendRaw(copy, channelId, 0);
         }
 
         public virtual bool SendWriter(NetworkWriter writer, int channelId) => SendRaw(writer.ToArray(), channelId, 0);
@@ -136,8 +112,6 @@ namespace UnityEngine.Networking
         }
 
         // Splits received bytes into messages (2-byte size, 2-byte id, body) and hands each to its handler.
-        public virtual void TransportReceive(byte[] bytes, int numBytes, int channelId) => TransportReceive(bytes, numBytes, channelId, 0);
-
         internal void TransportReceive(byte[] bytes, int numBytes, int channelId, int serial)
         {
             var reader = new NetworkReader(bytes);
@@ -161,16 +135,6 @@ namespace UnityEngine.Networking
                     if (LogFilter.logError) Debug.LogError("Unknown message ID " + msgType + " connId:" + connectionId);
                 }
             }
-        }
-
-        public void GetStatsOut(out int numMsgs, out int numBufferedMsgs, out int numBytes, out int lastBufferedPerSecond)
-        {
-            numMsgs = m_MsgsOut; numBufferedMsgs = 0; numBytes = m_BytesOut; lastBufferedPerSecond = 0;
-        }
-
-        public void GetStatsIn(out int numMsgs, out int numBytes)
-        {
-            numMsgs = m_MsgsIn; numBytes = m_BytesIn;
         }
 
         internal void ResetStats() { m_MsgsOut = m_MsgsIn = m_BytesOut = m_BytesIn = 0; }
@@ -212,7 +176,6 @@ namespace UnityEngine.Networking
 
     public class PlayerController
     {
-        internal const short kMaxLocalPlayers = 8;
         public const int MaxPlayersPerClient = 32;
 
         public short playerControllerId = -1;

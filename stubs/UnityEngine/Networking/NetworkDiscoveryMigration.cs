@@ -28,9 +28,6 @@ namespace UnityEngine.Networking
         [SerializeField] int m_BroadcastInterval = 1000;
         [SerializeField] bool m_UseNetworkManager;
         [SerializeField] string m_BroadcastData = "HELLO";
-        [SerializeField] bool m_ShowGUI = true;
-        [SerializeField] int m_OffsetX;
-        [SerializeField] int m_OffsetY;
 
         int m_HostId = -1;
         bool m_Running, m_IsServer, m_IsClient;
@@ -39,12 +36,7 @@ namespace UnityEngine.Networking
         Dictionary<string, NetworkBroadcastResult> m_BroadcastsReceived;
         static int s_NextHostId = 1;
 
-        public int broadcastInterval { get => m_BroadcastInterval; set => m_BroadcastInterval = value; }
         public string broadcastData { get => m_BroadcastData; set => m_BroadcastData = value; }
-        public bool showGUI { get => m_ShowGUI; set => m_ShowGUI = value; }
-        public int offsetX { get => m_OffsetX; set => m_OffsetX = value; }
-        public int offsetY { get => m_OffsetY; set => m_OffsetY = value; }
-        public int hostId { get => m_HostId; set => m_HostId = value; }
         public bool running { get => m_Running; set => m_Running = value; }
         public bool isServer { get => m_IsServer; set => m_IsServer = value; }
         public bool isClient { get => m_IsClient; set => m_IsClient = value; }
@@ -168,25 +160,15 @@ namespace UnityEngine.Networking
         }
 
         [SerializeField] bool m_HostMigration = true;
-        [SerializeField] bool m_ShowGUI = true;
-        [SerializeField] int m_OffsetX = 10;
-        [SerializeField] int m_OffsetY = 300;
 
         NetworkClient m_Client;
         bool m_WaitingToBecomeNewHost, m_WaitingReconnectToNewHost, m_DisconnectedFromHost, m_HostWasShutdown;
         MatchInfo m_MatchInfo;
         int m_OldServerConnectionId = -1;
-        string m_NewHostAddress;
         PeerListMessage m_PeerListMessage = new PeerListMessage();
         PeerInfoMessage[] m_Peers;
         readonly Dictionary<int, ConnectionPendingPlayers> m_PendingPlayers = new Dictionary<int, ConnectionPendingPlayers>();
 
-        public bool showGUI { get => m_ShowGUI; set => m_ShowGUI = value; }
-        public int offsetX { get => m_OffsetX; set => m_OffsetX = value; }
-        public int offsetY { get => m_OffsetY; set => m_OffsetY = value; }
-        public NetworkClient client => m_Client;
-        public MatchInfo matchInfo => m_MatchInfo;
-        public int oldServerConnectionId => m_OldServerConnectionId;
         public PeerInfoMessage[] peers => m_Peers;
 
         void Start() => Reset(ClientScene.ReconnectIdInvalid);

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's UNet NetworkIdentity: the net id, server/client/authority state and observers of a networked object, so the game's scripts run outside the engine.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 
 namespace UnityEngine.Networking
 {
@@ -59,11 +58,6 @@ namespace UnityEngine.Networking
                 return m_AssetId;
             }
         }
-
-        public ReadOnlyCollection<NetworkConnection> observers => m_Observers == null ? null : m_Observers.AsReadOnly();
-
-        internal void SetDynamicAssetId(NetworkHash128 newAssetId) { m_AssetId = newAssetId; }
-
 
         static NetworkIdentity()
         {
@@ -235,13 +229,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        internal void SetNotLocalPlayer()
-        {
-            m_IsLocalPlayer = false;
-            if (NetworkServer.active && NetworkServer.localClientActive) return;
-            m_HasAuthority = false;
-        }
-
         internal void SetConnectionToServer(NetworkConnection conn) { m_ConnectionToServer = conn; }
 
         internal void SetConnectionToClient(NetworkConnection conn, short newPlayerControllerId)
@@ -257,8 +244,6 @@ namespace UnityEngine.Networking
             m_ClientAuthorityOwner = conn;
             m_ClientAuthorityOwner.AddOwnedObject(this);
         }
-
-        internal void ClearClientOwner() { m_ClientAuthorityOwner = null; }
 
         public bool AssignClientAuthority(NetworkConnection conn)
         {
@@ -287,36 +272,6 @@ namespace UnityEngine.Networking
             ForceAuthority(false);
             conn.Send(MsgType.LocalClientAuthority, new ClientAuthorityMessage { netId = netId, authority = true });
             clientAuthorityCallback?.Invoke(conn, this, true);
-            return true;
-        }
-
-        public bool RemoveClientAuthority(NetworkConnection conn)
-        {
-            if (!isServer)
-            {
-                if (LogFilter.logError) Debug.LogError("RemoveClientAuthority can only be call on the server for spawned objects.");
-                return false;
-            }
-            if (connectionToClient != null)
-            {
-                if (LogFilter.logError) Debug.LogError("RemoveClientAuthority cannot remove authority for a player object");
-                return false;
-            }
-            if (m_ClientAuthorityOwner == null)
-            {
-                if (LogFilter.logError) Debug.LogError("RemoveClientAuthority for " + gameObject + " has no clientAuthority owner.");
-                return false;
-            }
-            if (m_ClientAuthorityOwner != conn)
-            {
-                if (LogFilter.logError) Debug.LogError("RemoveClientAuthority for " + gameObject + " has different owner.");
-                return false;
-            }
-            m_ClientAuthorityOwner.RemoveOwnedObject(this);
-            m_ClientAuthorityOwner = null;
-            ForceAuthority(true);
-            conn.Send(MsgType.LocalClientAuthority, new ClientAuthorityMessage { netId = netId, authority = false });
-            clientAuthorityCallback?.Invoke(conn, this, false);
             return true;
         }
 

@@ -28,14 +28,11 @@ namespace UnityEngine.Networking
         [SerializeField] bool m_CustomConfig;
         [SerializeField] int m_MaxConnections = 4;
         [SerializeField] ConnectionConfig m_ConnectionConfig;
-        [SerializeField] GlobalConfig m_GlobalConfig;
         [SerializeField] List<QosType> m_Channels = new List<QosType>();
         [SerializeField] bool m_UseWebSockets;
         [SerializeField] bool m_UseSimulator;
         [SerializeField] int m_SimulatedLatency = 1;
         [SerializeField] float m_PacketLossPercentage;
-        [SerializeField] int m_MaxBufferedPackets = 16;
-        [SerializeField] bool m_AllowFragmentation = true;
         [SerializeField] string m_MatchHost = "mm.unet.unity3d.com";
         [SerializeField] int m_MatchPort = 443;
         [SerializeField] public string matchName = "default";
@@ -59,10 +56,7 @@ namespace UnityEngine.Networking
 
         public int networkPort { get => m_NetworkPort; set => m_NetworkPort = value; }
         public string networkAddress { get => m_NetworkAddress; set => m_NetworkAddress = value; }
-        public bool dontDestroyOnLoad { get => m_DontDestroyOnLoad; set => m_DontDestroyOnLoad = value; }
-        public bool runInBackground { get => m_RunInBackground; set => m_RunInBackground = value; }
         public bool scriptCRCCheck { get => m_ScriptCRCCheck; set => m_ScriptCRCCheck = value; }
-        public float maxDelay { get => m_MaxDelay; set => m_MaxDelay = value; }
         public LogFilter.FilterLevel logLevel
         {
             get => m_LogLevel;
@@ -76,7 +70,6 @@ namespace UnityEngine.Networking
         public string offlineScene { get => m_OfflineScene; set => m_OfflineScene = value; }
         public string onlineScene { get => m_OnlineScene; set => m_OnlineScene = value; }
         public int maxConnections { get => m_MaxConnections; set => m_MaxConnections = value; }
-        public bool useWebSockets { get => m_UseWebSockets; set => m_UseWebSockets = value; }
         public bool useSimulator { get => m_UseSimulator; set => m_UseSimulator = value; }
         public int simulatedLatency { get => m_SimulatedLatency; set => m_SimulatedLatency = value; }
         public float packetLossPercentage { get => m_PacketLossPercentage; set => m_PacketLossPercentage = value; }
@@ -123,7 +116,6 @@ namespace UnityEngine.Networking
 
         // ---- start / stop ----
         public bool StartServer() => StartServer(null, null, -1);
-        public bool StartServer(ConnectionConfig config, int maxConnections) => StartServer(null, config, maxConnections);
         public bool StartServer(MatchInfo info) => StartServer(info, null, -1);
 
         bool StartServer(MatchInfo info, ConnectionConfig config, int maxConnections)
@@ -183,18 +175,6 @@ namespace UnityEngine.Networking
             return null;
         }
 
-        public virtual NetworkClient StartHost(ConnectionConfig config, int maxConnections)
-        {
-            OnStartHost();
-            if (StartServer(config, maxConnections))
-            {
-                var localClient = ConnectLocalClient();
-                OnStartClient(localClient);
-                return localClient;
-            }
-            return null;
-        }
-
         public virtual NetworkClient StartHost(MatchInfo info)
         {
             OnStartHost();
@@ -218,7 +198,6 @@ namespace UnityEngine.Networking
 
         public NetworkClient StartClient() => StartClient(null, null, 0);
         public NetworkClient StartClient(MatchInfo info) => StartClient(info, null, 0);
-        public NetworkClient StartClient(MatchInfo info, ConnectionConfig config) => StartClient(info, config, 0);
 
         public NetworkClient StartClient(MatchInfo info, ConnectionConfig config, int hostPort)
         {
@@ -288,16 +267,6 @@ namespace UnityEngine.Networking
         static void CleanupNetworkIdentities()
         {
             foreach (var uv in Object.FindObjectsOfType<NetworkIdentity>()) uv.MarkForReset();
-        }
-
-        public static void Shutdown()
-        {
-            if (singleton == null) return;
-            s_StartPositions.Clear();
-            s_StartPositionIndex = 0;
-            s_ClientReadyConnection = null;
-            singleton.StopHost();
-            singleton = null;
         }
 
         public bool IsClientConnected() => client != null && client.isConnected;
@@ -609,9 +578,6 @@ namespace UnityEngine.Networking
     public class NetworkManagerHUD : MonoBehaviour
     {
         public NetworkManager manager;
-        [SerializeField] public bool showGUI = true;
-        [SerializeField] public int offsetX;
-        [SerializeField] public int offsetY;
 
         void Awake() { manager = GetComponent<NetworkManager>(); }
     }

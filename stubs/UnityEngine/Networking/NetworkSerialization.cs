@@ -12,22 +12,12 @@ namespace UnityEngine.Networking
 
         public NetworkWriter() { m_Buffer = new byte[64]; }
 
-        public NetworkWriter(byte[] buffer)
-        {
-            m_Buffer = buffer ?? new byte[64];
-        }
-
-        public short Position => (short)m_Pos;
-
         public byte[] ToArray()
         {
             var copy = new byte[m_Pos];
             Buffer.BlockCopy(m_Buffer, 0, copy, 0, m_Pos);
             return copy;
         }
-
-        internal ArraySegment<byte> AsArraySegment() => new ArraySegment<byte>(m_Buffer, 0, m_Pos);
-        internal int Length => m_Pos;
 
         public void SeekZero() { m_Pos = 0; }
 
@@ -90,23 +80,13 @@ namespace UnityEngine.Networking
 
         public void Write(NetworkInstanceId value) => WritePackedUInt32(value.Value);
         public void Write(NetworkSceneId value) => WritePackedUInt32(value.Value);
-        public void Write(char value) => PutLE(value, 2);
         public void Write(byte value) => Put(value);
-        public void Write(sbyte value) => Put((byte)value);
         public void Write(short value) => PutLE((ushort)value, 2);
         public void Write(ushort value) => PutLE(value, 2);
         public void Write(int value) => PutLE((uint)value, 4);
         public void Write(uint value) => PutLE(value, 4);
-        public void Write(long value) => PutLE((ulong)value, 8);
-        public void Write(ulong value) => PutLE(value, 8);
         public void Write(float value) => Write(BitConverter.SingleToUInt32Bits(value));
-        public void Write(double value) => Write(BitConverter.DoubleToUInt64Bits(value));
         public void Write(bool value) => Put((byte)(value ? 1 : 0));
-
-        public void Write(decimal value)
-        {
-            foreach (var part in decimal.GetBits(value)) Write(part);
-        }
 
         public void Write(string value)
         {
@@ -117,8 +97,6 @@ namespace UnityEngine.Networking
             Write((ushort)bytes.Length);
             Write(bytes, 0, bytes.Length);
         }
-
-        public void Write(byte[] buffer, int count) => Write(buffer, 0, count);
 
         public void Write(byte[] buffer, int offset, int count)
         {
@@ -138,51 +116,14 @@ namespace UnityEngine.Networking
 
         public void WriteBytesFull(byte[] buffer) => WriteBytesAndSize(buffer, buffer == null ? 0 : buffer.Length);
 
-        public void Write(Vector2 v) { Write(v.x); Write(v.y); }
         public void Write(Vector3 v) { Write(v.x); Write(v.y); Write(v.z); }
-        public void Write(Vector4 v) { Write(v.x); Write(v.y); Write(v.z); Write(v.w); }
-        public void Write(Color v) { Write(v.r); Write(v.g); Write(v.b); Write(v.a); }
-        public void Write(Color32 v) { Write(v.r); Write(v.g); Write(v.b); Write(v.a); }
         public void Write(Quaternion v) { Write(v.x); Write(v.y); Write(v.z); Write(v.w); }
-        public void Write(Rect v) { Write(v.x); Write(v.y); Write(v.width); Write(v.height); }
 
         public void Write(NetworkHash128 value)
         {
             var b = value.ToBytes();
             Write(b, 0, 16);
         }
-
-        public void Write(NetworkIdentity value)
-        {
-            if (value == null) { WritePackedUInt32(0); return; }
-            Write(value.netId);
-        }
-
-        public void Write(Transform value)
-        {
-            if (value == null) { WritePackedUInt32(0); return; }
-            var uv = value.GetComponent<NetworkIdentity>();
-            if (uv != null) Write(uv.netId);
-            else
-            {
-                if (LogFilter.logWarn) Debug.LogWarning("NetworkWriter " + value + " has no NetworkIdentity");
-                WritePackedUInt32(0);
-            }
-        }
-
-        public void Write(GameObject value)
-        {
-            if (value == null) { WritePackedUInt32(0); return; }
-            var uv = value.GetComponent<NetworkIdentity>();
-            if (uv != null) Write(uv.netId);
-            else
-            {
-                if (LogFilter.logWarn) Debug.LogWarning("NetworkWriter " + value + " has no NetworkIdentity");
-                WritePackedUInt32(0);
-            }
-        }
-
-        public void Write(MessageBase msg) => msg.Serialize(this);
     }
 
     public class NetworkReader
@@ -193,8 +134,6 @@ namespace UnityEngine.Networking
 
         public NetworkReader() : this(new byte[0]) { }
 
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
-
         public NetworkReader(byte[] buffer)
         {
             m_Buffer = buffer ?? new byte[0];
@@ -202,9 +141,6 @@ namespace UnityEngine.Networking
         }
 
         public uint Position => (uint)m_Pos;
-        public int Length => m_Length;
-
-        public void SeekZero() { m_Pos = 0; }
 
         internal void Seek(int pos) { m_Pos = pos; }
 
@@ -317,13 +253,6 @@ namespace UnityEngine.Networking
             return go;
         }
 
-        public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
-        {
-            var msg = new TMsg();
-            msg.Deserialize(this);
-            return msg;
-        }
-
         public override string ToString() => "NetBuf sz:" + m_Length + " pos:" + m_Pos;
     }
 
@@ -371,15 +300,6 @@ namespace UnityEngine.Networking.NetworkSystem
         public StringMessage(string v) { value = v; }
         public override void Deserialize(NetworkReader reader) { value = reader.ReadString(); }
         public override void Serialize(NetworkWriter writer) { writer.Write(value); }
-    }
-
-    public class IntegerMessage : MessageBase
-    {
-        public int value;
-        public IntegerMessage() { }
-        public IntegerMessage(int v) { value = v; }
-        public override void Deserialize(NetworkReader reader) { value = (int)reader.ReadPackedUInt32(); }
-        public override void Serialize(NetworkWriter writer) { writer.WritePackedUInt32((uint)value); }
     }
 
     public class EmptyMessage : MessageBase
@@ -519,32 +439,6 @@ namespace UnityEngine.Networking.NetworkSystem
             writer.WritePackedUInt32((uint)oldServerConnectionId);
             writer.Write((ushort)(peers == null ? 0 : peers.Length));
             if (peers != null) foreach (var p in peers) p.Serialize(writer);
-        }
-    }
-
-    public class ReconnectMessage : MessageBase
-    {
-        public int oldConnectionId;
-        public short playerControllerId;
-        public NetworkInstanceId netId;
-        public int msgSize;
-        public byte[] msgData;
-
-        public override void Deserialize(NetworkReader reader)
-        {
-            oldConnectionId = (int)reader.ReadPackedUInt32();
-            playerControllerId = (short)reader.ReadPackedUInt32();
-            netId = reader.ReadNetworkId();
-            msgData = reader.ReadBytesAndSize();
-            msgSize = msgData.Length;
-        }
-
-        public override void Serialize(NetworkWriter writer)
-        {
-            writer.WritePackedUInt32((uint)oldConnectionId);
-            writer.WritePackedUInt32((uint)playerControllerId);
-            writer.Write(netId);
-            writer.WriteBytesAndSize(msgData, msgSize);
         }
     }
 }

@@ -28,15 +28,10 @@ namespace UnityEngine.Networking
         public static bool active => s_Active;
         public static bool localClientActive => s_LocalClientActive;
         public static bool useWebSockets { get; set; }
-        public static float maxDelay { get; set; } = 0.1f;
         public static int listenPort => s_ListenPort;
-        public static HostTopology hostTopology => s_Topology;
-        public static int numChannels => s_Topology == null ? 2 : s_Topology.DefaultConfig.ChannelCount;
 
         public static ReadOnlyCollection<NetworkConnection> connections => s_ConnectionsView;
         public static List<NetworkConnection> localConnections => s_LocalConnections;
-        public static Dictionary<short, NetworkMessageDelegate> handlers => s_Handlers;
-        public static Dictionary<NetworkInstanceId, NetworkIdentity> objects => s_Objects;
 
         // An object broadcast (Rpc, SyncList change, SyncVar update) sent to several clients of this process, which all see
         // the same shared object: the first to receive it applies it, unless the host already has (taken at send).
@@ -76,13 +71,6 @@ namespace UnityEngine.Networking
         {
             s_Topology = new HostTopology(config, maxConnections);
             s_MaxConnections = maxConnections;
-            return true;
-        }
-
-        public static bool Configure(HostTopology topology)
-        {
-            s_Topology = topology;
-            s_MaxConnections = topology.MaxDefaultConnections;
             return true;
         }
 
@@ -454,24 +442,6 @@ namespace UnityEngine.Networking
             uv.RebuildObservers(true);
         }
 
-        public static void Spawn(GameObject obj, NetworkHash128 assetId)
-        {
-            var uv = obj == null ? null : obj.GetComponent<NetworkIdentity>();
-            if (uv != null) uv.SetDynamicAssetId(assetId);
-            Spawn(obj);
-        }
-
-        public static bool SpawnWithClientAuthority(GameObject obj, GameObject player)
-        {
-            var uv = player == null ? null : player.GetComponent<NetworkIdentity>();
-            if (uv == null || uv.connectionToClient == null)
-            {
-                if (LogFilter.logError) Debug.LogError("SpawnWithClientAuthority player object has no NetworkIdentity or connection");
-                return false;
-            }
-            return SpawnWithClientAuthority(obj, uv.connectionToClient);
-        }
-
         public static bool SpawnWithClientAuthority(GameObject obj, NetworkConnection conn)
         {
             if (conn == null || !conn.isReady)
@@ -480,14 +450,6 @@ namespace UnityEngine.Networking
                 return false;
             }
             Spawn(obj);
-            var uv = obj.GetComponent<NetworkIdentity>();
-            if (uv == null || !uv.isServer) return false;
-            return uv.AssignClientAuthority(conn);
-        }
-
-        public static bool SpawnWithClientAuthority(GameObject obj, NetworkHash128 assetId, NetworkConnection conn)
-        {
-            Spawn(obj, assetId);
             var uv = obj.GetComponent<NetworkIdentity>();
             if (uv == null || !uv.isServer) return false;
             return uv.AssignClientAuthority(conn);
@@ -593,14 +555,6 @@ namespace UnityEngine.Networking
             if (uv.localPlayerAuthority) uv.SetClientOwner(conn);
             return true;
         }
-
-        public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId, NetworkHash128 assetId)
-        {
-            var uv = player == null ? null : player.GetComponent<NetworkIdentity>();
-            if (uv != null) uv.SetDynamicAssetId(assetId);
-            return AddPlayerForConnection(conn, player, playerControllerId);
-        }
-
 
         static bool CheckPlayerControllerIdForConnection(NetworkConnection conn, short playerControllerId)
         {

@@ -19,10 +19,6 @@ namespace UnityEngine.Networking
 
         internal static void CountReceive() { s_IncomingPackets++; }
 
-
-        public static void Init() { Loopback.Hook(); }
-        public static void Init(GlobalConfig config) { Loopback.Hook(); }
-
         // Tears down every server, client and pending packet of this process (the engine's state between runs).
         public static void Shutdown()
         {

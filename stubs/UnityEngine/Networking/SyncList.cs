@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's UNet SyncList<T> and its int/uint/float/string/bool/struct kinds: a list that the server changes and whose changes are sent as messages to its observers, so the game's scripts run outside the engine.
-using System;
+// Stand-in for the Unity engine's UNet SyncList<T> and its int/uint/float kinds: a list that the server changes and whose changes are sent as messages to its observers, so the game's scripts run outside the engine.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -117,8 +116,6 @@ namespace UnityEngine.Networking
             SendMsg(Operation.OP_REMOVEAT, index);
         }
 
-        public void Dirty(int index) => SendMsg(Operation.OP_DIRTY, index, m_Objects[index]);
-
         public T this[int i]
         {
             get => m_Objects[i];
@@ -134,33 +131,10 @@ namespace UnityEngine.Networking
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class SyncListString : SyncList<string>
-    {
-        protected override void SerializeItem(NetworkWriter writer, string item) => writer.Write(item);
-        protected override string DeserializeItem(NetworkReader reader) => reader.ReadString();
-
-        public static SyncListString ReadInstance(NetworkReader reader) { var r = new SyncListString(); ReadReference(reader, r); return r; }
-
-        public static void ReadReference(NetworkReader reader, SyncListString syncList)
-        {
-            ushort count = reader.ReadUInt16();
-            syncList.ClearInternal();
-            for (int i = 0; i < count; i++) syncList.AddInternal(reader.ReadString());
-        }
-
-        public static void WriteInstance(NetworkWriter writer, SyncListString items)
-        {
-            writer.Write((ushort)items.Count);
-            foreach (var item in items) writer.Write(item);
-        }
-    }
-
     public class SyncListFloat : SyncList<float>
     {
         protected override void SerializeItem(NetworkWriter writer, float item) => writer.Write(item);
         protected override float DeserializeItem(NetworkReader reader) => reader.ReadSingle();
-
-        public static SyncListFloat ReadInstance(NetworkReader reader) { var r = new SyncListFloat(); ReadReference(reader, r); return r; }
 
         public static void ReadReference(NetworkReader reader, SyncListFloat syncList)
         {
@@ -180,109 +154,11 @@ namespace UnityEngine.Networking
     {
         protected override void SerializeItem(NetworkWriter writer, int item) => writer.WritePackedUInt32((uint)item);
         protected override int DeserializeItem(NetworkReader reader) => (int)reader.ReadPackedUInt32();
-
-        public static SyncListInt ReadInstance(NetworkReader reader) { var r = new SyncListInt(); ReadReference(reader, r); return r; }
-
-        public static void ReadReference(NetworkReader reader, SyncListInt syncList)
-        {
-            ushort count = reader.ReadUInt16();
-            syncList.ClearInternal();
-            for (int i = 0; i < count; i++) syncList.AddInternal((int)reader.ReadPackedUInt32());
-        }
-
-        public static void WriteInstance(NetworkWriter writer, SyncListInt items)
-        {
-            writer.Write((ushort)items.Count);
-            foreach (var item in items) writer.WritePackedUInt32((uint)item);
-        }
     }
 
     public class SyncListUInt : SyncList<uint>
     {
         protected override void SerializeItem(NetworkWriter writer, uint item) => writer.WritePackedUInt32(item);
         protected override uint DeserializeItem(NetworkReader reader) => reader.ReadPackedUInt32();
-
-        public static SyncListUInt ReadInstance(NetworkReader reader) { var r = new SyncListUInt(); ReadReference(reader, r); return r; }
-
-        public static void ReadReference(NetworkReader reader, SyncListUInt syncList)
-        {
-            ushort count = reader.ReadUInt16();
-            syncList.ClearInternal();
-            for (int i = 0; i < count; i++) syncList.AddInternal(reader.ReadPackedUInt32());
-        }
-
-        public static void WriteInstance(NetworkWriter writer, SyncListUInt items)
-        {
-            writer.Write((ushort)items.Count);
-            foreach (var item in items) writer.WritePackedUInt32(item);
-        }
-    }
-
-    public class SyncListBool : SyncList<bool>
-    {
-        protected override void SerializeItem(NetworkWriter writer, bool item) => writer.Write(item);
-        protected override bool DeserializeItem(NetworkReader reader) => reader.ReadBoolean();
-
-        public static SyncListBool ReadInstance(NetworkReader reader) { var r = new SyncListBool(); ReadReference(reader, r); return r; }
-
-        public static void ReadReference(NetworkReader reader, SyncListBool syncList)
-        {
-            ushort count = reader.ReadUInt16();
-            syncList.ClearInternal();
-            for (int i = 0; i < count; i++) syncList.AddInternal(reader.ReadBoolean());
-        }
-
-        public static void WriteInstance(NetworkWriter writer, SyncListBool items)
-        {
-            writer.Write((ushort)items.Count);
-            foreach (var item in items) writer.Write(item);
-        }
-    }
-
-    // A list of plain structs, written field by field in declaration order.
-    public class SyncListStruct<T> : SyncList<T> where T : struct
-    {
-        public new void AddInternal(T item) => base.AddInternal(item);
-
-        protected override void SerializeItem(NetworkWriter writer, T item)
-        {
-            object boxed = item;
-            foreach (var f in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
-                WriteField(writer, f.FieldType, f.GetValue(boxed));
-        }
-
-        protected override T DeserializeItem(NetworkReader reader) => (T)NetworkBehaviour.ReadArgument(reader, typeof(T));
-
-        public T GetItem(int i) => this[i];
-
-        static void WriteField(NetworkWriter w, Type t, object v)
-        {
-            if (t.IsEnum) { WriteField(w, Enum.GetUnderlyingType(t), Convert.ChangeType(v, Enum.GetUnderlyingType(t))); return; }
-            switch (v)
-            {
-                case int x: w.Write(x); break;
-                case uint x: w.Write(x); break;
-                case short x: w.Write(x); break;
-                case ushort x: w.Write(x); break;
-                case byte x: w.Write(x); break;
-                case sbyte x: w.Write(x); break;
-                case long x: w.Write(x); break;
-                case ulong x: w.Write(x); break;
-                case float x: w.Write(x); break;
-                case double x: w.Write(x); break;
-                case bool x: w.Write(x); break;
-                case char x: w.Write(x); break;
-                case string x: w.Write(x); break;
-                case Vector2 x: w.Write(x); break;
-                case Vector3 x: w.Write(x); break;
-                case Vector4 x: w.Write(x); break;
-                case Quaternion x: w.Write(x); break;
-                case Color x: w.Write(x); break;
-                case NetworkInstanceId x: w.Write(x); break;
-                default:
-                    if (t == typeof(string)) { w.Write((string)null); break; }
-                    throw new ArgumentException("SyncListStruct cannot write a field of type " + t);
-            }
-        }
     }
 }

@@ -232,21 +232,28 @@ public abstract class GameTest : IDisposable
         Frames(3);
         if (level)
         {
-            GameObject game = new GameObject("GameManager");
-            game.SetActive(false);
-            game.AddComponent<NetworkIdentity>();
-            GameManager manager = game.AddComponent<GameManager>();
-            Set(manager, "rewardManagerPrefab", NetworkPrefab<RewardManager>("RewardManager"));
-            Set(manager, "gameStatsManagerPrefab", NetworkPrefab<GameStatsManager>("GameStatsManager"));
-            Set(manager, "uiManagerPrefab", NetworkPrefab<UINetworkManager>("UINetworkManager"));
-            Set(manager, "messageNetworkManagerPrefab", NetworkPrefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
-            Set(manager, "exposureManagerPrefab", NetworkPrefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
-            game.SetActive(true);
-            NetworkServer.Spawn(game);
+            LevelGameManager(messages);
             Frames(2);
         }
         config = ServerConfigList.ServerConfigManager.Instance.CurrentServerConfig;   // rebuilt from the lobby's copy
         return net;
+    }
+
+    /// <summary>The level's GameManager with the managers its OnStartServer spawns, woken and spawned on the running server.</summary>
+    protected static GameManager LevelGameManager(NetworkMessageData messages)
+    {
+        GameObject game = new GameObject("GameManager");
+        game.SetActive(false);
+        game.AddComponent<NetworkIdentity>();
+        GameManager manager = game.AddComponent<GameManager>();
+        Set(manager, "rewardManagerPrefab", NetworkPrefab<RewardManager>("RewardManager"));
+        Set(manager, "gameStatsManagerPrefab", NetworkPrefab<GameStatsManager>("GameStatsManager"));
+        Set(manager, "uiManagerPrefab", NetworkPrefab<UINetworkManager>("UINetworkManager"));
+        Set(manager, "messageNetworkManagerPrefab", NetworkPrefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
+        Set(manager, "exposureManagerPrefab", NetworkPrefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
+        game.SetActive(true);
+        NetworkServer.Spawn(game);
+        return manager;
     }
 
     /// <summary>A client of this process joining the host as the game's client does: connect, details, add player.</summary>
@@ -378,5 +385,18 @@ public abstract class GameTest : IDisposable
     {
         for (int i = 0; i < count; i++)
             EngineLoop.Step();
+    }
+}
+
+/// <summary>Base of the tests of Steam games: the Steam stand-in keeps static state, so every test starts and ends with its API shut down.</summary>
+public abstract class SteamGameTest : GameTest
+{
+    protected SteamGameTest() { Steamworks.SteamAPI.Shutdown(); Steamworks.GameServer.Shutdown(); }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        Steamworks.GameServer.Shutdown();
+        Steamworks.SteamAPI.Shutdown();
     }
 }

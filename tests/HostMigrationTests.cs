@@ -12,20 +12,11 @@ using EventHandler = Opsive.ThirdPersonController.EventHandler;
 
 /// <summary>
 /// Host migration: XHostMigration on the network manager's object, for a client of a Steam listen game
-/// whose host goes away. The Steam stand-in keeps static state, so every test starts and ends with its API shut down.
+/// whose host goes away.
 /// </summary>
-public class HostMigrationTests : GameTest
+public class HostMigrationTests : SteamGameTest
 {
     const int Port = 7860;
-
-    public HostMigrationTests() { SteamAPI.Shutdown(); GameServer.Shutdown(); }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        GameServer.Shutdown();
-        SteamAPI.Shutdown();
-    }
 
     /// <summary>As the asset bundle manager reports the Dancehall scene in: LevelManager starts the game.</summary>
     static void DancehallLoaded()

@@ -12,20 +12,10 @@ using Xunit;
 /// <summary>
 /// Finding and joining a game: the boot router's command-line join (A3) against the Steam game server
 /// of this process, the server query and its tags (E1, P1), the pending join (E6), quick play's fallback host (E3).
-/// The Steam stand-in keeps static state, so every test starts and ends with its API shut down.
 /// </summary>
-public class JoinTests : GameTest
+public class JoinTests : SteamGameTest
 {
     const int Port = 7840;
-
-    public JoinTests() { SteamAPI.Shutdown(); GameServer.Shutdown(); }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        GameServer.Shutdown();
-        SteamAPI.Shutdown();
-    }
 
     /// <summary>
     /// The boot scene's managers with the given switches on the command line; the UNetManager's Start

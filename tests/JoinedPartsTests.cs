@@ -105,15 +105,7 @@ public class JoinedPartsTests : GameTest
         EventHandler.RegisterEvent(Events.GetEventIDString(EventID.ReceivedNetworkMessage), onShown);
 
         // The level's GameManager, spawned on the host with the managers its OnStartServer spawns.
-        GameManager game = Networked("GameManager", go =>
-        {
-            GameManager manager = go.AddComponent<GameManager>();
-            Set(manager, "rewardManagerPrefab", NetworkPrefab<RewardManager>("RewardManager"));
-            Set(manager, "gameStatsManagerPrefab", NetworkPrefab<GameStatsManager>("GameStatsManager"));
-            Set(manager, "uiManagerPrefab", NetworkPrefab<UINetworkManager>("UINetworkManager"));
-            Set(manager, "messageNetworkManagerPrefab", NetworkPrefab<MessageNetworkManager>("MessageNetworkManager", ("networkMessageData", messages)));
-            Set(manager, "exposureManagerPrefab", NetworkPrefab<ExposureManager>("ExposureManager", ("exposureData", ScriptableObject.CreateInstance<ExposureData>())));
-        }).GetComponent<GameManager>();
+        GameManager game = LevelGameManager(messages);
         GameStateManager states = (GameStateManager)Get(game, "gameStateManager");
 
         Until(() => states.CurrentState == GameState.GameInProgress);

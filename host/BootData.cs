@@ -14,6 +14,7 @@ using SELDELOR.AI.FuzzyLogic;
 using SELDELOR.UI;
 using UnityEngine;
 using static BootScene;
+using Msg = ProjectX.NetworkMessageType;
 
 static class BootData
 {
@@ -296,7 +297,7 @@ static class BootData
             bool subArea = l.ToString().Contains("_");
             levels.Add(New<LevelData>(("levelType", l), ("disabled", subArea), ("quarryNearRange", 20f),
                 ("assetBundleName", "env_" + l.ToString().ToLowerInvariant() + ".ab"), ("assetName", l.ToString()),
-                ("nameToken", "Levels/" + l)));
+                ("nameToken", "Server/" + l)));
         }
         return Asset<LevelsData>("LevelsData", ("levelData", levels));
     }
@@ -404,7 +405,7 @@ static class BootData
         {
             type = l,
             template = template,
-            titleText = "Levels/" + l,
+            titleText = "Server/" + l,
             detailsText = "Levels/" + l + "_Desc",
             backgroundSprite = BlankSprite("LoadingScreen" + l),
         }).ToList();
@@ -435,6 +436,26 @@ static class BootData
         };
         var info = timers.Select(t => new ProjectX.UI.TimerInfo { timerID = t.id, timerEvent = t.type, timerDuration = t.seconds }).ToArray();
         return Asset<ProjectX.UI.TimerData>("TimerData", ("timerInfo", info));
+    }
+
+    /// <summary>
+    /// The panel that shows each message reaching the message manager's ClientSendMessage: sent by
+    /// the server (as string, int or kill messages, kills turned to the victim's or countered side),
+    /// or raised locally. Status lines with no values go to the secondary panel, the game's end to
+    /// its own, the rest to the top of the screen.
+    /// </summary>
+    public static NetworkMessageData NetworkMessages()
+    {
+        var messages = new List<NetworkMessageData.MessageData>();
+        void Show(NetworkMessageHandler panel, params Msg[] types) => messages.AddRange(types.Select(t => new NetworkMessageData.MessageData
+            { messageType = t, messageHandler = panel, messageDuration = 4f }));
+        Show(NetworkMessageHandler.Secondary, Msg.NewQuarry, Msg.NewHunter, Msg.LostHunterLeft, Msg.RoundEnd60, Msg.RoundEnd10, Msg.RFKChanged);
+        Show(NetworkMessageHandler.GameEnd, Msg.EndGame, Msg.GameOver);
+        Show(NetworkMessageHandler.TopScreen, Msg.StartGame, Msg.QuarryKill, Msg.HunterKill, Msg.InnocentKill, Msg.InnocentKillSelfDefence,
+            Msg.KilledByHunter, Msg.KilledByQuarry, Msg.KilledInnocently, Msg.BeenCountered, Msg.BeenCounteredByQuarry, Msg.BeenCounteredByHunter,
+            Msg.ArrestedDuringAttack, Msg.ArrestedDuringHumiliation, Msg.ArrestedPreAttack, Msg.AttemptedInnocentKill, Msg.HonourWarning,
+            Msg.HonourRejoinWarning, Msg.LostQuarryKilled, Msg.LostQuarryLeft, Msg.LostHunter, Msg.PickedUpWeapon);
+        return Asset<NetworkMessageData>("NetworkMessageData", ("messageDatas", messages));
     }
 
     public static ProjectX.Hints.ContextSensitiveHintData ContextHints()

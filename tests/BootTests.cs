@@ -9,7 +9,7 @@ using Xunit;
 public class BootTests : GameTest
 {
     [Fact]
-    public void The_start_reaches_the_splash_and_its_loading_screen_keeping_the_boot_managers_with_the_console_answering()
+    public void The_start_reaches_the_splash_and_its_loading_screen_keeping_the_boot_managers_with_the_console_answering_and_its_network_manager_hosting()
     {
         var shown = new List<bool>();
         ProjectX.UI.XUILoadingScreenManager.UILoadingScreenEnabledHandler onShown = shown.Add;
@@ -25,6 +25,17 @@ public class BootTests : GameTest
         Assert.All(persistent, go => Assert.True(go != null));
         Assert.Equal(CCommandExecResults.Success, UConsoleDB.ExecuteFromInput("help"));
         Assert.Contains(Log, l => l.StartsWith("next_level"));
+
+        // Its network manager hosts a listen game that a client of this process joins; every level offered has a name.
+        ProjectX.Networking.UNetManager net = ProjectX.Networking.UNetManager.Instance;
+        Assert.True(net.CreateGame(7868, ServerType.Listen, "Engineering", "Test", ProjectX.Levels.LevelType.Engineering, 0, ""));
+        net.StartGame();
+        Frames(5);
+        UnityEngine.Networking.NetworkClient remote = Join(frames: 5, port: 7868);
+        Assert.True(net.IsClientConnected());
+        Assert.True(remote.isConnected);
+        Assert.Equal(2, ((System.Collections.ICollection)Get(net, "waitingToJoin")).Count);   // both approved, waiting for the level
+        Assert.All(ProjectX.Levels.LevelManager.Instance.GetAvailableLevelTypes(), l => Assert.NotEmpty(ProjectX.Levels.LevelManager.Instance.GetLevelLocalisedName(l)));
     }
 
     [Fact]

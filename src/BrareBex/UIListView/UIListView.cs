@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine.EventSystems;
 
 namespace BrareBex.UIListView
@@ -16,7 +17,13 @@ namespace BrareBex.UIListView
     {
         protected List<UIListViewElement> elementList = new List<UIListViewElement>();
         protected List<UIListViewTitleElement> titleElementList = new List<UIListViewTitleElement>();
-        protected Dictionary<UIListViewDependencyAttribute, UIListViewElement> dependencyElementLookup = new Dictionary<UIListViewDependencyAttribute, UIListViewElement>();
+        protected Dictionary<UIListViewDependencyAttribute, UIListViewElement> dependencyElementLookup = new Dictionary<UIListViewDependencyAttribute, UIListViewElement>(new DependencyReferenceComparer());
+
+        private class DependencyReferenceComparer : IEqualityComparer<UIListViewDependencyAttribute>
+        {
+            public bool Equals(UIListViewDependencyAttribute x, UIListViewDependencyAttribute y) { return ReferenceEquals(x, y); }
+            public int GetHashCode(UIListViewDependencyAttribute obj) { return RuntimeHelpers.GetHashCode(obj); }
+        }
         protected List<List<UIListViewButtonElement>> buttonGroups = new List<List<UIListViewButtonElement>>();
 
         public string localisationCategory;
@@ -635,10 +642,9 @@ namespace BrareBex.UIListView
         }
 
         /// <summary>
-        /// Returns false as soon as a field is missing from the json. Converting to the asset type
-        /// T rather than the field's type, and comparing the results with ==, decides the outcome
-        /// of the equality step. The result is true only when every field passes without returning
-        /// early.
+        /// Returns false as soon as a field is missing from the json or its value differs. Values
+        /// are converted to the field's type and compared by value. The result is true only when
+        /// every field passes without returning early.
         /// </summary>
         public static bool CompareJsonToSO(string json, T soData)
         {
@@ -657,7 +663,7 @@ namespace BrareBex.UIListView
                     try
                     {
 
-                        if (Convert.ChangeType(field.GetValue(soData), typeof(T)) == Convert.ChangeType(lookupTable[field.Name], typeof(T)))
+                        if (!object.Equals(Convert.ChangeType(field.GetValue(soData), field.FieldType), Convert.ChangeType(lookupTable[field.Name], field.FieldType)))
                         {
                             return false;
                         }
@@ -679,8 +685,8 @@ namespace BrareBex.UIListView
 
         /// <summary>
         /// Compares the asset's current data with what the elements show, stopping at the first
-        /// difference. Float fields reach the default branch, so they are logged and never count as
-        /// a change.
+        /// difference. Unhandled field types reach the default branch, so they are logged and never
+        /// count as a change.
         /// </summary>
         public bool CompareDataToUIElements(params string[] ignoreValues)
         {
@@ -725,6 +731,13 @@ namespace BrareBex.UIListView
                                 change = true;
                             }
                             break;
+                        case TypeCode.Single:
+                            // float comparisons
+                            if (Convert.ToSingle(soElement.GetValue(data)) != Convert.ToSingle(element.GetValue()))
+                            {
+                                change = true;
+                            }
+                            break;
                         default:
                             // The type code logged here is taken from the FieldInfo object itself,
                             // not from the field's type.
@@ -765,7 +778,7 @@ namespace BrareBex.UIListView
 
         /// <summary>
         /// Writes every element's value back into the asset's field. Button elements return null
-        /// from GetValue, and Convert.ChangeType of null to a value type throws.
+        /// from GetValue, so elements with a null value are skipped.
         /// </summary>
         public void UpdateScriptableObjectData()
         {
@@ -773,7 +786,7 @@ namespace BrareBex.UIListView
             foreach (UIListViewElement element in elementList)
             {
                 FieldInfo info = typeof(T).GetField(element.fieldName);
-                if(info != null)
+                if(info != null && element.GetValue() != null)
                 {
                     info.SetValue(data, Convert.ChangeType(element.GetValue(), info.FieldType));
                 }

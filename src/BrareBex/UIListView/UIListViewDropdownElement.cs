@@ -96,11 +96,11 @@ namespace BrareBex.UIListView {
 					}
 
 					if (valueIndex != -1) {
-						SetValue(value);
+						SetValue(value is int ? value : value.ToString());
 					} else {
 						// If we don't find the value in the options, then try and set it as the index value
-						if ((int)value < GetDropdownOptionCount()) {
-							SetValue((int)value);
+						if ((value is int || value is Enum) && Convert.ToInt32(value) < GetDropdownOptionCount()) {
+							SetValue(Convert.ToInt32(value));
 						} else {
 							Debug.LogWarningFormat("UIListViewDropdownElement - could not set default value of '{0}' for field '{1}'.", value.ToString(), fieldName);
 						}
@@ -176,9 +176,9 @@ namespace BrareBex.UIListView {
 		}
 
 		public override object GetValue() {
-			// Returns null outside the attribute's element range. The upper check uses >, so index
-			// == Count gets past it.
-			if (index < 0 || index > dropdownAttribute.DropdownElements.Count) {
+			// Returns null outside the attribute's element range. Explicit output values are range
+			// checked separately below.
+			if (index < 0 || (outputValues.Count == 0 && (dropdownAttribute == null || index >= dropdownAttribute.DropdownElements.Count))) {
 				return null;
 			}
 
@@ -321,11 +321,18 @@ namespace BrareBex.UIListView {
 					localisedText.Add(LocalisationManager.GetLocalisedString(dropdownElements[i], getLocCategory(), true));
 				}
 
-				int currentValue = tmpDropdownField.value;
-				tmpDropdownField.ClearOptions();
-				tmpDropdownField.AddOptions(localisedText);
-				SetDropdownValue(currentValue);
-				tmpDropdownField.RefreshShownValue();
+				int currentValue = index;
+				if (tmpDropdownField != null) {
+					tmpDropdownField.ClearOptions();
+					tmpDropdownField.AddOptions(localisedText);
+					SetDropdownValue(currentValue);
+					tmpDropdownField.RefreshShownValue();
+				} else if (dropdownField != null) {
+					dropdownField.ClearOptions();
+					dropdownField.AddOptions(localisedText);
+					SetDropdownValue(currentValue);
+					dropdownField.RefreshShownValue();
+				}
 			}
 		}
 	}

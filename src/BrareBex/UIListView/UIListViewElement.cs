@@ -65,8 +65,10 @@ namespace BrareBex.UIListView {
 		}
 
         public virtual void SetInteractable(bool setInteractable) {
-            // Assumes titleTMPro is assigned, even when the title is localised or uses legacy
-            // Text.
+            // Only the TMP text is greyed; rows without one keep their title colour.
+            if (titleTMPro == null) {
+                return;
+            }
             var titleColour = titleTMPro.color;
             titleColour.a = (setInteractable) ? 1f : uninteractableAlpha;
             titleTMPro.color = titleColour;

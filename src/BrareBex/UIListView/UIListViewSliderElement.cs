@@ -49,8 +49,8 @@ namespace BrareBex.UIListView {
 				}
 			}
 
-			// Cast as int, so the value must be a boxed int; a float field's value throws here.
-			sliderField.value = (int)value;
+			// Converted to float, so a boxed int or float value is accepted.
+			sliderField.value = Convert.ToSingle(value);
 			currentValue.text = value.ToString();
 
 			sliderField.onValueChanged.AddListener(delegate { ValueChangeCheck(); });

@@ -32,11 +32,10 @@ namespace BrareBex.Utils {
             }
             //* Copy SMR bone-by-bone
             int listLength = sourceSMR.bones.Length;
-            int i = 0;
             Transform[] bones = new Transform[listLength];
 
-            // Name match against the skeleton; unmatched bones are skipped and found ones packed
-            // to the front, leaving null entries at the end of the array.
+            // Name match against the skeleton; each found bone keeps its source index, and
+            // unmatched bones leave a null entry at their index.
             for (int index = 0; index < listLength; ++index) {
                 if (sourceSMR.bones[index] == null) {
                     Debug.LogError("CopyBones - Source Bones is NULL!! - Index: " + index);
@@ -49,8 +48,7 @@ namespace BrareBex.Utils {
                 //did we find the bone transform?
                 if (BoneXform != null) {
                     //rectify the SMR bones to the skeleton bones
-                    bones[i] = BoneXform;
-                    i++;
+                    bones[index] = BoneXform;
                     //hand in the new list of bones at the end
                 }
             }

@@ -178,7 +178,7 @@ namespace ProjectX.AI
                         // Convert to cartesian
                         vector.Set(Mathf.Sin(angle * Mathf.Deg2Rad) * t, 0, Mathf.Cos(angle * Mathf.Deg2Rad) * t);
 
-                        vector += vignette.transform.position + sphere_collider.center;
+                        vector += sphere_collider.transform.TransformPoint(sphere_collider.center);
                     }
                     else if (box_collider != null)
                     {

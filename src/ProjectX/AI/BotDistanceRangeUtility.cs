@@ -149,11 +149,10 @@ namespace ProjectX.AI
                     return currentUtility;
                 }
                 
-                // The outer side is mapped onto 0 to (1 - UpperGraphMaxRange), not onto
-                // UpperGraphMaxRange to 1. With Max 85, Upper 30 and a target 85 away, the result
-                // is 1 * 0.4 = 0.4.
+                // The outer side is mapped onto UpperGraphMaxRange to 1. With Max 85, Upper 30 and
+                // a target 85 away, the result is 0.6 + 1 * 0.4 = 1.0.
                 currentUtility = Mathf.Sqrt(distance - sqrMaxUtilRange) / Mathf.Sqrt(distRange);
-                currentUtility *= 1.0f - UpperGraphMaxRange;
+                currentUtility = UpperGraphMaxRange + currentUtility * (1.0f - UpperGraphMaxRange);
             }
 
             //return crunched utility value [0.0f, 1.0];

@@ -132,9 +132,9 @@ namespace ProjectX.AI
             float botTargetStandalone = 0.0f;//utility returned from this method if false            
             float botGuardClose = 1.0f;//true
 
-            // An empty guard list gives 0, the same as a guard standing on the bot. No guard
-            // within range gives 1.
-            if (guards == null || guards.Count == 0) return botTargetStandalone;
+            // An empty guard list gives 1, the same as no guard within range. A guard
+            // standing on the bot gives 0.
+            if (guards == null || guards.Count == 0) return botGuardClose;
             // Throws if searchDistance is unassigned.
             float maxSearchDistance = (searchDistance.Value * searchDistance.Value);
             float minDistance = maxSearchDistance;

@@ -183,20 +183,20 @@ namespace ProjectX.AI
             //if hunter within min proximity value, return a secure max utility value
             if (DistanceToHunter <= minHunterProximity)
             {
-                // At or inside the minimum distance the raw value jumps to 1, while just outside
-                // it the value starts near 0, so the curve must handle that step.
+                // At or inside the minimum distance the raw value is 1, and just outside it the
+                // value starts near 1 and falls with distance.
                 return 1.0f;
             }
             //else we have to check if outside the max proximity value
             //...clamp to within range
             float currentDistanceToRange = Mathf.Clamp(DistanceToHunter - minHunterProximity, 0.0f, range);
             //..normalise
-            float normalised = Mathf.Clamp01(currentDistanceToRange / range);
+            float normalised = 1.0f - Mathf.Clamp01(currentDistanceToRange / range);
 
             //randomly choose to avoid the hunter based on the normalised value
             if (!CheckQuarryInsteadOfHunter && OutAvoidingHunter != null)
             {
-                // The chance is about the normalised value, so a farther hunter is more likely to
+                // The chance is about the normalised value, so a closer hunter is more likely to
                 // set avoidance. Range(0, 100) returns whole numbers from 0 to 99, so 0.5 gives
                 // about 50%.
                 OutAvoidingHunter.Value = UnityEngine.Random.Range(0, 100) < (normalised * 100);

@@ -227,9 +227,9 @@ namespace ProjectX.AI
                 {
                     subObject = memory.secondaryObject;
 
-                    // If the source object has a Hullabaloo, its cause overrules the event itself.
+                    // If the source object has a Hullabaloo with a cause, that cause overrules the event itself.
                     Hullabaloo secondaryAbility = Utility.GetComponentForType<Hullabaloo>(memory.sourceObject);
-                    if (secondaryAbility != null)
+                    if (secondaryAbility != null && secondaryAbility.HullabalooCause != null)
                     {
                         envEvent = secondaryAbility.HullabalooCause;
                     }
@@ -663,6 +663,14 @@ namespace ProjectX.AI
                 {
                     Debug.LogErrorFormat(hullabalooTargetObj, "Hullabaloo::StartHullabaloo - {0} attempting to hullabaloo at {1}, but it is not a networked object.",
                         name, hullabalooTargetObj.name);
+                }
+
+                // If the ability did not start, release the target so later fits are not blocked.
+                if (!hullabalooAbility.IsActive)
+                {
+                    NotifyHullabalooTarget(false);
+                    hullabalooTargetObj = null;
+                    hullabalooCause = null;
                 }
             }
         }

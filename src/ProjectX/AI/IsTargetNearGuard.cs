@@ -48,6 +48,7 @@ namespace ProjectX.AI
             // seen until the task restarts.
             if (target == null || target.Value == null) {
                 Debug.LogFormat(gameObject, "Bot pre-attack: target is null.");
+                targetTransform = null;
                 return;
             }
 

@@ -279,9 +279,10 @@ namespace ProjectX.AI
                 }
                 else if (!GoToNextWaypoint())
                 {
-                    // When no next waypoint is found, the state stays Patrolling with the agent
-                    // stopped, so this check runs again on every tick.
+                    // When no next waypoint is found, the agent returns to the None state and
+                    // stays stopped.
                     Debug.LogErrorFormat("{0} failed to got to the next waypoint, returning to None state.", gameObject.name);
+                    SwitchState(PatrollingAgentState.None);
                 }
             }
         }
@@ -319,6 +320,7 @@ namespace ProjectX.AI
                 else
                 {
                     Debug.LogErrorFormat("{0} failed to got to the next waypoint after performing a WaypointAction, returning to None state.", gameObject.name);
+                    SwitchState(PatrollingAgentState.None);
                 }
             }
         }

@@ -35,6 +35,7 @@ namespace ProjectX.AI
         public override void OnStart()
         {
             base.OnStart();
+            hasBotUpdateStarted = false;
             if (SeekTarget == null && SeekVector3 == null)
             {
                 Debug.LogFormat(gameObject, "Bot / NPC target not set.");

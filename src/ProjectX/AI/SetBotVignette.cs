@@ -64,9 +64,8 @@ namespace ProjectX.AI
                 if (playerSector == null)
                 {
                     Debug.LogError("SetBotVignette::OnUpdate couldn't find bot PlayerSector component");
-                    // This nulls the shared variable reference itself, not its value, so the later
-                    // OutSeekTarget null check fails on every run until it is reassigned.
-                    OutSeekTarget = null;
+                    // This clears the shared variable's value; the reference itself is kept.
+                    OutSeekTarget.Value = null;
 
                     return TaskStatus.Failure;
                 }
@@ -74,7 +73,7 @@ namespace ProjectX.AI
                 if (sectorsList == null || sectorsList.Count == 0)
                 {
                     Debug.LogError("SetBotVignette::OnUpdate couldn't find bot target sectors or target sectors list is empty");
-                    OutSeekTarget = null;
+                    OutSeekTarget.Value = null;
 
                     return TaskStatus.Failure;
                 }
@@ -89,7 +88,7 @@ namespace ProjectX.AI
                     if (playerSector == null)
                     {
                         Debug.LogError("SetBotVignette::OnUpdate couldn't find bot PlayerSector component");
-                        OutSeekTarget = null;
+                        OutSeekTarget.Value = null;
 
                         return TaskStatus.Failure;
                     }
@@ -97,7 +96,7 @@ namespace ProjectX.AI
                     if (sectorsList == null || sectorsList.Count == 0)
                     {
                         Debug.LogError("SetBotVignette::OnUpdate couldn't find bot target sectors or target sectors list is empty");
-                        OutSeekTarget = null;
+                        OutSeekTarget.Value = null;
 
                         return TaskStatus.Failure;
                     }

@@ -160,13 +160,14 @@ namespace ProjectX.AI
                     return false;
                 }
 
+                ability = null;
                 Component[] components = charAbilities.GetComponents(abilityTypeObj);
 
                 // Find the correct ability instance if there are multiple instances of the ability type.
                 if (components.Length > 1)
                 {
-                    // If no instance has a matching Index, ability keeps its previous value, which
-                    // is null on first lookup and makes the call return false.
+                    // If no instance has a matching Index, ability stays null and the call
+                    // returns false.
                     if (priorityIndex.Value != -1)
                     {
                         for (int i = 0; i < components.Length; ++i)

@@ -44,6 +44,7 @@ namespace ProjectX.AI
                     return TaskStatus.Failure;
                 }
 
+                ability = null;
                 // An unresolvable abilityType name gives a null type, which is passed straight
                 // into GetComponents.
                 Component[] components = charAbilities.GetComponents(System.Type.GetType(abilityType.Value));
@@ -51,8 +52,7 @@ namespace ProjectX.AI
                 // Find the correct ability instance if there are multiple instances of the ability type.
                 if (components.Length > 1)
                 {
-                    // If no instance has the requested Index, ability keeps whatever earlier
-                    // lookup left, null on first use.
+                    // If no instance has the requested Index, ability stays null.
                     if (priorityIndex.Value != -1)
                     {
                         for (int i = 0; i < components.Length; ++i)

@@ -56,8 +56,8 @@ namespace ProjectX.AI
                 // assembly-qualified, or lookup fails.
                 System.Type type = System.Type.GetType(abilityType.Value);
                 Component[] abilities = controller.GetComponents(type);
-                // When an index is given and no ability has it, this.ability keeps whatever was
-                // cached from an earlier target.
+                // When an index is given and no ability has it, this.ability stays null.
+                this.ability = null;
                 if(abilities.Length > 1){ // Handle mutiple abilities of one type!
                     if(priorityIndex.Value != -1){
                         foreach(Component c in abilities){

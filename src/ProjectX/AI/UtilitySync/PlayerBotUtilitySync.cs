@@ -457,11 +457,11 @@ namespace ProjectX.AI.UtilitySync
                             // Neither hunter matches the tracked one, so the nearer of the two
                             // becomes the exposed hunter, compared by squared distance. For
                             // example, a tracked hunter 8 units away gives 64 and an updated
-                            // hunter 5 units away gives 25, so the updated hunter takes over. This
-                            // branch does not read isExposed.
+                            // hunter 5 units away gives 25, so the updated hunter takes over. Only
+                            // an exposed hunter can take over.
                             float exposedHunterDistance = Vector3.SqrMagnitude(exposedHunterGO.Value.transform.position - this.transform.position);
                             float currentHunterDistance = Vector3.SqrMagnitude(currentHunter.transform.position - this.transform.position);
-                            if (currentHunterDistance < exposedHunterDistance)
+                            if (isExposed && currentHunterDistance < exposedHunterDistance)
                             {
                                 exposedHunterGO.Value = currentHunter.gameObject;
                                 IsHunterExposed = true;

@@ -23,6 +23,7 @@ namespace ProjectX.Abilities
 // MEMBERS
 		uint arrestingGuardID;
 		WaitForSeconds arrestWait;
+		Coroutine arrestCoroutine;
 		XPlayer player;
 
 		public uint ArrestingGuardID { get { return arrestingGuardID; } }
@@ -123,7 +124,7 @@ namespace ProjectX.Abilities
 			{
 				// Only the server runs the countdown, so the stop is decided in one place and
 				// reaches clients through the ability manager.
-				StartCoroutine(WaitForArrestDuration());
+				arrestCoroutine = StartCoroutine(WaitForArrestDuration());
 			}
 		}
 
@@ -144,6 +145,12 @@ namespace ProjectX.Abilities
 		protected override void AbilityStopped()
 		{
 			base.AbilityStopped();
+
+			if (arrestCoroutine != null)
+			{
+				StopCoroutine(arrestCoroutine);
+				arrestCoroutine = null;
+			}
 
 			if (debug)
 			{
@@ -206,12 +213,13 @@ namespace ProjectX.Abilities
 		private IEnumerator WaitForArrestDuration()
 		{
 			yield return arrestWait;
+			arrestCoroutine = null;
 
 			// stop ability on the server
 			if( this.CharacterAbilities != null)
 			{
-				// Runs after arrestDuration seconds, 5 by default; if the ability was already
-				// stopped the manager is still asked to stop it.
+				// Runs after arrestDuration seconds, 5 by default; the countdown is cancelled
+				// when the ability stops earlier.
 				this.CharacterAbilities.ServerTryStopAbility(this, true);
 			}
 		}

@@ -108,10 +108,10 @@ namespace ProjectX.Abilities
                         {
                             if (abils.Abilities[i].IsActive)
                             {
-                                // Hard cast: every ability on this character must derive from
-                                // CharacterAbility, or an active one throws here.
-                                CharacterAbility ab = (CharacterAbility)abils.Abilities[i];
-                                if (!ab.CanBeInterruptedLocal())
+                                // Abilities that do not derive from CharacterAbility have no
+                                // interrupt rule and are skipped here.
+                                CharacterAbility ab = abils.Abilities[i] as CharacterAbility;
+                                if (ab != null && !ab.CanBeInterruptedLocal())
                                 {
                                     return true;
                                 }

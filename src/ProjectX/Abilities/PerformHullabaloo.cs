@@ -42,6 +42,7 @@ namespace ProjectX.Abilities
         private EnvironmentEvent hullabalooCause = null;
         private GameObject hullabalooTargetObject = null;
         private bool showingIndicator = false;
+        private uint indicatorPlayerID = 0;
         private bool wasMoving = false;
         private Coroutine waitToUpdateAnimator;
         
@@ -68,16 +69,16 @@ namespace ProjectX.Abilities
         }
 
         /// <summary>
-        /// May be called while active. The indicator is removed while hullabalooTargetObject still
-        /// holds the old target, because removal looks up the XPlayer on the current target.
+        /// May be called while active. The indicator and events are stopped before the old cause and
+        /// target are replaced, because stopping derives the event type from the current cause.
         /// Everything is then restarted for the new target.
         /// </summary>
         public void SetHullabalooCause(EnvironmentEventType eventType, GameObject sourceObject)
         {
-            hullabalooCause = EnvironmentEventManager.Instance.GetEnvironmentEventForType(eventType);
+            EnvironmentEvent newCause = EnvironmentEventManager.Instance.GetEnvironmentEventForType(eventType);
             // A missing cause is only logged. The ability keeps running, and
             // ToggleEnvironmentEvents reports and skips it.
-            if (hullabalooCause == null)
+            if (newCause == null)
             {
                 Debug.LogErrorFormat(this.gameObject, "PerformHullabaloo::SetHullabalooCause - Cause set to {0} but there is no EnvironmentEvent associated with it!", eventType.ToString());
             }
@@ -88,6 +89,7 @@ namespace ProjectX.Abilities
                 ToggleEnvironmentEvents(false);
             }
                        
+            hullabalooCause = newCause;
             hullabalooTargetObject = sourceObject;
             if (debug == true && hullabalooTargetObject != null)
             {
@@ -390,6 +392,7 @@ namespace ProjectX.Abilities
                             }
 
                             EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.AddIndicator), targetPlayer.PlayerID, IndicatorType.Hullabaloo_Generator, targetPlayer.PlayerID, this.gameObject);
+                            indicatorPlayerID = targetPlayer.PlayerID;
                             showingIndicator = true;
                         }
                         else
@@ -406,9 +409,10 @@ namespace ProjectX.Abilities
                     Debug.LogFormat(this.gameObject, "PerformHullabaloo::ShowHullabalooIndicator - {0} - show = {1}", this.name, show);
                 }
 
-                // Relies on the target being the same one the indicator was added for.
-                XPlayer targetPlayer = Opsive.ThirdPersonController.Utility.GetComponentForType<XPlayer>(hullabalooTargetObject);
-                EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.RemoveIndicator), targetPlayer.PlayerID, IndicatorType.Hullabaloo_Generator, targetPlayer.PlayerID);
+                // Uses the ID of the player the indicator was added for, which stays valid after
+                // that player's object is destroyed.
+                EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.RemoveIndicator), indicatorPlayerID, IndicatorType.Hullabaloo_Generator, indicatorPlayerID);
+                indicatorPlayerID = 0;
                 showingIndicator = false;
             }
         }

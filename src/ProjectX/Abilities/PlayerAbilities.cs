@@ -319,7 +319,7 @@ namespace ProjectX.Abilities
             // keeping the lists aligned.
             for (int i = m_AbilityInputName.Count - 1; i > -1; --i)
             {
-                if (inputName.Equals(m_AbilityInputName[i]) && buttonDownEventName.Equals(m_AbilityDownInputEvent[i]) && buttonUpEventName.Equals(m_AbilityUpInputEvent[i]))
+                if (string.Equals(inputName, m_AbilityInputName[i]) && string.Equals(buttonDownEventName, m_AbilityDownInputEvent[i]) && string.Equals(buttonUpEventName, m_AbilityUpInputEvent[i]))
                 {
                     m_AbilityInputName.RemoveAt(i);
                     m_AbilityDownInputEvent.RemoveAt(i);

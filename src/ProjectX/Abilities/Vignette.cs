@@ -1353,9 +1353,10 @@ namespace ProjectX.Abilities
 
 			if (vignetteInteractable.MoveToInteractionPoint || vignetteInteractable.ImmediateLookAtInteractionPoint)
 			{
-				// No yield break here: ChangeState exits TurningToInteract, which stops this
-				// coroutine through its handle, so the code below does not run.
+				// The handle is not yet set on this first pass, so ChangeState cannot stop this
+				// coroutine; it ends here instead.
 				ChangeState(VignetteAbilityState.Vignetting);
+				yield break;
 			}
 
 			Vector3 targetLookAtPos = vignetteInteractable.GetFacePosition(transform.position);

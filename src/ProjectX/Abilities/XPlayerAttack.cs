@@ -916,7 +916,6 @@ namespace ProjectX.Abilities
                 UpdateAttacking(hideWeaponTime);
                 yield return null;
             }
-            yield return new WaitForSeconds(waitTime);
             isWaitingForAttackAnim = false;
             AttackAnimComplete();
         }
@@ -1608,7 +1607,7 @@ namespace ProjectX.Abilities
                         if (goBlocker != null && goBlocker != gameObject)
                         {
                             // Only block if caller isn't the parent...
-                            if (goBlocker.transform == null || (goBlocker.transform.parent != null && goBlocker.transform.parent.gameObject != gameObject))
+                            if (goBlocker.transform == null || goBlocker.transform.parent == null || goBlocker.transform.parent.gameObject != gameObject)
                             {
                                 positionClear = false;
                                 break;
@@ -1638,7 +1637,7 @@ namespace ProjectX.Abilities
                             if (goBlocker != null && goBlocker != gameObject)
                             {
                                 // Only block if caller isn't the parent...
-                                if (goBlocker.transform == null || (goBlocker.transform.parent != null && goBlocker.transform.parent.gameObject != gameObject))
+                                if (goBlocker.transform == null || goBlocker.transform.parent == null || goBlocker.transform.parent.gameObject != gameObject)
                                 {
                                     Debug.LogFormat(goBlocker, "[{0}] - {1}", i, goBlocker.name);
                                 }

@@ -234,7 +234,7 @@ namespace ProjectX.Abilities
                     }
 
 
-                    interactionPos = interactionsWithDistance[0].interactionPos;
+                    interactionPos = closestInteraction.interactionPos;
 
                     if (debugClosest)
                     {

@@ -420,6 +420,8 @@ namespace ProjectX.Abilities
             if (playerData.revealDelayCR != null)
             {
                 StopCoroutine(playerData.revealDelayCR);
+                if (playerData.revealVFXObj != null)
+                    GameObject.Destroy(playerData.revealVFXObj);
                 playerData.revealDelayCR = null;
             }
         }

@@ -249,6 +249,12 @@ namespace ProjectX.Abilities
             else
             {
                 isPickingUpWeapon = false;
+
+                if (waitForPickupCR != null)
+                {
+                    StopCoroutine(waitForPickupCR);
+                    waitForPickupCR = null;
+                }
             }
         }
 

@@ -42,6 +42,10 @@ namespace ProjectX.Audio {
 		}
 
 		void HandleNPCEvent(GameObject npcObj, EnvironmentEvent ev){
+			// Only react to events raised by the NPC this component belongs to.
+			if (npcObj != null && !transform.IsChildOf (npcObj.transform)) {
+				return;
+			}
 
 			// Unlisted event types leave the current step speed unchanged.
 			switch (ev.EventType) {

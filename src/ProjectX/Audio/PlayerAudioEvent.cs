@@ -127,6 +127,10 @@ namespace ProjectX.Audio
 
         void HandlePlayerEvent(XPlayer xPlayer, EnvironmentEvent ev)
         {
+            // Only events sent by the player this instance belongs to change its StepSpeed state.
+            if (xPlayer != GetComponent<XPlayer>())
+                return;
+
             // Event types other than these three leave the current StepSpeed state unchanged.
             switch (ev.EventType)
             {

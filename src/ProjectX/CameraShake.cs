@@ -63,8 +63,8 @@ namespace ProjectX
 					}
 
 					// Magnitude fades linearly to zero; e.g. 1.0 over 2 s is 0.5 after 1 s. A
-					// duration of 0 divides by zero here.
-					float nMagnitude = Mathf.Lerp (magnitude, 0.0f, shakeTime / duration);
+					// duration of 0 goes straight to magnitude 0.
+					float nMagnitude = Mathf.Lerp (magnitude, 0.0f, duration > 0.0f ? shakeTime / duration : 1.0f);
 					Vector2 perlin = PerlinShake () * nMagnitude;
 
 					Vector3 cameraPos = transform.localPosition;

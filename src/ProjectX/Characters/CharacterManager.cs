@@ -831,7 +831,7 @@ namespace ProjectX.Characters
 
             int skinIdx = Random.Range(0, availSkins.Count);
 
-            return availSkins[skinIdx].LoadoutIndex;
+            return availSkins[skinIdx].SkinIndex - 1;
         }
 
         public int ReplaceCharacterSkinRandom(GameObject characterBodyObject, CharacterType characterType)

@@ -321,22 +321,13 @@ namespace ProjectX.CoreGameLoop {
                 if(xp != null && xp.HasValidConnectionToClient) {
                     List<uint> playerIDs = PlayerManager.Instance.ConnectedPlayerIDs;
                     for(int i = 0; i < playerIDs.Count; i++) {
-                        // Sends the newcomer the stored values of every other connected player.
-                        if(playerIDs[i] != connectedID) {
-                            ExposureUpdateMessage message = new ExposureUpdateMessage();
-                            message.playerID = playerIDs[i];
-
-                            if(exposure.ContainsKey(playerIDs[i])) {
-                                message.type = ExposureMessageType.UpdateExposureVal;
-                                message.exposure = exposure[playerIDs[i]].exposure;
-                                message.lerpToValue = false;
-                            }
-
+                        // Sends the newcomer a marker for every other connected player who is currently exposed.
+                        if(playerIDs[i] != connectedID && exposure.ContainsKey(playerIDs[i]) && exposure[playerIDs[i]].isExposed) {
                             if (debug) {
                                 Debug.LogFormat("ExposureManager::PlayerConnected - Send exposure Message, {0}, {1}", connectedID, exposure[playerIDs[i]]);
                             }
 
-                            NetworkServer.SendToClient(xp.connectionToClient.connectionId, (short)InteractMsgType.RecievedExposureManagerData, message);
+                            SendExposedPlayerEvent(playerIDs[i], connectedID, true);
                         }
                     }
                 }

@@ -280,15 +280,15 @@ namespace ProjectX.Interactions
 				}
 			}
 
-			//if we still don't have enough clues try again with half the minimum distance
-			if (assignedClues.Count < cluesToGive)
+			//if we still don't have enough clues try again once with half the minimum distance
+			if (assignedClues.Count < cluesToGive && minimumDistance > minDistance / 2)
 			{
 				if (debug)
 					DebugLog.LogWarning(this, "didn't find enough clues when distance " + minimumDistance + " Trying again");
 				// The retry passes half the distance, but minimumDistance is never read by the
-				// checks above, so the same filters run again on a fresh shuffle. The only thing
-				// that stops it is filling cluesToGive, and clues assigned on earlier passes stay
-				// assigned while assignedClues is cleared.
+				// checks above, so the same filters run again on a fresh shuffle. It runs only
+				// once, and clues assigned on this pass are released before it.
+				UnassignAllClues(player.PlayerID);
 				AssignClues(player, quarry, minimumDistance / 2);
 			}
 		}

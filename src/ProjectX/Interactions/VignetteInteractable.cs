@@ -290,7 +290,7 @@ namespace ProjectX.Interactions {
 
                     if (interactAnims == 1) {
                         anim = interactableData.InteractAnims[0];
-                    } else {
+                    } else if (interactAnims > 1) {
                         anim = interactableData.InteractAnims[Random.Range(0, interactAnims)];
                     }
                 } else if (debug) {

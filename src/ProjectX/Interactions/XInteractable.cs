@@ -110,15 +110,14 @@ namespace ProjectX.Interactions
 
             if ( interactableData != null )
             {
-                // An empty InteractAnims array reaches Random.Range(0, 0), which returns 0, and
-                // indexing that throws. At least one entry is expected.
+                // An empty InteractAnims array gives no anim.
                 int numAnims = interactableData.InteractAnims.Length;
 
                 if ( numAnims == 1 )
                 {
                     anim = interactableData.InteractAnims[0];
                 }
-                else
+                else if ( numAnims > 1 )
                 {
                     anim = interactableData.InteractAnims[Random.Range(0, numAnims)];
                 }

@@ -128,6 +128,9 @@ namespace ProjectX.Interactions
 				// again without it changing.
 				if (forceUpdate || interactionObj != newInteractionObj)
 				{
+					if (interactionObj != newInteractionObj)
+						ToggleNetworkInteractions(false);
+
 					interactionObj = newInteractionObj;
 
 					if (debug)

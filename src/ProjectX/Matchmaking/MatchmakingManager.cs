@@ -361,6 +361,7 @@ namespace ProjectX.Matchmaking
                 yield return new WaitForSeconds(loadingScreenWait);
 
                 XUILoadingScreenManager.Instance.EndUILoadingScreen(true);
+                searchTimeOutCoroutine = null;
 
                 if (DebugEnabled)
                 {

@@ -378,7 +378,7 @@ namespace ProjectX.Matchmaking
                 {
                     LanServerDetails newServerDetails = new LanServerDetails();
                     newServerDetails.Setup(serverKey, strArray);
-                    if (newServerDetails.serverName == UNetManager.Instance.NameFilter)
+                    if ((string.IsNullOrEmpty(UNetManager.Instance.GetPassword()) && !Singleton<MatchmakingManager>.Instance.QuickplayNameMatch) || newServerDetails.serverName == UNetManager.Instance.NameFilter)
                     {
                         if (debug)
                         {

@@ -3,6 +3,7 @@ using UnityEngine.Networking;
 using System;
 using System.IO;
 using SELDELOR.Utils;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using ProjectX.Player;
 using ProjectX.Chat;
@@ -26,6 +27,27 @@ namespace ProjectX.Networking {
         protected static MemoryStream writeStream = new MemoryStream();
         [NonSerialized]
         protected static BinaryWriter writer = null;
+        [NonSerialized]
+        private static BinaryFormatter readFormatter = new BinaryFormatter() { Binder = new MessageTypeBinder() };
+
+        private sealed class MessageTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException("Type not allowed in message: " + typeName);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                while (type.IsArray)
+                    type = type.GetElementType();
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                    || type.Assembly == typeof(GenericMessage).Assembly;
+            }
+        }
 
         public GenericMessage()
         {
@@ -118,7 +140,7 @@ namespace ProjectX.Networking {
                     {
                         case MessageTypes.Generic:
                             {
-                                foundMsg = (GenericMessage)binFormatter.Deserialize(memStream);
+                                foundMsg = (GenericMessage)readFormatter.Deserialize(memStream);
                                 break;
                             }
                         case MessageTypes.Movement:

@@ -47,6 +47,15 @@ namespace ProjectX.Networking
             StartCoroutine(UpdateServerTimeCR());
         }
 
+        public override void OnStartClient()
+        {
+            base.OnStartClient();
+            if (!isServer)
+            {
+                serverUpdateTime = (float)Network.time;
+            }
+        }
+
         private IEnumerator UpdateServerTimeCR()
         {
             WaitForSeconds updateWait = new WaitForSeconds(serverTimeUpdateRate);
@@ -62,6 +71,7 @@ namespace ProjectX.Networking
         private void UpdateServerTime()
         {
             serverTime = (float)Network.time - serverStartTime;
+            serverUpdateTime = (float)Network.time;
             if (debug)
             {
                 DebugLog.Log(this, string.Format("UpdateServerTime - Server Time: {0}", serverTime));

@@ -93,9 +93,9 @@ namespace ProjectX.Networking
             
             NetworkServer.AddPlayerForConnection(conn, playerObject, playerControllerId);
 
-            // A count of 1 means this is the first connection, so the event fires once for the
-            // first player only.
-            if (NetworkServer.connections.Count == 1) {
+            // A count of 1 live connection means this is the first connection, so the event fires
+            // once for the first player only.
+            if (NetworkServer.connections.Count(c => c != null) == 1) {
                 Opsive.ThirdPersonController.EventHandler.ExecuteEvent("OnNetworkAddFirstPlayer");            
             }
 

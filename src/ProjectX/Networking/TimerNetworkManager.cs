@@ -104,8 +104,11 @@ namespace ProjectX.Networking
         {
             TimerInfo timerInfo;
             // Restarting a running TimerID replaces it, so each ID is held at most once.
+            bool replacedSoonest = false;
             if (GetTimer(timerID, out timerInfo))
             {
+                TimerInfo displayedTimerInfo;
+                replacedSoonest = GetSoonestEndingTimer(timerType, out displayedTimerInfo) && displayedTimerInfo.timerID == timerID;
                 runningTimers.Remove(timerInfo);
             }
 
@@ -119,9 +122,13 @@ namespace ProjectX.Networking
 
             if (!hasSoonestTimer || (hasSoonestTimer && soonestTimerInfo.EndTime > timerInfo.EndTime))
             {//first timer of type being started or timer being started is the soonest ending timer == do client start timer
-                // Clients are told only when the new timer becomes the soonest of its type;
-                // otherwise their display keeps the earlier one.
+                // Clients are told when the new timer becomes the soonest of its type;
+                // otherwise their display keeps the earlier one unless the replaced timer was shown.
                 RpcStartTimer(timerType, timerID, timerInfo.timerDuration);
+            }
+            else if (replacedSoonest)
+            {//replaced timer was the displayed one == switch clients to the timer now ending soonest
+                RpcStartTimer(soonestTimerInfo.timerEvent, soonestTimerInfo.timerID, soonestTimerInfo.EndTime - Network.time);
             }
         }
 

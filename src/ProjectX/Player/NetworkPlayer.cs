@@ -1144,9 +1144,10 @@ namespace ProjectX.Player {
         }
 
         private void OnFreeze() {
-            // On the server the freeze goes to all clients by RPC. Elsewhere it is set only
-            // locally. The handlers are registered only in OnStartServer.
+            // On the server the freeze is set locally and goes to all clients by RPC. Elsewhere
+            // it is set only locally. The handlers are registered only in OnStartServer.
             if (isServer) {
+                SetFrozen(true);
                 RpcSetFrozen(true);
             } else {
                 SetFrozen(true);
@@ -1155,6 +1156,7 @@ namespace ProjectX.Player {
 
         private void OnUnFreeze() {
             if (isServer) {
+                SetFrozen(false);
                 RpcSetFrozen(false);
             } else {
                 SetFrozen(false);

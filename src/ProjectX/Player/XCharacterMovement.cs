@@ -1576,12 +1576,14 @@ namespace ProjectX.Player
 
         #region Frozen Code
         /// <summary>
-        /// The server tells all clients through an RPC. Other callers only set the flag locally.
+        /// The server sets the flag locally and tells all clients through an RPC. Other callers only
+        /// set the flag locally.
         /// </summary>
         private void OnFreeze()
         {
             if (isServer)
             {
+                SetFrozen(true);
                 RpcSetFrozen(true);
             }
             else
@@ -1594,6 +1596,7 @@ namespace ProjectX.Player
         {
             if (isServer)
             {
+                SetFrozen(false);
                 RpcSetFrozen(false);
             }
             else

@@ -584,10 +584,15 @@ namespace ProjectX.Player
 				}
 			}
 
-			StartVictimWaitingForDeath(victim.gameObject);
+			StartVictimWaitingForDeath(victim.gameObject, attackerID.Value);
 		}
 
 		private void StartVictimWaitingForDeath(GameObject victim)
+		{
+			StartVictimWaitingForDeath(victim, Player.netId.Value);
+		}
+
+		private void StartVictimWaitingForDeath(GameObject victim, uint attackerID)
 		{
 			if(victim != null)
 			{
@@ -596,7 +601,7 @@ namespace ProjectX.Player
 
 				if(charAbilities != null && waitAbility != null)
 				{
-					waitAbility.AttackerID = Player.netId.Value;
+					waitAbility.AttackerID = attackerID;
 
 					//Queue the Wait Ability
 					var succeeded = charAbilities.TryStartAbility(waitAbility);

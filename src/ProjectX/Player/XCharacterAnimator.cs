@@ -240,7 +240,7 @@ namespace ProjectX.Player
                     UnityAnimator.SetBool(s_StartMovingHash, false);
                 }
                 //Reset speed
-                UnityAnimator.speed = 1;
+                UnityAnimator.speed = (animatorMonitor == null && AnimatingCharacter.ForwardAmount < 0) ? -1 : 1;
 
                 //Fast turn
                 if (IsAnimInMovementTurnState && AnimatingCharacter.IsSprinting)

@@ -1782,7 +1782,7 @@ namespace ProjectX.Player
                 {
                     // A blocked confirmed-to-estimate leg keeps the single candidate. Only a clear
                     // second leg gives the two-part path.
-                    if (Physics.Raycast(raycastStart, targetCandidate.TargetPosition - targetCandidate.Position, (targetCandidate.TargetPosition - targetCandidate.Position).magnitude, movementMask))
+                    if (Physics.Raycast(targetCandidate.Position + (Vector3.up * 0.1f), targetCandidate.TargetPosition - targetCandidate.Position, (targetCandidate.TargetPosition - targetCandidate.Position).magnitude, movementMask))
                     {
                         posTarget = targetCandidate;
                     }

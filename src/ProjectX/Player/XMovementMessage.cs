@@ -43,14 +43,26 @@ namespace ProjectX.Player{
 
         public override void HostTakeAction (NetworkConnection conn) {
             //If we are host, add the connId to the data
-            if (NetworkClient.active) {
+            if (NetworkClient.active && SenderOwnsPlayer (conn)) {
                 GenericServerAction ();
             }
         }
 
         public override void DedicatedTakeAction (NetworkConnection conn) {
+            if (!SenderOwnsPlayer (conn)) {
+                return;
+            }
             GenericServerAction ();
             TakeAction ();
+        }
+
+        bool SenderOwnsPlayer (NetworkConnection conn) {
+            GameObject obj = NetworkServer.FindLocalObject (new NetworkInstanceId (movementInfo.PlayerID));
+            if (obj == null) {
+                return false;
+            }
+            NetworkIdentity identity = obj.GetComponent<NetworkIdentity> ();
+            return identity != null && identity.connectionToClient == conn;
         }
 
         void GenericServerAction () {

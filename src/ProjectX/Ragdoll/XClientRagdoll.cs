@@ -117,14 +117,17 @@ namespace ProjectX.Ragdoll
             this.sourceNetID = sourceNetID;
 
             // If no character prefab exists, this returns early, leaving characterGameObject null.
-            // The force step that follows then reads it.
+            // The force step that follows is then skipped.
             CreateRagdollCharacter(character, skinIdx, sourceCharacterGO, weaponType);
 
             // Hide Source
             EventHandler.ExecuteEvent(sourceCharacterGO, Events.GetEventIDString(EventID.Hide));
 
             // apply force
-            ApplyForceFromWeapon(weaponType);
+            if (characterGameObject != null)
+            {
+                ApplyForceFromWeapon(weaponType);
+            }
 
             // start timer
             ragdollCreationTime = Time.time;
@@ -514,6 +517,11 @@ namespace ProjectX.Ragdoll
         /// </summary>
         private void Freeze()
         {
+            if (m_Rigidbodies == null)
+            {
+                return;
+            }
+
             for (int i = 0; i < m_Rigidbodies.Count; ++i)
             {
                 if (m_Rigidbodies[i] != null)

@@ -46,12 +46,14 @@ namespace ProjectX.Ragdoll
             EventHandler.RegisterEvent<uint>(Events.GetEventIDString(EventID.HumiliationStopped), OnHumiliationStopped);
         }
 
-        void OnDestroy()
+        protected override void OnDestroy()
         { 
             // Unregistering on every peer is harmless; on clients there was never a registration
             // to remove.
             EventHandler.UnregisterEvent<uint>(Events.GetEventIDString(EventID.HumiliationStarted), OnHumiliationStarted);
             EventHandler.UnregisterEvent<uint>(Events.GetEventIDString(EventID.HumiliationStopped), OnHumiliationStopped);
+
+            base.OnDestroy();
         }
 
         void OnHumiliationStarted(uint ragdollNetID)

@@ -89,7 +89,7 @@ namespace ProjectX.Ragdoll
             }
         }
 
-        void OnDestroy()
+        protected virtual void OnDestroy()
         {
             DebugManager.Instance.RemoveToggle("debug_rag", this, "BasicDebug");
 

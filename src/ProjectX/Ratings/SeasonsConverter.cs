@@ -52,11 +52,15 @@ namespace ProjectX.Ratings
 
             string stringData = entry.AsString();
 
-            // An empty string throws, so a Seasons with no entries, which writes "", cannot be
-            // read back.
-            if (string.IsNullOrEmpty(stringData))
+            // An empty string is read back as a Seasons with no entries, as written by ToEntry.
+            if (stringData == null)
             {
                 throw new ArgumentOutOfRangeException("Entry failed to convert to string.");
+            }
+
+            if (stringData.Length == 0)
+            {
+                return new Seasons { SeasonData = new System.Collections.Generic.List<SeasonData>() };
             }
 
             string[] seasonSplit = stringData.Split(SEASON_SPLIT_CHAR);

@@ -55,10 +55,10 @@ namespace ProjectX
             int originalServerTypeValue = 0;
             if (!System.Enum.IsDefined(typeof(ServerType), newServerTypeValue))
             {
-                originalServerTypeValue = (int)UNetManager.Instance.DefaultServerType();
+                originalServerTypeValue = GetOriginalServerTypeValue((int)UNetManager.Instance.DefaultServerType());
             }
 
-            if (newServerTypeValue > 0)
+            else if (newServerTypeValue > 0)
             {
                 int origVal = 1;
                 while (newServerTypeValue != 1)
@@ -78,15 +78,15 @@ namespace ProjectX
         /// <returns>The new ServerType value.</returns>
         public static int GetNewServerTypeValue(int originalServerTypeValue)
         {
-            int newServerTypeValue = 0;
-            if (!System.Enum.IsDefined(typeof(ServerType), originalServerTypeValue))
-            {
-                newServerTypeValue = (int)UNetManager.Instance.DefaultServerType();
-            }
-
-            if (originalServerTypeValue > 0)
+            int newServerTypeValue = (originalServerTypeValue == 0) ? 0 : -1;
+            if (originalServerTypeValue > 0 && originalServerTypeValue < 32)
             {
                 newServerTypeValue = 1 << (originalServerTypeValue - 1);
+            }
+
+            if (!System.Enum.IsDefined(typeof(ServerType), newServerTypeValue))
+            {
+                newServerTypeValue = (int)UNetManager.Instance.DefaultServerType();
             }
             return newServerTypeValue;
         }

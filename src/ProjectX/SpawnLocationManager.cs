@@ -150,7 +150,7 @@ using ProjectX.Player;
         #region Public & Static Methods
 
         /// <summary>
-        /// Returns null only when there is no instance or, in Sequence mode, no locations. Each
+        /// Returns null only when there is no instance or no locations. Each
         /// mode tries clear points with NPCs counted, then with NPCs ignored, then any point at
         /// random.
         /// </summary>
@@ -200,15 +200,21 @@ using ProjectX.Player;
                         if (debug)
                             Debug.LogWarning("No Random Clear Spawn Locations Found (NPCs Ignored)");
 
-                        // Last resort that ignores blocking. It needs spawnLocations to be
-                        // non-null and non-empty; with zero entries Range returns 0 and the index
-                        // is out of range.
-                        int spawnIndex = UnityEngine.Random.Range(0, Instance.spawnLocations.Length);
+                        // Last resort that ignores blocking. With zero entries Range returns 0 and
+                        // the index is out of range.
+                        if (Instance.spawnLocations != null)
+                        {
+                            int spawnIndex = UnityEngine.Random.Range(0, Instance.spawnLocations.Length);
 
-                        if (debug)
-                            Debug.LogFormat("Backup - Random Spawn Location Chosen: {0}, Pos: {1}", spawnIndex, Instance.spawnLocations[spawnIndex].transform.position.ToString());
+                            if (debug)
+                                Debug.LogFormat("Backup - Random Spawn Location Chosen: {0}, Pos: {1}", spawnIndex, Instance.spawnLocations[spawnIndex].transform.position.ToString());
 
-                        spawnLoc = Instance.spawnLocations[spawnIndex];
+                            spawnLoc = Instance.spawnLocations[spawnIndex];
+                        }
+                        else
+                        {
+                            Debug.LogError("Spawn Locations are Invalid!");
+                        }
                     }
                 }
             }
@@ -263,12 +269,19 @@ using ProjectX.Player;
                         if (debug)
                             Debug.LogWarning("Furthest Spawn Location Not Found (NPCs Ignored)");
 
-                        int spawnIndex = UnityEngine.Random.Range(0, Instance.spawnLocations.Length);
+                        if (Instance.spawnLocations != null)
+                        {
+                            int spawnIndex = UnityEngine.Random.Range(0, Instance.spawnLocations.Length);
 
-                        if (debug)
-                            Debug.LogFormat("Backup - Random Spawn Location Chosen: {0}, Pos: {1}", spawnIndex, Instance.spawnLocations[spawnIndex].transform.position.ToString());
+                            if (debug)
+                                Debug.LogFormat("Backup - Random Spawn Location Chosen: {0}, Pos: {1}", spawnIndex, Instance.spawnLocations[spawnIndex].transform.position.ToString());
 
-                        spawnLoc = Instance.spawnLocations[spawnIndex];
+                            spawnLoc = Instance.spawnLocations[spawnIndex];
+                        }
+                        else
+                        {
+                            Debug.LogError("Spawn Locations are Invalid!");
+                        }
                     }
 
                 }

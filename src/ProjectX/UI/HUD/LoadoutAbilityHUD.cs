@@ -128,6 +128,7 @@ namespace ProjectX.UI.HUD
 
             EventHandler.RegisterEvent<LoadoutAbilityType>(Events.GetEventIDString(EventID.AbilityUseFailed), OnAbilityUseFailed);
             EventHandler.RegisterEvent<LoadoutAbilityType>(Events.GetEventIDString(EventID.AbilityActivateRequested), OnAbilityActivateRequested);
+            EventHandler.RegisterEvent<LoadoutAbilityType>(Events.GetEventIDString(EventID.AbilityActivateDenied), OnAbilityActivateDenied);
             
             EventHandler.RegisterEvent(Events.GetEventIDString(EventID.GameEnd), OnGameEnd);
         }
@@ -147,6 +148,7 @@ namespace ProjectX.UI.HUD
 
             EventHandler.UnregisterEvent<LoadoutAbilityType>(Events.GetEventIDString(EventID.AbilityUseFailed), OnAbilityUseFailed);
             EventHandler.UnregisterEvent<LoadoutAbilityType>(Events.GetEventIDString(EventID.AbilityActivateRequested), OnAbilityActivateRequested);
+            EventHandler.UnregisterEvent<LoadoutAbilityType>(Events.GetEventIDString(EventID.AbilityActivateDenied), OnAbilityActivateDenied);
 
             EventHandler.UnregisterEvent(Events.GetEventIDString(EventID.GameEnd), OnGameEnd);
         }
@@ -288,7 +290,7 @@ namespace ProjectX.UI.HUD
         }
 
         /// <summary>
-        /// Not registered in RegisterEvents, so it only runs if called from somewhere else.
+        /// The server refused the request (or never answered), so the request flag is cleared.
         /// </summary>
         private void OnAbilityActivateDenied(LoadoutAbilityType type)
         {

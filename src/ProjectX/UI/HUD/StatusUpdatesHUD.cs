@@ -228,7 +228,7 @@ namespace ProjectX.UI.HUD
                 {
                     if (debugUpdateMessages) Debug.LogFormat("StatusUpdatesHUD - UpdateAllUnusedElements - Unused Elements: {0}", unusedStatusUpdateElements.Count);
 
-                    for (int i = 0; i < unusedStatusUpdateElements.Count; i++)
+                    for (int i = 0; i < unusedStatusUpdateElements.Count && unshownUpdates.Count > 0; i++)
                     {
                         StatusUpdateElement element = unusedStatusUpdateElements[i];
 
@@ -238,12 +238,12 @@ namespace ProjectX.UI.HUD
                         {
                             if (debugUpdateMessages) Debug.LogFormat("StatusUpdatesHUD - UpdateAllUnusedElements - Element: [{0}], {1}", i, element.name);
 
-                            // ProcessElement returns without changing the element when the queue
-                            // has run out. The element is still shown and moved to the used list,
-                            // though it stays in the unused list as well.
+                            // The loop stops once the queue has run out. Each processed element
+                            // is shown and moved from the unused list to the used list.
                             ProcessElement(element);
 
                             element.Show();
+                            unusedStatusUpdateElements.RemoveAt(i--);
                             usedStatusUpdateElements.Add(element);
                             ArrangeStatuses();
                         }

@@ -124,6 +124,17 @@ namespace ProjectX.UI
             }
         }
 
+        void OnDisable()
+        {
+            // Unity stops coroutines on a deactivated object, so clear the handle and show the
+            // target the animation was heading for.
+            if (lerpCoroutine != null)
+            {
+                lerpCoroutine = null;
+                SetExposureHUDElements(targetExposureValue);
+            }
+        }
+
         void RegisterEvents()
         {
             EventHandler.RegisterEvent<float, bool>(EventID.ExposureValueChanged.GetEventIDString(), OnExposureValueChanged);

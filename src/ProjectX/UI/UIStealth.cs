@@ -192,7 +192,7 @@ namespace ProjectX.UI
             }
 
             // Loop through the rest of the score elements and set them to empty - if we didn't set any of the elements above
-            if (i != scoreElements.Count - 1)
+            if (i < scoreElements.Count)
             {
                 for (int k = i; k < scoreElements.Count; ++k)
                 {

@@ -173,7 +173,7 @@ namespace ProjectX.UI
                 // Timer has run out.
                 // Check to make sure that we didn't already disable these elements - so we only run once.
                 // Check if we should disable elements on zero.
-                if (disableElementsOnTimerEnd && uiTimerText.gameObject.activeSelf)
+                if (disableElementsOnTimerEnd && (uiTimerText == null || uiTimerText.gameObject.activeSelf))
                 {
                     // Disable elements on zero.
                     // Deactivate gameObject for timer text.
@@ -237,7 +237,10 @@ namespace ProjectX.UI
             finalCountdownActive = false;
             // Reset here so a colour left from a previous timer's final countdown does not carry
             // over.
-            uiTimerText.color = defaultColour;
+            if (uiTimerText != null)
+            {
+                uiTimerText.color = defaultColour;
+            }
 
             if (uiTimerNameLocalize != null)
             {
@@ -276,6 +279,11 @@ namespace ProjectX.UI
             // Setting the end to 0 makes Update treat the timer as expired and hide the elements
             // on the next frame.
             runningEndTime = 0.0;
+
+            for (int i = 0; i < timerCallEvents.Count; ++i)
+            {
+                timerCallEvents[i].beingUsed = false;
+            }
         }
 
         // Call timer call events if they need to happen.

@@ -62,6 +62,7 @@ namespace ProjectX.UI
         {
             // Coroutines stop when the object is disabled, so a pending gain is resumed when it is
             // enabled again.
+            lerpCoroutine = null;
             if (currentXP != targetXP && lerpCoroutine == null)
             {
                 if (!hasStartedGainAudio)

@@ -28,6 +28,7 @@ namespace ProjectX.UI
 
         private float hideTime;
         private Coroutine hidePopupCR;
+        private bool resumeHidePopup;
 
         /// <summary>
         /// Awards arriving while the panel is showing or the object is inactive wait here in
@@ -46,6 +47,20 @@ namespace ProjectX.UI
         {
             // Shows anything queued while the object was inactive.
             ShowPopup();
+
+            // Resumes hiding a popup left on screen when the object was deactivated.
+            if (hidePopupCR == null && resumeHidePopup)
+            {
+                hidePopupCR = StartCoroutine(HidePopup());
+            }
+            resumeHidePopup = false;
+        }
+
+        private void OnDisable()
+        {
+            // Unity stops coroutines on deactivation, so the handle is no longer running.
+            resumeHidePopup = hidePopupCR != null;
+            hidePopupCR = null;
         }
 
         private void OnDestroy()

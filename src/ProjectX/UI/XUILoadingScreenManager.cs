@@ -48,6 +48,10 @@ namespace ProjectX.UI
 
 			if (useTimeOut)
 			{
+				if (loadTimeout != null)
+				{
+					StopCoroutine(loadTimeout);
+				}
 				loadTimeout = StartCoroutine(WaitForTimeOut(LevelManager.Instance.MaxLoadingScreenTime));
 			}
 

@@ -93,10 +93,10 @@ namespace ProjectX.Utils {
             if (newGO != null) {
                 //** swap out the outfit textures in the atlased texture
                 returnSMR = newGO.GetComponent<SkinnedMeshRenderer>();
-                // Editing sharedMaterials changes the material asset itself, so every renderer
-                // sharing it gets the swapped texture.
+                // Uses per-renderer material instances, so only this renderer gets the swapped
+                // texture.
                 if (swapTexture != null && swapTextureStr != null && swapTextureStr != string.Empty) {
-                    Material[] smrMats = returnSMR.sharedMaterials;
+                    Material[] smrMats = returnSMR.materials;
                     foreach (Material m in smrMats) {
                         Texture mt = m.GetTexture("_MainTex");
                         // Assumes every material has a _MainTex texture, since mt is used without
@@ -143,7 +143,6 @@ namespace ProjectX.Utils {
             }
             //* Copy SMR bone-by-bone
             int listLength = sourceSMR.bones.Length;
-            int i = 0;
             Transform[] bones = new Transform[listLength];
 
             for (int index = 0; index < listLength; ++index) {
@@ -158,10 +157,9 @@ namespace ProjectX.Utils {
                 //did we find the bone transform?
                 if (BoneXform != null) {
                     //rectify the SMR bones to the skeleton bones
-                    bones[i] = BoneXform;
-                    // Matched bones are packed at the front, so one missing bone shifts the later
-                    // ones down and leaves null entries at the end.
-                    i++;
+                    bones[index] = BoneXform;
+                    // Matched bones keep their source index, so a missing bone leaves a null entry
+                    // at its own slot.
                     //hand in the new list of bones at the end
                 }
             }

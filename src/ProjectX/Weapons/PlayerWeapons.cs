@@ -927,7 +927,7 @@ namespace ProjectX.Weapons
             // Send event to update the UI if needed
             if (isLocalPlayer)
             {
-                Opsive.ThirdPersonController.EventHandler.ExecuteEvent<WeaponType>(ProjectX.EventSystem.Events.GetEventIDString(ProjectX.EventSystem.EventID.LocalPlayerWeaponChanged), currentWeaponType);
+                Opsive.ThirdPersonController.EventHandler.ExecuteEvent<WeaponType>(ProjectX.EventSystem.Events.GetEventIDString(ProjectX.EventSystem.EventID.LocalPlayerWeaponChanged), newWeaponType);
             }
         }
 

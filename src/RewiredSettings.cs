@@ -672,6 +672,9 @@ public class RewiredSettings : SELDELOR.Utils.Singleton<RewiredSettings>
         // Reset
         this.currentInputActionID = -1;
 
+        // Stop listening for input
+        inputMapper.Stop();
+
         // Close popup
         Opsive.ThirdPersonController.EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.SettingsPopupClose));
     }

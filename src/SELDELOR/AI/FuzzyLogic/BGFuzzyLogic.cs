@@ -40,6 +40,7 @@ namespace SELDELOR.AI.FuzzyLogic
                 this.xVals[i] = refSet.xVals[i];
             }
             this.membershipType = refSet.membershipType;
+            this.setName = refSet.setName;
         }
 
         public List<Vector2> PolygonVertices

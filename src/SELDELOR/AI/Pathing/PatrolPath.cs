@@ -62,7 +62,7 @@ namespace SELDELOR.AI.Pathing
                         reversePath = !reversePath;
                         // Reversing at the start skips waypoint 0 so it is not visited twice in a
                         // row; e.g. 0,1,2,1,0,1.
-                        currentWaypointIndex = 1;
+                        currentWaypointIndex = Mathf.Min(1, waypoints.Count - 1);
                     }
                 }
                 else if (currentWaypointIndex >= waypoints.Count)
@@ -76,7 +76,7 @@ namespace SELDELOR.AI.Pathing
                         reversePath = !reversePath;
                         // Reversing at the end goes to the second-to-last point; e.g. with 3
                         // points 0,1,2,1,0.
-                        currentWaypointIndex = waypoints.Count - 2;
+                        currentWaypointIndex = Mathf.Max(0, waypoints.Count - 2);
                     }
                 }
             }

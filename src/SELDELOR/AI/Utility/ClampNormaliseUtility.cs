@@ -69,7 +69,7 @@ namespace SELDELOR.AI.Utility
             currentUtility = 0;
 
             // An unbound value yields 0, which the curve then maps.
-            if (ValueToTest == null) {
+            if (ValueToTest == null || ClampToMax == null || ClampToMax.Value == 0) {
 
                 return currentUtility;
             }

@@ -68,6 +68,10 @@ namespace SELDELOR.AI.Utility
             if(MaxRange <= MinRange)
                 MaxRange = MinRange + 1;
 
+            // An unbound value yields 0.
+            if (ValueToCheck == null)
+                return 0;
+
             int valueClamped = UnityEngine.Mathf.Clamp(ValueToCheck.Value, MinRange, MaxRange);
 
             int range = MaxRange - MinRange;

@@ -169,7 +169,7 @@ namespace SELDELOR.SteamLobby{
 				SteamChatMessage chatMessage = new SteamChatMessage(msg, lobby.LobbyID.m_SteamID);
 				if(SteamManager.Initialized){
 					byte[] rawChatMessage = SteamLobbyUtility.Serialize<SteamChatMessage>(chatMessage);
-					SteamMatchmaking.SendLobbyChatMsg(lobby.LobbyID, rawChatMessage, rawChatMessage.Length+1);
+					SteamMatchmaking.SendLobbyChatMsg(lobby.LobbyID, rawChatMessage, rawChatMessage.Length);
 					if(debug){
 						Log("Sending Chat message");
 					}
@@ -214,7 +214,7 @@ namespace SELDELOR.SteamLobby{
 				if(SteamManager.Initialized){
 					SteamLobbyKickMessage lobbyKickMessage = new SteamLobbyKickMessage(SteamUser.GetSteamID(), memberToKick, lobby.LobbyID.m_SteamID);
 					byte[] rawMessage = SteamLobbyUtility.Serialize<SteamLobbyKickMessage>(lobbyKickMessage);
-					SteamMatchmaking.SendLobbyChatMsg(lobby.LobbyID, rawMessage, rawMessage.Length+1);
+					SteamMatchmaking.SendLobbyChatMsg(lobby.LobbyID, rawMessage, rawMessage.Length);
 				}
 			}
 		}
@@ -344,6 +344,8 @@ namespace SELDELOR.SteamLobby{
 		}
 
 		private void GameLobbyJoinRequestCallback(GameLobbyJoinRequested_t info){
+			pendingLobbyType = LobbyTypes.TeamLobby;
+			pendingLobbyID = info.m_steamIDLobby.m_SteamID;
 			SteamMatchmaking.JoinLobby(info.m_steamIDLobby);
 
 			if(debug){
@@ -442,7 +444,7 @@ namespace SELDELOR.SteamLobby{
 			if(lobby != null &&  SteamManager.Initialized){
 				SteamLobbyNewHostMessage newHostMsg = new SteamLobbyNewHostMessage(inIP, port, lobby.LobbyID.m_SteamID);
 				byte[] rawHostMsg = SteamLobbyUtility.Serialize<SteamLobbyNewHostMessage>(newHostMsg);
-				SteamMatchmaking.SendLobbyChatMsg(lobby.LobbyID, rawHostMsg, rawHostMsg.Length+1);
+				SteamMatchmaking.SendLobbyChatMsg(lobby.LobbyID, rawHostMsg, rawHostMsg.Length);
 			}
 		}
 	}

@@ -37,11 +37,11 @@ namespace SELDELOR.SteamNet
 
 			if (SteamManager.GameSteamServer.Connected)
 			{
-				SteamGameServerNetworking.SendP2PPacket(targetID, data, (uint)(data.Length + 1), EP2PSend.k_EP2PSendReliable);
+				SteamGameServerNetworking.SendP2PPacket(targetID, data, (uint)data.Length, EP2PSend.k_EP2PSendReliable);
 			}
 			else if (SteamManager.Initialized)
 			{
-				SteamNetworking.SendP2PPacket(targetID, data, (uint)(data.Length + 1), EP2PSend.k_EP2PSendReliable);
+				SteamNetworking.SendP2PPacket(targetID, data, (uint)data.Length, EP2PSend.k_EP2PSendReliable);
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace SELDELOR.SteamLobby{
 
 		public delegate void DelTex2D(Texture2D data);		
 
-		private sealed class SteamMessageBinder : SerializationBinder {
+		internal sealed class SteamMessageBinder : SerializationBinder {
 			public override Type BindToType(string assemblyName, string typeName){
 				Type type = Type.GetType(typeName + ", " + assemblyName);
 				if(type == null || !IsAllowed(type)){

@@ -175,6 +175,7 @@ namespace SELDELOR.SteamNet
 				using (MemoryStream memoryStream = new MemoryStream(input))
 				{
 					System.Runtime.Serialization.IFormatter formatter = new BinaryFormatter();
+					formatter.Binder = new SELDELOR.SteamLobby.SteamLobbyUtility.SteamMessageBinder();
 					t = (T)formatter.Deserialize(memoryStream);
 					memoryStream.Close();
 				}

@@ -531,6 +531,7 @@ namespace SELDELOR.UI.SceneManagement
 			uiIsActive = false;
 			// Clearing this flag lets LoadUIScenesAssetBundles accept a new scene set.
 			assetBundleDataLoaded = false;
+			assetBundleScenesLoaded = false;
 			activeUIScene = null;
 			uiSceneGroupData = null;
 

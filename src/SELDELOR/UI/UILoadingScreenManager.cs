@@ -206,8 +206,7 @@ namespace SELDELOR.UI
                 {
                     currentAlphaSpeed = screenAlphaSpeed;
                 }
-                // With a speed of 0 the alpha starts at 1, so Update never divides by zero because
-                // it skips templates already at 1.
+                // With a speed of 0 the alpha starts at 1, and the next update finishes the fade.
                 instantiatedTemplate.CanvasGroup.alpha = currentAlphaSpeed == 0 ? 1f : 0f;
 
                 // register for scene change
@@ -221,7 +220,7 @@ namespace SELDELOR.UI
 
         private void UpdateFadeAlphaToFull()
         {
-            if (instantiatedTemplate != null && instantiatedTemplate.CanvasGroup != null && instantiatedTemplate.CanvasGroup.alpha < 1f)
+            if (instantiatedTemplate != null && instantiatedTemplate.CanvasGroup != null && (instantiatedTemplate.CanvasGroup.alpha < 1f || currentAlphaSpeed == 0))
             {
                 // The clamp caps one frame's step at the whole range, so a long frame cannot jump
                 // past it by more than a full fade.
@@ -248,11 +247,15 @@ namespace SELDELOR.UI
             if (instantiatedTemplate != null && instantiatedTemplate.CanvasGroup != null)
             {
                 // Starts from fully opaque, or at 0 when instant, so the next update finishes
-                // nothing; see FinishedFadeAlphaToNone below.
+                // the fade at once; see FinishedFadeAlphaToNone below.
                 instantiatedTemplate.CanvasGroup.alpha = currentAlphaSpeed == 0 ? 0f : 1f;
 
                 // register for scene change
                 RegisterForActiveSceneChange();
+            }
+            else
+            {
+                FinishedFadeAlphaToNone();
             }
         }
 
@@ -260,9 +263,9 @@ namespace SELDELOR.UI
         {
             if (instantiatedTemplate != null && instantiatedTemplate.CanvasGroup != null)
             {
-                // With an instant fade the alpha is already 0, so this branch never runs and the
-                // screen is not torn down here.
-                if (instantiatedTemplate.CanvasGroup.alpha > 0f)
+                // With an instant fade the alpha is already 0, but this branch still runs so the
+                // screen is torn down here.
+                if (instantiatedTemplate.CanvasGroup.alpha > 0f || currentAlphaSpeed == 0)
                 {
                     instantiatedTemplate.CanvasGroup.alpha -= Mathf.Clamp((1 / currentAlphaSpeed) * Time.deltaTime, 0f, 1f);
                     if (instantiatedTemplate.CanvasGroup.alpha <= 0)
@@ -327,7 +330,10 @@ namespace SELDELOR.UI
                 }
                 // The outgoing template is forced opaque so the cross-fade always starts from
                 // full.
-                secondaryTemplate.CanvasGroup.alpha = currentAlphaSpeed == 0 ? 0f : 1f;
+                if (secondaryTemplate != null)
+                {
+                    secondaryTemplate.CanvasGroup.alpha = currentAlphaSpeed == 0 ? 0f : 1f;
+                }
 
                 // register for scene change
                 RegisterForActiveSceneChange();
@@ -342,7 +348,7 @@ namespace SELDELOR.UI
         {
             if (secondaryTemplate != null && secondaryTemplate.CanvasGroup != null)
             {
-                if (secondaryTemplate.CanvasGroup.alpha > 0)
+                if (secondaryTemplate.CanvasGroup.alpha > 0 || currentAlphaSpeed == 0)
                 {
                     secondaryTemplate.CanvasGroup.alpha -= Mathf.Clamp((1 / currentAlphaSpeed) * Time.deltaTime, 0, 1f);
                     if (secondaryTemplate.CanvasGroup.alpha <= 0)

@@ -281,7 +281,8 @@ namespace SELDELOR.UI
             botImage.enabled = false;//turn off bots van
             levelImageElement.enabled = false;
             levelTextElement.enabled = false;
-            // Zero marks the row as free; an empty name plus an active object makes IsUnused true.
+            // Zero marks the row as free; together with an empty name and an active object it makes
+            // IsUnused true.
             associatedNetID = 0;
         }
 
@@ -294,7 +295,7 @@ namespace SELDELOR.UI
         public bool IsUnused()
         {
             // Hidden rows are never unused, so callers skip them when filling slots.
-            return nameTextElement.text == string.Empty && IsUsable();
+            return nameTextElement.text == string.Empty && associatedNetID == 0 && IsUsable();
         }
 
         public bool IsUsable()

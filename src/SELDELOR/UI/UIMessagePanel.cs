@@ -187,6 +187,12 @@ namespace SELDELOR.UI
                         this.currentlyUsedMessagePanel.Hide();
                     }
 
+                    if (this.endMessageExtraCheck != null)
+                    {
+                        this.StopCoroutine(this.endMessageExtraCheck);
+                        this.endMessageExtraCheck = null;
+                    }
+
                     this.receivedMessages.Add(messageData);
                 }
                 else
@@ -296,6 +302,13 @@ namespace SELDELOR.UI
                 if (debug)
                 {
                     Debug.Log("UIMessagePanel::OnAnimationEvent - received End Message event; hide animation has finished.");
+                }
+
+                // A message still timing has not started its hide, so this event is left over
+                // from the message shown before it.
+                if (this.messageStartTime > 0)
+                {
+                    return;
                 }
 
                 // The hide finished on time, so the fallback coroutine is stopped and cannot

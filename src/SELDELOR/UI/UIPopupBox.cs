@@ -564,9 +564,9 @@ namespace SELDELOR.UI
                 topTitle.text = GetTitleLocalisedText(popupInfo);
             }
 
-            if (middleBody != null)
+            if (fullBody != null)
             {
-                middleBody.text = GetBodyLocalisedText(popupInfo);
+                fullBody.text = GetBodyLocalisedText(popupInfo);
             }
 
             TimerCoroutine = StartCoroutine(StartTimer(popupInfo.additionalInfo));

@@ -263,8 +263,9 @@ namespace SELDELOR.UI
             UpdateDeaths(setDeaths);
             UpdatePing(setPing);
             UpdateIsBot(setIsBot);
-            // SetupRow has no stuns argument, so a reused row keeps showing the previous player's
-            // stun count until a stuns event arrives.
+            // SetupRow has no stuns argument, so the stun count starts at zero until a stuns event
+            // arrives.
+            UpdateHunterStuns(0);
             UpdateLevel(setLevel);
         }
 

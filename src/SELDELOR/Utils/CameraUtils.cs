@@ -77,11 +77,11 @@ namespace SELDELOR.Utils
 
 				if (lScreenPos.x > 0 && lScreenPos.x < width && lScreenPos.y > 0 && lScreenPos.y < height) 
 				{
-					Vector3 screenCentre = new Vector3(width / 2f, height / 2f);
+					Vector3 screenCentre = new Vector3(width / 2f, height / 2f, lScreenPos.z);
 
-					// screenCentre has z 0, so the point's depth is part of the result. On a
-					// 1920x1080 screen the centre is (960,540,0), and a point at (1060,540,10)
-					// gives 100² + 10² = 10100.
+					// screenCentre takes the point's z, so the point's depth is not part of the result. On a
+					// 1920x1080 screen the centre is (960,540), and a point at (1060,540,10)
+					// gives 100² = 10000.
 					lDistance = (screenCentre - lScreenPos).sqrMagnitude;
 				}
 			}

@@ -125,7 +125,7 @@ namespace SELDELOR.Utils
             float denominator = (dAy * dBx) - (dAx * dBy);
 
             t1 = ((p1.x - p3.x) * dBy + (p3.y - p1.y) * dBx) / denominator;
-            if (float.IsInfinity(t1))
+            if (float.IsInfinity(t1) || float.IsNaN(t1))
             {
                 t2 = t1;
                 return false;

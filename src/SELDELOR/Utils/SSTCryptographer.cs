@@ -37,7 +37,7 @@ namespace SELDELOR.Utils
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB; //CBC, CFB
 
-                byteBuff = Encoding.ASCII.GetBytes(strToEncrypt);
+                byteBuff = Encoding.UTF8.GetBytes(strToEncrypt);
                 string encrypted = Convert.ToBase64String(objDESCrypto.CreateEncryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
 
                 /// Need to remove buffer from string or it cannot be saved during playerprefs save and results in not beign able to decrypt once loaded back in.
@@ -81,7 +81,7 @@ namespace SELDELOR.Utils
                 objDESCrypto.Key = byteHash;
                 objDESCrypto.Mode = CipherMode.ECB; //CBC, CFB
                 byteBuff = Convert.FromBase64String(strEncrypted);
-                string plainText = Encoding.ASCII.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
+                string plainText = Encoding.UTF8.GetString(objDESCrypto.CreateDecryptor().TransformFinalBlock(byteBuff, 0, byteBuff.Length));
                 objDESCrypto = null;
                 return plainText;
             }

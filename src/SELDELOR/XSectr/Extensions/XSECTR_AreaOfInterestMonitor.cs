@@ -27,7 +27,7 @@ public class XSECTR_AreaOfInterestMonitor : MonoBehaviour
 
 
     /// <summary>
-    /// Only ever null here, so Update throws unless it is set elsewhere.
+    /// The SECTR_Member on this object, found in Start; null if there is none.
     /// </summary>
     private SECTR_Member rootMember = null;
 
@@ -86,6 +86,7 @@ public class XSECTR_AreaOfInterestMonitor : MonoBehaviour
     /// </summary>
     void Start()
     {
+        rootMember = GetComponent<SECTR_Member>();
     }
 
     /// <summary>
@@ -93,6 +94,10 @@ public class XSECTR_AreaOfInterestMonitor : MonoBehaviour
     /// </summary>
     void Update()
     {
+        if (rootMember == null)
+        {
+            return;
+        }
         var x = rootMember.Sectors;
         for (int i = 0; i < x.Count; i++)
         {

@@ -590,6 +590,10 @@ public class SteamAuthentication : MonoBehaviour, SELDELOR.Utils.DebugManager.ID
             Debug.LogFormat("OnClientBeginSteamAuthentication on {0}", NetworkServer.active);
         }
         ClientBeginAuthMsg ready = msg.ReadMessage<ClientBeginAuthMsg>();
+        if (NetworkServer.active && msg.conn != null && (ready.tokenLen != 0 || ready.steamID != 0))
+        {
+            ready.clientConnectionID = msg.conn.connectionId;
+        }
         ClientBeginSteamAuthentication(ready);
     }
 

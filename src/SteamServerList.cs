@@ -69,6 +69,7 @@ public class SteamServerList
 			// resets the handle to Invalid, so repeated calls do nothing.
 			SteamMatchmakingServers.CancelQuery(serverListRequest);
 			ReleaseRequest();
+			isRequestingServers = false;
 		}
 	}
 
@@ -178,7 +179,7 @@ public class SteamServerList
 
 	public void RefreshComplete(HServerListRequest serverReq, EMatchMakingServerResponse response)
 	{
-		// Until this runs, both request methods refuse to start a new query.
+		// Until this runs or the query is cleared, both request methods refuse to start a new query.
 		isRequestingServers = false;
 
 		if (debugOn) Debug.LogFormat("SteamServerList::RefreshComplete - Num Servers: {0}, Response: {1}, Server Request: {2}", numServers, response.ToString(), serverReq.ToString());

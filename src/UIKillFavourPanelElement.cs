@@ -79,6 +79,11 @@ public class UIKillFavourPanelElement : MonoBehaviour
 
     public virtual void Disable(string locTerm, Color disableColour)
     {
+        if(localizeElement != null)
+        {
+            localizeElement.SetTerm(locTerm);
+        }
+
         if(tmpElement != null && tmpElement.color != disableColour)
         {
             tmpElement.color = disableColour;

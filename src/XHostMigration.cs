@@ -265,7 +265,7 @@ public class XHostMigration : NetworkMigrationManager, SELDELOR.Utils.DebugManag
 
             SteamLobbyData lobbyData = SteamManager.LobbyManager.ServerLobby;
 
-            // If the lobby is gone there is nothing to wait for; the loop stops without shutting
+            // If the lobby is gone there is nothing to wait for; the loop gives up and shuts
             // down the network.
             if(lobbyData != null)
             {
@@ -331,6 +331,9 @@ public class XHostMigration : NetworkMigrationManager, SELDELOR.Utils.DebugManag
             else
             {
                 if (debug) Debug.LogFormat("WaitingForServerToBeReady lobbyData == null");
+                CancelReconnectionAttempt();
+
+                Reset(-1);
                 waitingForNewServer = null;
                 break;
             }

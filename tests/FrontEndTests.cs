@@ -264,6 +264,16 @@ public class FrontEndTests : GameTest
         Assert.Equal("HUD/GameIntroTitle", title.Term);
         for (int i = 0; i < 40; i++) EngineLoop.Step(0.3f);
         Assert.Equal("HUD/GameIntroTitle", title.Term);              // nothing was left queued behind it
+
+        Send(Banner(NetworkMessageType.StartGame, MessagePriority.None));
+        for (int i = 0; i < 5; i++) EngineLoop.Step(0.3f);           // its time is up, it is hiding
+        var urgent = Banner(NetworkMessageType.GameIntro, MessagePriority.Urgent);
+        urgent.messageDuration = 10f;
+        Send(urgent);
+        for (int i = 0; i < 20; i++) EngineLoop.Step(0.3f);
+        Assert.True(animator.GetBool("Shown"));                      // the earlier hide does not end it
+        for (int i = 0; i < 20; i++) EngineLoop.Step(0.3f);
+        Assert.False(animator.GetBool("Shown"));                     // it goes when its own time is up
     }
 
     // ---- A7 ----

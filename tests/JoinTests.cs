@@ -144,6 +144,25 @@ public class JoinTests : SteamGameTest
     }
 
     [Fact]
+    public void A_query_cancelled_by_joining_a_game_leaves_the_list_free_for_the_next_request()
+    {
+        UNetManager net = BootScene();
+        Boot(net);
+        SteamGameServer(net, "door");
+        SteamServerList query = new SteamServerList();
+        Assert.True(query.RequestServerDetails("127.0.0.1", (ushort)Port));
+
+        Opsive.ThirdPersonController.EventHandler.ExecuteEvent(   // as MatchmakingManager starts a client
+            ProjectX.EventSystem.Events.GetEventIDString(ProjectX.EventSystem.EventID.StartClient), ServerType.Listen);
+        Frames(3);
+
+        Assert.False(query.IsRequestingServers);
+        Assert.True(query.RequestServerDetails("127.0.0.1", (ushort)Port));
+        Frames(2);
+        Assert.Single(query.ServerList);
+    }
+
+    [Fact]
     public void A_search_finds_the_server_by_version_type_and_name_and_reads_its_tags_back()
     {
         UNetManager net = BootScene();

@@ -88,6 +88,33 @@ public class AITests : GameTest
     }
 
     [Fact]
+    public void A_hunter_just_beyond_the_minimum_distance_scores_high_and_one_out_of_range_scores_nothing()
+    {
+        var hunter = new BotHunterUtility
+        {
+            ExposedHunterGO = Named<SharedGameObject>("ExposedHunterGO"), OutAvoidingHunter = Named<SharedBool>("AvoidingHunter"),
+            MinProximity = 5f, MaxProximity = 15f, curveMultiplier = 100,
+        };
+        var calc = new CalculateUtility();
+        calc.AddChild(hunter);
+        calc.AddChild(new Hold());
+        BehaviorTree tree = Tree(calc, ("ExposedHunterGO", new SharedGameObject()), ("AvoidingHunter", (SharedBool)false));
+        GameObject exposed = new GameObject("Hunter");
+        tree.SetVariableValue("ExposedHunterGO", exposed); // as PlayerBotUtilitySync sets it
+        Frames(2);
+
+        exposed.transform.position = new Vector3(6f, 0f, 0f);
+        Assert.Equal(97.2f, calc.GetUtility(), 3);         // 1 m into the 10 m band: 0.9, eased by the default curve
+        exposed.transform.position = new Vector3(5.05f, 0f, 0f);
+        calc.GetUtility();
+        Assert.Equal(true, Value(tree, "AvoidingHunter")); // 0.995: the roll always avoids so close
+
+        exposed.transform.position = new Vector3(16f, 0f, 0f);
+        Assert.Equal(0f, calc.GetUtility(), 3);            // beyond the maximum: nothing
+        Assert.Equal(false, Value(tree, "AvoidingHunter")); // and never avoids
+    }
+
+    [Fact]
     public void Inertia_holds_a_running_action_and_anti_repeat_vetoes_it_for_a_while_after_it_stops()
     {
         var calc = new CalculateUtility();

@@ -200,6 +200,23 @@ public class SteamTests : GameTest
         Assert.StartsWith("+connect 127.0.0.1:", SteamFriends.GetFriendRichPresence(SteamUser.GetSteamID(), "connect"));
     }
 
+    [Fact]
+    public void A_player_who_types_a_password_with_an_accented_letter_gets_into_the_game_it_protects()
+    {
+        UNetManager net = StartSteamServer();
+        Assert.True(net.CreateGame(net.networkPort, ProjectX.ServerType.Listen, "Lobby", "Test", ProjectX.Levels.LevelType.None, 0, "café"));
+        NetworkServer.Listen(net.networkPort);
+        net.client = new NetworkClient();                    // it gives the server the password as typed: "café"
+        net.client.Connect("127.0.0.1", net.networkPort);
+        Frames(2);
+        SteamManager.GameAuthentication.RegisterNetworkHandlers();
+        SteamFriends.ClearRichPresence();
+
+        SteamManager.GameAuthentication.SendAuthServerBegin(NetworkServer.connections[net.client.connection.connectionId]);
+        Frames(4);
+        Assert.StartsWith("+connect 127.0.0.1:", SteamFriends.GetFriendRichPresence(SteamUser.GetSteamID(), "connect"));   // let in
+    }
+
     // ---- helpers ----
 
     /// <summary>SteamManager and the network manager of a game with no password, its Steam game server started and logged on.</summary>

@@ -14,8 +14,8 @@ using Xunit;
 using EventHandler = Opsive.ThirdPersonController.EventHandler;
 
 /// <summary>
-/// Asset bundles: the UI scene group of the boot (jobs §1.2-5, A5), weapon prefabs loaded from
-/// their bundle behind the level manifest (W1, L1), the error path the callers rely on, and the
+/// Asset bundles: the UI scene group of the boot, weapon prefabs loaded from
+/// their bundle behind the level manifest, the error path the callers rely on, and the
 /// third-person camera.
 /// </summary>
 public class AssetBundleTests : GameTest

@@ -19,7 +19,7 @@ using Xunit;
 using EventHandler = Opsive.ThirdPersonController.EventHandler;
 
 /// <summary>
-/// The front end (jobs A7, A9-A11, B1-B4, C7, H2, H3, T1/T2, W, X): the game's menus, loading
+/// The front end: the game's menus, loading
 /// screens, popups, banners, chat, profile statistics, analytics and music, built as the boot and UI
 /// scenes hold them and driven through the calls and events the program uses.
 /// </summary>
@@ -35,7 +35,7 @@ public class FrontEndTests : GameTest
 
     static TextMeshProUGUI Text(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();
 
-    // ---- A9, A10, A11 ----
+    // ---- patch notes, build label, fade overlay ----
 
     [Fact]
     public void The_patch_notes_screen_shows_the_PatchNotes_text_asset()
@@ -92,7 +92,7 @@ public class FrontEndTests : GameTest
         Assert.Equal(Color.clear, image.color);
     }
 
-    // ---- T1/T2 ----
+    // ---- sound banks and music ----
 
     [Fact]
     public void Common_banks_load_once_and_unload_once_and_music_is_not_layered()
@@ -119,7 +119,7 @@ public class FrontEndTests : GameTest
         Assert.All(AkSoundEngine.PostedEvents.Skip(from), e => Assert.Same(music.gameObject, e.gameObject));
     }
 
-    // ---- C7 ----
+    // ---- hints ----
 
     static ContextHintData Hint(HintType type, string text)
     {
@@ -158,7 +158,7 @@ public class FrontEndTests : GameTest
         Assert.Equal("Rejoining costs honour", shown.Last());
     }
 
-    // ---- W ----
+    // ---- popups ----
 
     static void Click(Button button) => button.OnSubmit(null);
 
@@ -217,7 +217,7 @@ public class FrontEndTests : GameTest
         Assert.Equal(2, answers.Count);
     }
 
-    // ---- X ----
+    // ---- the top banner ----
 
     static NetworkMessageData.MessageData Banner(NetworkMessageType type, MessagePriority priority, NetworkMessageHandler handler = NetworkMessageHandler.TopScreen, params object[] values)
     {
@@ -276,7 +276,7 @@ public class FrontEndTests : GameTest
         Assert.False(animator.GetBool("Shown"));                     // it goes when its own time is up
     }
 
-    // ---- A7 ----
+    // ---- loading screens ----
 
     /// <summary>The bundle loader keeps static state: every test that loads a bundle starts and ends with none.</summary>
     static void ResetBundles()
@@ -405,7 +405,7 @@ public class FrontEndTests : GameTest
         Assert.Equal(0, hook.childCount);
     }
 
-    // ---- B1-B4 ----
+    // ---- the main menu ----
 
     /// <summary>Starts a new session: the "seen this session" flags of the first-run popups are static.</summary>
     void NewSession()
@@ -534,7 +534,7 @@ public class FrontEndTests : GameTest
         Assert.False(help.gameObject.activeSelf);
     }
 
-    // ---- H2, H3 ----
+    // ---- leaderboards and loadout statistics ----
 
     /// <summary>Steam signed in (its stored stats in this test's folder), with the boot scene's achievements manager
     /// knowing these statistics, run until Steam's stats arrived; the stand-in's state is static, so it is shut down after.</summary>

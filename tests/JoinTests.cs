@@ -10,8 +10,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Finding and joining a game: the boot router's command-line join (A3) against the Steam game server
-/// of this process, the server query and its tags (E1, P1), the pending join (E6), quick play's fallback host (E3).
+/// Finding and joining a game: the boot router's command-line join against the Steam game server
+/// of this process, the server query and its tags, the pending join, quick play's fallback host.
 /// </summary>
 public class JoinTests : SteamGameTest
 {
@@ -54,7 +54,7 @@ public class JoinTests : SteamGameTest
         Assert.True(SteamManager.GameSteamServer.Connected);
     }
 
-    // ---- A3: boot router / auto-join from the command line ----
+    // ---- boot router / auto-join from the command line ----
 
     [Theory]
     [InlineData(false)]
@@ -87,7 +87,7 @@ public class JoinTests : SteamGameTest
         Assert.Equal("Splash", SceneManager.GetActiveScene().name);
     }
 
-    // ---- E6: the pending join, made once the front end is up ----
+    // ---- the pending join, made once the front end is up ----
 
     [Fact]
     public void The_join_queued_at_boot_is_made_once_when_the_menu_is_ready_and_a_migration_entry_hosts_instead()
@@ -112,7 +112,7 @@ public class JoinTests : SteamGameTest
         Assert.True(LevelManager.Instance.IsHost);
     }
 
-    // ---- P1: the game server's registration; E1: the Steam query and its tags ----
+    // ---- the game server's registration; the Steam query and its tags ----
 
     [Fact]
     public void A_listen_game_is_registered_with_its_tags_in_order_and_the_password_tag_only_when_it_has_one()
@@ -200,7 +200,7 @@ public class JoinTests : SteamGameTest
         Assert.Equal("Server Info Non Matching, Remote Server Address: 127.0.0.1:" + Port, answers[1]);
     }
 
-    // ---- E3: quick play ----
+    // ---- quick play ----
 
     [Fact]
     public void Quick_play_that_finds_no_game_searches_for_its_time_then_hosts_a_listen_game_from_the_default_config()

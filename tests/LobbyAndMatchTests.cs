@@ -25,7 +25,7 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class LobbyAndMatchTests : GameTest
 {
-    // ---- N2: admission ----
+    // ---- admission ----
 
     [Fact]
     public void Players_wait_until_the_game_is_ready_and_one_more_than_the_game_holds_is_turned_away()
@@ -68,7 +68,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.Equal(3, net.numPlayers);
     }
 
-    // ---- N3: leaving ----
+    // ---- leaving ----
 
     [Fact]
     public void A_client_that_disconnects_loses_its_player_and_lobby_entry_and_PlayerDisconnected_names_it()
@@ -107,7 +107,7 @@ public class LobbyAndMatchTests : GameTest
         Set(TimerNetworkManager.Instance, "timersData", timers);
     }
 
-    // ---- N5: lobby readiness and level loading ----
+    // ---- lobby readiness and level loading ----
 
     [Fact]
     public void The_lobby_is_ready_only_when_everyone_is_and_a_ready_toggle_during_a_game_joins_it()
@@ -186,7 +186,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.Equal(2, map.transform.childCount);
     }
 
-    // ---- N6: the kill messages and their remapping on each client ----
+    // ---- the kill messages and their remapping on each client ----
 
     [Fact]
     public void Resolved_kills_reach_the_clients_typed_by_the_host_and_each_client_sees_them_from_its_side()
@@ -229,7 +229,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.Single(shown);                                // the round's first one is dropped
     }
 
-    // ---- N7: generic messages and the clock sync ----
+    // ---- generic messages and the clock sync ----
 
     [Fact]
     public void A_time_sync_round_trip_sets_the_offset_to_server_time_plus_half_the_round_trip_minus_now()
@@ -248,7 +248,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.InRange(synced - (Network.time + offset), -0.05, 0.0);
     }
 
-    // ---- N9: networked timers ----
+    // ---- networked timers ----
 
     [Fact]
     public void Clients_are_shown_the_soonest_timer_of_a_kind_and_a_finished_one_is_reported_before_it_goes()
@@ -303,7 +303,7 @@ public class LobbyAndMatchTests : GameTest
         return seen;
     }
 
-    // ---- G3: the lobby countdown ----
+    // ---- the lobby countdown ----
 
     [Fact]
     public void The_countdown_starts_with_enough_players_stops_when_one_leaves_and_when_it_runs_out_readies_everyone()
@@ -332,7 +332,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.Equal(GameState.GameInProgress, States().CurrentState);
     }
 
-    // ---- G5: the winner of a round played to a score ----
+    // ---- the winner of a round played to a score ----
 
     [Fact]
     public void In_a_round_to_a_score_the_first_to_reach_it_wins_unless_a_higher_score_follows_before_the_round_ends()
@@ -357,7 +357,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.Equal(GameState.GameOver, States().CurrentState);
     }
 
-    // ---- G6-G9: the end of a match, back to the lobby ----
+    // ---- the end of a match, back to the lobby ----
 
     [Fact]
     public void After_a_match_ends_the_ranks_go_out_and_game_over_winner_and_scores_run_their_times_back_to_the_lobby()
@@ -404,7 +404,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.DoesNotContain(LobbyNetworkManager.Instance.LobbyPlayerDatas, d => d.IsReady);
     }
 
-    // ---- K5: match statistics and rank order ----
+    // ---- match statistics and rank order ----
 
     [Fact]
     public void Kills_deaths_and_stuns_are_counted_by_kind_and_rank_by_score_kills_stuns_fewer_deaths_then_id()
@@ -432,7 +432,7 @@ public class LobbyAndMatchTests : GameTest
         Assert.Equal(new[] { a, d, 0u }, new[] { 0, 2, 4 }.Select(RankSorting.GetPlayerByRank));
     }
 
-    // ---- K7: honour ----
+    // ---- honour ----
 
     [Fact]
     public void Innocent_kills_warn_then_dishonour_and_a_dishonoured_leaver_is_warned_and_restored_on_rejoining()

@@ -7,7 +7,7 @@ using SELDELOR.Utils;
 using Xunit;
 
 /// <summary>
-/// Localisation (jobs C6, N): the game's LocalisationManager over the I2 stand-in, reading the
+/// Localisation: the game's LocalisationManager over the I2 stand-in, reading the
 /// game's own term file data/Localization.csv (English, plus French for the terms used here).
 /// </summary>
 public class LocalisationTests : GameTest

@@ -23,7 +23,7 @@ using Object = UnityEngine.Object;
 using PopupButton = SELDELOR.UI.UIPopupBox.PopupButtonDelegate;
 
 /// <summary>
-/// The options screen and the loadout screens (jobs C2, C4, M1-M3, H1): the settings list view's apply,
+/// The options screen and the loadout screens: the settings list view's apply,
 /// revert and default with their popups, rebinding keys through the input mapper, picking a character,
 /// skin and abilities, and the profile screen.
 /// </summary>
@@ -54,7 +54,7 @@ public class OptionsAndLoadoutTests : GameTest
         return c;
     }
 
-    // ---- C2 ----
+    // ---- the options screen ----
 
     [Fact]
     public void The_options_screen_previews_edits_applies_or_reverts_them_through_its_popups_and_restores_the_defaults()
@@ -107,7 +107,7 @@ public class OptionsAndLoadoutTests : GameTest
         Assert.Equal("Left Mouse Button", attackKey.text);
     }
 
-    // ---- M1 ----
+    // ---- the loadout panel ----
 
     static CharacterData Character(CharacterType type, int skins)
     {
@@ -199,7 +199,7 @@ public class OptionsAndLoadoutTests : GameTest
         Assert.DoesNotContain(buttons.Take(4), b => b.GetInteractable());
     }
 
-    // ---- M3 ----
+    // ---- the character grid ----
 
     [Fact]
     public void The_character_grid_offers_the_available_characters_in_order_applies_the_last_used_one_at_connection_and_locks_when_ready()
@@ -254,7 +254,7 @@ public class OptionsAndLoadoutTests : GameTest
         Assert.All(elements, x => Assert.True(x.GetComponent<Button>().interactable));
     }
 
-    // ---- C4 ----
+    // ---- input remapping ----
 
     [Fact]
     public void A_remap_row_rebinds_its_action_to_the_next_key_and_a_conflict_is_replaced_or_added_as_chosen()

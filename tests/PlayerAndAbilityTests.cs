@@ -82,7 +82,7 @@ public class PlayerAndAbilityTests : GameTest
         return Create<WeaponManager>(null, ("weaponsData", Asset<WeaponsData>(("weaponTypeData", types), ("weaponSetData", sets))));
     }
 
-    // ---- E2: environment events ----
+    // ---- environment events ----
 
     static EnvironmentEvent EnvEvent(EnvironmentEventType type, bool interval, float period = 0f) =>
         With(new EnvironmentEvent(), ("eventType", type), ("isInterval", interval), ("timePeriod", period));
@@ -124,7 +124,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(new[] { EnvironmentEventType.Corpse, EnvironmentEventType.Corpse }, fired.Select(f => f.type));
     }
 
-    // ---- K4: kill data and its bonus flags ----
+    // ---- kill data and its bonus flags ----
 
     [Fact]
     public void Kill_data_takes_the_bonus_flags_weapon_rank_and_exposure_band_from_the_attack_s_states()
@@ -161,7 +161,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal((KillType.KILL_INNOCENT, attacker.netId.Value), (innocent.killType, innocent.killerID));
     }
 
-    // ---- K2: humiliation ----
+    // ---- humiliation ----
 
     [Fact]
     public void A_completed_humiliation_is_resolved_on_the_server_and_pays_the_humiliation_bonus()
@@ -189,7 +189,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(new[] { (me, 3), (me, 6) }, scores);
     }
 
-    // ---- P1: the player registry ----
+    // ---- the player registry ----
 
     [Fact]
     public void Players_and_bots_are_registered_by_kind_a_leaver_is_announced_while_still_found_and_the_farthest_bot_is_kicked()
@@ -225,7 +225,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(new[] { late, late }, joining);
     }
 
-    // ---- P2: spawn and respawn ----
+    // ---- spawn and respawn ----
 
     /// <summary>A level's spawn points, each linked to its networked vignette, under a SpawnLocationManager.</summary>
     static void SpawnPoints(ProjectX.SpawnMode mode, params Vector3[] positions)
@@ -336,7 +336,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(new[] { replacement }, players.BotIDs);                 // the one nearest the human stays
     }
 
-    // ---- C1: skins ----
+    // ---- skins ----
 
     [Fact]
     public void A_chosen_skin_is_kept_only_while_available_or_unlocked_and_locked_or_disabled_skins_fall_back_to_the_first()
@@ -377,7 +377,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(SkinState.Unlocked, characters.GetSkinState(characters.GetSkinData(CharacterType.Doxy, 2)));
     }
 
-    // ---- W1: weapon data ----
+    // ---- weapon data ----
 
     [Fact]
     public void A_weapon_s_kill_range_is_its_own_only_when_it_overrides_a_set_it_keeps_otherwise_its_set_s()
@@ -424,7 +424,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Single(manager.Npcs);
     }
 
-    // ---- H1: the status updates queue ----
+    // ---- the status updates queue ----
 
     [Fact]
     public void Status_updates_show_in_a_fixed_pool_one_per_frame_the_oldest_giving_way_after_its_minimum_time()

@@ -22,8 +22,8 @@ using Xunit;
 using EventHandler = Opsive.ThirdPersonController.EventHandler;
 
 /// <summary>
-/// The profile screens (job H1: the player profile's favourites, statistic rows and ranks; the basic
-/// profile's name and level) and the loadout list view (job M2: buttons made from the config's
+/// The profile screens (the player profile's favourites, statistic rows and ranks; the basic
+/// profile's name and level) and the loadout list view (buttons made from the config's
 /// [UIListViewIntButton] attributes, their delegates called by reflection and the pick saved).
 /// </summary>
 public class ProfileTests : GameTest
@@ -84,7 +84,7 @@ public class ProfileTests : GameTest
         return row;
     }
 
-    // ---- H1 ----
+    // ---- the profile screens ----
 
     [Fact]
     public void The_profile_screen_shows_the_favourites_and_a_row_per_statistic_with_its_rank_coloured_by_bracket()
@@ -193,7 +193,7 @@ public class ProfileTests : GameTest
         Assert.Equal(new[] { (XPRewardType.None, 2500) }, awards);
     }
 
-    // ---- M2 ----
+    // ---- the loadout list view ----
 
     static CharacterData Character(CharacterType type, int skins)
     {

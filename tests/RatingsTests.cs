@@ -22,7 +22,7 @@ using Player = ProjectX.Ratings.PlayerRatingManager.SteamPlayerAndScore;
 public class RatingsTests : GameTest
 {
     [Fact]
-    public void K1_K2_a_match_result_is_rated_saved_and_loaded_back_from_dynalite()
+    public void A_match_result_is_rated_saved_and_loaded_back_from_dynalite()
     {
         PlayerRatingManager ratings = BootRatings(season: 1);
         ulong winner = NewSteamID(), loser = NewSteamID();
@@ -57,7 +57,7 @@ public class RatingsTests : GameTest
     }
 
     [Fact]
-    public void K2_the_glicko2_update_gives_glickmans_worked_example()
+    public void The_glicko2_update_gives_glickmans_worked_example()
     {
         // Glickman, "Example of the Glicko-2 system": a 1500/200 player beats 1400/30, loses to 1550/100 and
         // 1700/300 -> 1464.06 / 151.52 / 0.05999. The example rounds its steps to 4 decimals (mu' = -0.2069), so
@@ -96,7 +96,7 @@ public class RatingsTests : GameTest
     }
 
     [Fact]
-    public void K2_a_pair_is_rated_only_if_both_stayed_long_enough_and_joined_close_together()
+    public void A_pair_is_rated_only_if_both_stayed_long_enough_and_joined_close_together()
     {
         PlayerRatingManager ratings = Create<PlayerRatingManager>();
         Lobby((1, 300f), (2, 250f), (3, 280f), (4, 100f));
@@ -112,7 +112,7 @@ public class RatingsTests : GameTest
     }
 
     [Fact]
-    public void K3_the_region_from_game_config_is_used_only_when_it_has_an_identity_pool()
+    public void The_region_from_game_config_is_used_only_when_it_has_an_identity_pool()
     {
         Directory.CreateDirectory(Application.dataPath);
         File.WriteAllLines(Path.Combine(Application.dataPath, "..", "game_config.txt"), new[] { "region", "eu-west-1" });
@@ -128,7 +128,7 @@ public class RatingsTests : GameTest
     }
 
     [Fact]
-    public void K4_seasons_are_stored_as_invariant_text_and_read_back()
+    public void Seasons_are_stored_as_invariant_text_and_read_back()
     {
         CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma would break the ',' fields

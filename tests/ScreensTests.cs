@@ -29,7 +29,7 @@ using EventHandler = Opsive.ThirdPersonController.EventHandler;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The game's screens and what they drive (jobs C3, C4, C5, D1, G1, S1, U, V): the list view and its
+/// The game's screens and what they drive: the list view and its
 /// rows built from code-made prefabs, key bindings in localised text and their remapping, the
 /// server-config dropdown, chat over a listen host, analytics events, the pause menu and the help pages.
 /// </summary>
@@ -45,7 +45,7 @@ public class ScreensTests : GameTest
 
     static void Click(Button button) => button.OnSubmit(null);
 
-    // ---- V ----
+    // ---- the help screen ----
 
     [Fact]
     public void The_help_screen_pages_on_within_its_ends_and_starts_again_on_page_one_when_reentered()
@@ -80,7 +80,7 @@ public class ScreensTests : GameTest
         Assert.Equal((true, false), (next.interactable, previous.interactable));
     }
 
-    // ---- U ----
+    // ---- the pause menu ----
 
     static PopupData PopupAsset(UIPopupBox.PopupType type, string title)
     {
@@ -143,7 +143,7 @@ public class ScreensTests : GameTest
         Assert.True(EngineLoop.QuitRequested);
     }
 
-    // ---- C5 ----
+    // ---- key glyphs in localised text ----
 
     [Fact]
     public void Localised_text_shows_the_key_bound_to_the_action_now_and_nothing_once_the_provider_is_off()
@@ -170,7 +170,7 @@ public class ScreensTests : GameTest
         Assert.Equal("Press {[Input_Close_Hints]} to close hints", Text("Hints/HintClose"));
     }
 
-    // ---- S1 ----
+    // ---- analytics ----
 
     [Fact]
     public void Analytics_sends_the_device_once_Steam_is_up_and_the_game_start_typed_by_its_config_unless_switched_off()
@@ -209,7 +209,7 @@ public class ScreensTests : GameTest
         Assert.Equal(3, Sent().Length);
     }
 
-    // ---- G1 ----
+    // ---- chat ----
 
     /// <summary>The boot scene's network objects and a "Lobby" level; the listen host started as LevelManager does.</summary>
     static UNetManager Host()
@@ -280,7 +280,7 @@ public class ScreensTests : GameTest
         Assert.False(field.gameObject.activeSelf);
     }
 
-    // ---- C3 ----
+    // ---- the list view ----
 
     /// <summary>The create-server screen's list view over a server config, with every row prefab made in code; it builds its rows on its first frame.</summary>
     static ServerConfigListView ListView(ServerConfig data)
@@ -351,7 +351,7 @@ public class ScreensTests : GameTest
         Assert.False(view.CompareDataToUIElements());
     }
 
-    // ---- D1 ----
+    // ---- server config presets ----
 
     [Fact]
     public void The_presets_dropdown_lists_presets_then_saved_configs_selects_the_last_used_and_asks_before_dropping_changes()

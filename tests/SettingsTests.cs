@@ -13,7 +13,7 @@ using UnityEngine.PostProcessing;
 using Xunit;
 
 /// <summary>
-/// Settings (jobs C1, C8, Q1), server configs (D3, D6) and the last-used loadout prefs (Q2), with
+/// Settings, server configs and the last-used loadout prefs, with
 /// the managers and assets built as the boot scene holds them.
 /// </summary>
 public class SettingsTests : GameTest

@@ -32,7 +32,7 @@ public class SteamTests : GameTest
         Environment.SetEnvironmentVariable("STEAM_STATS_DIR", statsDirBefore);
     }
 
-    // ---- achievements (I1) ----
+    // ---- achievements ----
 
     [Fact]
     public void A_statistic_crossing_its_trigger_unlocks_the_achievement_and_Steam_stores_it()
@@ -127,7 +127,7 @@ public class SteamTests : GameTest
         Assert.False(steam.HasDeluxeDLC());
     }
 
-    // ---- Steam lobby (F1/F2) ----
+    // ---- Steam lobby ----
 
     [Fact]
     public void A_server_on_Steam_opens_its_lobby_tells_members_where_it_is_and_the_lobby_is_left_and_joined()
@@ -162,7 +162,7 @@ public class SteamTests : GameTest
         Assert.Null(SteamManager.LobbyManager.ServerLobby);
     }
 
-    // ---- client authentication (P2) ----
+    // ---- client authentication ----
 
     [Fact]
     public void A_forged_ticket_is_refused_and_does_not_lock_out_the_owner_of_the_Steam_id()

@@ -148,4 +148,34 @@ public class MovementTests : GameTest
         Assert.False(ServerTryStartAttack(attacker, victim.PlayerID, out failed, out _, out _));
         Assert.False(failed);
     }
+
+    [Fact]
+    public void A_servers_attack_on_its_quarry_ends_when_its_animation_does_once_the_kill_is_resolved()
+    {
+        GameManager game = Networked<GameManager>("GameManager");
+        Networked<ProjectX.LobbyNetworkManager>("LobbyNetworkManager");
+        Create<SELDELOR.AI.NPCManager>();
+        Create<ServerConfigList.ServerConfigManager>().CurrentServerConfig = Asset<ServerConfigList.ServerConfig>();
+        Create<HonourManager>(null, ("honourData", ScriptableObject.CreateInstance<HonourData>()));
+        BatWeapons();   // attack animation 1 s
+        Frames(1);
+        Assert.True(NetworkServer.Listen(7802));
+        Networked<ExposureManager>("ExposureManager");
+        XPlayer attacker = ArmedPlayer("Attacker"), victim = ArmedPlayer("Victim");
+        Frames(1);
+        Set(game, "gameStateManager", new GameStateManager());
+        Set(Get(game, "gameStateManager"), "currentState", GameState.GameInProgress);
+        game.QuarryManager.StartGame(new List<uint> { attacker.PlayerID, victim.PlayerID });
+        undo.Add(game.QuarryManager.GameEnd);
+        XPlayerAttack attack = attacker.GetComponent<XPlayerAttack>();
+
+        attacker.GetComponent<PlayerKill>().StartAttack(attacker.netId, victim.gameObject, AttackDirectionState.AttackFromFront, 0f, Vector3.zero, Quaternion.identity, true, false);
+        Assert.True(attack.IsActive);
+        // The kill is resolved mid-swing: the attack is finished when its animation ends, not before.
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.KillResolved), new KillData { killerID = attacker.PlayerID, deceasedID = victim.PlayerID, killType = ProjectX.KillType.KILL_QUARRY });
+        Frames(30);
+        Assert.True(attack.IsActive);
+        Frames(42);   // 1.2 s in all
+        Assert.False(attack.IsActive);
+    }
 }

@@ -279,6 +279,31 @@ public class LobbyAndMatchTests : GameTest
         Assert.InRange(started.Last().Item2, 115, 120);
     }
 
+    [Fact]
+    public void A_round_countdown_stopped_early_sends_no_round_end_warning()
+    {
+        Host(shown: NetworkMessageType.RoundEnd60);
+        Timers(0.3f, UITimerElement.TimerType.Gameplay);
+        config.gameCountdownMins = 2;
+        GameObject hud = new GameObject("GameTimer");
+        hud.SetActive(false);
+        UITimerElement element = hud.AddComponent<UITimerElement>();
+        element.elementType = UITimerElement.TimerType.Gameplay;
+        Set(element, "uiTimerText", Child(hud, "Text").AddComponent<TMPro.TextMeshProUGUI>());
+        Set(element, "timerCallEvents", new List<TimerCallEvent> { new TimerCallEvent
+            { timerID = TimerInfo.TimerID.GameCountdown, callAtTimeLeft = 60, networkMsgType = UITimerCallEvents.RoundEnd60s } });
+        hud.SetActive(true);
+        var shown = new List<NetworkMessageType>();
+        On<NetworkMessageData.MessageData>(EventID.ReceivedNetworkMessage, m => shown.Add(m.messageType));
+
+        TimerNetworkManager.Instance.ServerStartTimer(TimerInfo.TimerID.GameCountdown);
+        Frames(2);
+        TimerNetworkManager.Instance.ServerStopTimer(TimerInfo.TimerID.GameCountdown);   // the round ends 2 minutes early
+        Frames(4);
+
+        Assert.Empty(shown);
+    }
+
     static void Resolve(uint killer, uint victim, KillType type, bool riposte = false, bool arrested = false, EventID resolved = EventID.KillResolved)
     {
         EventHandler.ExecuteEvent(Events.GetEventIDString(resolved),

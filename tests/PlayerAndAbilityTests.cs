@@ -189,6 +189,27 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(new[] { (me, 3), (me, 6) }, scores);
     }
 
+    // ---- arrest ----
+
+    [Fact]
+    public void A_second_arrest_made_soon_after_an_early_release_lasts_its_full_time()
+    {
+        Server(7868);
+        XPlayer player = ArmedPlayer("Player", typeof(Arrested));
+        Frames(1);
+        Arrested arrested = player.GetComponent<Arrested>();
+        PlayerAbilities abilities = player.GetComponent<PlayerAbilities>();
+
+        Assert.True(abilities.ServerTryStartAbility(arrested));              // arrest lasts 5 s
+        Seconds(3f);
+        Assert.True(abilities.ServerTryStopAbility(arrested, true));        // released early
+        Assert.True(abilities.ServerTryStartAbility(arrested));
+        Seconds(2.5f);                                                       // the first arrest's 5 s have passed
+        Assert.True(arrested.IsActive);
+        Seconds(3f);
+        Assert.False(arrested.IsActive);                                     // the second's own 5 s end it
+    }
+
     // ---- the player registry ----
 
     [Fact]

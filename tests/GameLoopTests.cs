@@ -197,6 +197,37 @@ public class GameLoopTests : GameTest
     }
 
     [Fact]
+    public void A_new_quarry_with_too_few_clues_outside_the_hunter_s_sector_gives_none_and_returns()
+    {
+        bool disabled = ClueManager.CluesDisabled;
+        ClueManager.CluesDisabled = false;                   // on for this test only
+        undo.Add(() => ClueManager.CluesDisabled = disabled);
+        ServerConfig config = Quarries();
+        Set(config, "numberOfClues", 3);
+        var ids = Players(Vector3.zero, Vector3.zero);
+        foreach (uint id in ids)
+            new GameObject("Member").AddComponent<SECTR_Member>().transform.SetParent(PlayerManager.Instance.GetPlayerByNetId(id).gameObject.AddComponent<PlayerSector>().transform, false);
+        new GameObject("Sector").AddComponent<SECTR_Sector>();  // holds both players and every clue
+        ClueManager clues = Create<ClueManager>();
+        NetworkServer.Spawn(clues.gameObject);
+        List<Clue> all = (List<Clue>)Get(clues, "allClues");
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject vignette = new GameObject("Vignette");
+            vignette.AddComponent<SECTR_Member>();
+            Clue clue = Create<Clue>("Clue", ("clueType", ClueType.Generic));
+            clue.Vignette = vignette.AddComponent<VignetteInteractable>();
+            NetworkServer.Spawn(clue.gameObject);
+            all.Add(clue);
+        }
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.LevelLoaded), ProjectX.Levels.LevelType.None);
+
+        quarries.StartGame(ids);                             // each player's QuarryChanged assigns its clues
+        Assert.Equal(2, quarryChanges.Count);
+        Assert.DoesNotContain(all, clue => ids.Any(clue.IsAssigned));
+    }
+
+    [Fact]
     public void A_quarry_kill_pays_the_weapon_rank_plus_exposure_and_bonuses_and_moves_the_weapon_last()
     {
         ServerConfig config = Quarries();

@@ -299,6 +299,16 @@ public abstract class GameTest : IDisposable
         go.SetActive(false);
         go.AddComponent<UnityEngine.Networking.NetworkIdentity>();
         ProjectX.Player.XPlayer player = go.AddComponent<ProjectX.Player.XPlayer>();
+        Arm(go, otherAbilities);
+        go.SetActive(true);
+        if (UnityEngine.Networking.NetworkServer.active)
+            UnityEngine.Networking.NetworkServer.Spawn(go);
+        return player;
+    }
+
+    /// <summary>Gives a player object (or the player prefab of <see cref="Host"/>) the bat, the attack and the other abilities, as <see cref="ArmedPlayer"/> does.</summary>
+    protected static void Arm(GameObject go, params Type[] otherAbilities)
+    {
         go.AddComponent<ProjectX.Player.PlayerKill>();
         ProjectX.Weapons.PlayerWeapons weapons = go.AddComponent<ProjectX.Weapons.PlayerWeapons>();
         Set(weapons, "currentWeaponType", ProjectX.Weapons.WeaponType.BaseballBat);
@@ -310,10 +320,6 @@ public abstract class GameTest : IDisposable
             abilities.Add((Opsive.ThirdPersonController.Abilities.Ability)go.AddComponent(other));
         Set(go.AddComponent<ProjectX.Abilities.PlayerAbilities>(), "m_Abilities", abilities.ToArray());
         go.AddComponent<Opsive.ThirdPersonController.AnimatorMonitor>();
-        go.SetActive(true);
-        if (UnityEngine.Networking.NetworkServer.active)
-            UnityEngine.Networking.NetworkServer.Spawn(go);
-        return player;
     }
 
     /// <summary>A new object under the parent.</summary>

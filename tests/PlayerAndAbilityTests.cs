@@ -414,6 +414,35 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Throws<KeyNotFoundException>(() => weapons.GetKillRange(WeaponType.Cleaver));
     }
 
+    // ---- weapon pickup ----
+
+    [Fact]
+    public void A_weapon_pickup_cut_short_by_an_attack_never_hands_over_the_weapon()
+    {
+        BatWeapons();
+        Host(player: go => { Arm(go, typeof(XWeaponPickup)); go.AddComponent<XNetworkInteractions>(); });
+        XPlayer me = PlayerManager.Instance.GetPlayerByNetId(PlayerManager.Instance.LocalPlayerID);
+        GameObject box = new GameObject("WeaponBox");                       // a shooting box where the host stands
+        box.SetActive(false);
+        box.AddComponent<NetworkIdentity>();
+        Set(box.AddComponent<WeaponPickupInteractable>(), "weaponSpawner", With(box.AddComponent<WeaponSpawner>(), ("defaultWeaponSet", WeaponSet.Shooting)));
+        box.transform.position = me.transform.position;
+        box.SetActive(true);
+        NetworkServer.Spawn(box);
+        var granted = new List<WeaponSet>();
+        Action<WeaponSet> onGranted = granted.Add;
+        EventHandler.RegisterEvent(me.gameObject, Events.GetEventIDString(EventID.PickupWeaponComplete), onGranted);
+        XWeaponPickup pickup = me.GetComponent<XWeaponPickup>();
+
+        me.GetComponent<XNetworkInteractions>().AddInteractable(box.GetComponent<WeaponPickupInteractable>());
+        Assert.True(me.GetComponent<PlayerAbilities>().ServerTryStartAbility(pickup));
+        Seconds(0.2f);
+        EventHandler.ExecuteEvent(me.gameObject, Events.GetEventIDString(EventID.Attacked), 0u);
+        Assert.False(pickup.IsActive);
+        Seconds(1f);                                                         // past the 0.5 s wait
+        Assert.Empty(granted);
+    }
+
     // ---- AI3: the NPC crowd ----
 
     [Fact]

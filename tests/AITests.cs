@@ -9,7 +9,7 @@ using SELDELOR.AI.Utility;
 using UnityEngine;
 using Xunit;
 
-/// <summary>AI2 (utility scoring on Behavior Designer trees) and AI7 (fuzzy sets ranking servers).</summary>
+/// <summary>Utility scoring on Behavior Designer trees and fuzzy sets ranking servers.</summary>
 public class AITests : GameTest
 {
     /// <summary>A long action (a seek, an attack) that keeps its CalculateUtility parent running.</summary>

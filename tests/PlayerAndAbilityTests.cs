@@ -293,7 +293,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(new Vector3(10, 0, 0), wrapped.transform.position);
     }
 
-    // ---- AI1: bot lifecycle and names ----
+    // ---- bot lifecycle and names ----
 
     static GameObject BotPrefab()
     {
@@ -443,7 +443,7 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Empty(granted);
     }
 
-    // ---- AI3: the NPC crowd ----
+    // ---- the NPC crowd ----
 
     [Fact]
     public void Spawned_NPCs_register_under_the_manager_freeze_and_unfreeze_together_and_leave_when_destroyed()

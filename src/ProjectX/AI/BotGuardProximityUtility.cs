@@ -129,12 +129,11 @@ namespace ProjectX.AI
         float IsGuardClose()
         {
             //default
-            float botTargetStandalone = 0.0f;//utility returned from this method if false            
-            float botGuardClose = 1.0f;//true
+            float noGuardClose = 1.0f;
 
             // An empty guard list gives 1, the same as no guard within range. A guard
             // standing on the bot gives 0.
-            if (guards == null || guards.Count == 0) return botGuardClose;
+            if (guards == null || guards.Count == 0) return noGuardClose;
             // Throws if searchDistance is unassigned.
             float maxSearchDistance = (searchDistance.Value * searchDistance.Value);
             float minDistance = maxSearchDistance;
@@ -162,7 +161,7 @@ namespace ProjectX.AI
             }
             //if no distance was checked, distance will be using max search distance, min distance was never found
             //overruling the max distance
-            return botGuardClose;
+            return noGuardClose;
         }
     }
 }

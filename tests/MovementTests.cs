@@ -88,8 +88,8 @@ public class MovementTests : GameTest
         return started;
     }
 
-    [Fact]
-    public void The_servers_attack_check_starts_a_quarry_kill_a_hunter_stun_or_a_riposte_and_refuses_a_missing_dead_claimed_or_innocent_victim()
+    /// <summary>A listening server with the game, lobby, NPC, server config and exposure managers and the bat weapons (attack animation 1 s).</summary>
+    GameManager AttackServer(int port)
     {
         GameManager game = Networked<GameManager>("GameManager");
         Networked<ProjectX.LobbyNetworkManager>("LobbyNetworkManager");
@@ -97,8 +97,15 @@ public class MovementTests : GameTest
         Create<ServerConfigList.ServerConfigManager>().CurrentServerConfig = Asset<ServerConfigList.ServerConfig>();
         BatWeapons();
         Frames(1);
-        Assert.True(NetworkServer.Listen(7801));
+        Assert.True(NetworkServer.Listen(port));
         Networked<ExposureManager>("ExposureManager");
+        return game;
+    }
+
+    [Fact]
+    public void The_servers_attack_check_starts_a_quarry_kill_a_hunter_stun_or_a_riposte_and_refuses_a_missing_dead_claimed_or_innocent_victim()
+    {
+        GameManager game = AttackServer(7801);
         XPlayer attacker = ArmedPlayer("Attacker"), victim = ArmedPlayer("Victim"), rival = ArmedPlayer("Rival", typeof(XPlayerRiposte));
         NPC bystander = Networked<NPC>("Bystander", typeof(BehaviorDesigner.Runtime.BehaviorTree));
         Frames(1);
@@ -152,15 +159,8 @@ public class MovementTests : GameTest
     [Fact]
     public void A_servers_attack_on_its_quarry_ends_when_its_animation_does_once_the_kill_is_resolved()
     {
-        GameManager game = Networked<GameManager>("GameManager");
-        Networked<ProjectX.LobbyNetworkManager>("LobbyNetworkManager");
-        Create<SELDELOR.AI.NPCManager>();
-        Create<ServerConfigList.ServerConfigManager>().CurrentServerConfig = Asset<ServerConfigList.ServerConfig>();
+        GameManager game = AttackServer(7802);
         Create<HonourManager>(null, ("honourData", ScriptableObject.CreateInstance<HonourData>()));
-        BatWeapons();   // attack animation 1 s
-        Frames(1);
-        Assert.True(NetworkServer.Listen(7802));
-        Networked<ExposureManager>("ExposureManager");
         XPlayer attacker = ArmedPlayer("Attacker"), victim = ArmedPlayer("Victim");
         Frames(1);
         Set(game, "gameStateManager", new GameStateManager());

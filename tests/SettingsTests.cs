@@ -153,6 +153,9 @@ public class SettingsTests : GameTest
         Assert.Equal(3, view.data.numberOfBots);
         Assert.Equal(50, view.data.winningScore);
         Assert.Equal(File.ReadAllText(file), JsonUtility.ToJson(view.data));
+        manager.OnServerConfigWriteData("Friday", false);                  // a new file under a taken name
+        Assert.Equal("Friday1", UserPrefs.GetLastUsedServerConfig());
+        File.Delete(Path.Combine(Application.persistentDataPath, "ServerConfigs", "Friday1.json"));
 
         // A file holding only a name takes every other value from the default config, and the
         // list view's re-write of it keeps none of the config loaded before.

@@ -186,9 +186,8 @@ namespace ServerConfigList
             fileWriter.Write(json);
             fileWriter.Close();
 
-            // Records the requested name, not the suffixed one, so after a rename this can differ
-            // from the file actually written.
-            ProjectX.UserPrefs.SetLastUsedServerConfig(configName);
+            // Records the name of the file actually written, suffix included.
+            ProjectX.UserPrefs.SetLastUsedServerConfig(generatedName);
         }
 
         // Ensure the user has their server configs folder

@@ -521,9 +521,10 @@ public class SettingsConfigManager : Singleton<SettingsConfigManager> {
 		}
 
 		bool fullScreen = (configData.fullScreen == 0) ? false : true;
-		// Indexes Screen.resolutions directly, so a stored index at or beyond the array length
-		// throws before anything is applied, even when defaults are used.
-		Resolution resolution = Screen.resolutions [configData.resolution];
+		// A stored index at or beyond this monitor's modes (left by another monitor) keeps the
+		// current size.
+		Resolution resolution = (configData.resolution < Screen.resolutions.Length) ? Screen.resolutions [configData.resolution] :
+			new Resolution { width = Screen.width, height = Screen.height, refreshRate = Screen.currentResolution.refreshRate };
 
 		if(defaultSettings)
 		{

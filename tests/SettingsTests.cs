@@ -117,6 +117,12 @@ public class SettingsTests : GameTest
         Assert.Equal(900, Screen.height);
         Assert.False(Screen.fullScreen);
         Assert.Equal(3, settings.SettingsConfig.resolution);
+
+        // A mode stored by another monitor, past this one's list, keeps the size; the rest applies.
+        chosen.resolution = 99;
+        chosen.vsync = false;
+        settings.ApplySettings(chosen, false);
+        Assert.Equal((1440, 0), (Screen.width, QualitySettings.vSyncCount));
     }
 
     [Fact]

@@ -162,6 +162,20 @@ public class SteamTests : GameTest
         Assert.Null(SteamManager.LobbyManager.ServerLobby);
     }
 
+    [Fact]
+    public void A_seat_reservation_is_held_for_the_Steam_user_who_sent_it_not_the_one_it_names()
+    {
+        UNetManager net = StartSteamServer();
+        var request = new SELDELOR.SteamNet.SteamReservationMessage(77, 2, SELDELOR.SteamNet.SteamReservationMessage.MessageTypes.RequestReservation);
+        request.senderID = 76561197960287931UL;              // the message names someone else
+        byte[] data = SteamLobbyUtility.Serialize(request);
+        SteamNetworking.SendP2PPacket(SteamGameServer.GetSteamID(), data, (uint)data.Length, EP2PSend.k_EP2PSendReliable);
+        Frames(3);
+
+        var held = (List<LobbyReservation>)Get(net, "lobbyReservations");
+        Assert.Equal(SteamUser.GetSteamID().m_SteamID, (ulong)Get(Assert.Single(held), "contactID"));
+    }
+
     // ---- client authentication ----
 
     [Fact]

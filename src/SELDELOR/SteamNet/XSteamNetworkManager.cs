@@ -88,6 +88,8 @@ namespace SELDELOR.SteamNet
 					var msg = DeserializeMessage<SteamMessage>(data);
 					if (msg != null)
 					{
+						// Steam's id of the sending peer, not the one the message names.
+						msg.senderID = remoteID.m_SteamID;
 						msg.TakeAction();
 					}
 					else
@@ -115,6 +117,8 @@ namespace SELDELOR.SteamNet
 					var msg = DeserializeMessage<SteamMessage>(data);
 					if (msg != null)
 					{
+						// Steam's id of the sending peer, not the one the message names.
+						msg.senderID = remoteID.m_SteamID;
 						msg.TakeAction();
 					}
 					else

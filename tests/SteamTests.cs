@@ -163,6 +163,25 @@ public class SteamTests : GameTest
     }
 
     [Fact]
+    public void A_kick_sent_to_the_lobby_is_obeyed_only_when_its_owner_sent_it()
+    {
+        StartSteamServer();
+        SteamLobbyData lobby = SteamManager.LobbyManager.ServerLobby;
+        CSteamID me = SteamUser.GetSteamID();
+        SteamMatchmaking.SetLobbyMemberForTests(lobby.LobbyID, new CSteamID(76561197960287931UL), true);
+        Frames(2);
+        SteamManager.LobbyManager.KickFromLobby(me, lobby);                   // the owner's kick
+        Frames(2);
+        Assert.Null(SteamManager.LobbyManager.ServerLobby);
+
+        SteamManager.LobbyManager.JoinLobby(SteamLobbyManager.LobbyTypes.ServerLobby, lobby.LobbyID.m_SteamID);
+        Frames(2);                                                            // back in; the friend owns it now
+        SteamManager.LobbyManager.KickFromLobby(me, SteamManager.LobbyManager.ServerLobby);
+        Frames(2);
+        Assert.NotNull(SteamManager.LobbyManager.ServerLobby);
+    }
+
+    [Fact]
     public void A_seat_reservation_is_held_for_the_Steam_user_who_sent_it_not_the_one_it_names()
     {
         UNetManager net = StartSteamServer();

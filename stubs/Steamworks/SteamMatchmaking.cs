@@ -145,6 +145,15 @@ namespace Steamworks
 			lock (SteamDispatch.Gate) return FindMine(steamIDLobby)?.Members.Count ?? 0;
 		}
 
+		public static CSteamID GetLobbyOwner(CSteamID steamIDLobby)
+		{
+			lock (SteamDispatch.Gate)
+			{
+				Lobby lobby = FindMine(steamIDLobby);
+				return lobby != null ? new CSteamID(lobby.Owner) : CSteamID.Nil;
+			}
+		}
+
 		public static CSteamID GetLobbyMemberByIndex(CSteamID steamIDLobby, int iMember)
 		{
 			lock (SteamDispatch.Gate)

@@ -12,7 +12,8 @@ namespace SELDELOR.SteamLobby
         }
         public override bool TakeAction()
         {
-            if (kickedPlayer == SteamUser.GetSteamID())
+            // Only the lobby's owner may kick.
+            if (kickedPlayer == SteamUser.GetSteamID() && senderID == SteamMatchmaking.GetLobbyOwner(new CSteamID(lobbyID)).m_SteamID)
             {
                 SteamLobbyData lobby = SteamLobbyManager.Instance.GetLobbyForID(lobbyID);
                 SteamLobbyManager.Instance.LeaveLobby(lobby);

@@ -372,6 +372,7 @@ namespace SELDELOR.SteamLobby{
 
 			SteamMessage msg = SteamLobbyUtility.DeserializeMessage<SteamMessage>(usefullData);
 			if(msg != null){
+				msg.senderID = steamIDUser.m_SteamID;
 				msg.TakeAction();
 			}
 

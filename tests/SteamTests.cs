@@ -182,7 +182,7 @@ public class SteamTests : GameTest
     }
 
     [Fact]
-    public void A_seat_reservation_is_held_for_the_Steam_user_who_sent_it_not_the_one_it_names()
+    public void A_seat_reservation_is_held_for_the_Steam_user_who_sent_it_not_the_one_it_names_until_given_up()
     {
         UNetManager net = StartSteamServer();
         var request = new SELDELOR.SteamNet.SteamReservationMessage(77, 2, SELDELOR.SteamNet.SteamReservationMessage.MessageTypes.RequestReservation);
@@ -193,6 +193,12 @@ public class SteamTests : GameTest
 
         var held = (List<LobbyReservation>)Get(net, "lobbyReservations");
         Assert.Equal(SteamUser.GetSteamID().m_SteamID, (ulong)Get(Assert.Single(held), "contactID"));
+
+        // The search gives up its connection attempt: the seats are freed.
+        data = SteamLobbyUtility.Serialize(new SELDELOR.SteamNet.SteamReservationMessage(77, 2, SELDELOR.SteamNet.SteamReservationMessage.MessageTypes.GiveUpReservations));
+        SteamNetworking.SendP2PPacket(SteamGameServer.GetSteamID(), data, (uint)data.Length, EP2PSend.k_EP2PSendReliable);
+        Frames(3);
+        Assert.Empty(held);
     }
 
     // ---- client authentication ----

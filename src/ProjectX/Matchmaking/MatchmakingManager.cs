@@ -391,7 +391,7 @@ namespace ProjectX.Matchmaking
                 //Send NetworkMessageToServer to cancel reservation
                 SteamLobbyData lobby = SteamManager.LobbyManager.TeamLobby;
                 SteamReservationMessage reservationRequest = new SteamReservationMessage(lobby.LobbyID.m_SteamID, lobby.MemberCount(), 
-                        SteamReservationMessage.MessageTypes.RequestReservation);
+                        SteamReservationMessage.MessageTypes.GiveUpReservations);
                 XSteamNetworkManager.SendMessage(connectingServer.serverID, reservationRequest);
 
                 if (addServerToFailList)

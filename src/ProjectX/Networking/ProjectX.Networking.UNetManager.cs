@@ -2822,6 +2822,11 @@ namespace ProjectX.Networking
 			return false;
 		}
 
+		internal void GiveUpReservation(ulong lobbyID)
+		{
+			lobbyReservations.RemoveAll(res => res.LobbyID == lobbyID);
+		}
+
 		private class WaitingConnection
 		{
 			public NetworkConnection connection;

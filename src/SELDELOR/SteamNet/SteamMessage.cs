@@ -85,6 +85,12 @@ namespace SELDELOR.SteamNet
                     }
                     break;
 
+                case MessageTypes.GiveUpReservations:
+                    {
+                        UNetManager.Instance.GiveUpReservation(lobbyID);
+                    }
+                    break;
+
                 case MessageTypes.ReservationSucess:
                     {
                         Singleton<MatchmakingManager>.Instance.ServerConnectionReserved(true);

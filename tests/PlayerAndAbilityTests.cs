@@ -210,6 +210,23 @@ public class PlayerAndAbilityTests : GameTest
         Assert.False(arrested.IsActive);                                     // the second's own 5 s end it
     }
 
+    // ---- stun ----
+
+    [Fact]
+    public void On_the_server_each_stunned_player_waits_for_the_resolution_of_its_own_stun()
+    {
+        Server(7869);
+        XPlayer a = ArmedPlayer("A", typeof(XStunned)), b = ArmedPlayer("B", typeof(XStunned));
+        Frames(1);
+        EventHandler.ExecuteEvent(a.gameObject, Events.GetEventIDString(EventID.Stun), new KillData { deceasedID = a.PlayerID });
+        EventHandler.ExecuteEvent(b.gameObject, Events.GetEventIDString(EventID.Stun), new KillData { deceasedID = b.PlayerID });
+
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.StunResolved), new KillData { deceasedID = b.PlayerID, killType = KillType.KILL_HUNTER });
+        Assert.Equal((false, true), (a.GetComponent<XStunned>().IsActive, b.GetComponent<XStunned>().IsActive));
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.StunResolved), new KillData { deceasedID = a.PlayerID, killType = KillType.KILL_HUNTER });
+        Assert.True(a.GetComponent<XStunned>().IsActive);
+    }
+
     // ---- the player registry ----
 
     [Fact]

@@ -158,6 +158,10 @@ namespace ProjectX.Abilities
             if (debug)
                 DebugLog.Log(this, string.Format("OnStunResolved - Kill Type: {0}", killData.killType.ToString()));
 
+            // Another character's stun was resolved; this one keeps waiting for its own.
+            if (killData.deceasedID != Utility.GetComponentForType<NetworkIdentity>(this.gameObject).netId.Value)
+                return;
+
             EventHandler.UnregisterEvent<KillData>(ProjectX.EventSystem.Events.GetEventIDString( ProjectX.EventSystem.EventID.StunResolved ), OnStunResolved);
 
             StunPlayer();

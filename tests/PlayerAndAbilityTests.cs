@@ -189,6 +189,26 @@ public class PlayerAndAbilityTests : GameTest
         Assert.Equal(new[] { (me, 3), (me, 6) }, scores);
     }
 
+    [Fact]
+    public void A_humiliation_that_stops_switches_humiliation_off_only_on_the_ragdolls_of_the_player_who_humiliated()
+    {
+        Create<ProjectX.Ragdoll.ProjectXRagdollManager>();
+        GameObject mine = RagdollKilledBy(5), other = RagdollKilledBy(6);
+        EventHandler.ExecuteEvent(Events.GetEventIDString(EventID.HumiliationStopped), 5u);     // XHumiliate, player 5
+        Assert.Equal((false, true), (mine.activeSelf, other.activeSelf));
+    }
+
+    /// <summary>A client ragdoll made for a character player killerID killed, humiliation on; returns its indicator.</summary>
+    static GameObject RagdollKilledBy(uint killerID)
+    {
+        GameObject indicator = new GameObject("Indicator");
+        ProjectX.Ragdoll.XClientRagdoll ragdoll = Create<ProjectX.Ragdoll.XClientRagdoll>(null, ("indicatorGameObject", indicator));
+        ragdoll.Create(CharacterType.None, 0, new GameObject("Source"), 9, WeaponType.BaseballBat);
+        ragdoll.KillerNetID = killerID;
+        ragdoll.EnableHumiliate(true, killerID, 9);
+        return indicator;
+    }
+
     // ---- arrest ----
 
     [Fact]

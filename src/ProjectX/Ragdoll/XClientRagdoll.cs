@@ -132,8 +132,8 @@ namespace ProjectX.Ragdoll
             // start timer
             ragdollCreationTime = Time.time;
 
-            // Registered only after the pose is built. Any HumiliationStopped event switches
-            // humiliation off here; the ID it carries is not checked.
+            // Registered only after the pose is built. HumiliationStopped carries the humiliating
+            // player's ID, and only that killer's ragdolls switch humiliation off.
             EventHandler.RegisterEvent<uint>(Events.GetEventIDString(EventID.HumiliationStopped), OnHumiliationStopped);
 
             // set Ragdoll on manager
@@ -709,6 +709,9 @@ namespace ProjectX.Ragdoll
         /// </summary>
         private void OnHumiliationStopped(uint ragdollNetID)
         {
+            if (ragdollNetID != killerNetID)
+                return;
+
             // disable humiliate
             EnableHumiliate(false, killerNetID, sourceNetID);
         }

@@ -33,9 +33,10 @@ namespace ProjectX.Interactions
 
         public void ForceGetClosestInteraction()
         {
-            // Backdating the last update lets the time check pass at once. The unchanged-position
-            // check still returns the cached object.
+            // Backdating the last update and resetting the last position let both checks pass at
+            // once, as XBotInteract does.
             lastUpdateTime = Time.time - MIN_UPDATE_TIME;
+            lastPosition = Vector3.zero;
             GetClosestInteraction(maxRange, interactionLayers, true);
         }
 

@@ -230,6 +230,29 @@ public class PlayerAndAbilityTests : GameTest
         Assert.False(arrested.IsActive);                                     // the second's own 5 s end it
     }
 
+    // ---- ability input ----
+
+    [Fact]
+    public void An_ability_button_runs_its_event_on_the_player_who_pressed_it_and_not_game_wide()
+    {
+        Host(player: go => { go.AddComponent<XPlayerInput>(); Arm(go); });
+        XPlayer me = PlayerManager.Instance.GetPlayerByNetId(PlayerManager.Instance.LocalPlayerID);
+        me.GetComponent<XPlayerInput>().OnStartLocalPlayer();
+        typeof(PlayerAbilities).GetMethod("RegisterAbilityInput", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(me.GetComponent<PlayerAbilities>(), new object[] { "Ability 1", "OnAbility1Down", string.Empty });   // an ability's "OnAbilityRegisterInput"
+        int onPlayer = 0, gameWide = 0;
+        Action player = () => onPlayer++, everyone = () => gameWide++;
+        EventHandler.RegisterEvent(me.gameObject, "OnAbility1Down", player);
+        EventHandler.RegisterEvent("OnAbility1Down", everyone);
+        undo.Add(() => EventHandler.UnregisterEvent("OnAbility1Down", everyone));
+
+        Rewired.ReInput.players.GetPlayer(0).SetButton(RewiredConsts.Action.Ability_1, true);
+        Frames(2);
+        Rewired.ReInput.players.GetPlayer(0).ClearSetValues();
+        Assert.True(onPlayer > 0);
+        Assert.Equal(0, gameWide);
+    }
+
     // ---- stun ----
 
     [Fact]

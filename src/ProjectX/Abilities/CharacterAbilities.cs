@@ -638,7 +638,8 @@ namespace ProjectX.Abilities
         [CommandAttribute]
         protected void CmdExecuteAbilityEvent(string eventName)
         {
-            EventHandler.ExecuteEvent(eventName);
+            // The event runs on this character only, as the ability's own input registered it.
+            EventHandler.ExecuteEvent(gameObject, eventName);
 
             RpcExecuteAbilityEvent(eventName);
         }
@@ -646,7 +647,7 @@ namespace ProjectX.Abilities
         [ClientRpcAttribute]
         private void RpcExecuteAbilityEvent(string eventName)
         {
-            EventHandler.ExecuteEvent(eventName);
+            EventHandler.ExecuteEvent(gameObject, eventName);
         }
 
         /// <summary>

@@ -336,7 +336,7 @@ public class SteamAuthentication : MonoBehaviour, SELDELOR.Utils.DebugManager.ID
                 if(authFail)
                 {
                     unencPW = SELDELOR.Utils.SSTCryptographer.Decrypt(enteredPassword, ProjectX.Networking.UNetManager.Instance.XORKey, true);
-                    authFail = (!unencPW.Equals(decryptedPW));
+                    authFail = (unencPW == null || !unencPW.Equals(decryptedPW));
                 }
             }
 

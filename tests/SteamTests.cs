@@ -254,6 +254,7 @@ public class SteamTests : GameTest
         SteamManager.GameAuthentication.SendAuthServerBegin(NetworkServer.connections[net.client.connection.connectionId]);
         Frames(4);
         Assert.StartsWith("+connect 127.0.0.1:", SteamFriends.GetFriendRichPresence(SteamUser.GetSteamID(), "connect"));   // let in
+        Assert.Null(SELDELOR.Utils.SSTCryptographer.Decrypt("café", net.XORKey));   // a password not encrypted reads as none, not as an error text
     }
 
     // ---- helpers ----

@@ -57,7 +57,7 @@ namespace SELDELOR.Utils
         /// </summary>
         /// <param name="strEncrypted">Encrypted data as base64 encoded string.</param>
         /// <param name="strKey">Key to decrypt the input text.</param>
-        /// <returns>Decrypted text.</returns>
+        /// <returns>Decrypted text, or null when the key or the data is wrong.</returns>
         public static string Decrypt(string strEncrypted, string strKey, bool restoreBuffer = true)
         {
             try
@@ -85,9 +85,9 @@ namespace SELDELOR.Utils
                 objDESCrypto = null;
                 return plainText;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return string.Format("Decrypt Failed for {0} Wrong Input. {1}", strEncrypted, ex.Message);
+                return null;
             }
         }
     }

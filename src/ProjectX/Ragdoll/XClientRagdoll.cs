@@ -707,9 +707,9 @@ namespace ProjectX.Ragdoll
         /// <summary>
         /// OnHumiliationStopped
         /// </summary>
-        private void OnHumiliationStopped(uint ragdollNetID)
+        private void OnHumiliationStopped(uint playerID)
         {
-            if (ragdollNetID != killerNetID)
+            if (playerID != killerNetID)
                 return;
 
             // disable humiliate

@@ -185,19 +185,21 @@ public class SteamTests : GameTest
     public void A_seat_reservation_is_held_for_the_Steam_user_who_sent_it_not_the_one_it_names_until_given_up()
     {
         UNetManager net = StartSteamServer();
-        var request = new SELDELOR.SteamNet.SteamReservationMessage(77, 2, SELDELOR.SteamNet.SteamReservationMessage.MessageTypes.RequestReservation);
-        request.senderID = 76561197960287931UL;              // the message names someone else
-        byte[] data = SteamLobbyUtility.Serialize(request);
-        SteamNetworking.SendP2PPacket(SteamGameServer.GetSteamID(), data, (uint)data.Length, EP2PSend.k_EP2PSendReliable);
-        Frames(3);
+        void SendToServer(SELDELOR.SteamNet.SteamReservationMessage.MessageTypes type, ulong namedSender = 0)
+        {
+            var message = new SELDELOR.SteamNet.SteamReservationMessage(77, 2, type);
+            if (namedSender != 0) message.senderID = namedSender;
+            byte[] data = SteamLobbyUtility.Serialize(message);
+            SteamNetworking.SendP2PPacket(SteamGameServer.GetSteamID(), data, (uint)data.Length, EP2PSend.k_EP2PSendReliable);
+            Frames(3);
+        }
 
+        SendToServer(SELDELOR.SteamNet.SteamReservationMessage.MessageTypes.RequestReservation, 76561197960287931UL);   // the message names someone else
         var held = (List<LobbyReservation>)Get(net, "lobbyReservations");
         Assert.Equal(SteamUser.GetSteamID().m_SteamID, (ulong)Get(Assert.Single(held), "contactID"));
 
         // The search gives up its connection attempt: the seats are freed.
-        data = SteamLobbyUtility.Serialize(new SELDELOR.SteamNet.SteamReservationMessage(77, 2, SELDELOR.SteamNet.SteamReservationMessage.MessageTypes.GiveUpReservations));
-        SteamNetworking.SendP2PPacket(SteamGameServer.GetSteamID(), data, (uint)data.Length, EP2PSend.k_EP2PSendReliable);
-        Frames(3);
+        SendToServer(SELDELOR.SteamNet.SteamReservationMessage.MessageTypes.GiveUpReservations);
         Assert.Empty(held);
     }
 
